@@ -1,0 +1,24 @@
+namespace SyleNor.Properties {
+    using System.CodeDom.Compiler;
+
+    [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "11.0.0.0")]
+    internal sealed class Settings : System.Configuration.ApplicationSettingsBase
+    {
+        private static Settings defaultInstance;
+
+        static Settings()
+        {
+            defaultInstance = (Settings) Synchronized(new Settings());
+        }
+
+        public Settings()
+        {
+        }
+
+        public static Settings Default
+        {
+            get =>
+                defaultInstance;
+        }
+    }
+}

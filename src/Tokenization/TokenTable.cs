@@ -1,0 +1,1473 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SyleNor;
+using ColumnKind = Gsg2RvB10k50HcNkcXa.ColumnKind;
+
+namespace Tokenization
+{
+    internal class TokenTable
+    {
+        //---xx [DATAMEMBERS]---
+        public TextVector Symbols;                                      // [DATAMEMBER] Name of constituent
+        public NumMatrix SymbolAttributes;                              // [DATAMEMBER] Structure type parameters per constituent
+        public Dictionary<string, int> SymbolIndex;                     // [DATAMEMBER] Name to number mapping
+
+        public TextVector RangeNames;
+        /// <summary>
+        /// GroupMembers[k] and GroupTables[k] describe the same hierarchy and must have the same
+        /// count.
+        /// </summary>
+        public NumVector[] GroupMembers;
+        public NumMatrix[] GroupTables;
+
+        /// <summary>
+        /// Indexed by constituent id; lookup ids start at 1.
+        /// </summary>
+        public Dictionary<int, string>[] IdToSymbol;                    // [DATAMEMBER] Number to name mapping per constituent
+        private Dictionary<string, int>[] SymbolToId;                   // [DATAMEMBER] Name to number mapping per constituent
+
+        //---xx [CONSTRUCTORS]---
+
+        public void Load()
+        {
+            // Initialization with hardcoded basic constituent definitions
+            Symbols = new TextVector(new string[] { "dRangeCode", "dLedgerCode", "dAccountCode", "dValueRowID", "dOriginCode", "dValueTypeCode", "dValue", "dScaleCode", "dCurrencyCode" });
+            SymbolIndex = new Dictionary<string, int>();
+            for (int index = 0; index < Symbols.nLength; index++)
+            {
+                SymbolIndex[Symbols[index]] = index;
+            }
+            SymbolAttributes = new NumMatrix(new int[,] { { 1, 5, 8, 16 }, { 1, 5, 8, 15 }, { 1, 5, 8, 0 }, { 1, 5, 8, 16 }, { 1, 5, 8, 16 }, { 1, 5, 8, 16 }, { 1, 5, 8, 15 }, { 2, 4, 7, 0 }, { 1, 4, 6, 0 } });
+            // Ranges
+            RangeNames = new TextVector(new string[] { "A/Bilanz", "B/Erfolgsrechnung", "C/Kapitalflussrechnung" });
+            // Ledgers
+            GroupMembers = new NumVector[3];
+            // Each group lists constituent ids from top to bottom. Groups 0 and 2 share the bottom
+            // constituent 1, which ValidateSymbols allows.
+            GroupMembers[0] = new NumVector(new int[] { 0, 1 });
+            GroupMembers[1] = new NumVector(new int[] { 4, 5, 6 });
+            GroupMembers[2] = new NumVector(new int[] { 3, 1 });
+            // Hierarchy
+            GroupTables = new NumMatrix[3];
+            // GroupTables[k] has one column per entry of GroupMembers[k], in the same order, and
+            // holds lookup ids; each row is one path from top to leaf.
+            GroupTables[0] = new NumMatrix(new int[,] { { 1, 1 }, { 1, 2 }, { 1, 3 }, { 1, 4 }, { 2, 5 }, { 2, 6 }, { 3, 7 }, { 3, 8 } });
+            GroupTables[1] = new NumMatrix(new int[,] { { 1, 1, 1 }, { 1, 1, 2 }, { 1, 2, 3 }, { 1, 2, 4 }, { 2, 3, 5 }, { 2, 3, 6 }, { 2, 3, 7 }, { 2, 4, 8 } });
+            GroupTables[2] = new NumMatrix(new int[,] { { 1, 1 }, { 1, 2 }, { 3, 3 }, { 4, 4 }, { 1, 5 }, { 2, 6 }, { 2, 7 }, { 3, 8 } });
+            // Accounts
+            string[] accountsA = new string[] { "A_100", "A_200", "A_300" };
+            string[] accountsB = new string[] { "B_100", "B_200", "B_300", "B_400", "B_500", "B_600", "B_700", "B_800" };
+            string[] accountsC = new string[] { "C_100", "C_200", "C_300", "C_400" };
+            string[] codesKBiM = new string[] { "KBiM_001", "KBiM_002", "KBiM_003" };
+            string[] codesKBS = new string[] { "KBS_001", "KBS_002" };
+            string[] codesKBiD = new string[] { "KBiD_001", "KBiD_002", "KBiD_003", "KBiD_004" };
+            string[] codesChanges = new string[] { "C_100_Bestand", "C_100_Mutation", "C_200_Bestand", "C_200_Mutation", "C_300_Bestand", "C_300_Mutation", "C_400_Bestand", "C_400_Mutation" };
+            TextVector[] values = new TextVector[7];
+            values[0] = new TextVector(accountsA);
+            values[1] = new TextVector(accountsB);
+            values[2] = new TextVector(accountsC);
+            values[3] = new TextVector(codesKBiM);
+            values[4] = new TextVector(codesKBS);
+            values[5] = new TextVector(codesKBiD);
+            values[6] = new TextVector(codesChanges);
+            NumVector ids = new NumVector(new int[] { 0, 1, 2, 3, 4, 5, 6 });
+            // Value list i becomes the lookup of constituent id i. Only ids 0 to 6 get a slot, so
+            // ids 7 and 8 have none.
+            BuildLookups(values, ids);
+        }
+
+        /// <summary>
+        /// GroupMembers, GroupTables and both lookup arrays stay null until Load or TryBuildTable
+        /// sets them.
+        /// </summary>
+        public TokenTable()
+        {
+            // Default overall structure
+            Symbols = new TextVector();
+            SymbolAttributes = new NumMatrix();
+            SymbolIndex = new Dictionary<string, int>();
+            RangeNames = new TextVector();
+        }
+
+        //---xx [METHODS]---
+
+        public bool TryBuildTable(TextMatrix symbolTable, TextMatrix[] groupTables, out string message)
+        {
+            // Initial checks
+            message = "";
+            bool symbolsEmpty = false;                        // indicator if constituent vector is empty
+            bool groupsEmpty = false;                         // indicator if database is empty
+            // An empty side is allowed as long as the other one is present.
+            if (symbolTable == null || symbolTable.toArray == null)
+                symbolsEmpty = true;
+            if (groupTables == null || groupTables[0] == null || groupTables[0].toArray == null)
+                groupsEmpty = true;
+            if (symbolsEmpty && groupsEmpty)
+            {
+                message = "Constituent and database both not set";
+                return false;
+            }
+
+            // Constituent checks
+            TextVector symbolNames = null;
+            if (!symbolsEmpty)
+                symbolNames = TextMatrix.ToVector(symbolTable, MatrixAlignment.nHorizontal, 0);
+            // Database check
+            TextVector[] groupNames = null;
+            TextMatrix[] groupBodies = null;
+            NumVector rowSelection = new NumVector();
+            if (!groupsEmpty)
+            {
+                groupNames = new TextVector[groupTables.Length];
+                groupBodies = new TextMatrix[groupTables.Length];
+                for (int group = 0; group < groupTables.Length; group++)
+                {
+                    groupNames[group] = TextMatrix.ToVector(groupTables[group], MatrixAlignment.nHorizontal, 0);
+                    // Row 0 of each table holds the constituent names and is kept apart. This
+                    // selects every row after it, for example 4 rows when nRows is 5.
+                    rowSelection = new NumVector(1, 1, groupTables[group].nRows - 1);
+                    groupBodies[group] = TextMatrix.SelectRows(groupTables[group], rowSelection);
+                }
+            }
+            // Validation has to come before RegisterSymbols, because AddSymbol uses
+            // Dictionary.Add, which throws on a name that is already present.
+            bool valid = ValidateSymbols(symbolNames, groupNames, out message);
+            if (valid == false)
+                return false;
+            RegisterSymbols(symbolNames, groupNames);
+            // Database check
+            if (!groupsEmpty)
+            {
+                // The names are already registered at this point, so a false return here leaves
+                // them in Symbols and SymbolIndex.
+                for (int group = 0; group < groupBodies.Length; group++)
+                {
+                    valid = CheckColumnPairs(groupBodies[group], out message);
+                    if (valid == false)
+                        return false;
+                }
+            }
+
+            // Create output
+            TextVector[] values = new TextVector[Symbols.nLength];
+            if (!symbolsEmpty)
+            {
+                rowSelection = new NumVector(1, 1, symbolNames.nLength - 1);
+            }
+            // The value list goes into slot column. That equals the id AddSymbol assigned only
+            // when Symbols was empty before RegisterSymbols, as the constructor leaves it; after
+            // Load the ids would be shifted by the nine built-in names.
+            for (int column = 0; !symbolsEmpty && (column < symbolNames.nLength); column++)
+            {
+                int symbolId;
+                symbolId = column;
+                values[column] = new TextVector();
+                TextVector columnValues;
+                columnValues = TextMatrix.ToVector(symbolTable, MatrixAlignment.nVertical, symbolId);
+                columnValues = TextVector.SelectElements(columnValues, rowSelection);
+                values[symbolId] = TextVector.Append(values[symbolId], columnValues);
+            }
+            for (int group = 0; !groupsEmpty && (group < groupTables.Length); group++)
+            {
+                TextMatrix table;
+                table = groupTables[group];
+                for (int column = 0; column < table.nCols; column++)
+                {
+                    TextVector columnValues;
+                    columnValues = TextMatrix.ToVector(table, MatrixAlignment.nVertical, column);
+                    NumVector columnSelection;
+                    columnSelection = new NumVector(1, 1, table.nRows - 1);
+                    columnValues = TextVector.Sort(TextVector.SelectElements(columnValues, columnSelection), SortOrder.Ascending);
+                    int symbolId;
+                    // The header name was registered by RegisterSymbols, so the lookup cannot miss
+                    // here.
+                    symbolId = SymbolIndex[groupNames[group][column]];
+                    if (values[symbolId] == null)
+                        values[symbolId] = new TextVector();
+                    values[symbolId] = TextVector.Append(values[symbolId], columnValues);
+                    // Sorting before BuildLookups makes ids follow ascending text order rather
+                    // than file order. Duplicates across columns or tables are left in and
+                    // collapse to one id there.
+                    values[symbolId] = TextVector.Sort(values[symbolId], SortOrder.Ascending);
+                }
+            }
+            NumVector ids;
+            // One id for each registered constituent, 0 to Symbols.nLength - 1. Every slot of
+            // values must be non-null by now, because BuildLookup throws on a null list.
+            ids = new NumVector(0, 1, Symbols.nLength);
+            BuildLookups(values, ids);
+            // Update phrase vectors
+            if (!groupsEmpty && groupTables.Length > 0)
+            {
+                // Must run after BuildLookups, because EncodeMatrix reads the SymbolToId maps
+                // built there.
+                GroupTables = new NumMatrix[groupTables.Length];
+                for (int group = 0; group < groupTables.Length; group++)
+                {
+                    GroupTables[group] = EncodeMatrix(groupTables[group], 0);
+                }
+            }
+
+            // Everything went fine
+            message = "Creation of data manager successfull: FdtRawDataManager is set";
+            return true;
+        }
+
+        /// <summary>
+        /// Maps each element of vector to its index in reference. For example, reference [4, 5, 6]
+        /// and vector [5, 9] give positions [1] and indices [0] and return false because 9 is
+        /// missing. Null, empty or duplicate input throws rather than returning false.
+        /// </summary>
+        public static bool MatchPositions(NumVector reference, NumVector vector, out NumVector positions, out NumVector indices)
+        {
+            // Initial checks
+            Dictionary<int, int> positionByValue = null;
+            if (reference != null && vector != null && !reference.IsEmpty && !vector.IsEmpty)
+            {
+                // Checks passed, initialize internal structures
+                if (!NumVector.IsUnique(reference) || !NumVector.IsUnique(vector))
+                {
+                    throw new PZ2l3aUiFJMRdVgAhuB.DuplicateElementException();
+                }
+                positionByValue = new Dictionary<int, int>();
+
+                for (int index = 0; index < reference.nLength; index++)
+                {
+                    positionByValue.Add(reference[index], index);
+                }
+            }
+            else
+            {
+                throw new ArgumentErrors.EmptyVectorException();
+            }
+            List<int> positionList = new List<int>();
+            List<int> indexList = new List<int>();
+            bool allFound = true;
+            for (int index = 0; index < vector.nLength; index++)
+            {
+                if (positionByValue.ContainsKey(vector[index]))
+                {
+                    positionList.Add(positionByValue[vector[index]]);
+                    indexList.Add(index);
+                }
+                else
+                {
+                    allFound = false;
+                }
+            }
+            if (positionList.Count > 0)
+            {
+                positions = new NumVector(positionList.ToArray());
+                indices = new NumVector(indexList.ToArray());
+            }
+            else
+            {
+                positions = new NumVector();
+                indices = new NumVector();
+            }
+
+            // Everything went fine
+            return allFound;
+        }
+
+        /// <summary>
+        /// Row 0 must hold registered constituent names, or the SymbolIndex lookup throws. The
+        /// remaining rows are encoded with each column's lookup.
+        /// </summary>
+        public NumMatrix EncodeMatrix(TextMatrix table, int option = 0)
+        {
+            if (table.IsEmpty)
+            {
+                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+            }
+
+            // Extract codes
+            NumVector symbolIds = new NumVector(table.nCols);
+            for (int i = 0; i < table.nCols; i++)
+            {
+                symbolIds[i] = SymbolIndex[table[0, i]];
+            }
+
+            // Prepare remaining part of matrix
+            NumVector rowSelection = new NumVector(1, 1, table.nRows - 1);
+            TextMatrix body = TextMatrix.SelectRows(table, rowSelection);
+
+            // Create hierarchy
+            return EncodeRows(body, symbolIds, 0);
+        }
+
+        /// <summary>
+        /// rows must have one column per entry of symbolIds. A constituent without a lookup
+        /// contributes a null dictionary.
+        /// </summary>
+        public NumMatrix EncodeRows(TextMatrix rows, NumVector symbolIds, int option = 0)
+        {
+            // Initial checks
+            if (rows.IsEmpty)
+            {
+                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+            }
+            if (symbolIds.IsEmpty)
+            {
+                throw new ArgumentErrors.EmptyVectorException();
+            }
+            if (rows.nCols != symbolIds.nLength)
+            {
+                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+            }
+
+            // Create name - number mappings for the records given in each column
+            Dictionary<string, int>[] lookups = new Dictionary<string, int>[symbolIds.nLength];
+            for (int i = 0; i < symbolIds.nLength; i++)
+            {
+                lookups[i] = GetSymbolToId(symbolIds[i]);
+            }
+
+            // Return columnwise created numeric matrix
+            return TextMatrix.ApplyColumnDictionaries(rows, lookups, option);
+        }
+
+        /// <summary>
+        /// Checks the id range against Symbols before searching GroupMembers.
+        /// </summary>
+        private bool FindSymbolInGroups(int symbolId, out NumVector groups, out NumVector positions, out string message)
+        {
+            // Initial checks
+            groups = null;
+            positions = null;
+            message = "";
+            if (symbolId < 0 || symbolId >= Symbols.nLength)
+            {
+                message = "Invalid argument: Constituent number out of range";
+                return false;
+            }
+            if (GroupMembers == null || GroupMembers.Length < 1)
+            {
+                message = "Invalid argument: Ledger structure is empty";
+                return false;
+            }
+
+            return FindInGroups(symbolId, GroupMembers, out groups, out positions, out message);
+        }
+
+        /// <summary>
+        /// Collects every (group, position) pair where symbolId occurs, because one constituent may
+        /// sit in several groups. With Load's GroupMembers, constituent 1 gives groups [0, 2] and
+        /// positions [1, 1].
+        /// </summary>
+        private static bool FindInGroups(int symbolId, NumVector[] groupMembers, out NumVector groups, out NumVector positions, out string message)
+        {
+            // Search each element of the composite construct
+            groups = null;
+            positions = null;
+            message = "";
+            bool found = false;
+            if (groupMembers == null || groupMembers.Length < 1)
+            {
+                message = "Null pointer or no entries found";
+                return false;
+            }
+
+            List<int> groupList = new List<int>();
+            List<int> positionList = new List<int>();
+            for (int i = 0; i < groupMembers.Length; i++)
+            {
+                for (int j = 0; j < groupMembers[i].nLength; j++)
+                {
+                    if (symbolId == groupMembers[i][j])
+                    {
+                        groupList.Add(i);
+                        positionList.Add(j);
+                        found = true;
+                    }
+                }
+            }
+            if (found)
+            {
+                groups = new NumVector(groupList.ToArray());
+                positions = new NumVector(positionList.ToArray());
+                message = "Successfully completed";
+                return true;
+            }
+            else
+            {
+                groups = new NumVector();
+                positions = new NumVector();
+                message = "Nothing found";
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The last name of each group is its bottom level. It is exempt from both checks below, so
+        /// several groups may share a bottom constituent and it may also be a plain constituent.
+        /// Every upper level must be in no constituent list and in no other group.
+        /// </summary>
+        public static bool ValidateSymbols(TextVector symbols, TextVector[] groups, out string message)
+        {
+            // Phrase vector not tested for last (empty) element
+
+            // Initial checks
+            message = "";
+            // Fails only when both sides are missing; either one alone is enough.
+            if ((symbols == null || symbols[0] == null || symbols[0] == "") && (groups == null || groups[0] == null || groups[0][0] == null || groups[0][0] == ""))
+            {
+                message = "Null pointer";
+                return false;
+            }
+
+            // Check if uniqueness is ensured
+            Dictionary<string, bool> symbolSet = new Dictionary<string, bool>();
+            Dictionary<string, bool> groupSet = new Dictionary<string, bool>();
+            if (symbols != null)
+            {
+                if (!TextVector.IsUnique(symbols))
+                {
+                    message = "Constituent vector not unique";
+                    return false;
+                }
+                for (int i = 0; i < symbols.nLength; i++)
+                {
+                    if (symbols[i] == null || symbols[i] == "")
+                    {
+                        message = "Null pointer or empty element in constituent vector";
+                        return false;
+                    }
+                    symbolSet.Add(symbols[i], true);
+                }
+            }
+            if (groups != null)
+            {
+                for (int j = 0; j < groups.Length; j++)
+                {
+                    // A group needs at least a top and a bottom level. This also ensures that each
+                    // group table has two columns, so CheckColumnPairs never takes its
+                    // single-column branch from TryBuildTable.
+                    if (groups[j].nLength < 2)
+                    {
+                        message = "Top- and bottom code do not suffice for quasi analytic structure";
+                        return false;
+                    }
+                    if (!TextVector.IsUnique(groups[j]))
+                    {
+                        message = "Database vector [" + j.ToString() + "] not unique";
+                        return false;
+                    }
+                    for (int k = 0; k < groups[j].nLength; k++)
+                    {
+                        if (groups[j][k] == null || groups[j][k] == "")
+                        {
+                            message = "Null pointer or empty element in database vector [" + j.ToString() + "]";
+                            return false;
+                        }
+                        if (k < groups[j].nLength - 1)
+                        {
+                            if (symbolSet.ContainsKey(groups[j][k]))
+                            {
+                                message = "Violation of analytical disjunction at pos. [" + j.ToString() + "]";
+                                return false;
+                            }
+                            if (groupSet.ContainsKey(groups[j][k]))
+                            {
+                                message = "Violation of uniqueness property in database vector [" + j.ToString() + "] at pos. " + k.ToString();
+                                return false;
+                            }
+                            groupSet.Add(groups[j][k], true);
+                        }
+                    }
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The new id is the position in Symbols, the key in SymbolIndex and the row of
+        /// SymbolAttributes; these three must stay aligned. The name must be new, because
+        /// SymbolIndex.Add throws only after Symbols has already grown.
+        /// </summary>
+        public int AddSymbol(string name, ColumnKind structure, ColumnKind format, ColumnKind scale, ColumnKind origin)
+        {
+            // Append the new name
+            List<string> names;
+            if (Symbols != null && Symbols.nLength > 0)
+                names = new List<string>(Symbols.toArray);
+            else
+                names = new List<string>();
+            names.Add(name);
+            Symbols = new TextVector(names.ToArray());
+            int symbolId = Symbols.nLength - 1;
+            if (SymbolIndex == null)
+                SymbolIndex = new Dictionary<string, int>();
+            SymbolIndex.Add(name, symbolId);
+
+            // Save structure type paramaters
+            NumMatrix attributes;
+            int[,] attributeValues = { { (int)structure, (int)format, (int)scale, (int)origin } };
+            attributes = new NumMatrix(attributeValues);
+
+            // Append to constituent definition matrix
+            if (SymbolAttributes == null)
+                SymbolAttributes = new NumMatrix();
+            SymbolAttributes = NumMatrix.AppendMatrix(SymbolAttributes, attributes, MatrixAlignment.nVertical);
+
+            // Constituent number
+            return symbolId;
+        }
+
+        /// <summary>
+        /// Imported constituents are added as original. Upper group levels that are new are added
+        /// as pseudo and new bottom levels as original; names already known keep their id.
+        /// GroupMembers is replaced as a whole.
+        /// </summary>
+        public void RegisterSymbols(TextVector symbols, TextVector[] groups)
+        {
+            // Add constituents (the stated structure types are reasonable standard settings, but can be adapted if needed)
+            string name;
+            int symbolId;
+            if (symbols != null && symbols.nLength > 0)
+            {
+                for (int index = 0; index < symbols.nLength; index++)
+                {
+                    name = symbols[index];
+                    symbolId = AddSymbol(name, ColumnKind.nCategorical, ColumnKind.nText, ColumnKind.nQualitative, ColumnKind.nOriginal);
+                }
+            }
+            if (groups != null && groups.Length > 0 && groups[0].nLength > 0)
+            {
+                List<int>[] memberLists = new List<int>[groups.Length];
+                GroupMembers = new NumVector[groups.Length];
+                for (int group = 0; group < groups.Length; group++)
+                {
+                    memberLists[group] = new List<int>();
+                    for (int column = 0; column < groups[group].nLength; column++)
+                    {
+                        name = groups[group][column];
+                        if (!SymbolIndex.ContainsKey(name))
+                        {
+                            if (column < groups[group].nLength - 1)
+                                symbolId = AddSymbol(name, ColumnKind.nCategorical, ColumnKind.nText, ColumnKind.nQualitative, ColumnKind.nPseudo);
+                            else
+                                symbolId = AddSymbol(name, ColumnKind.nCategorical, ColumnKind.nText, ColumnKind.nQualitative, ColumnKind.nOriginal);
+                        }
+                        else
+                            symbolId = SymbolIndex[name];
+                        memberLists[group].Add(symbolId);
+                    }
+                    GroupMembers[group] = new NumVector(memberLists[group].ToArray());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Converts a text key to the constituent's numeric code. Numerical constituents are parsed
+        /// directly, so text that is not an integer makes Convert.ToInt32 throw. Unknown text
+        /// throws rather than returning 0.
+        /// </summary>
+        public int ResolveSymbolId(string text, int symbolId)
+        {
+            // Exception handling
+            if (text == null || text == "")
+                throw new ODcbNRUSrcp8RPyMMLn.EmptyKeyException();
+            bool found;
+            string name;
+            ColumnKind structure, format, scale, origin;
+            GetAttributesById(symbolId, out name, out structure, out format, out scale, out origin, out found);
+            if (found == false)
+                throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+            if (structure != ColumnKind.nCategorical)
+                throw new FieldErrors.InvalidLayoutException();
+
+            // If the keys are numeric already no number table lookup is needed
+            if (format == ColumnKind.nNumerical)
+                return Convert.ToInt32(text);
+
+            // Get the relevant lookup vector
+            Dictionary<string, int> lookup = GetSymbolToId(symbolId);
+
+            // Return the numeric code
+            if (lookup.ContainsKey(text))
+                return lookup[text];
+            else
+                throw new KeyErrorTypes.MissingKeyException();
+        }
+
+        private void BuildLookups(TextVector[] values, NumVector symbolIds)
+        {
+            // Exception handling
+            if (values == null || symbolIds.toArray == null)
+            {
+                throw new NullErrors.NullArgumentException();
+            }
+            if (values.Length != symbolIds.nLength)
+            {
+                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+            }
+            // The lookup arrays are replaced by arrays with maxId + 1 slots. Ids not listed in
+            // symbolIds stay null, and ids above maxId have no slot at all.
+            int maxId = symbolIds.toArray.Max();
+
+            // Update internal structures (Process of checks on codes and ranks is pooled in next loop)
+            IdToSymbol = new Dictionary<int, string>[maxId + 1];
+            SymbolToId = new Dictionary<string, int>[maxId + 1];
+            for (int i = 0; i < symbolIds.nLength; i++)
+            {
+                int symbolId = symbolIds[i];
+                BuildLookup(values[i], symbolIds[i], out SymbolToId[symbolId], out IdToSymbol[symbolId]);
+            }
+        }
+
+        /// <summary>
+        /// Builds the name-to-id and id-to-name maps of one constituent. The constituent must exist
+        /// and be categorical text.
+        /// </summary>
+        private void BuildLookup(TextVector values, int symbolId, out Dictionary<string, int> nameToId, out Dictionary<int, string> idToName)
+        {
+            // Exception handling and definitions
+            if (values == null)
+            {
+                throw new ArgumentErrors.EmptyVectorException();
+            }
+
+            // Create new definitions
+            string name;
+            ColumnKind structure, format, scale, origin;
+            bool found;
+            GetAttributesById(symbolId, out name, out structure, out format, out scale, out origin, out found);
+            if (found == false)
+                throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+            if (structure != ColumnKind.nCategorical || format != ColumnKind.nText)
+                throw new FieldErrors.InvalidLayoutException();
+
+            // Creation of new lookup vectors
+            nameToId = new Dictionary<string, int>();
+            idToName = new Dictionary<int, string>();
+            // Because ids start at 1, the value 0 never names a real entry, so the set methods can
+            // use 0 (their default) as the "all values" wildcard.
+            int nextId = 1;                     // numbering starts at 1
+            for (int index = 0; index < values.nLength; index++)
+            {
+                // Null entries are skipped and a repeated name keeps its first id: ["A", "B", "A",
+                // null, "C"] gives A=1, B=2, C=3.
+                if (values[index] != null && !nameToId.ContainsKey(values[index]))
+                {
+                    nameToId.Add(values[index], nextId);
+                    idToName.Add(nextId, values[index]);
+                    nextId++;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Checks that matrix forms a hierarchy, holds only known ids, and uses every known id of
+        /// each upper column at least once. The last column may leave ids unused. On a false
+        /// return, message stays empty.
+        /// </summary>
+        public bool ValidateMatrix(NumMatrix matrix, NumVector symbolIds, out string message)
+        {
+            // Initial checks
+            if (matrix.toArray == null || symbolIds.toArray == null)
+                throw new NullErrors.NullArgumentException();
+            if (matrix.nCols != symbolIds.nLength)
+                throw new DimensionErrors.ColumnCountException();  // There are database matrix columns without adequate level
+            message = "";
+
+            // Check (1): The columns must form a hierarchy, i.e. the name of a value at an upper level can be mapped uniquely to a value at the lower level
+            if (!HasConsistentColumns(matrix))
+                return false;
+
+            // Check (2): Each value in a level must occur at least once
+            Dictionary<int, bool> seen = new Dictionary<int, bool>();
+            Dictionary<int, string> known = new Dictionary<int, string>();
+            for (int i = 0; i < matrix.nCols; i++)
+            {
+                seen.Clear();
+                int symbolId;
+                symbolId = symbolIds[i];
+
+                // Check for constituent matching
+                if (!MatchesAttributes(symbolId, ColumnKind.nCategorical, ColumnKind.nText, ColumnKind.nNoIndicator, ColumnKind.nNoIndicator))
+                    throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+                for (int j = 0; j < matrix.nRows; j++)
+                {
+                    // IsIdInSet throws instead of returning false when the constituent is not
+                    // categorical text.
+                    if (!IsIdInSet(matrix[j, i], symbolId))
+                        throw new PNx0WWUUFidRekZ8yTy.ConsistencyException();
+                    seen[matrix[j, i]] = true;
+                }
+                // The leaf column is exempt from the coverage check, so leaf values may be unused.
+                if (i != matrix.nCols - 1)
+                {
+                    known = GetIdToSymbol(symbolId);
+                    foreach (int key in known.Keys)
+                    {
+                        if (!seen.ContainsKey(key))
+                            throw new PNx0WWUUFidRekZ8yTy.ConsistencyException();
+                    }
+                }
+            }
+
+            // Everything went fine
+            return true;
+        }
+
+        /// <summary>
+        /// Every value of a column must have exactly one value to its left, so each child has a
+        /// single parent. A matrix with one column returns false, not true, which makes
+        /// ValidateMatrix reject it.
+        /// </summary>
+        public static bool HasConsistentColumns(NumMatrix matrix)
+        {
+            // Exception handling
+            if (matrix.toArray == null)
+            {
+                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+            }
+
+            // No checks needed for matrices with less than two columns
+            if (matrix.nCols == 1)
+                return false;
+
+            // Checks for hierarchic structure in matrices with at least two columns
+            Dictionary<int, int> parents = new Dictionary<int, int>();
+            // Walks adjacent column pairs from the right and records, for each value in column c,
+            // the value beside it in column c - 1. A second occurrence with a different left
+            // neighbour breaks the hierarchy. With rows {1, 3} and {2, 3}, value 3 in column 1 has
+            // parents 1 and 2, so the result is false.
+            for (int c = matrix.nCols - 1; c > 0; c--)
+            {
+                parents.Clear();
+                for (int i = 0; i < matrix.nRows; i++)
+                {
+                    // Check if record in level c is already registered
+                    if (parents.ContainsKey(matrix[i, c]) && parents[matrix[i, c]] != matrix[i, c - 1])
+                        return false;
+                    else
+                        parents[matrix[i, c]] = matrix[i, c - 1];
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Text form of HasConsistentColumns used on imported table bodies, comparing strings
+        /// case-sensitively. Columns 1 and up must not hold null or empty cells.
+        /// </summary>
+        public static bool CheckColumnPairs(TextMatrix matrix, out string message)
+        {
+            // Exception handling
+            message = "";
+            if (matrix.toArray == null)
+            {
+                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+            }
+
+            // No checks needed for matrices with less than two columns
+            if (matrix.nCols == 1)
+            {
+                message = "No checks needed for data matrices with less than two columns";
+                return false;
+            }
+
+            // Checks for hierarchic structure in matrices with at least two columns
+            // Case sensitivity assumed
+            Dictionary<string, string> parents = new Dictionary<string, string>();
+            for (int c = matrix.nCols - 1; c > 0; c--)
+            {
+                parents.Clear();
+                for (int i = 0; i < matrix.nRows; i++)
+                {
+                    // Check if element at row index i and column index c is not null and not empty
+                    if (matrix[i, c] == null || matrix[i, c] == "")
+                    {
+                        message = "Null reference or empty string encountered in column " + c.ToString();
+                        return false;
+                    }
+
+                    // Check for new record in either strictly lower level and equal level (unique in each column)
+                    if (parents.ContainsKey(matrix[i, c]))
+                    {
+                        if (parents[matrix[i, c]] != matrix[i, c - 1])
+                        {
+                            // The body excludes the header row, so i + 1 is the row's index in the
+                            // full imported table.
+                            message = "Quasi hierarchical structure violated: Data matrix column [" + c.ToString() + ", " + (i + 1).ToString() + "] is misplaced";
+                            return false;
+                        }
+                    }
+                    else
+                    {
+                        parents[matrix[i, c]] = matrix[i, c - 1];
+                    }
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Translates the text rows a (columns named by d) and the condition rows e (columns named
+        /// by g) into ids through i's lookups before matching.
+        /// </summary>
+        public static NumVector[] ComputeSetsFromTables(TextMatrix a, TextVector d, TextMatrix e, TextVector g, TokenTable i,
+                                        XaSDln0bNynvdCasmG.MatchMode n = XaSDln0bNynvdCasmG.MatchMode.nPretolerant, int c = 0)
+        {
+            // Initial checks
+            if (a == null || a.IsEmpty)
+                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+            if (d == null || d.IsEmpty)
+                throw new ArgumentErrors.EmptyVectorException();
+            if (g == null || g.IsEmpty)
+                throw new ArgumentErrors.EmptyVectorException();
+            if (a.nCols != d.nLength)
+                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+            if (e.nCols != g.nLength)
+                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+
+            // Obtain references to value list keys
+            Dictionary<string, int> symbolIndex = i.SymbolIndex;
+            NumVector rowSymbolIds = TextVector.EncodeWithDictionary(d, symbolIndex, 0);
+            NumVector conditionSymbolIds = TextVector.EncodeWithDictionary(g, symbolIndex, 0);
+
+            // Create key to dictionary lookup structures and keymap matrices
+            Dictionary<string, int>[] rowLookups = new Dictionary<string, int>[d.nLength];
+
+            // Load keymaps
+            for (int j = 0; j < d.nLength; j++)
+            {
+                rowLookups[j] = i.GetSymbolToId(rowSymbolIds[j]);
+            }
+            NumMatrix rowMatrix = TextMatrix.ConvertWithDictionaries(a, rowLookups, false, 0);    // Natural ordering
+
+            // Notification: Second set needed for hierarchical structure
+            Dictionary<string, int>[] conditionLookups = new Dictionary<string, int>[g.nLength];
+            for (int j = 0; j < g.nLength; j++)
+            {
+                conditionLookups[j] = i.GetSymbolToId(conditionSymbolIds[j]);
+            }
+            // The condition rows are converted with the reversal flag, unlike the data rows.
+            NumMatrix conditionMatrix = TextMatrix.ConvertWithDictionaries(e, conditionLookups, true, 0);    // Reversal requested (implicit order correction)
+
+            // Call the real function
+            return ComputeSetsFromVectors(rowMatrix, rowSymbolIds, conditionMatrix, conditionSymbolIds, i, n, c);
+        }
+
+        public static NumVector[] ComputeSetsFromVectors(NumMatrix a, NumVector d, NumMatrix e, NumVector g, TokenTable i,
+                                        XaSDln0bNynvdCasmG.MatchMode n = XaSDln0bNynvdCasmG.MatchMode.nPretolerant, int c = 0)
+        {
+            // Exception handling
+            if (a == null || a.IsEmpty)
+                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+            if (d == null || d.IsEmpty)
+                throw new ArgumentErrors.EmptyVectorException();
+            if (g == null || g.IsEmpty)
+                throw new ArgumentErrors.EmptyVectorException();
+            if (a.nCols != d.nLength)
+                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+            if (e.nCols != g.nLength)
+                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+
+            // Fetch data (keep prepared for analytic exploitation)
+            NumVector leafIds;
+            NumVector[][] sets;
+            // i only keeps the leaf ids of the last condition row. Leaf ids depend only on g and
+            // the group structure, never on the row values, so every row gives the same list and
+            // the last one stands for all.
+            ComputeAllRowSets(e, g, i.GroupMembers, i.GroupTables, out leafIds, out sets, c);
+            return ComputeMatches(a, d, leafIds, sets, c, n);      // Function call to second method
+        }
+
+        /// <summary>
+        /// For each row of a, returns the indices k of the condition rows in g whose leaf sets
+        /// accept the row's values in the leaf columns. In nPretolerant mode every leaf id in e
+        /// must be a column of a.
+        /// </summary>
+        public static NumVector[] ComputeMatches(NumMatrix a, NumVector d, NumVector e, NumVector[][] g, int i = 0,
+                                        XaSDln0bNynvdCasmG.MatchMode n = XaSDln0bNynvdCasmG.MatchMode.nPretolerant)
+        {
+            // Initial checks
+            if (a == null || a.IsEmpty)
+                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+            if (d == null || d.IsEmpty)
+                throw new ArgumentErrors.EmptyVectorException();
+            if (a.nCols != d.nLength)
+                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+            if (e == null || e.IsEmpty)
+                throw new ArgumentErrors.EmptyVectorException();
+            if (g == null || g.Length < 1)
+                throw new NullErrors.NullArgumentException();
+
+            // Prepare for analytic exploitation
+            bool allFound;
+            NumVector positions, indices;
+            // positions are the indices into d of those leaf ids in e that d contains, in the
+            // order of e. For example, d = [0, 2, 5] and e = [2, 5] give [1, 2]. Both vectors must
+            // be free of duplicates, or MatchPositions throws.
+            allFound = MatchPositions(d, e, out positions, out indices);
+            if (allFound == false && n == XaSDln0bNynvdCasmG.MatchMode.nPretolerant)
+                throw new aAI9KYUTyrVvHAgmIhW.MissingElementException();  // Some constituent not in condition
+            NumVector allGroups = new NumVector(0, 1, g.Length);
+            NumVector[] result = new NumVector[a.nRows];
+            List<int> matches = new List<int>();
+            for (int row = 0; row < a.nRows; row++)
+            {
+                if (positions.IsEmpty)
+                {
+                    // When none of the leaf ids is a column of a, no condition restricts the row,
+                    // so it matches every condition row 0 to g.Length - 1.
+                    result[row] = new NumVector(allGroups);
+                }
+                else
+                {
+                    NumVector selected;
+                    NumVector rowVector = NumMatrix.ToVector(a, MatrixAlignment.nHorizontal, row);
+                    selected = NumVector.SelectElements(rowVector, positions);
+                    matches.Clear();
+                    for (int k = 0; k < g.Length; k++)
+                    {
+                        NumVector[] candidate = g[k];
+                        if (candidate == null)
+                        {
+                            throw new NullErrors.NullArgumentException();
+                        }
+                        if (e.nLength != candidate.Length)
+                        {
+                            throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                        }
+                        // The row values and candidate are aligned by leaf through positions; each
+                        // candidate must hold one set per entry of e.
+                        if (NumVector.kaQLC55jdV(selected, candidate, i))
+                        {
+                            matches.Add(k);
+                        }
+                    }
+                    result[row] = new NumVector(matches.ToArray());
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Single-row counterpart of ComputeMatches; without overlap between d and e, every
+        /// condition index is returned.
+        /// </summary>
+        public static NumVector ComputeMatchIndices(NumVector a, NumVector d, NumVector e, NumVector[][] g, int i = 0,
+                                        XaSDln0bNynvdCasmG.MatchMode n = XaSDln0bNynvdCasmG.MatchMode.nPretolerant)
+        {
+            // Initial checks (considerably simplified version of the above function)
+            if (a == null || a.IsEmpty || d == null || d.IsEmpty)
+                throw new ArgumentErrors.EmptyVectorException();
+            if (a.nLength != d.nLength)
+                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+            if (e == null || e.IsEmpty)
+                throw new ArgumentErrors.EmptyVectorException();
+            if (g == null)
+                throw new NullErrors.NullArgumentException();
+
+            // Prepare for analytic exploitation
+            bool allFound;
+            NumVector positions, indices;
+            allFound = MatchPositions(d, e, out positions, out indices);
+            if (allFound == false && n == XaSDln0bNynvdCasmG.MatchMode.nPretolerant)
+                throw new aAI9KYUTyrVvHAgmIhW.MissingElementException();  // Some constituent not in condition
+
+            // No constituent of d is included in the condition
+            if (positions.IsEmpty)
+                return new NumVector(0, 1, g.Length);
+            NumVector selected = NumVector.SelectElements(d, positions);
+            NumVector[] candidate;
+            List<int> matches = new List<int>();
+            for (int k = 0; k < g.Length; k++)
+            {
+                candidate = g[k];
+                if (candidate == null)
+                    throw new NullErrors.NullArgumentException();
+                if (e.nLength != candidate.Length)
+                    throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                // Check coverage
+                if (NumVector.kaQLC55jdV(selected, candidate, i))
+                    matches.Add(k);
+            }
+            return new NumVector(matches.ToArray());
+        }
+
+        public void ComputeRowSets(NumMatrix a, NumVector d, out NumVector leafIds, out NumVector[][] g, int i = 0)
+        {
+            // Exception handling
+            if (a == null || a.IsEmpty)
+                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+            if (d == null || d.IsEmpty)
+                throw new ArgumentErrors.EmptyVectorException();
+            if (a.nCols != d.nLength)
+                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+
+            // Prepare for analytic exploitation
+            int rowCount = a.nRows;
+            leafIds = new NumVector();
+            g = new NumVector[rowCount][];
+            for (int row = 0; row < rowCount; row++)
+            {
+                NumVector rowVector;
+                rowVector = NumMatrix.ToVector(a, MatrixAlignment.nHorizontal, row);
+                // leafIds is overwritten for each row; since it depends only on d and
+                // GroupMembers, every row gives the same list.
+                ComputeRowSet(rowVector, d, out leafIds, out g[row], i);
+            }
+        }
+
+        public void ComputeRowSet(NumVector a, NumVector d, out NumVector leafIds, out NumVector[] g, int i = 0)
+        {
+            // Prepare for analytic exploitation
+            if (a == null || d == null || a.nLength < 1 || d.nLength < 1)
+            {
+                throw new ArgumentErrors.EmptyVectorException();
+            }
+            if (a.nLength != d.nLength)
+            {
+                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+            }
+
+            for (int k = 0; k < d.nLength; k++)
+            {
+                if (!IsValidId(d[k]))
+                {
+                    throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+                }
+                // There is no wildcard exemption here: ids start at 1, so a value of 0 is in no
+                // lookup and throws.
+                if (!IsIdInSet(a[k], d[k]))
+                    throw new PNx0WWUUFidRekZ8yTy.ConsistencyException();
+            }
+            MergeRowSets(a, d, GroupMembers, GroupTables, out leafIds, out g, i);
+        }
+
+        public static void ComputeAllRowSets(NumMatrix a, NumVector d, NumVector[] e, NumMatrix[] g,
+                                        out NumVector i, out NumVector[][] n, int o = 0)
+        {
+            // Initial checks
+            if (a == null || a.IsEmpty)
+                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+            if (d == null || d.IsEmpty)
+                throw new ArgumentErrors.EmptyVectorException();
+            if (a.nCols != d.nLength)
+                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+
+            // Prepare for analytic exploitation
+            int rowCount = a.nRows;
+            i = new NumVector();
+            n = new NumVector[rowCount][];
+            for (int row = 0; row < rowCount; row++)
+            {
+                NumVector rowVector;
+                rowVector = NumMatrix.ToVector(a, MatrixAlignment.nHorizontal, row);
+                MergeRowSets(rowVector, d, e, g, out i, out n[row], o);
+            }
+        }
+
+        public static void MergeRowSets(NumVector a, NumVector d, NumVector[] e, NumMatrix[] g,
+                                        out NumVector i, out NumVector[] n, int o = 0)
+        {
+            // Initial checks (considerably simplified version of the above function)
+            if (a == null || d == null || a.nLength < 1 || d.nLength < 1)
+                throw new ArgumentErrors.EmptyVectorException();
+            if (a.nLength != d.nLength)
+                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+
+            // Create dictionary for fitting ledger levels with values
+            Dictionary<int, NumVector> setsByLeaf = new Dictionary<int, NumVector>();
+            List<int> leafOrder = new List<int>();
+
+            // Select values resulting from original (d) plus overlay conditions (e[]/g[])
+            int leafId;
+            NumVector set;
+            // The same leaf id can come back for several constituents of one hierarchy, which are
+            // then merged below. The argument order is swapped on purpose: this method's g
+            // (tables) becomes e in ComputeSetForSymbol and its e (members) becomes g.
+            for (int k = 0; k < d.nLength; k++)
+            {
+                // Obtain one analytic string
+                ComputeSetForSymbol(a[k], d[k], g, e, out leafId, out set, o);
+
+                // Adding new element
+                if (setsByLeaf.ContainsKey(leafId))
+                {
+                    // Constituents that share a leaf narrow each other. For example, with the
+                    // tables from Load, constituent 4 = 2 gives leaf 6 with [5, 6, 7, 8], and
+                    // constituent 5 = 3 gives leaf 6 with [5, 6, 7]; the kept set is [5, 6, 7].
+                    setsByLeaf[leafId] = IntersectVectors(setsByLeaf[leafId], set);
+                }
+                else
+                {
+                    setsByLeaf.Add(leafId, set);
+                    leafOrder.Add(leafId);
+                }
+
+            }
+            // Function return argument conversion
+            i = new NumVector(leafOrder.ToArray());
+            n = new NumVector[leafOrder.Count];
+            for (int k = 0; k < leafOrder.Count; k++)
+            {
+                n[k] = setsByLeaf[leafOrder[k]];
+            }
+        }
+
+        public void ComputeSymbolSet(int a, int d, out int leafId, out NumVector set, int i = 0)
+        {
+            // Security checks
+            if (!IsValidId(d))
+                throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+            // A wildcard value equal to i skips the lookup check, since 0 is never a real id.
+            if (a != i && !IsIdInSet(a, d))
+                throw new PNx0WWUUFidRekZ8yTy.ConsistencyException();
+
+            // Execute analytic exploitation
+            ComputeSetForSymbol(a, d, GroupTables, GroupMembers, out leafId, out set, i);
+        }
+
+        /// <summary>
+        /// Computes the leaf key i and the leaf value set n for one constituent d with value a. e
+        /// holds the group tables and g the group member lists.
+        /// </summary>
+        public static void ComputeSetForSymbol(int a, int d, NumMatrix[] e, NumVector[] g, out int i, out NumVector n, int o = 0)
+        {
+            if ((g != null) && (g.Length >= 1))
+            {
+                // Search ledger(s) being part of the structural condition
+                NumVector groups, positions;
+                string message;
+                bool found;
+                // A constituent can occur in several groups, but only the first hit, groups[0], is
+                // used. With Load's tables, constituent 1 resolves through group 0 only.
+                found = FindInGroups(d, g, out groups, out positions, out message);
+
+                // If a treated constituent is not inside any condition,
+                if (!found)
+                {
+                    // When the constituent is in no group, or is itself the leaf, it is its own
+                    // key and the set is just its value.
+                    i = d;
+                    n = new NumVector(new int[] { a });
+                    return;
+                }
+
+                // the constituent already is the leaf of its group
+                if (g[groups[0]].nLength == positions[0] + 1)
+                {
+                    i = d;
+                    n = new NumVector(new int[] { a });
+                    return;
+                }
+
+                // If a treated constituent is inside the reference analytic condition, expand the analytic tree
+                int groupLength;
+                // The leaf of the group is its last member; that is the key the caller merges on.
+                groupLength = g[groups[0]].nLength;
+                i = g[groups[0]][groupLength - 1];
+                // The wildcard is tested after the leaf is known, so a wildcard still lands under
+                // its group's leaf and IntersectVectors can treat [0] as "all".
+                if (a == o)
+                {
+                    n = new NumVector(new int[] { o });
+                    return;
+                }
+                // Maps the value at the constituent's level to all leaf-level values below it, for
+                // example with Load's GroupTables[1], position 0, value 2 gives [5, 6, 7, 8].
+                NumMatrix table = e[groups[0]];
+                n = SelectMatchingLast(table, positions[0], a);
+            }
+            else
+            {
+                // Ledger definition not available
+                i = d;
+                n = new NumVector(new int[] { a });
+            }
+        }
+
+        public static NumVector IntersectAll(List<NumVector> VectorList, int a = 0)
+        {
+            if (VectorList == null)
+                throw new NullErrors.NullArgumentException();
+            // A single vector is returned as the same instance, not deduplicated. An empty list
+            // makes First() throw.
+            if (VectorList.Count == 1)
+                return VectorList.First();
+
+            // Simultaneous unique elements
+            NumVector d;
+            NumVector e = VectorList.First();
+            for (int i = 1; i < VectorList.Count; i++)
+            {
+                d = VectorList[i];
+                e = IntersectVectors(d, e, a);
+            }
+            return e;
+        }
+
+        /// <summary>
+        /// Intersects two id sets. A vector starting with e means "all", so [0] with [3, 3, 4]
+        /// gives [3, 4].
+        /// </summary>
+        public static NumVector IntersectVectors(NumVector a, NumVector d, int e = 0)
+        {
+            if (a == null || d == null)
+                throw new ArgumentErrors.EmptyVectorException();
+            // An empty side wins over a wildcard: [0] with [] gives []. Only index 0 is tested for
+            // the wildcard, and two wildcards give [0], which stays a wildcard.
+            if (a.IsEmpty || d.IsEmpty)
+                return new NumVector();
+
+            // A leading wildcard stands for all elements
+            if (a[0] == e)
+                return NumVector.Unique(d);
+            else if (d[0] == e)
+                return NumVector.Unique(a);
+            else
+                return NumVector.Intersection(a, d);
+        }
+
+        /// <summary>
+        /// Returns the distinct values of column g in the rows where column d equals e. With Load's
+        /// GroupTables[0], d = 0, e = 2 and g = 1 give [5, 6]. When d equals g, [e] is returned
+        /// without checking that e occurs.
+        /// </summary>
+        public static NumVector SelectMatching(NumMatrix a, int d, int e, int g)
+        {
+            // Initial checks
+            if (a.toArray == null)
+                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+            if (d < 0 || d >= a.nCols || g < 0 || g >= a.nCols)
+                throw new RangeErrors2.IndexRangeException();
+
+            // Select column including top constituent
+            if (d == g)
+                return new NumVector(new int[] { e });                // Speed up case
+            NumVector searchColumn;
+            searchColumn = NumMatrix.ToVector(a, MatrixAlignment.nVertical, d);
+
+            //  Extract a
+            NumVector foundIndices;
+            NumVector foundValues;
+            bool anyFound;
+            NumVector.FindElements(searchColumn, ComparisonOption.Equal, e, out foundIndices, out foundValues, out anyFound);
+            if (!anyFound)
+                return new NumVector();                             // no record found
+            // Assign founded records (may contain repetitions in relevant column)
+            NumVector targetColumn;
+            targetColumn = NumMatrix.ToVector(a, MatrixAlignment.nVertical, g);
+            return NumVector.Unique(NumVector.SelectElements(targetColumn, foundIndices));
+        }
+
+        /// <summary>
+        /// Same as SelectMatching with the last column as target. With Load's GroupTables[2], d = 0
+        /// and e = 1 give [1, 2, 5].
+        /// </summary>
+        public static NumVector SelectMatchingLast(NumMatrix a, int d, int e)
+        {
+            // Initial checks
+            if (a.toArray == null)
+                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+            if (d < 0 || d >= a.nCols)
+                throw new RangeErrors2.IndexRangeException();                            // 'OutsideRange'
+
+            // Select column including top constituent
+            if (d == a.nCols - 1)
+                return new NumVector(new int[] { e });            // Speed up case
+            NumVector searchColumn;
+            searchColumn = NumMatrix.ToVector(a, MatrixAlignment.nVertical, d);
+
+            //  Extract a
+            NumVector foundIndices;
+            NumVector foundValues;
+            bool anyFound;
+            NumVector.FindElements(searchColumn, ComparisonOption.Equal, e, out foundIndices, out foundValues, out anyFound);
+            if (!anyFound)
+                return new NumVector();                 // No record found
+            // Assign founded records (may contain repetitions in relevant column)
+            NumVector lastColumn;
+            lastColumn = NumMatrix.ToVector(a, MatrixAlignment.nVertical, a.nCols - 1);
+            return NumVector.Unique(NumVector.SelectElements(lastColumn, foundIndices));
+        }
+
+        private Dictionary<int, string> GetIdToSymbol(int a)
+        {
+            // Number to name map of the constituent
+            return IdToSymbol[a];
+        }
+
+        private Dictionary<string, int> GetSymbolToId(int a)
+        {
+            // Name to number map of the constituent
+            return SymbolToId[a];
+        }
+
+        public bool ContainsSymbol(string a)
+        {
+            // Return check result
+            if (a == null || SymbolIndex == null || !SymbolIndex.ContainsKey(a))
+                return false;
+
+            // Return positive result
+            return true;
+        }
+
+        public bool IsValidId(int a)
+        {
+            // Return check result
+            if (a < 0 || Symbols == null || a >= Symbols.nLength)
+                return false;
+
+            // Return positive result
+            return true;
+        }
+
+        public bool MatchesAttributes(int a, ColumnKind d, ColumnKind e,
+                                    ColumnKind g, ColumnKind i)
+        {
+            // Check whether input constituent exists in all or some structural and range aspects.
+
+            // Check existence
+            bool found;
+            string name;
+            ColumnKind structure, format, scale, origin;
+            GetAttributesById(a, out name, out structure, out format, out scale, out origin, out found);
+            if (found == false)
+                return false;
+
+            // Check structure and range aspects
+            if (d != ColumnKind.nNoIndicator && d != structure)
+                return false;
+            if (e != ColumnKind.nNoIndicator && e != format)
+                return false;
+            if (g != ColumnKind.nNoIndicator && g != scale)
+                return false;
+            return true;
+        }
+
+        /// <summary>
+        /// Unlike ContainsSymbol, this throws when d is unknown or not categorical text, and
+        /// returns false only for a missing value id.
+        /// </summary>
+        public bool IsIdInSet(int a, int d)
+        {
+            // Check existence and definition
+            if (!MatchesAttributes(d, ColumnKind.nCategorical, ColumnKind.nText, ColumnKind.nNoIndicator, ColumnKind.nNoIndicator))
+                throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+            Dictionary<int, string> e = GetIdToSymbol(d);
+
+            if (e.ContainsKey(a))
+                return true;
+            return false;
+        }
+
+        /// <summary>
+        /// Name-based counterpart of GetAttributesById.
+        /// </summary>
+        public void TryGetAttributes(string a, out int d, out ColumnKind e, out ColumnKind g,
+                                   out ColumnKind i, out ColumnKind n, out bool o)
+        {
+            // Check existence
+            if (a != null && SymbolIndex.ContainsKey(a))
+            {
+                o = true;
+                d = SymbolIndex[a];
+                e = (ColumnKind)SymbolAttributes[d, 0];
+                g = (ColumnKind)SymbolAttributes[d, 1];
+                i = (ColumnKind)SymbolAttributes[d, 2];
+                n = (ColumnKind)SymbolAttributes[d, 3];
+            }
+            else
+            {
+                o = false;
+                // 0 is also a valid constituent id, so callers must check o rather than d.
+                d = 0;
+                e = ColumnKind.nNoIndicator;
+                g = ColumnKind.nNoIndicator;
+                i = ColumnKind.nNoIndicator;
+                n = ColumnKind.nNoIndicator;
+            }
+        }
+
+        /// <summary>
+        /// Looks up by position in Symbols and the row of SymbolAttributes, so both must have the
+        /// same length.
+        /// </summary>
+        public void GetAttributesById(int a, out string d, out ColumnKind e, out ColumnKind g,
+                                   out ColumnKind i, out ColumnKind n, out bool o)
+        {
+            // Check constituent index and definition
+            if (a >= 0 && a < Symbols.nLength)
+            {
+                o = true;
+                d = Symbols[a];
+                e = (ColumnKind)SymbolAttributes[a, 0];
+                g = (ColumnKind)SymbolAttributes[a, 1];
+                i = (ColumnKind)SymbolAttributes[a, 2];
+                n = (ColumnKind)SymbolAttributes[a, 3];
+            }
+            else
+            {
+                o = false;
+                d = null;
+                e = ColumnKind.nNoIndicator;
+                g = ColumnKind.nNoIndicator;
+                i = ColumnKind.nNoIndicator;
+                n = ColumnKind.nNoIndicator;
+            }
+        }
+
+        private void SetAttributes(int a, ColumnKind d, ColumnKind e, ColumnKind g, ColumnKind i)
+        {
+            // Exception handling
+            if (!IsValidId(a))
+                throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+            switch (d)
+            {
+                case ColumnKind.nNoIndicator:
+                case ColumnKind.nCategorical:
+                case ColumnKind.nSingleHierarchical:
+                case ColumnKind.nDimensionHierarchical:
+                    break;
+                default:
+                    throw new F0OJIGUI617npbBEulw.HierarchyStructureException();
+            }
+            // nNoIndicator in any argument leaves that attribute unchanged; other values outside
+            // the listed kinds throw before anything is written for that attribute.
+            if (d != ColumnKind.nNoIndicator)
+                SymbolAttributes[a, 0] = (int)d;
+            switch (e)
+            {
+                case ColumnKind.nNoIndicator:
+                case ColumnKind.nNumerical:
+                    break;
+                default:
+                    if (e != ColumnKind.nText)
+                        throw new F0OJIGUI617npbBEulw.HierarchyStructureException();
+                    break;
+            }
+            if (e != ColumnKind.nNoIndicator)
+                SymbolAttributes[a, 1] = (int)e;
+            switch (g)
+            {
+                case ColumnKind.nNoIndicator:
+                case ColumnKind.nQualitative:
+                    break;
+                default:
+                    if (g != ColumnKind.nQuantitative)
+                        throw new F0OJIGUI617npbBEulw.HierarchyStructureException();
+                    break;
+            }
+            if (g != ColumnKind.nNoIndicator)
+                SymbolAttributes[a, 2] = (int)g;
+
+            // Currently existing only for value subsets
+            if (i != ColumnKind.nNoIndicator)
+            {
+                // Only original and pseudo are accepted as origin.
+                if (i != ColumnKind.nOriginal && i != ColumnKind.nPseudo)
+                    throw new F0OJIGUI617npbBEulw.HierarchyStructureException();
+                SymbolAttributes[a, 3] = (int)i;
+            }
+        }
+    }
+}

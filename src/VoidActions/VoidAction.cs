@@ -1,0 +1,7 @@
+namespace VoidActions
+{
+    /// <summary>
+    /// Callback with no arguments and no result.
+    /// </summary>
+    internal delegate void VoidAction();
+}
