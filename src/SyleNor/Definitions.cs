@@ -32,7 +32,8 @@ namespace SyleNor
         Month,
         Quarter,
         HalfYear,
-        Year
+        Year,
+        OnlyOnce
     }
 
     /// <summary>
@@ -124,6 +125,47 @@ namespace SyleNor
     public enum SortOrder
     {
         Ascending, Descending
+    }
+
+    /// <summary>
+    /// How selected values are matched against the fields of a hierarchy. Category needs every
+    /// key field among the input fields.
+    /// </summary>
+    public enum MatchMode
+    {
+        Category
+    }
+
+    /// <summary>
+    /// The limits of a random key figure value.
+    /// </summary>
+    public class KeyValueRange
+    {
+        public double LowerLimit;
+        public double UpperLimit;
+
+        public KeyValueRange(double LowerLimit, double UpperLimit)
+        {
+            this.LowerLimit = LowerLimit;
+            this.UpperLimit = UpperLimit;
+        }
+    }
+
+    /// <summary>
+    /// The limits of a random integer value.
+    /// </summary>
+    public class NumValueRange
+    {
+        public int LowerLimit;
+        public int UpperLimit;
+
+        public static NumValueRange CreateRange(int LowerLimit, int UpperLimit)
+        {
+            NumValueRange range = new NumValueRange();
+            range.LowerLimit = LowerLimit;
+            range.UpperLimit = UpperLimit;
+            return range;
+        }
     }
 
     public delegate double AggregateVector(KeyVector V);

@@ -645,7 +645,7 @@ namespace SyleNor
             {
                 throw new Exception("Length of this vector must be the same as the argument vector!");
             }
-            Dictionary<int, NumVector> Vs = NumVector.CollapseToGroups(vec_indKeep);
+            Dictionary<int, NumVector> Vs = NumVector.FindGroups(vec_indKeep);
             KeyVector ret = new KeyVector();
             foreach (int i in Vs.Keys)
             {
@@ -667,7 +667,7 @@ namespace SyleNor
             {
                 throw new Exception("Length of this vector must be the same as the argument vector!");
             }
-            Dictionary<int, NumVector> Vs = NumVector.CollapseToGroups(vec_indKeep);
+            Dictionary<int, NumVector> Vs = NumVector.FindGroups(vec_indKeep);
             KeyVector ret = new KeyVector();
             foreach (int i in Vs.Keys)
             {

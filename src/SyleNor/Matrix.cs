@@ -22,7 +22,7 @@ namespace SyleNor
         /// </summary>
         internal Matrix()
         {
-            ProtosHelp.ValidateUsage(true, false);
+            ProtosHelp.TrackUsage(true, false);
             data = new T[0, 0];
         }
         //**********************************************************************************************************************************
@@ -33,7 +33,7 @@ namespace SyleNor
         /// <param name="nCols">列数</param>
         internal Matrix(int nRows, int nCols)
         {
-            ProtosHelp.ValidateUsage(true, false);
+            ProtosHelp.TrackUsage(true, false);
             // Only negative sizes are rejected. A zero size gives an empty matrix.
             if (nRows < 0 || nCols < 0)
                 throw new Exception("Matrix.ctor(nRows, nCols): nRows and nCols must not be negative");
@@ -48,7 +48,7 @@ namespace SyleNor
         /// <param name="ConstValue">全ての要素に入れる値</param>
         internal Matrix(int nRows, int nCols, T ConstValue)
         {
-            ProtosHelp.ValidateUsage(true, false);
+            ProtosHelp.TrackUsage(true, false);
             if (nRows < 0 || nCols < 0)
                 throw new Exception("Matrix.ctor(nRows, nCols, ConstValue): nRows and nCols must not be negative");
             data = new T[nRows, nCols];
@@ -63,7 +63,7 @@ namespace SyleNor
         /// <param name="M">複製する行列</param>
         internal Matrix(Matrix<T> M)
         {
-            ProtosHelp.ValidateUsage(true, false);
+            ProtosHelp.TrackUsage(true, false);
             // A null or element-less source gives a 0x0 matrix instead of throwing. A 0xN source
             // also comes out as 0x0.
             if (M == null || M.IsEmpty)
@@ -83,7 +83,7 @@ namespace SyleNor
         /// <param name="arr">二次元配列</param>
         internal Matrix(T[,] arr)
         {
-            ProtosHelp.ValidateUsage(true, false);
+            ProtosHelp.TrackUsage(true, false);
             // Length is zero for any shape with a zero dimension, such as 0x5 or 3x0. All of these
             // become 0x0, so nRows and nCols both report 0.
             if (arr == null || arr.Length == 0)
@@ -116,7 +116,7 @@ namespace SyleNor
         /// <param name="option">ベクトルが行列の行あるいは列になるかを指示します</param>
         internal Matrix(List<Vector<T>> VectorList, RowColDirection option)
         {
-            ProtosHelp.ValidateUsage(true, false);
+            ProtosHelp.TrackUsage(true, false);
             if (VectorList == null || VectorList.Count == 0)
             {
                 data = new T[0, 0];
@@ -134,7 +134,7 @@ namespace SyleNor
         /// <param name="VectorArr">要素ベクトルの配列</param>
         internal Matrix(RowColDirection option, params Vector<T>[] VectorArr)
         {
-            ProtosHelp.ValidateUsage(true, false);
+            ProtosHelp.TrackUsage(true, false);
             if (VectorArr == null || VectorArr.Length == 0)
             {
                 data = new T[0, 0];

@@ -26,7 +26,7 @@ namespace SyleNor
                 DataTable dbl = tbl.ToDataTable();
                 dbl.FQ_StoreTableAsXMLfile(Filename, FileDir, IfAddTimeStamp);
             }
-            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(190480) + ex.Message); }
+            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.GetString(190480) + ex.Message); }
         }
 
 
@@ -47,7 +47,7 @@ namespace SyleNor
                 ProtosHelp.ValidateRowCount(MT);
                 return MT;
             }
-            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(190552) + ex.Message); }
+            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.GetString(190552) + ex.Message); }
         }
 
 
@@ -61,7 +61,7 @@ namespace SyleNor
                 DataTable dbl = tbl.ToDataTable();
                 dbl.FQ_ExportToCSVfile(filepath);
             }
-            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(190628) + ex.Message); }
+            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.GetString(190628) + ex.Message); }
         }
         /// <summary>
         /// Exports matrix table to a CSV file
@@ -75,7 +75,7 @@ namespace SyleNor
                 // FQ_ExportToCSVfile.
                 dbl.FQ_ExportToCSVfile();
             }
-            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(190696) + ex.Message); }
+            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.GetString(190696) + ex.Message); }
         }
 
         /// <summary>
@@ -89,11 +89,11 @@ namespace SyleNor
                 tbl = tbl.FQ_ImportFromCSVfile(md, filepath);
                 // The DataTable read from the file still has to be turned into a MatrixTable
                 // against md before the row check.
-                MatrixTable MT = Import_from_DataTable(tbl, md, MessageCatalog.MessageLookup.UFrL16pPgW(190764));
+                MatrixTable MT = Import_from_DataTable(tbl, md, MessageCatalog.MessageLookup.GetString(190764));
                 ProtosHelp.ValidateRowCount(MT);
                 return MT;
             }
-            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(190776) + ex.Message); }
+            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.GetString(190776) + ex.Message); }
         }
 
         #endregion BasicExportAndImportRoutines
@@ -140,7 +140,7 @@ namespace SyleNor
                 dt = dt.FQ_PartitionColumn(OrderedFields);
                 return dt.FQ_ViewTable(header);
             }
-            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(190848) + ex.Message); }
+            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.GetString(190848) + ex.Message); }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public Form_TableViewer ViewTable(string header, TextVector OrderedFields)
@@ -167,7 +167,7 @@ namespace SyleNor
                 // ArgumentOutOfRangeException, which the catch wraps.
                 return TransformKeyFigures(tbl, (x => Math.Round(x, DigitCount)));
             }
-            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(190914) + ex.Message); }
+            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.GetString(190914) + ex.Message); }
         }
         /// <summary>
         /// This function rounds the values of a certain key figure
@@ -181,7 +181,7 @@ namespace SyleNor
                 // TransformKeyFigures with KeyFigure for both field-name arguments.
                 return TransformKeyFigures(tbl, (x => Math.Round(x, DigitCount)), KeyFigure, KeyFigure);
             }
-            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(190958) + ex.Message); }
+            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.GetString(190958) + ex.Message); }
         }
         #endregion RoundingFunctions
 
@@ -198,15 +198,15 @@ namespace SyleNor
         {
             // These checks run before the try, so their messages do not get the prefix added by
             // the catch below.
-            if (tbl == null || tbl.IsEmpty) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(191002)); }
-            if (AttributeField == null || AttributeField == "") { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(191124)); }
+            if (tbl == null || tbl.IsEmpty) { throw new Exception(MessageCatalog.MessageLookup.GetString(191002)); }
+            if (AttributeField == null || AttributeField == "") { throw new Exception(MessageCatalog.MessageLookup.GetString(191124)); }
             FieldType field_type = tbl.GetFieldType(AttributeField);
             // Key figures and undefined fields cannot be aggregated over; only date, integer and
             // text attributes qualify.
             if (field_type != FieldType.DateAttribute &&
                 field_type != FieldType.IntegerAttribute &&
-                field_type != FieldType.TextAttribute) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(191266)); }
-            if (tbl.KeyFigureFields.IsEmpty) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(191448)); }
+                field_type != FieldType.TextAttribute) { throw new Exception(MessageCatalog.MessageLookup.GetString(191266)); }
+            if (tbl.KeyFigureFields.IsEmpty) { throw new Exception(MessageCatalog.MessageLookup.GetString(191448)); }
             try
             {
                 // Dropping the attribute column before aggregating lets rows that differed only in
@@ -215,7 +215,7 @@ namespace SyleNor
                 MatrixTable tbl0 = ExcludeColumns(tbl, TextVector.CreateVectorWithElements(AttributeField));
                 return AggregateAllKeyFigures(tbl0, null, AggrOpt);
             }
-            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(191636) + ex.Message); }
+            catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.GetString(191636) + ex.Message); }
         }
         #endregion AggregationRoutines
 
@@ -232,18 +232,18 @@ namespace SyleNor
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static MatrixTable InsertFieldValueFromAnotherRow(MatrixTable InputTbl, string FieldName1, string FieldName2, int RowOffset)
         {
-            if (InputTbl == null || InputTbl.IsEmpty) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(191706)); }
+            if (InputTbl == null || InputTbl.IsEmpty) { throw new Exception(MessageCatalog.MessageLookup.GetString(191706)); }
             var md = InputTbl.metaData;
             if (InputTbl.GetFieldType(FieldName1) == FieldType.Undefined)
-            { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(191852) + FieldName1 + MessageCatalog.MessageLookup.UFrL16pPgW(191956)); }
+            { throw new Exception(MessageCatalog.MessageLookup.GetString(191852) + FieldName1 + MessageCatalog.MessageLookup.GetString(191956)); }
             // FieldName2 must be defined in the metadata but absent from the table, and have the
             // same metadata type as FieldName1, so the copied value fits the new column.
             if (MetaData.IfFieldExists(md, FieldName2) == false)
-            { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(192010) + FieldName2 + MessageCatalog.MessageLookup.UFrL16pPgW(192114)); }
+            { throw new Exception(MessageCatalog.MessageLookup.GetString(192010) + FieldName2 + MessageCatalog.MessageLookup.GetString(192114)); }
             if (InputTbl.GetFieldType(FieldName2) != FieldType.Undefined)
-            { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(192176) + FieldName2 + MessageCatalog.MessageLookup.UFrL16pPgW(192280)); }
+            { throw new Exception(MessageCatalog.MessageLookup.GetString(192176) + FieldName2 + MessageCatalog.MessageLookup.GetString(192280)); }
             if (md.GetFieldType(FieldName1) != md.GetFieldType(FieldName2))
-            { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(192342)); }
+            { throw new Exception(MessageCatalog.MessageLookup.GetString(192342)); }
             // The new column starts with the default for its type ("", 0 or 0d), and kept rows
             // have it overwritten below.
             MatrixTable NewTbl = InsertNewColumn(InputTbl, FieldName2, "", 0, 0d);
@@ -341,11 +341,11 @@ namespace SyleNor
             // Only exceptions from MyFunc are wrapped here; the field mismatch below is thrown
             // with its own message.
             try { OutputMatrixTable = MyFunc(BuffMT, OutputTblFields, OtherParameters); }
-            catch (Exception omX) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(192534) + omX.Message); }
+            catch (Exception omX) { throw new Exception(MessageCatalog.MessageLookup.GetString(192534) + omX.Message); }
             // The result must carry exactly OutputTblFields. A function that returns other fields
             // is rejected even if it ran without error.
             if (OutputTblFields.IsEqual(OutputMatrixTable.tableFields, true) == false)
-            { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(192686)); }
+            { throw new Exception(MessageCatalog.MessageLookup.GetString(192686)); }
             return OutputMatrixTable;
         }
 
@@ -367,7 +367,7 @@ namespace SyleNor
         [System.Obsolete]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] internal NumVector FindMatchingRows(TableRow tblRow)
         {
-            if (tblRow == null || tblRow.IsEmpty) { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(192830)); }
+            if (tblRow == null || tblRow.IsEmpty) { throw new Exception(MessageCatalog.MessageLookup.GetString(192830)); }
             TextVector ct = tblRow.ColumnNames;
             MatrixTable MT;
             try
@@ -379,11 +379,11 @@ namespace SyleNor
                 else { MT = this; }
             }
 
-            catch (Exception ex) { Utility.LogError(MessageCatalog.MessageLookup.UFrL16pPgW(192966)); throw ex; }
+            catch (Exception ex) { Utility.LogError(MessageCatalog.MessageLookup.GetString(192966)); throw ex; }
             // After narrowing, the table must have exactly the row's columns in the same order,
             // because the value vectors below are matched by position.
-            if (Vector<string>.IsEqual(MT.ColumnNames, tblRow.ColumnNames) == false)
-            { throw new Exception(MessageCatalog.MessageLookup.UFrL16pPgW(193096)); }
+            if (Vector<string>.IsEqual(MT.ColumnNames, tblRow.ColumnNames, false) == false)
+            { throw new Exception(MessageCatalog.MessageLookup.GetString(193096)); }
 
             // now match the attribute value indices
             TextVector tv = tblRow.TextAttribValues;
@@ -405,21 +405,21 @@ namespace SyleNor
                 // non-empty group of values narrows it by intersection. Example: text matches 0,
                 // 2, 5 and numeric matches 2, 3, 5 leave 2 and 5. Any empty step returns an empty
                 // vector at once.
-                IndicesInCaller_T = TextMatrix.EncodeVector(tm, tv, false, MessageCatalog.MessageLookup.UFrL16pPgW(193198));
+                IndicesInCaller_T = TextMatrix.EncodeVector(tm, tv, false, MessageCatalog.MessageLookup.GetString(193198));
                 if (IndicesInCaller_T.IsEmpty) { return new NumVector(); }
                 Indices = NumVector.Intersection(Indices, IndicesInCaller_T);
                 if (Indices.IsEmpty) { return new NumVector(); }
             }
             if (nv.IsEmpty == false)
             {
-                IndicesInCaller_N = NumMatrix.yLBPY1QUYD(nm, nv, false);
+                IndicesInCaller_N = NumMatrix.FindMatchingRows(nm, nv, false);
                 if (IndicesInCaller_N.IsEmpty) { return new NumVector(); }
                 Indices = NumVector.Intersection(Indices, IndicesInCaller_N);
                 if (Indices.IsEmpty) { return new NumVector(); }
             }
             if ((kv.IsEmpty == false))
             {
-                IndicesInCaller_K = KeyMatrix.cWRP2YlJ3U(km, kv, false);
+                IndicesInCaller_K = KeyMatrix.IfMatrixSatisfyFormula(km, kv, false);
                 if (IndicesInCaller_K.IsEmpty) { return new NumVector(); }
                 Indices = NumVector.Intersection(Indices, IndicesInCaller_K);
             }
@@ -442,19 +442,19 @@ namespace SyleNor
             FieldType tp = this.GetFieldType(AttributeField);
             if (tp != FieldType.TextAttribute && tp != FieldType.DateAttribute && tp != FieldType.IntegerAttribute)
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(193208);
+                Message = MessageCatalog.MessageLookup.GetString(193208);
                 return new MatrixTable(this);
             }
             FieldType res;
             res = this.GetFieldType(KeyFigField);
             if (res != FieldType.KeyFigure)
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(193308);
+                Message = MessageCatalog.MessageLookup.GetString(193308);
                 return new MatrixTable(this);
             }
             if (this.HasField(NewKeyFigField) == true)
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(193402) + NewKeyFigField + MessageCatalog.MessageLookup.UFrL16pPgW(193434);
+                Message = MessageCatalog.MessageLookup.GetString(193402) + NewKeyFigField + MessageCatalog.MessageLookup.GetString(193434);
                 return new MatrixTable(this);
             }
             // NewKeyFigField must be absent from the table but defined as a key figure in the
@@ -462,7 +462,7 @@ namespace SyleNor
             res = this.metaData.GetFieldType(NewKeyFigField);
             if (res != FieldType.KeyFigure)
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(193512);
+                Message = MessageCatalog.MessageLookup.GetString(193512);
                 return new MatrixTable(this);
             }
             // capture the values of the keyfigure with which
@@ -488,7 +488,7 @@ namespace SyleNor
                 // read the numeric attribute vector
                 nv1 = this.ReadNumColumn(AttributeField);
                 // sort the input numeric attribute vector
-                nv2 = NumVector.RZFLewsxCA(nv1, out order);
+                nv2 = NumVector.UniqueValues(nv1, out order);
                 // sort the sorted vector with the original numeric attribute vector
                 // so that the resulting indices output vector also give the indices
                 // for sorting nv1 into nv2
@@ -505,10 +505,9 @@ namespace SyleNor
             TableFields tf3 = new TableFields(new TextVector(), new TextVector(),
                 new TextVector(NewKeyFigField), this.metaData);
             OutputTable = new MatrixTable(tf3, new TextMatrix(), new NumMatrix(), OrderedKeyFigs_KM);
-            // tf3 names no text or numeric attribute fields, so the caller's attribute columns are
-            // not carried into the output.
-            OutputTable = MatrixTable.AppendColumns(OutputTable);
-            Message = MessageCatalog.MessageLookup.UFrL16pPgW(193612);
+            // tf3 names only the new key figure, which is appended to the columns of this table.
+            OutputTable = this.AppendColumns(OutputTable);
+            Message = MessageCatalog.MessageLookup.GetString(193612);
             IfSuccess = true;
             return OutputTable;
         }
@@ -530,18 +529,18 @@ namespace SyleNor
             { throw new MetaDataMismatchException(); }
             if (AttributeField == null || AttributeField == "")
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(193686);
+                Message = MessageCatalog.MessageLookup.GetString(193686);
                 return new MatrixTable(this);
             }
             if (OtherTable.IsEmpty)
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(193776);
+                Message = MessageCatalog.MessageLookup.GetString(193776);
                 return new MatrixTable(this);
             }
             FieldType tp = this.metaData.GetFieldType(AttributeField);
             if (tp == FieldType.Undefined || tp == FieldType.KeyFigure)
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(193826) + AttributeField + MessageCatalog.MessageLookup.UFrL16pPgW(193858);
+                Message = MessageCatalog.MessageLookup.GetString(193826) + AttributeField + MessageCatalog.MessageLookup.GetString(193858);
                 return new MatrixTable(this);
             }
             TextVector ct1, ct2, kfs1;
@@ -552,7 +551,7 @@ namespace SyleNor
             // and date attribute fields to conduct the merge procedure
             if (ct1.IsEmpty && ct2.IsEmpty)
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(193920);
+                Message = MessageCatalog.MessageLookup.GetString(193920);
                 return new MatrixTable(this);
             }
             // if the attribute field already exists in the caller, then report that
@@ -562,7 +561,7 @@ namespace SyleNor
             // AggregateWithOptions carries on in that case.
             if (tp != FieldType.Undefined)
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(194020);
+                Message = MessageCatalog.MessageLookup.GetString(194020);
                 IfSuccess = true;
                 return new MatrixTable(this);
             }
@@ -571,7 +570,7 @@ namespace SyleNor
             // table, including the field's absence there, a copy of the caller is returned.
             if (tp != FieldType.TextAttribute && tp != FieldType.IntegerAttribute)
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(194148);
+                Message = MessageCatalog.MessageLookup.GetString(194148);
                 return new MatrixTable(this);
             }
             TextVector dt1, dt2, kfs2;
@@ -596,7 +595,7 @@ namespace SyleNor
                 // key to match on.
                 if (indices.IsEmpty)
                 {
-                    Message = MessageCatalog.MessageLookup.UFrL16pPgW(194314);
+                    Message = MessageCatalog.MessageLookup.GetString(194314);
                     return new MatrixTable(this);
                 }
                 // find the element in indices with the largest value
@@ -612,7 +611,7 @@ namespace SyleNor
                     // table's field order. A field at or right of it is not merged. Example: if
                     // the other fields are Region, Country, City and City is the rightmost shared
                     // field, maxIndex is 2, so only Region or Country can be merged.
-                    Message = MessageCatalog.MessageLookup.UFrL16pPgW(194494);
+                    Message = MessageCatalog.MessageLookup.GetString(194494);
                     return new MatrixTable(this);
                 }
                 // otherwise we retrieve the largest name value
@@ -634,7 +633,7 @@ namespace SyleNor
                 indices = Vector<string>.FindElementsInSet(a1, a3, out success);
                 if (!success)
                 {
-                    Message = MessageCatalog.MessageLookup.UFrL16pPgW(194642);
+                    Message = MessageCatalog.MessageLookup.GetString(194642);
                     return new MatrixTable(this);
                 }
                 TextVector b1 = TextVector.SelectElements(a2, indices);
@@ -657,7 +656,7 @@ namespace SyleNor
                 // column.
                 if (indices.IsEmpty)
                 {
-                    Message = MessageCatalog.MessageLookup.UFrL16pPgW(194876);
+                    Message = MessageCatalog.MessageLookup.GetString(194876);
                     return new MatrixTable(this);
                 }
                 // find the element in indices with the largest value
@@ -669,7 +668,7 @@ namespace SyleNor
                 // if the indexOfField value is larger then we exclude the attribute value
                 if (indexOfField >= maxIndex)
                 {
-                    Message = MessageCatalog.MessageLookup.UFrL16pPgW(195062);
+                    Message = MessageCatalog.MessageLookup.GetString(195062);
                     return new MatrixTable(this);
                 }
                 // otherwise we retrieve the largest name value
@@ -688,7 +687,7 @@ namespace SyleNor
                 indices = Vector<int>.FindElementsInSet(a1i, a3i, out success);
                 if (!success)
                 {
-                    Message = MessageCatalog.MessageLookup.UFrL16pPgW(195216);
+                    Message = MessageCatalog.MessageLookup.GetString(195216);
                     return new MatrixTable(this);
                 }
                 NumVector b1i = NumVector.SelectElements(a2i, indices);
@@ -704,7 +703,7 @@ namespace SyleNor
             IfSuccess = true;
             // The type check above admits only text and integer attributes, so one of the two
             // branches has always set OutputTable by this point.
-            Message = MessageCatalog.MessageLookup.UFrL16pPgW(195450);
+            Message = MessageCatalog.MessageLookup.GetString(195450);
             return OutputTable;
         }
 
@@ -730,14 +729,14 @@ namespace SyleNor
             // one from MergeAttributeField.
             if (!IfSuccess)
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(195560);
+                Message = MessageCatalog.MessageLookup.GetString(195560);
                 return new MatrixTable(this);
             }
             // capture the attribute type
             FieldType fieldtype = OtherTable.GetFieldType(AttributeField);
             if (fieldtype != FieldType.TextAttribute && fieldtype != FieldType.IntegerAttribute)
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(195700);
+                Message = MessageCatalog.MessageLookup.GetString(195700);
                 return new MatrixTable(this);
             }
             TextVector Ctreg11, Cdtreg11, Ckfreg11;
@@ -757,7 +756,7 @@ namespace SyleNor
             // join is not possible
             if (IndexAttrib == AttribNames.nLength - 1)
             {
-                Message = MessageCatalog.MessageLookup.UFrL16pPgW(195870);
+                Message = MessageCatalog.MessageLookup.GetString(195870);
                 return new MatrixTable(this);
             }
             // extract subvector beginning with index+1
@@ -769,12 +768,12 @@ namespace SyleNor
             {
                 // Columns found in ColsToJoin are left out and must have the attribute's type.
                 // Every other column, attribute or key figure, goes into KeyFigsToJoin.
-                if (TextVector.IfValueFoundInSet(mtb[i], ColsToJoin, MessageCatalog.MessageLookup.UFrL16pPgW(196058)) == true)
+                if (TextVector.IfValueFoundInSet(mtb[i], ColsToJoin, MessageCatalog.MessageLookup.GetString(196058)) == true)
                 {
                     // a column to leave out must have the field type of the attribute field
                     if (MT.GetFieldType(mtb[i]) != fieldtype)
                     {
-                        Message = MessageCatalog.MessageLookup.UFrL16pPgW(196068);
+                        Message = MessageCatalog.MessageLookup.GetString(196068);
                         return new MatrixTable(this);
                     }
                 }
@@ -787,7 +786,7 @@ namespace SyleNor
             // The kept columns are selected in MT's order, and the aggregation then applies the
             // option given for each key figure in AggrOptPerKeyFig.
             OutputTable = MT.SelectColumns(KeyFigsToJoin_TV).AggregateKeyFigures(AggrOptPerKeyFig);
-            Message = MessageCatalog.MessageLookup.UFrL16pPgW(196156);
+            Message = MessageCatalog.MessageLookup.GetString(196156);
             IfSuccess = true;
             return OutputTable;
         }

@@ -60,7 +60,7 @@ namespace SyleNor
             TextVector Attribute, AttributeOrg;
             NumVector AttributeNum, AttributeOrgNum;
             bool Dum;
-            if (fieldType == FieldType.Text)
+            if (fieldType == FieldType.TextAttribute)
             {
                 Attribute = HierarchyTbl1.ReadTextColumn(RefAttribute);
                 AttributeOrg = TextVector.UniqueWithIndices(Attribute, out AttributeOrgNum);

@@ -345,13 +345,13 @@ namespace SyleNor
             switch (ftype)
             {
                 case FieldType.TextAttribute:
-                    return (Type.GetTypeFromHandle(ClrTypes.MetadataResolver.GetTypeHandle(16777219)));
+                    return typeof(string);
                  
                 case FieldType.IntegerAttribute:
-                    return (Type.GetTypeFromHandle(ClrTypes.MetadataResolver.GetTypeHandle(16777228)));
+                    return typeof(int);
                    
                 case FieldType.KeyFigure:
-                    return (Type.GetTypeFromHandle(ClrTypes.MetadataResolver.GetTypeHandle(16777247)));
+                    return typeof(double);
                     
                 case FieldType.Undefined:
                     return (null);                     
@@ -382,11 +382,11 @@ namespace SyleNor
                 // Each store is read only if it holds columns; the others stay as the empty
                 // vectors set above.
                 if (this.textData.IsEmpty == false)
-                    TextAttribValues = TextMatrix.ToVector(this.textData, IntMatrix.MatrixAlignment.nHorizontal, RowInd);
+                    TextAttribValues = TextMatrix.ToVector(this.textData, MatrixAlignment.nHorizontal, RowInd);
                 if (this.numData.IsEmpty == false)
-                    NumAttribValues = NumMatrix.ToVector(this.numData, IntMatrix.MatrixAlignment.nHorizontal, RowInd);
+                    NumAttribValues = NumMatrix.ToVector(this.numData, MatrixAlignment.nHorizontal, RowInd);
                 if (this.keyData.IsEmpty == false)
-                    KeyFigValues = KeyMatrix.ToVector(this.keyData, IntMatrix.MatrixAlignment.nHorizontal, RowInd);
+                    KeyFigValues = KeyMatrix.ToVector(this.keyData, MatrixAlignment.nHorizontal, RowInd);
           
         }
 
@@ -576,7 +576,7 @@ namespace SyleNor
                     return (MatrixTable.CreateEmptyTable(tableFields));
                 // Each index must lie in 0..RowCount - 1. Only the range is checked; repeated
                 // indices are not rejected here.
-                if (NumVector.IsInIntervalUniform(RowIndices, this.RowCount - 1, 0) == false)
+                if (NumVector.IsInRange(RowIndices, this.RowCount - 1, 0) == false)
                     throw new Exception("SelectRows: Error 2.");
 
                 TextMatrix TextAttribValues = new TextMatrix();

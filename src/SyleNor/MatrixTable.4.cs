@@ -196,7 +196,7 @@ namespace SyleNor
                 }
                 // Options are matched by position: entry j applies to key figure j in the
                 // KeyFigNames order. That is the order in which the array is handed to
-                // Aggregate_Array together with keyData.
+                // AggregateMatrix_Multiple together with keyData.
                 AggregateOption[] AggrOptPerKeyFigArray = new AggregateOption[KeyFigNames.nLength];
                 // A null or empty dictionary means every key figure uses DefaultAggregateOpt.
                 // Dictionary keys that name no key figure of this table are ignored. Lookups use
@@ -223,10 +223,10 @@ namespace SyleNor
                     }
                 }
                 KeyMatrix KeyMtx = this.keyData;
-                // Aggregate_Array returns one row per group in RefKeys, which matches the rows of
+                // AggregateMatrix_Multiple returns one row per group in RefKeys, which matches the rows of
                 // TblFree. The result has one row per group, not one per input row. Example:
                 // RefKeys [0, 1, 0] and Sales [5, 7, 3] with nSum give two rows, 8 and 7.
-                KeyMatrix newvalsKeyMtx = KeyMatrix.Aggregate_Array(KeyMtx, RefKeys, AggrOptPerKeyFigArray);
+                KeyMatrix newvalsKeyMtx = KeyMatrix.AggregateMatrix_Multiple(KeyMtx, RefKeys, AggrOptPerKeyFigArray);
 
                 TableFields newTblFields = new TableFields(new TextVector(), new TextVector(), KeyFigNames, metaData);
                 MatrixTable newvalsTbl = new MatrixTable(newTblFields, new TextMatrix(), new NumMatrix(), newvalsKeyMtx);
@@ -319,7 +319,7 @@ namespace SyleNor
                 }
 
                 KeyMatrix KeyMtx = this.keyData;
-                KeyMatrix newvalsKeyMtx = KeyMatrix.Aggregate_Array_UserFunc(KeyMtx, RefKeys, AggrOptPerKeyFigArray);
+                KeyMatrix newvalsKeyMtx = KeyMatrix.AggregateMatrix__Multiple(KeyMtx, RefKeys, AggrOptPerKeyFigArray);
 
                 TableFields newTblFields = new TableFields(new TextVector(), new TextVector(), KeyFigNames, metaData);
                 MatrixTable newvalsTbl = new MatrixTable(newTblFields, new TextMatrix(), new NumMatrix(), newvalsKeyMtx);

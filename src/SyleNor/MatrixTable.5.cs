@@ -17,12 +17,12 @@ namespace SyleNor
 				MatrixTable result = new MatrixTable ();
 				if (fieldName == null || fieldName == "")
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(159938));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(159938));
 				}
 				FieldType fieldType = metaData.GetFieldType (fieldName);
 				if (fieldType != FieldType.TextAttribute)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(160102) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(160216));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(160102) + fieldName + MessageCatalog.MessageLookup.GetString(160216));
 				}
 				TextVector textFields;
 				TextVector numFields;
@@ -30,13 +30,13 @@ namespace SyleNor
 				GetFieldNames (out textFields, out numFields, out keyFields);
 				if (textFields.IsEmpty)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(160280));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(160280));
 				}
 				// Undefined means this table has no such column yet. A column that already exists
 				// is rejected.
 				if (this.GetFieldType(fieldName) != FieldType.Undefined)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(160458));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(160458));
 				}
 				NumVector hierarchyIndices;
 				NumVector levelIndices;
@@ -44,19 +44,19 @@ namespace SyleNor
 				bool found=MetaData.FindInHierarchies(fieldName, metaData.HierarchyFields, out hierarchyIndices, out levelIndices, out hierarchyInfo);
 				if (found==false)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(160656) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(160772));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(160656) + fieldName + MessageCatalog.MessageLookup.GetString(160772));
 				}
 				// The field must belong to exactly one hierarchy, since more hits would leave the
 				// source ambiguous.
 				if (hierarchyIndices.nLength > 1)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(160896) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(161120));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(160896) + fieldName + MessageCatalog.MessageLookup.GetString(161120));
 				}
 				// The target must not be the last level, because the source is searched only among
 				// the levels after it.
 				if (levelIndices[0] == metaData.HierarchyFields[hierarchyIndices[0]].nLength - 1)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(161212) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(161288));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(161212) + fieldName + MessageCatalog.MessageLookup.GetString(161288));
 				}
 				TextVector hierarchy=metaData.HierarchyFields[hierarchyIndices[0]];
 				int level=levelIndices[0];
@@ -78,7 +78,7 @@ namespace SyleNor
 				}
 				if (sourceFound==false)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(161360) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(161478));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(161360) + fieldName + MessageCatalog.MessageLookup.GetString(161478));
 				}
 				// Every row starts with valueNotFound. Rows whose source value gets a null from
 				// the lookup keep it.
@@ -89,7 +89,7 @@ namespace SyleNor
 				for (int row=0; row < result.RowCount; ++row)
 				{
 					sourceValue=result.GetTextAttribValue(sourceField, row);
-					relatedValue=MetaData.coaPTlta6D(hierarchyMatrix, sourceLevel, level, sourceValue);
+					relatedValue=MetaData.FindMappedValue(hierarchyMatrix, sourceLevel, level, sourceValue);
 					if (relatedValue!=null)
 					{
 						result.WriteTextAttrib(fieldName, row, relatedValue);
@@ -101,7 +101,7 @@ namespace SyleNor
 			{
 				// Every failure, including the checks above, reaches the caller as a plain
 				// System.Exception. It carries only the wrapped message, with no inner exception.
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(161528) + ex.Message + MessageCatalog.MessageLookup.UFrL16pPgW(161604));
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(161528) + ex.Message + MessageCatalog.MessageLookup.GetString(161604));
 			}
 		}
 		/// <summary>
@@ -117,29 +117,29 @@ namespace SyleNor
 				MatrixTable result=new MatrixTable ();
 				if (fieldName == null || fieldName == "")
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(161610));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(161610));
 				}
 				if (HasField(fieldName))
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(161804));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(161804));
 				}
 				MetaData meta=metaData;
 				// The order of checks is: not yet a column of this table, then known to the
 				// metadata, then a supported type.
 				if (!meta.IfFieldExists(fieldName))
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(162006) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(162144));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(162006) + fieldName + MessageCatalog.MessageLookup.GetString(162144));
 				}
 				FieldType fieldType=meta.GetFieldType(fieldName);
 				if (fieldType != FieldType.TextAttribute && fieldType != FieldType.IntegerAttribute && fieldType !=FieldType.DateAttribute)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(162202) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(162340));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(162202) + fieldName + MessageCatalog.MessageLookup.GetString(162340));
 				}
 				// Without any text or integer column, no hierarchy level could serve as the
 				// source.
 				if (textAttributeFields.IsEmpty && NumAttributeFields.IsEmpty)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(162420));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(162420));
 				}
 				NumVector hierarchyIndices;
 				NumVector levelIndices;
@@ -148,15 +148,15 @@ namespace SyleNor
 				bool found=MetaData.FindInHierarchies(fieldName, hierarchies, out hierarchyIndices, out levelIndices, out hierarchyInfo);
 				if (found == false)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(162648) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(162788));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(162648) + fieldName + MessageCatalog.MessageLookup.GetString(162788));
 				}
 				if (hierarchyIndices.nLength > 1)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(162912) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(163144));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(162912) + fieldName + MessageCatalog.MessageLookup.GetString(163144));
 				}
 				if (levelIndices[0] == hierarchies[hierarchyIndices[0]].nLength - 1)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(163236) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(163340));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(163236) + fieldName + MessageCatalog.MessageLookup.GetString(163340));
 				}
 				TextVector hierarchy=hierarchies[hierarchyIndices[0]];
 				int level=levelIndices[0];
@@ -177,7 +177,7 @@ namespace SyleNor
 				}
 				if (sourceFound == false)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(163412) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(163558));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(163412) + fieldName + MessageCatalog.MessageLookup.GetString(163558));
 				}
 				if (fieldType==FieldType.TextAttribute)
 				{
@@ -203,7 +203,7 @@ namespace SyleNor
 					{
 						sourceValue=result.GetNumAttribValue(sourceField, row).ToString();
 					}
-					relatedValue=MetaData.coaPTlta6D(hierarchyMatrix, sourceLevel, level, sourceValue);
+					relatedValue=MetaData.FindMappedValue(hierarchyMatrix, sourceLevel, level, sourceValue);
 					if (relatedValue != null)
 					{
 						if (fieldType == FieldType.TextAttribute)
@@ -224,7 +224,7 @@ namespace SyleNor
 			}
 			catch (System.Exception ex)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(163608) + ex.Message);
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(163608) + ex.Message);
 			}
 		}
 		[System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -233,7 +233,7 @@ namespace SyleNor
 			// Null and empty tables are rejected here, before delegation.
 			if (Tbl == null || Tbl.IsEmpty)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(163714));
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(163714));
 			}
 			return Tbl.AddHierarchicalAttribute(RelatedAttribute, ValueNotFoundText, ValueNotFoundNum);
 		}
@@ -248,20 +248,20 @@ namespace SyleNor
 			{
 				if (dateField==null || dateField=="")
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(163872));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(163872));
 				}
 				if (relatedField == null || relatedField == "")
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(164032));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(164032));
 				}
 				if (HasField(dateField) == false)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(164212) + dateField + MessageCatalog.MessageLookup.UFrL16pPgW(164316));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(164212) + dateField + MessageCatalog.MessageLookup.GetString(164316));
 				}
 				MetaData meta=metaData;
 				if (meta.GetFieldType(dateField) != FieldType.DateAttribute)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(164368) + dateField + MessageCatalog.MessageLookup.UFrL16pPgW(164472));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(164368) + dateField + MessageCatalog.MessageLookup.GetString(164472));
 				}
 				// Registers relatedField in the shared metadata as an integer attribute before any
 				// row is touched. This registration stays even if a later step throws. The check
@@ -269,7 +269,7 @@ namespace SyleNor
 				meta.AddFieldIfNew(relatedField, FieldType.IntegerAttribute);
 				if (meta.GetFieldType(relatedField) != FieldType.IntegerAttribute)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(164570) + relatedField + MessageCatalog.MessageLookup.UFrL16pPgW(164694));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(164570) + relatedField + MessageCatalog.MessageLookup.GetString(164694));
 				}
 				MatrixTable table=CloneTable(this);
 				// HasField is tested on this table, and the clone has the same columns. An
@@ -313,7 +313,7 @@ namespace SyleNor
 			}
 			catch (System.Exception ex)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(164794) + ex.Message);
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(164794) + ex.Message);
 			}
 		}
 		[System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -322,7 +322,7 @@ namespace SyleNor
 			// Null and empty tables are rejected here, before delegation.
 			if (Tbl == null || Tbl.IsEmpty)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(164880));
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(164880));
 			}
 			return Tbl.AddDateRelatedAttribute(DateField, RelatedNumAttribute, DateRelOption);
 		}
@@ -333,15 +333,15 @@ namespace SyleNor
 			{
 				if (fieldName == null || fieldName == "")
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(165018));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(165018));
 				}
 				if (FieldValues == null || FieldValues.IsEmpty)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(165162));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(165162));
 				}
 				if (IsEmpty == false && FieldValues.nLength != RowCount)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(165310));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(165310));
 				}
 				// An empty table always ends here. The catch below rewraps EmptyTableException as
 				// System.Exception, so callers cannot catch it by its type.
@@ -351,7 +351,7 @@ namespace SyleNor
 				}
 				if (HasField(fieldName) == false)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(165530) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(165622));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(165530) + fieldName + MessageCatalog.MessageLookup.GetString(165622));
 				}
 				TextVector textFields;
 				TextVector numFields;
@@ -390,7 +390,7 @@ namespace SyleNor
 			}
 			catch (System.Exception ex)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(165672) + ex.Message);
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(165672) + ex.Message);
 			}
 		}
 		/// <summary>
@@ -404,21 +404,21 @@ namespace SyleNor
 			{
 				if (fieldName==null || fieldName=="")
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(165742));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(165742));
 				}
 				if (FieldValues==null || FieldValues.IsEmpty)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(165880));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(165880));
 				}
 				if (IsEmpty==false && FieldValues.nLength != RowCount)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(166022));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(166022));
 				}
 				// The field must be known to the metadata. The kind of column is still taken from
 				// the vector's runtime type.
 				if (!metaData.IfFieldExists(fieldName))
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(166236) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(166310));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(166236) + fieldName + MessageCatalog.MessageLookup.GetString(166310));
 				}
 				TableFields textOnlyFields;
 				TableFields numOnlyFields;
@@ -445,7 +445,7 @@ namespace SyleNor
 				}
 				if (HasField(fieldName))
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(166376) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(166438));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(166376) + fieldName + MessageCatalog.MessageLookup.GetString(166438));
 				}
 				TextVector textFields;
 				TextVector numFields;
@@ -474,7 +474,7 @@ namespace SyleNor
 			}
 			catch (System.Exception ex)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(166530) + ex.Message);
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(166530) + ex.Message);
 			}
 		}
 		[System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -542,18 +542,18 @@ namespace SyleNor
 			{
 				if (fieldName == null || fieldName == "")
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(166594));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(166594));
 				}
 				// The name is lowercased before both existence checks, so the column is created
 				// under the lowercase name, e.g. "Region" becomes "region".
 				fieldName=fieldName.ToLower();
 				if (tableFields.IfFieldExists(fieldName))
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(166732) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(166806));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(166732) + fieldName + MessageCatalog.MessageLookup.GetString(166806));
 				}
 				if (!metaData.IfFieldExists(fieldName))
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(166862) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(166936));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(166862) + fieldName + MessageCatalog.MessageLookup.GetString(166936));
 				}
 				MetaData meta=metaData;
 				FieldType fieldType=meta.GetFieldType(fieldName);
@@ -577,7 +577,7 @@ namespace SyleNor
 			}
 			catch (System.Exception ex)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(167002) + ex.Message + MessageCatalog.MessageLookup.UFrL16pPgW(167064));
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(167002) + ex.Message + MessageCatalog.MessageLookup.GetString(167064));
 			}
 		}
 		/// <summary>
@@ -593,7 +593,7 @@ namespace SyleNor
 			// rows before delegating.
 			if (Tbl == null || Tbl.IsEmpty || Tbl.RowCount == 0)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(167070));
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(167070));
 			}
 			return Tbl.AddColumnOfFieldType(FieldName, FillAllValueText, FillAllValueNum, FillAllValueKey);
 		}
@@ -604,16 +604,16 @@ namespace SyleNor
 			{
 				if (metaData.GetFieldType(fieldName) != FieldType.KeyFigure)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(167186) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(167292));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(167186) + fieldName + MessageCatalog.MessageLookup.GetString(167292));
 				}
 				if (HasField(fieldName)==false)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(167350) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(167456));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(167350) + fieldName + MessageCatalog.MessageLookup.GetString(167456));
 				}
 				// Equal limits pass; only a reversed range is rejected.
 				if (lowerLimit > upperLimit)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(167520));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(167520));
 				}
 				// A table without rows returns an unchanged copy rather than reaching
 				// SetFieldValues, which rejects empty value vectors and empty tables.
@@ -627,7 +627,7 @@ namespace SyleNor
 			}
 			catch (System.Exception ex)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(167678) + ex.Message);
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(167678) + ex.Message);
 			}
 		}
 		[System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -635,7 +635,7 @@ namespace SyleNor
 		{
 			if (Tbl == null || Tbl.IsEmpty)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(167748));
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(167748));
 			}
 			return Tbl.AssignRandomKeyValues(KeyFigure, LowerLimit, UpperLimit, nRandomSeed);
 		}
@@ -648,15 +648,15 @@ namespace SyleNor
 				// land in the date column as raw values.
 				if (metaData.GetFieldType(fieldName) != FieldType.IntegerAttribute && metaData.GetFieldType(fieldName) != FieldType.DateAttribute)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(167870) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(167990));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(167870) + fieldName + MessageCatalog.MessageLookup.GetString(167990));
 				}
 				if (HasField(fieldName) == false)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(168048) + fieldName + MessageCatalog.MessageLookup.UFrL16pPgW(168168));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(168048) + fieldName + MessageCatalog.MessageLookup.GetString(168168));
 				}
 				if (lowerLimit > upperLimit)
 				{
-					throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(168232));
+					throw new System.Exception(MessageCatalog.MessageLookup.GetString(168232));
 				}
 				if (RowCount==0)
 				{
@@ -667,7 +667,7 @@ namespace SyleNor
 			}
 			catch (System.Exception ex)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(168390) + ex.Message);
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(168390) + ex.Message);
 			}
 		}
 		[System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -675,7 +675,7 @@ namespace SyleNor
 		{
 			if (Tbl == null || Tbl.IsEmpty)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(168460));
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(168460));
 			}
 			return Tbl.AssignRandomNumValues(NumAttribute, LowerLimit, UpperLimit, nRandomSeed);
 		}
@@ -684,7 +684,7 @@ namespace SyleNor
 		{
 			if (tableFields.IsEqual(row.GetTableFields, true) == false)
 			{
-				throw new System.Exception(MessageCatalog.MessageLookup.UFrL16pPgW(168582));
+				throw new System.Exception(MessageCatalog.MessageLookup.GetString(168582));
 			}
 			// The row's fields must equal this table's. The row is then projected onto tableFields
 			// so its values follow this table's field layout before stacking.

@@ -74,7 +74,7 @@ namespace SyleNor {
 
                 // INTEGER
                 if (OtherNumbers.IsEmpty == false) {
-                    NumResultVec = NumMatrix.EncodeVector(ThisNumMatrix, OtherNumbers, JokerMatchesAllvalues, NumJoker);
+                    NumResultVec = NumMatrix.FindMatchingRows(ThisNumMatrix, OtherNumbers, JokerMatchesAllvalues, NumJoker);
                     if (NumResultVec.IsEmpty)
                         return new NumVector();
                     Result = NumVector.Intersection(Result, NumResultVec);
@@ -86,7 +86,7 @@ namespace SyleNor {
                 if (OtherKeyFigs.IsEmpty == false) {
                     // Key figures are matched as well, with DefaultForNumericValues handed to the
                     // encoder where the other stages get a joker.
-                    KeyResultVec = KeyMatrix.EncodeVector(ThisKeyMatrix, OtherKeyFigs, JokerMatchesAllvalues, DefaultForNumericValues);
+                    KeyResultVec = KeyMatrix.IfMatrixSatisfyFormula(ThisKeyMatrix, OtherKeyFigs, JokerMatchesAllvalues, DefaultForNumericValues);
                     if (KeyResultVec.IsEmpty)
                         return new NumVector();
                     Result = NumVector.Intersection(Result, KeyResultVec);

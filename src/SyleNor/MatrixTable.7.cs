@@ -899,7 +899,7 @@ namespace SyleNor
                     if (!TextAttributeVal.IsEmpty)
                     {
                         // A one-element NumVector selects just the single row pos[currentIndex].
-                        TextMatrix TextTemp = TextMatrix.SelectRows(TextAttributeVal, new NumVector(pos[currentIndex]));
+                        TextMatrix TextTemp = TextMatrix.SelectRows(TextAttributeVal, new NumVector(new int[] { pos[currentIndex] }));
                         TextMatrix TextAConcMatr = TextMatrix.AppendMatrix(TextAttribVal, TextTemp, MatrixAlignment.nVertical);
                         TextAttribVal = new TextMatrix(TextAConcMatr.toArray);
                         currentIndex = currentIndex + 1;
@@ -907,14 +907,14 @@ namespace SyleNor
 
                     if (!NumAttributeVal.IsEmpty)
                     {
-                        NumMatrix IntAConcMatr = NumMatrix.AppendMatrix(IntAttribVal, NumMatrix.SelectRows(NumAttributeVal, new NumVector(pos[currentIndex])), MatrixAlignment.nVertical);
+                        NumMatrix IntAConcMatr = NumMatrix.AppendMatrix(IntAttribVal, NumMatrix.SelectRows(NumAttributeVal, new NumVector(new int[] { pos[currentIndex] })), MatrixAlignment.nVertical);
                         IntAttribVal = new NumMatrix(IntAConcMatr.toArray);
                         currentIndex = currentIndex + 1;
                     }
 
                     if (!KeyFigureVal.IsEmpty)
                     {
-                        KeyMatrix KFConcMatr = KeyMatrix.AppendMatrix(KeyFigVal, KeyMatrix.SelectRows(KeyFigureVal, new NumVector(pos[currentIndex])), MatrixAlignment.nVertical);
+                        KeyMatrix KFConcMatr = KeyMatrix.AppendMatrix(KeyFigVal, KeyMatrix.SelectRows(KeyFigureVal, new NumVector(new int[] { pos[currentIndex] })), MatrixAlignment.nVertical);
                         KeyFigVal = new KeyMatrix(KFConcMatr.toArray);
                         currentIndex = currentIndex + 1;
                     }
@@ -1085,7 +1085,7 @@ namespace SyleNor
                     }
                     else
                     {
-                        IntAttribValList.Add(new NumVector(DefaultNumVal));
+                        IntAttribValList.Add(new NumVector(new int[] { DefaultNumVal }));
                     }
                 }
                 if (IntAttribValList.Count > 0)

@@ -22,7 +22,7 @@ namespace SyleNor
             keyData = new KeyMatrix();
             metaStore = new MetaData();
             
-            ProtosHelp.UpdateMessageBoxStatus(true, false);
+            ProtosHelp.TrackUsage(true, false);
         }
 
         public MatrixTable(TableFields TFields)
@@ -35,7 +35,7 @@ namespace SyleNor
             keyData = new KeyMatrix();
             metaStore = new MetaData();
 
-            ProtosHelp.UpdateMessageBoxStatus(true, false);
+            ProtosHelp.TrackUsage(true, false);
 
             try
             {

@@ -5,6 +5,9 @@ using System.Data;
 using System.Text.RegularExpressions;
 using System.Runtime.CompilerServices;
 using System.Xml;
+using ArgumentErrors;
+using NullErrors;
+using RangeErrors2;
 
 namespace SyleNor
 {
@@ -44,7 +47,7 @@ namespace SyleNor
             // Every new instance starts with the three text attributes below. An instance is
             // therefore not empty after construction, and adding any of these names again throws
             // as a duplicate.
-            ProtosHelp.FqnbOwgre7(true, false);
+            ProtosHelp.TrackUsage(true, false);
             this.AddNewField("date", FieldType.TextAttribute);
             this.AddNewField("owner", FieldType.TextAttribute);
             this.AddNewField("keyfigure", FieldType.TextAttribute);
@@ -2028,7 +2031,7 @@ namespace SyleNor
                 // columns, so resM has the column order of hfields.
                 TextMatrix resM = TextMatrix.AppendMatrix(
                                        HierarchyTable.TextAttribValues,
-                                         NumMatrix.lioPgntthe(
+                                         NumMatrix.ToTextMatrix(
                        HierarchyTable.NumAttribValues, 0), MatrixAlignment.nHorizontal);
 
                 NumVector indvec;

@@ -873,7 +873,7 @@ namespace SyleNor
         }
 
         /// <summary>
-        /// Returns, in ascending order, the row indices of M1 for which NumVector.ixBLgHoHbA is
+        /// Returns, in ascending order, the row indices of M1 for which NumVector.IsMatchWithJoker is
         /// true against V1 with IfColWise and prec. Returns an empty vector when no row matches.
         /// </summary>
         internal static NumVector FindMatchingRows(NumMatrix M1, NumVector V1, bool IfColWise, int prec = 0)
@@ -890,7 +890,7 @@ namespace SyleNor
             for (int i = 0; i < M1.nRows; i++)
             {
                 var v = ToVector(M1, MatrixAlignment.nHorizontal, i);
-                if (NumVector.ixBLgHoHbA(v, V1, IfColWise, prec))
+                if (NumVector.IsMatchWithJoker(v, V1, IfColWise, prec))
                     L.Add(i);
             }
 
@@ -962,7 +962,7 @@ namespace SyleNor
         }
 
         /// <summary>
-        /// Groups equal rows, compared with NumVector.ixBLgHoHbA. RowInd1 gives each row of M1 its
+        /// Groups equal rows, compared with NumVector.IsMatchWithJoker. RowInd1 gives each row of M1 its
         /// group number, counted from 0 in order of first appearance. RowIndU holds the first row
         /// index of each group, and Mu holds those rows. Example: rows a, b, a give RowInd1 {0,1,0}
         /// and RowIndU {0,1}.
@@ -1004,7 +1004,7 @@ namespace SyleNor
                         if (RowInd1[j] == -1)
                         {
                             var V1 = ToVector(M1, MatrixAlignment.nHorizontal, j);
-                            if (NumVector.ixBLgHoHbA(V, V1, false))
+                            if (NumVector.IsMatchWithJoker(V, V1, false))
                                 RowInd1[j] = RowInd1[i];
                         }
                 }
@@ -1031,7 +1031,7 @@ namespace SyleNor
                 for (int k = i + 1; k < M.nRows; k++)
                 {
                     V1 = ToVector(M, MatrixAlignment.nHorizontal, k);
-                    if (NumVector.ixBLgHoHbA(V, V1, false))
+                    if (NumVector.IsMatchWithJoker(V, V1, false))
                         return false;
                 }
             }

@@ -35,7 +35,7 @@ namespace SyleNor
 			this.pvtTextAttribValues = new TextVector();
 			this.pvtNumAttribValues = new NumVector();
 			this.pvtKeyFigValues = new KeyVector();
-			ProtosHelp.CheckAccess(true, false);
+			ProtosHelp.TrackUsage(true, false);
 		}
 		/// <summary>
 		/// Create a TableRow with give table fields and values
@@ -379,7 +379,7 @@ namespace SyleNor
 				if (!TextFields1.IsEmpty)
 				{	
 
-					Vector.MapToIndices(TextFields1,TextFields2, out MappedIndex, out IfPerfectMatch);
+					Vector<string>.MapToIndices(TextFields1,TextFields2, out MappedIndex, out IfPerfectMatch);
 					NewTVals2 = TextVector.SelectElements(trow2.TextAttribValues,MappedIndex);
 					
 				}
@@ -388,7 +388,7 @@ namespace SyleNor
 				NumVector NewNVals2;
 				if (!NumFields1.IsEmpty)
 				{
-					Vector.MapToIndices(NumFields1,NumFields2,out MappedIndex, out IfPerfectMatch);
+					Vector<string>.MapToIndices(NumFields1,NumFields2,out MappedIndex, out IfPerfectMatch);
 					NewNVals2 = NumVector.SelectElements(trow2.NumAttribValues,MappedIndex);
 				}
 				else NewNVals2 = trow2.NumAttribValues;
@@ -396,7 +396,7 @@ namespace SyleNor
 				KeyVector NewKVals2;
 				if (!KeyFields1.IsEmpty)
 				{
-					Vector.MapToIndices(KeyFields1,KeyFields2,out MappedIndex,out  IfPerfectMatch);
+					Vector<string>.MapToIndices(KeyFields1,KeyFields2,out MappedIndex,out  IfPerfectMatch);
 					NewKVals2 = KeyVector.SelectElements(trow2.KeyFigValues,MappedIndex);
 				}
 				else NewKVals2 = trow2.KeyFigValues;
@@ -520,7 +520,7 @@ namespace SyleNor
 		{
 			// indicates if the fieldname is actually found in the table row
 			bool FieldNameMatch;
-			int Index = Vector.FindElementInSet(TextAttribName,this.ColumnNames,out FieldNameMatch);
+			int Index = Vector<string>.FindElementInSet(TextAttribName,this.ColumnNames,out FieldNameMatch);
 
 			if (!FieldNameMatch) throw new Collections2.ColumnNotFoundException();
 			// Text values come first in ColumnNames, so the name position is used directly as the
@@ -538,7 +538,7 @@ namespace SyleNor
 		internal void WriteTextValue(string TextAttribName, string Val)
 		{
 			bool FieldNameMatch;
-			int Index = Vector.FindElementInSet(TextAttribName,this.ColumnNames,out FieldNameMatch);
+			int Index = Vector<string>.FindElementInSet(TextAttribName,this.ColumnNames,out FieldNameMatch);
 
 			if (!FieldNameMatch) throw new Collections2.ColumnNotFoundException();
 
@@ -558,7 +558,7 @@ namespace SyleNor
 		internal int ReadNumValue(string NumAtribName)
 		{
 			bool FieldNameMatch;
-			int Index = Vector.FindElementInSet(NumAtribName,this.ColumnNames,out FieldNameMatch);
+			int Index = Vector<string>.FindElementInSet(NumAtribName,this.ColumnNames,out FieldNameMatch);
 
 			if (!FieldNameMatch) throw new Collections2.ColumnNotFoundException();
 			// ColumnNames lists text, then numeric, then key figure names, so a numeric column's
@@ -578,7 +578,7 @@ namespace SyleNor
 		internal void WriteNumValue(string NumAtribName, int Val)
 		{
 			bool FieldNameMatch;
-			int Index = Vector.FindElementInSet(NumAtribName,this.ColumnNames,out FieldNameMatch);
+			int Index = Vector<string>.FindElementInSet(NumAtribName,this.ColumnNames,out FieldNameMatch);
 
 			if (!FieldNameMatch) throw new Collections2.ColumnNotFoundException();
 
@@ -597,7 +597,7 @@ namespace SyleNor
 		internal double ReadKeyFigure(string KeyFigName)
 		{
 			bool FieldNameMatch;
-			int Index = Vector.FindElementInSet(KeyFigName,this.ColumnNames,out FieldNameMatch);
+			int Index = Vector<string>.FindElementInSet(KeyFigName,this.ColumnNames,out FieldNameMatch);
 
 			if (!FieldNameMatch) throw new Collections2.ColumnNotFoundException();
 
@@ -615,7 +615,7 @@ namespace SyleNor
 		internal void WriteKeyFigure(string KeyFigName, double Val)
 		{
 			bool FieldNameMatch;
-			int Index = Vector.FindElementInSet(KeyFigName,this.ColumnNames,out FieldNameMatch);
+			int Index = Vector<string>.FindElementInSet(KeyFigName,this.ColumnNames,out FieldNameMatch);
 
 			if (!FieldNameMatch) throw new Collections2.ColumnNotFoundException();
 
@@ -657,17 +657,17 @@ namespace SyleNor
 				// A section absent from tfields stays an empty vector in the result.
 				if (!tfields.TextAttributes.IsEmpty)
 				{	
-					Vector.MapToIndices(tfields.TextAttributes,this.GetTableFields.TextAttributes,out TIndices,out IfPerfectMatch);
+					Vector<string>.MapToIndices(tfields.TextAttributes,this.GetTableFields.TextAttributes,out TIndices,out IfPerfectMatch);
 					newTvals = TextVector.SelectElements(this.pvtTextAttribValues,TIndices);
 				}
 				if (!tfields.NumAttributes.IsEmpty)
 				{
-					Vector.MapToIndices(tfields.NumAttributes,this.GetTableFields.NumAttributes,out NIndices,out IfPerfectMatch);
+					Vector<string>.MapToIndices(tfields.NumAttributes,this.GetTableFields.NumAttributes,out NIndices,out IfPerfectMatch);
 					newNvals = NumVector.SelectElements(this.pvtNumAttribValues,NIndices);
 				}
 				if (!tfields.KeyFigures.IsEmpty)
 				{
-					Vector.MapToIndices(tfields.KeyFigures,this.GetTableFields.KeyFigures,out KIndices,out IfPerfectMatch);
+					Vector<string>.MapToIndices(tfields.KeyFigures,this.GetTableFields.KeyFigures,out KIndices,out IfPerfectMatch);
 					newKvals = KeyVector.SelectElements(this.pvtKeyFigValues,KIndices);
 				}
 

@@ -1004,7 +1004,7 @@ namespace SyleNor
             // rowGroups is keyed by unique-row index and lists the rows of M in that group. For
             // example, if the key columns of rows 0, 1 and 2 read x, y, x, there are two groups:
             // one holds rows 0 and 2, the other holds row 1.
-            rowGroups = NumVector.CreateReverseDictionary(rTotal);
+            rowGroups = NumVector.FindGroups(rTotal);
 
             // tmp is taken from M, not from tmp1, so it carries exactly the colInd columns that
             // were left out of the grouping key.

@@ -14,14 +14,14 @@ namespace SyleNor
         internal Vector()
         {
             // Every constructor makes this call first, so each construction path goes through it.
-            ProtosHelp.InitializeProtos(true, false);
+            ProtosHelp.TrackUsage(true, false);
             // An empty vector holds a zero-length array, not null, so nLength is 0 and IsEmpty is
             // true.
             Items = new T[0];
         }
         internal Vector(int nLen)
         {
-            ProtosHelp.InitializeProtos(true, false);
+            ProtosHelp.TrackUsage(true, false);
             if (nLen < 0)
             {
                 throw new Exception("Vector<T>(int nLen), nLen<0");
@@ -31,7 +31,7 @@ namespace SyleNor
         }
         internal Vector(T[] arr)
         {
-            ProtosHelp.InitializeProtos(true, false);
+            ProtosHelp.TrackUsage(true, false);
             if (arr == null || arr.Length == 0)
             {
                 Items = new T[0];
@@ -43,7 +43,7 @@ namespace SyleNor
         }
         internal Vector(Vector<T> V)
         {
-            ProtosHelp.InitializeProtos(true, false);
+            ProtosHelp.TrackUsage(true, false);
             if (V == null || V.IsEmpty)
             {
                 Items = new T[0];
@@ -61,7 +61,7 @@ namespace SyleNor
             //Vector<double> V = new Vector<double>(1.1);
             //Vector<double> V = new Vector<double>(1.1, 2.2, 3.3);
         {
-            ProtosHelp.InitializeProtos(true, false);
+            ProtosHelp.TrackUsage(true, false);
             int nLenAdd;
             // Elements is null only when a caller passes an explicit null as the second argument;
             // the result then has length 1.

@@ -242,7 +242,7 @@ namespace SyleNor
                 {
                     // Integers are turned into text so that text and numeric attributes are
                     // compared together as one row of strings.
-                    mstr = NumMatrix.FromMatrixI(numData, 0);
+                    mstr = NumMatrix.ToTextMatrix(numData, 0);
                 }
                 else if (numData.IsEmpty)
                 {
@@ -252,7 +252,7 @@ namespace SyleNor
                 {
                     // Text columns come first and then numbers, the same order as AllAttributes.
                     // Partition therefore picks rows against matching columns.
-                    mstr = new TextMatrix(Matrix<string>.Concatenate(textData, NumMatrix.FromMatrixI(numData, 0), MatrixAlignment.nHorizontal).toArray);
+                    mstr = new TextMatrix(Matrix<string>.Concatenate(textData, NumMatrix.ToTextMatrix(numData, 0), MatrixAlignment.nHorizontal).toArray);
                 }
 
                 // RowInd1 gives, for every source row, the number of its unique row.
@@ -708,7 +708,7 @@ namespace SyleNor
 
                 //DD convert take RowInd1 and convert into a dictionary that takes 
                 // as a key (which is an integer indicating an attribute) which points to a vector of indices to the rows
-                Dictionary<int, NumVector> KeyToVectorRows = NumVector.ConvVecToGrp(RowInd1);
+                Dictionary<int, NumVector> KeyToVectorRows = NumVector.FindGroups(RowInd1);
                 int CntRows = UniqueAttributeTbl.RowCount;
                 SubTables = new MatrixTable[CntRows];
 

@@ -724,10 +724,10 @@ namespace SyleNor
       catch (Exception e)
       {
         var sbTemp = "";
-        // Details the store attaches under "message.user.details" would be lost with the rewrap,
+        // Details the store attaches under "Error" would be lost with the rewrap,
         // so they are appended directly after the message, with no separator.
-        if (e.Data.Contains("message.user.details"))
-          sbTemp = e.Data["message.user.details"].ToString();
+        if (e.Data.Contains("Error"))
+          sbTemp = e.Data["Error"].ToString();
         throw new Exception("COND.PT.READ: " + e.Message + sbTemp);
       }
     }
@@ -761,8 +761,8 @@ namespace SyleNor
       catch (DataStoreException e)
       {
         var sbTemp = "";
-        if (e.Data.Contains("message.user.details"))
-          sbTemp = e.Data["message.user.details"].ToString();
+        if (e.Data.Contains("Error"))
+          sbTemp = e.Data["Error"].ToString();
         throw new Exception("COND.PT.WRITE: " + e.Message + sbTemp);
       }
     }
@@ -798,8 +798,8 @@ namespace SyleNor
       catch (Exception e)
       {
         var sbTemp = "";
-        if (e.Data.Contains("message.user.details"))
-          sbTemp = e.Data["message.user.details"].ToString();
+        if (e.Data.Contains("Error"))
+          sbTemp = e.Data["Error"].ToString();
         throw new Exception("COND.PT.B_READ: " + e.Message + sbTemp);
       }
     }
@@ -830,8 +830,8 @@ namespace SyleNor
       catch (Exception e)
       {
         var sbTemp = "";
-        if (e.Data.Contains("message.user.details"))
-          sbTemp = e.Data["message.user.details"].ToString();
+        if (e.Data.Contains("Error"))
+          sbTemp = e.Data["Error"].ToString();
         throw new Exception("COND.PT.C_READ: " + e.Message + sbTemp);
       }
     }

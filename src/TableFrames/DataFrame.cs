@@ -4,7 +4,7 @@ using System.Linq;
 using System.Data;
 using System.Data.OleDb;
 
-using o = Resources2.Messages;
+using o = MessageCatalog.MessageLookup;
 
 
 namespace TableFrames
@@ -202,15 +202,15 @@ namespace TableFrames
         {
             if (a == null || a.IsEmpty)
             {
-                throw new System.Exception(o.UFrL16pPgW(103948));
+                throw new System.Exception(o.GetString(103948));
             }
 
-            if (d == null || d.IsEmpty) { throw new System.Exception(o.UFrL16pPgW(104060)); }
+            if (d == null || d.IsEmpty) { throw new System.Exception(o.GetString(104060)); }
             // Uniqueness is checked up front because adding a second column with the same name
             // would throw inside DataColumnCollection.Add.
             if (!SyleNor.TextVector.IsUnique(d))
             {
-                throw new System.Exception(o.UFrL16pPgW(104198));
+                throw new System.Exception(o.GetString(104198));
             }
 
             DataFrame l = new DataFrame();
@@ -245,11 +245,11 @@ namespace TableFrames
         /// IndexRangeException will be thrown.</summary>
         public static DataFrame SelectColumnsByIndex(DataFrame a, SyleNor.NumVector d)
         {
-            if (a == null || a.IsEmpty) { throw new System.Exception(o.UFrL16pPgW(104338)); }
-            if (d == null || d.IsEmpty) { throw new System.Exception(o.UFrL16pPgW(104450)); }
+            if (a == null || a.IsEmpty) { throw new System.Exception(o.GetString(104338)); }
+            if (d == null || d.IsEmpty) { throw new System.Exception(o.GetString(104450)); }
             if (!SyleNor.NumVector.IsUnique(d))
             {
-                throw new System.Exception(o.UFrL16pPgW(104592));
+                throw new System.Exception(o.GetString(104592));
             }
 
             DataFrame l1 = new DataFrame();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SyleNor;
-using ColumnKind = Gsg2RvB10k50HcNkcXa.ColumnKind;
 
 namespace Tokenization
 {
@@ -228,7 +227,7 @@ namespace Tokenization
                 // Checks passed, initialize internal structures
                 if (!NumVector.IsUnique(reference) || !NumVector.IsUnique(vector))
                 {
-                    throw new PZ2l3aUiFJMRdVgAhuB.DuplicateElementException();
+                    throw new DuplicateElementException();
                 }
                 positionByValue = new Dictionary<int, int>();
 
@@ -279,7 +278,7 @@ namespace Tokenization
         {
             if (table.IsEmpty)
             {
-                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+                throw new EmptyMatrixException();
             }
 
             // Extract codes
@@ -306,7 +305,7 @@ namespace Tokenization
             // Initial checks
             if (rows.IsEmpty)
             {
-                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+                throw new EmptyMatrixException();
             }
             if (symbolIds.IsEmpty)
             {
@@ -314,7 +313,7 @@ namespace Tokenization
             }
             if (rows.nCols != symbolIds.nLength)
             {
-                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                throw new DimensionMismatchException();
             }
 
             // Create name - number mappings for the records given in each column
@@ -568,13 +567,13 @@ namespace Tokenization
         {
             // Exception handling
             if (text == null || text == "")
-                throw new ODcbNRUSrcp8RPyMMLn.EmptyKeyException();
+                throw new EmptyKeyException();
             bool found;
             string name;
             ColumnKind structure, format, scale, origin;
             GetAttributesById(symbolId, out name, out structure, out format, out scale, out origin, out found);
             if (found == false)
-                throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+                throw new InvalidRecordException();
             if (structure != ColumnKind.nCategorical)
                 throw new FieldErrors.InvalidLayoutException();
 
@@ -601,7 +600,7 @@ namespace Tokenization
             }
             if (values.Length != symbolIds.nLength)
             {
-                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                throw new DimensionMismatchException();
             }
             // The lookup arrays are replaced by arrays with maxId + 1 slots. Ids not listed in
             // symbolIds stay null, and ids above maxId have no slot at all.
@@ -635,7 +634,7 @@ namespace Tokenization
             bool found;
             GetAttributesById(symbolId, out name, out structure, out format, out scale, out origin, out found);
             if (found == false)
-                throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+                throw new InvalidRecordException();
             if (structure != ColumnKind.nCategorical || format != ColumnKind.nText)
                 throw new FieldErrors.InvalidLayoutException();
 
@@ -687,13 +686,13 @@ namespace Tokenization
 
                 // Check for constituent matching
                 if (!MatchesAttributes(symbolId, ColumnKind.nCategorical, ColumnKind.nText, ColumnKind.nNoIndicator, ColumnKind.nNoIndicator))
-                    throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+                    throw new InvalidRecordException();
                 for (int j = 0; j < matrix.nRows; j++)
                 {
                     // IsIdInSet throws instead of returning false when the constituent is not
                     // categorical text.
                     if (!IsIdInSet(matrix[j, i], symbolId))
-                        throw new PNx0WWUUFidRekZ8yTy.ConsistencyException();
+                        throw new ConsistencyException();
                     seen[matrix[j, i]] = true;
                 }
                 // The leaf column is exempt from the coverage check, so leaf values may be unused.
@@ -703,7 +702,7 @@ namespace Tokenization
                     foreach (int key in known.Keys)
                     {
                         if (!seen.ContainsKey(key))
-                            throw new PNx0WWUUFidRekZ8yTy.ConsistencyException();
+                            throw new ConsistencyException();
                     }
                 }
             }
@@ -722,7 +721,7 @@ namespace Tokenization
             // Exception handling
             if (matrix.toArray == null)
             {
-                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+                throw new EmptyMatrixException();
             }
 
             // No checks needed for matrices with less than two columns
@@ -760,7 +759,7 @@ namespace Tokenization
             message = "";
             if (matrix.toArray == null)
             {
-                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+                throw new EmptyMatrixException();
             }
 
             // No checks needed for matrices with less than two columns
@@ -810,19 +809,19 @@ namespace Tokenization
         /// by g) into ids through i's lookups before matching.
         /// </summary>
         public static NumVector[] ComputeSetsFromTables(TextMatrix a, TextVector d, TextMatrix e, TextVector g, TokenTable i,
-                                        XaSDln0bNynvdCasmG.MatchMode n = XaSDln0bNynvdCasmG.MatchMode.nPretolerant, int c = 0)
+                                        MatchMode n = MatchMode.Category, int c = 0)
         {
             // Initial checks
             if (a == null || a.IsEmpty)
-                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+                throw new EmptyMatrixException();
             if (d == null || d.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
             if (g == null || g.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
             if (a.nCols != d.nLength)
-                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                throw new DimensionMismatchException();
             if (e.nCols != g.nLength)
-                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                throw new DimensionMismatchException();
 
             // Obtain references to value list keys
             Dictionary<string, int> symbolIndex = i.SymbolIndex;
@@ -853,19 +852,19 @@ namespace Tokenization
         }
 
         public static NumVector[] ComputeSetsFromVectors(NumMatrix a, NumVector d, NumMatrix e, NumVector g, TokenTable i,
-                                        XaSDln0bNynvdCasmG.MatchMode n = XaSDln0bNynvdCasmG.MatchMode.nPretolerant, int c = 0)
+                                        MatchMode n = MatchMode.Category, int c = 0)
         {
             // Exception handling
             if (a == null || a.IsEmpty)
-                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+                throw new EmptyMatrixException();
             if (d == null || d.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
             if (g == null || g.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
             if (a.nCols != d.nLength)
-                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                throw new DimensionMismatchException();
             if (e.nCols != g.nLength)
-                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                throw new DimensionMismatchException();
 
             // Fetch data (keep prepared for analytic exploitation)
             NumVector leafIds;
@@ -883,15 +882,15 @@ namespace Tokenization
         /// must be a column of a.
         /// </summary>
         public static NumVector[] ComputeMatches(NumMatrix a, NumVector d, NumVector e, NumVector[][] g, int i = 0,
-                                        XaSDln0bNynvdCasmG.MatchMode n = XaSDln0bNynvdCasmG.MatchMode.nPretolerant)
+                                        MatchMode n = MatchMode.Category)
         {
             // Initial checks
             if (a == null || a.IsEmpty)
-                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+                throw new EmptyMatrixException();
             if (d == null || d.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
             if (a.nCols != d.nLength)
-                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                throw new DimensionMismatchException();
             if (e == null || e.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
             if (g == null || g.Length < 1)
@@ -904,8 +903,8 @@ namespace Tokenization
             // order of e. For example, d = [0, 2, 5] and e = [2, 5] give [1, 2]. Both vectors must
             // be free of duplicates, or MatchPositions throws.
             allFound = MatchPositions(d, e, out positions, out indices);
-            if (allFound == false && n == XaSDln0bNynvdCasmG.MatchMode.nPretolerant)
-                throw new aAI9KYUTyrVvHAgmIhW.MissingElementException();  // Some constituent not in condition
+            if (allFound == false && n == MatchMode.Category)
+                throw new MissingElementException();  // Some constituent not in condition
             NumVector allGroups = new NumVector(0, 1, g.Length);
             NumVector[] result = new NumVector[a.nRows];
             List<int> matches = new List<int>();
@@ -932,11 +931,11 @@ namespace Tokenization
                         }
                         if (e.nLength != candidate.Length)
                         {
-                            throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                            throw new DimensionMismatchException();
                         }
                         // The row values and candidate are aligned by leaf through positions; each
                         // candidate must hold one set per entry of e.
-                        if (NumVector.kaQLC55jdV(selected, candidate, i))
+                        if (NumVector.AllValuesFound(selected, candidate, i))
                         {
                             matches.Add(k);
                         }
@@ -952,13 +951,13 @@ namespace Tokenization
         /// condition index is returned.
         /// </summary>
         public static NumVector ComputeMatchIndices(NumVector a, NumVector d, NumVector e, NumVector[][] g, int i = 0,
-                                        XaSDln0bNynvdCasmG.MatchMode n = XaSDln0bNynvdCasmG.MatchMode.nPretolerant)
+                                        MatchMode n = MatchMode.Category)
         {
             // Initial checks (considerably simplified version of the above function)
             if (a == null || a.IsEmpty || d == null || d.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
             if (a.nLength != d.nLength)
-                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                throw new DimensionMismatchException();
             if (e == null || e.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
             if (g == null)
@@ -968,8 +967,8 @@ namespace Tokenization
             bool allFound;
             NumVector positions, indices;
             allFound = MatchPositions(d, e, out positions, out indices);
-            if (allFound == false && n == XaSDln0bNynvdCasmG.MatchMode.nPretolerant)
-                throw new aAI9KYUTyrVvHAgmIhW.MissingElementException();  // Some constituent not in condition
+            if (allFound == false && n == MatchMode.Category)
+                throw new MissingElementException();  // Some constituent not in condition
 
             // No constituent of d is included in the condition
             if (positions.IsEmpty)
@@ -983,9 +982,9 @@ namespace Tokenization
                 if (candidate == null)
                     throw new NullErrors.NullArgumentException();
                 if (e.nLength != candidate.Length)
-                    throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                    throw new DimensionMismatchException();
                 // Check coverage
-                if (NumVector.kaQLC55jdV(selected, candidate, i))
+                if (NumVector.AllValuesFound(selected, candidate, i))
                     matches.Add(k);
             }
             return new NumVector(matches.ToArray());
@@ -995,11 +994,11 @@ namespace Tokenization
         {
             // Exception handling
             if (a == null || a.IsEmpty)
-                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+                throw new EmptyMatrixException();
             if (d == null || d.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
             if (a.nCols != d.nLength)
-                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                throw new DimensionMismatchException();
 
             // Prepare for analytic exploitation
             int rowCount = a.nRows;
@@ -1024,19 +1023,19 @@ namespace Tokenization
             }
             if (a.nLength != d.nLength)
             {
-                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                throw new DimensionMismatchException();
             }
 
             for (int k = 0; k < d.nLength; k++)
             {
                 if (!IsValidId(d[k]))
                 {
-                    throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+                    throw new InvalidRecordException();
                 }
                 // There is no wildcard exemption here: ids start at 1, so a value of 0 is in no
                 // lookup and throws.
                 if (!IsIdInSet(a[k], d[k]))
-                    throw new PNx0WWUUFidRekZ8yTy.ConsistencyException();
+                    throw new ConsistencyException();
             }
             MergeRowSets(a, d, GroupMembers, GroupTables, out leafIds, out g, i);
         }
@@ -1046,11 +1045,11 @@ namespace Tokenization
         {
             // Initial checks
             if (a == null || a.IsEmpty)
-                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+                throw new EmptyMatrixException();
             if (d == null || d.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
             if (a.nCols != d.nLength)
-                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                throw new DimensionMismatchException();
 
             // Prepare for analytic exploitation
             int rowCount = a.nRows;
@@ -1071,7 +1070,7 @@ namespace Tokenization
             if (a == null || d == null || a.nLength < 1 || d.nLength < 1)
                 throw new ArgumentErrors.EmptyVectorException();
             if (a.nLength != d.nLength)
-                throw new DlCr78QQd3QWYXvWpY.DimensionMismatchException();
+                throw new DimensionMismatchException();
 
             // Create dictionary for fitting ledger levels with values
             Dictionary<int, NumVector> setsByLeaf = new Dictionary<int, NumVector>();
@@ -1116,10 +1115,10 @@ namespace Tokenization
         {
             // Security checks
             if (!IsValidId(d))
-                throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+                throw new InvalidRecordException();
             // A wildcard value equal to i skips the lookup check, since 0 is never a real id.
             if (a != i && !IsIdInSet(a, d))
-                throw new PNx0WWUUFidRekZ8yTy.ConsistencyException();
+                throw new ConsistencyException();
 
             // Execute analytic exploitation
             ComputeSetForSymbol(a, d, GroupTables, GroupMembers, out leafId, out set, i);
@@ -1235,7 +1234,7 @@ namespace Tokenization
         {
             // Initial checks
             if (a.toArray == null)
-                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+                throw new EmptyMatrixException();
             if (d < 0 || d >= a.nCols || g < 0 || g >= a.nCols)
                 throw new RangeErrors2.IndexRangeException();
 
@@ -1266,7 +1265,7 @@ namespace Tokenization
         {
             // Initial checks
             if (a.toArray == null)
-                throw new ODQPmhGlGqSy9DbBbZ.EmptyMatrixException();
+                throw new EmptyMatrixException();
             if (d < 0 || d >= a.nCols)
                 throw new RangeErrors2.IndexRangeException();                            // 'OutsideRange'
 
@@ -1352,7 +1351,7 @@ namespace Tokenization
         {
             // Check existence and definition
             if (!MatchesAttributes(d, ColumnKind.nCategorical, ColumnKind.nText, ColumnKind.nNoIndicator, ColumnKind.nNoIndicator))
-                throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+                throw new InvalidRecordException();
             Dictionary<int, string> e = GetIdToSymbol(d);
 
             if (e.ContainsKey(a))
@@ -1420,7 +1419,7 @@ namespace Tokenization
         {
             // Exception handling
             if (!IsValidId(a))
-                throw new vHGrVuz7IHJT7uXNy3.InvalidRecordException();
+                throw new InvalidRecordException();
             switch (d)
             {
                 case ColumnKind.nNoIndicator:
@@ -1429,7 +1428,7 @@ namespace Tokenization
                 case ColumnKind.nDimensionHierarchical:
                     break;
                 default:
-                    throw new F0OJIGUI617npbBEulw.HierarchyStructureException();
+                    throw new HierarchyStructureException();
             }
             // nNoIndicator in any argument leaves that attribute unchanged; other values outside
             // the listed kinds throw before anything is written for that attribute.
@@ -1442,7 +1441,7 @@ namespace Tokenization
                     break;
                 default:
                     if (e != ColumnKind.nText)
-                        throw new F0OJIGUI617npbBEulw.HierarchyStructureException();
+                        throw new HierarchyStructureException();
                     break;
             }
             if (e != ColumnKind.nNoIndicator)
@@ -1454,7 +1453,7 @@ namespace Tokenization
                     break;
                 default:
                     if (g != ColumnKind.nQuantitative)
-                        throw new F0OJIGUI617npbBEulw.HierarchyStructureException();
+                        throw new HierarchyStructureException();
                     break;
             }
             if (g != ColumnKind.nNoIndicator)
@@ -1465,7 +1464,7 @@ namespace Tokenization
             {
                 // Only original and pseudo are accepted as origin.
                 if (i != ColumnKind.nOriginal && i != ColumnKind.nPseudo)
-                    throw new F0OJIGUI617npbBEulw.HierarchyStructureException();
+                    throw new HierarchyStructureException();
                 SymbolAttributes[a, 3] = (int)i;
             }
         }

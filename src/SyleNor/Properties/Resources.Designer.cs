@@ -43,7 +43,7 @@ namespace SyleNor.Properties {
         internal static Bitmap SyleNorTigerHead_80x80
         {
             get => 
-                ((Bitmap) ResourceManager.GetObject(Resources2.Messages.GetString(0x1944c), resourceCulture));
+                ((Bitmap) ResourceManager.GetObject(MessageCatalog.MessageLookup.GetString(0x1944c), resourceCulture));
         }
     }
 }
