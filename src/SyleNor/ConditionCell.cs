@@ -181,6 +181,89 @@ namespace SyleNor
         }
 
         //****************************************************
+        // Condition string: ">=v", ">v", "<=v" or "<v" for an inequality;
+        // "[a,b]", "[a,b)", "(a,b]" or "(a,b)" for a range with closed "[ ]"
+        // or open "( )" ends; anything else is a value list "v1,v2,...".
+        // Values are separated by commas and trimmed.
+        //****************************************************
+        internal ConditionCell(string FieldName, string ConditionStr, ConditionLogic CondLogic, MetaData md)
+        {
+            ct = ConditionCellType.Undefined;
+            condValues = new TextVector();
+            if (ConditionStr == null || ConditionStr.Trim() == "")
+                throw new Exception("ConditionCell.ConditionCell: Empty condition string is not allowed");
+
+            string str = ConditionStr.Trim();
+            ConditionCellType ctype = ConditionCellType.ValueList;
+            if (str.StartsWith(">="))
+            {
+                ctype = ConditionCellType.LargerThanOrEqual;
+                str = str.Substring(2);
+            }
+            else if (str.StartsWith("<="))
+            {
+                ctype = ConditionCellType.SmallerThanOrEqual;
+                str = str.Substring(2);
+            }
+            else if (str.StartsWith(">"))
+            {
+                ctype = ConditionCellType.LargerThan;
+                str = str.Substring(1);
+            }
+            else if (str.StartsWith("<"))
+            {
+                ctype = ConditionCellType.SmallerThan;
+                str = str.Substring(1);
+            }
+            else if (str.Length > 1 && (str[0] == '[' || str[0] == '(')
+                && (str[str.Length - 1] == ']' || str[str.Length - 1] == ')'))
+            {
+                bool openLow = (str[0] == '(');
+                bool openHigh = (str[str.Length - 1] == ')');
+                if (openLow)
+                    ctype = openHigh ? ConditionCellType.Range_OpenOpen : ConditionCellType.Range_OpenClosed;
+                else
+                    ctype = openHigh ? ConditionCellType.Range_ClosedOpen : ConditionCellType.Range_ClosedClosed;
+                str = str.Substring(1, str.Length - 2);
+            }
+
+            string[] vals = str.Split(',');
+            for (int i = 0; i < vals.Length; i++)
+                vals[i] = vals[i].Trim();
+            // Field names are stored in lowercase, and the tables look them up case-sensitively.
+            LookUpInfo(FieldName == null ? null : FieldName.ToLower(), new TextVector(vals), ctype, CondLogic, md);
+        }
+
+        //****************************************************
+        // Text values; numbers are given as their text
+        //****************************************************
+        internal ConditionCell(string FieldName, TextVector FieldValues, ConditionCellType CType,
+            ConditionLogic CondLogic, MetaData md)
+        {
+            ct = ConditionCellType.Undefined;
+            condValues = new TextVector();
+            LookUpInfo(FieldName == null ? null : FieldName.ToLower(), FieldValues, CType, CondLogic, md);
+        }
+
+        //****************************************************
+        // Integer or date values, kept as their text
+        //****************************************************
+        internal ConditionCell(string FieldName, NumVector FieldValues, ConditionCellType CType,
+            ConditionLogic CondLogic, MetaData md)
+            : this(FieldName, NumVector.ToTextVector(FieldValues), CType, CondLogic, md)
+        {
+        }
+
+        //****************************************************
+        // Key figure values, kept as their text
+        //****************************************************
+        internal ConditionCell(string FieldName, KeyVector FieldValues, ConditionCellType CType,
+            ConditionLogic CondLogic, MetaData md)
+            : this(FieldName, KeyVector.ToTextVector(FieldValues), CType, CondLogic, md)
+        {
+        }
+
+        //****************************************************
         //  Create ConditionCell for numeric or text attribute. 
         //
         //  Important: Text attributes must be provided as string

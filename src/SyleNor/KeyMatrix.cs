@@ -153,6 +153,16 @@ namespace SyleNor
         }
 
         /// <summary>
+        /// Create a matrix from Elements, filled row by row. Elements must hold nRows * nCols values.
+        /// </summary>
+        /// <param name="nRows"></param>
+        /// <param name="nCols"></param>
+        /// <param name="Elements"></param>
+        internal KeyMatrix(int nRows, int nCols, params double[] Elements)
+            : this(Matrix<double>.FromFlatArray(Elements, nRows, nCols, true).toArray)
+        { }
+
+        /// <summary>
         /// Set elements to matrix.
         /// </summary>
         /// <param name="nRows"></param>

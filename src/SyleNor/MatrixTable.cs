@@ -52,6 +52,139 @@ namespace SyleNor
             }
         }
 
+        /// <summary>
+        /// Copies tbl. The copy has its own field names and matrices and shares only the MetaData
+        /// object with tbl.
+        /// </summary>
+        public MatrixTable(MatrixTable tbl)
+            : this()
+        {
+            if (tbl == null)
+                throw new Exception("MatrixTable(MatrixTable tbl) failed. The table to copy is not defined.");
+            // The core constructor copies the field names and the matrices.
+            this.CopyFrom(new MatrixTable(tbl.tableFields, tbl.textData, tbl.numData, tbl.keyData));
+        }
+
+        /// <summary>
+        /// The core constructor: the table takes copies of the field names and of the matrices,
+        /// and the MetaData of TFields. A non-empty matrix needs one column per field of its group,
+        /// and every group with fields needs the same number of rows; an empty matrix means no
+        /// rows.
+        /// </summary>
+        public MatrixTable(TableFields TFields, TextMatrix TextAttribValues, NumMatrix NumAttribValues,
+            KeyMatrix KeyFigValues)
+        {
+            ProtosHelp.TrackUsage(true, false);
+            if (TFields == null)
+                throw new Exception("MatrixTable: TableFields are not defined.");
+
+            textAttributeFields = new TextVector(TFields.TextAttributes);
+            numAttributeFields = new TextVector(TFields.NumAttributes);
+            keyFigureFields = new TextVector(TFields.KeyFigures);
+            // The matrix copies turn a null or element-less matrix into an empty 0x0 one.
+            textData = new TextMatrix(TextAttribValues);
+            numData = new NumMatrix(NumAttribValues);
+            keyData = new KeyMatrix(KeyFigValues);
+            metaStore = TFields.metaData;
+
+            if ((!textData.IsEmpty && textData.nCols != textAttributeFields.nLength) ||
+                (!numData.IsEmpty && numData.nCols != numAttributeFields.nLength) ||
+                (!keyData.IsEmpty && keyData.nCols != keyFigureFields.nLength))
+                throw new DimensionMismatchException();
+            int nRows = this.RowCount;
+            if ((!textAttributeFields.IsEmpty && textData.nRows != nRows) ||
+                (!numAttributeFields.IsEmpty && numData.nRows != nRows) ||
+                (!keyFigureFields.IsEmpty && keyData.nRows != nRows))
+                throw new DimensionMismatchException();
+        }
+
+        /// <summary>
+        /// ColumnNames are sorted into text, numeric and key figure fields by their type in md,
+        /// keeping their order within each group; each matrix holds the columns of its group in
+        /// that order.
+        /// </summary>
+        public MatrixTable(MetaData md, TextVector ColumnNames, TextMatrix TextAttribValues,
+            NumMatrix NumAttribValues, KeyMatrix KeyFigValues)
+            : this(new TableFields(ColumnNames, md, true), TextAttribValues, NumAttribValues, KeyFigValues)
+        {
+        }
+
+        /// <summary>
+        /// TableElements hold the table row by row, each row in the order of TFields.ColumnNames: a
+        /// string for a text attribute, an int for an integer or date attribute, a double for a key
+        /// figure. No elements give a table with no rows.
+        /// </summary>
+        public MatrixTable(TableFields TFields, params object[] TableElements)
+            : this(TFields, new TextMatrix(), new NumMatrix(), new KeyMatrix())
+        {
+            FillFromElements(this.ColumnNames, TableElements);
+        }
+
+        /// <summary>
+        /// As MatrixTable(TableFields, params object[]), with each row of TableElements in the order
+        /// of ColumnNames.
+        /// </summary>
+        public MatrixTable(MetaData md, TextVector ColumnNames, params object[] TableElements)
+            : this(new TableFields(ColumnNames, md, true), new TextMatrix(), new NumMatrix(), new KeyMatrix())
+        {
+            FillFromElements(ColumnNames, TableElements);
+        }
+
+        /// <summary>
+        /// Fills the matrices from elements given row by row, each row in the order of
+        /// ElementOrder, which lists every column once.
+        /// </summary>
+        private void FillFromElements(TextVector ElementOrder, object[] TableElements)
+        {
+            if (TableElements == null || TableElements.Length == 0)
+                return;
+            int nCols = ElementOrder.nLength;
+            if (nCols == 0 || TableElements.Length % nCols != 0)
+                throw new DimensionMismatchException();
+            int nRows = TableElements.Length / nCols;
+
+            TextMatrix tm = new TextMatrix(nRows, textAttributeFields.nLength);
+            NumMatrix nm = new NumMatrix(nRows, numAttributeFields.nLength);
+            KeyMatrix km = new KeyMatrix(nRows, keyFigureFields.nLength);
+            for (int c = 0; c < nCols; c++)
+            {
+                string FName = ElementOrder[c].ToLower();
+                bool Found;
+                int t = Vector<string>.FindElementInSet(FName, textAttributeFields, out Found);
+                bool IsText = Found;
+                int n = Vector<string>.FindElementInSet(FName, numAttributeFields, out Found);
+                bool IsNum = Found;
+                int k = Vector<string>.FindElementInSet(FName, keyFigureFields, out Found);
+                object o = null;
+                try
+                {
+                    // Unboxing needs exactly the field's type, as in SetFieldValue.
+                    for (int r = 0; r < nRows; r++)
+                    {
+                        o = TableElements[r * nCols + c];
+                        if (IsText)
+                            tm[r, t] = (string)o;
+                        else if (IsNum)
+                            nm[r, n] = (int)o;
+                        else
+                            km[r, k] = (double)o;
+                    }
+                }
+                catch (Exception)
+                {
+                    throw new Exception("Element " + (o == null ? "null" : o + ", " + o.GetType()) +
+                        " does not have the type of field " + FName + ".");
+                }
+            }
+
+            if (!textAttributeFields.IsEmpty)
+                textData = tm;
+            if (!numAttributeFields.IsEmpty)
+                numData = nm;
+            if (!keyFigureFields.IsEmpty)
+                keyData = km;
+        }
+
         internal void CopyFrom(MatrixTable a)
         {
             // Each member is assigned directly and no new vectors or matrices are created, so this

@@ -63,6 +63,18 @@ namespace SyleNor
         /// １行の行列あるいは１列の行列 (A(1,n) or A(n,1)) を１次元ベクトルに変換する。
         /// </summary>
         /// <param name="M">１行あるいは１列の入力行列</param>
+        internal static Vector<T> AsVector(Matrix<T> M)
+        {
+            if (M == null || M.IsEmpty) return new Vector<T>();
+            // A 1x1 matrix takes the first branch; for it both directions give the same vector.
+            if (M.nRows == 1) return ToVector2(M, RowColDirection.RowByRow);
+            if (M.nCols == 1) return ToVector2(M, RowColDirection.ColByCol);
+            throw new Exception("Matrix.AsVector: the matrix must have one row or one column");
+        }
+        //**********************************************************************************************************************************
+        /// <summary>
+        /// Same as AsVector.
+        /// </summary>
         public static Vector<T> AsVectorPlaceholderGuard(Matrix<T> M) { return AsVector(M); }
         #endregion
     }

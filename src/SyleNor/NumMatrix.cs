@@ -34,6 +34,13 @@ namespace SyleNor
             : base(arr)
         { }
 
+        /// <summary>
+        /// Fills the matrix row by row from Elements, which must hold nRows * nCols values.
+        /// </summary>
+        internal NumMatrix(int nRows, int nCols, params int[] Elements)
+            : this(Matrix<int>.FromFlatArray(Elements, nRows, nCols, true).toArray)
+        { }
+
         #endregion
 
         #region creation

@@ -25,6 +25,33 @@ namespace SyleNor
             KeyFigs = new TextVector();
         }
 
+        /// <summary>
+        /// Takes lowercase copies of the three groups. Every name must be unique and known in the
+        /// metadata with the type of its group; integer and date attributes both go to the
+        /// numeric group. Empty groups need no metadata.
+        /// </summary>
+        internal TableFields(TextVector TextAttributes, TextVector NumAttributes, TextVector KeyFigures, MetaData md)
+        {
+            MetaData = md;
+            TextAtts = TextVector.ToLowerLetters(TextAttributes);
+            NumAtts = TextVector.ToLowerLetters(NumAttributes);
+            KeyFigs = TextVector.ToLowerLetters(KeyFigures);
+            if (this.IsEmpty) return;
+
+            if (md == null) throw new Exception("Table Fields cannot be created since the meta data does not exist");
+            TextVector names = this.ColumnNames;
+            if (!TextVector.IsUnique(names)) throw new Exception("Table Fields cannot be created since field names are not unique");
+            for (int i = 0; i < names.nLength; i++)
+            {
+                FieldType ft = md.GetFieldType(names[i]);
+                bool TypeFits;
+                if (i < TextAtts.nLength) TypeFits = (ft == FieldType.TextAttribute);
+                else if (i < TextAtts.nLength + NumAtts.nLength) TypeFits = (ft == FieldType.IntegerAttribute || ft == FieldType.DateAttribute);
+                else TypeFits = (ft == FieldType.KeyFigure);
+                if (!TypeFits) throw new Exception("Field \"" + names[i] + "\" does not exist in the Meta Data with the type of its group");
+            }
+        }
+
         public static TableFields CreateTableFields(MetaData mdata, TextVector TextAttributes, TextVector NumAttributes, TextVector KeyFigures)
         {
             TableFields tt = new TableFields(TextAttributes, NumAttributes, KeyFigures, mdata);
@@ -65,6 +92,27 @@ namespace SyleNor
         }
 
         
+        /// <summary>
+        /// Sorts the names into the three groups by their type in the metadata, keeping their
+        /// order within each group. With IfErrorOnUnknownField, a name missing from the metadata
+        /// throws; otherwise it is left out.
+        /// </summary>
+        internal TableFields(TextVector ColumnNames, MetaData md, bool IfErrorOnUnknownField)
+        {
+            if (md == null) throw new Exception("Table Fields cannot be created since the meta data does not exist");
+            MetaData = md;
+            TextAtts = new TextVector();
+            NumAtts = new TextVector();
+            KeyFigs = new TextVector();
+            if (ColumnNames == null) return;
+
+            for (int i = 0; i < ColumnNames.nLength; i++)
+            {
+                if (!IfErrorOnUnknownField && !md.IfFieldExists(ColumnNames[i])) continue;
+                this.AddNewField(ColumnNames[i]);
+            }
+        }
+
         public static TableFields CreateTableFields(MetaData mdata, params string[] ColumnNames)
         {
             TableFields tt = new TableFields(mdata, ColumnNames);

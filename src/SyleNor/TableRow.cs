@@ -38,6 +38,79 @@ namespace SyleNor
 			ProtosHelp.TrackUsage(true, false);
 		}
 		/// <summary>
+		/// A row with the fields of tfields and default values: "" for text, 0 for numbers and key
+		/// figures. The row keeps copies of the field names and the MetaData of tfields.
+		/// </summary>
+		internal TableRow(TableFields tfields)
+		{
+			if (tfields==null) throw new Exception("TableRow: table fields cannot be null");
+			this.pvtTextAttributes = new TextVector(tfields.TextAttributes);
+			this.pvtNumericAttributes = new TextVector(tfields.NumAttributes);
+			this.pvtKeyFigures = new TextVector(tfields.KeyFigures);
+			this.pvtTextAttribValues = TextVector.CreateConstantVector(tfields.TextAttributes.nLength);
+			this.pvtNumAttribValues = new NumVector(tfields.NumAttributes.nLength);
+			this.pvtKeyFigValues = new KeyVector(tfields.KeyFigures.nLength);
+			this.pvtMetaData = tfields.metaData;
+			ProtosHelp.TrackUsage(true, false);
+		}
+
+		/// <summary>
+		/// Copies the names and values of trow; only the MetaData object is shared.
+		/// </summary>
+		internal TableRow(TableRow trow)
+		{
+			if (trow==null) throw new Exception("TableRow: the row to copy cannot be null");
+			this.pvtTextAttributes = new TextVector(trow.pvtTextAttributes);
+			this.pvtNumericAttributes = new TextVector(trow.pvtNumericAttributes);
+			this.pvtKeyFigures = new TextVector(trow.pvtKeyFigures);
+			this.pvtTextAttribValues = new TextVector(trow.pvtTextAttribValues);
+			this.pvtNumAttribValues = new NumVector(trow.pvtNumAttribValues);
+			this.pvtKeyFigValues = new KeyVector(trow.pvtKeyFigValues);
+			this.pvtMetaData = trow.pvtMetaData;
+			ProtosHelp.TrackUsage(true, false);
+		}
+
+		/// <summary>
+		/// A row without fields that belongs to md.
+		/// </summary>
+		internal TableRow(MetaData md) : this()
+		{
+			if (md==null) throw new Exception("TableRow: MetaData cannot be null");
+			this.pvtMetaData = md;
+		}
+
+		/// <summary>
+		/// Each value vector must have one value per field of its section in tfields; the row keeps
+		/// copies of them.
+		/// </summary>
+		internal TableRow(TableFields tfields, TextVector TextAttribValues, NumVector NumAttribValues, KeyVector KeyFigValues) : this(tfields)
+		{
+			TextVector tvals = new TextVector(TextAttribValues);
+			NumVector nvals = new NumVector(NumAttribValues);
+			KeyVector kvals = new KeyVector(KeyFigValues);
+			if (tvals.nLength!=this.pvtTextAttributes.nLength || nvals.nLength!=this.pvtNumericAttributes.nLength || kvals.nLength!=this.pvtKeyFigures.nLength)
+				throw new Exception("Data inconsistency - the number of values does not match the number of fields");
+			this.pvtTextAttribValues = tvals;
+			this.pvtNumAttribValues = nvals;
+			this.pvtKeyFigValues = kvals;
+		}
+
+		/// <summary>
+		/// RowElements hold one value per field in the order of tfields.ColumnNames: a string for a
+		/// text attribute, an int for an integer or date attribute, a double for a key figure.
+		/// </summary>
+		internal TableRow(TableFields tfields, params object[] RowElements) : this(tfields)
+		{
+			int nElements = (RowElements==null) ? 0 : RowElements.Length;
+			if (nElements!=this.FieldCount) throw new Exception("TableRow: the number of elements does not match the number of fields");
+			TextVector names = this.ColumnNames;
+			for (int i=0; i<nElements; i++)
+			{
+				this.WriteFieldValue(names[i],RowElements[i]);
+			}
+		}
+
+		/// <summary>
 		/// Create a TableRow with give table fields and values
 		/// </summary>
 		/// <param name="tfields">Table Field Names of the Table Row</param>
@@ -264,6 +337,25 @@ namespace SyleNor
 			}
 			return true;
 
+		}
+
+		/// <summary>
+		/// Copies the values of trow into this row. Both rows must share the MetaData object and have
+		/// the same fields; with IgnoreFieldOrder the values are matched by name, otherwise the fields
+		/// must also come in the same order. Returns false, leaving this row unchanged, if they do
+		/// not fit.
+		/// </summary>
+		internal bool AssignValues(TableRow trow, bool IgnoreFieldOrder)
+		{
+			if (trow==null || (object)trow.metaData!=(object)this.metaData) return false;
+			if (!this.IfIdenticalFields(trow,IgnoreFieldOrder)) return false;
+			if ((object)trow==(object)this) return true;
+
+			TableRow source = IgnoreFieldOrder ? trow.ProjectToFields(this.GetTableFields) : trow;
+			this.pvtTextAttribValues = new TextVector(source.TextAttribValues);
+			this.pvtNumAttribValues = new NumVector(source.NumAttribValues);
+			this.pvtKeyFigValues = new KeyVector(source.KeyFigValues);
+			return true;
 		}
 
 		public TableRow Clone()

@@ -57,6 +57,24 @@ namespace SyleNor
         }
 
         /// <summary>
+        /// For internal use only. Creates a TextMatrix object filled row by row with the 
+        /// given elements.
+        /// </summary>
+        /// <param name="nRows">
+        /// Number of rows of the matrix.
+        /// </param>
+        /// <param name="nCols">
+        /// Number of columns of the matrix.
+        /// </param>
+        /// <param name="Elements">
+        /// The elements, nRows * nCols of them, the first row first.
+        /// </param>
+        internal TextMatrix(int nRows, int nCols, params string[] Elements) : this(Matrix<string>.FromFlatArray(Elements, nRows, nCols, true).toArray)
+        {
+
+        }
+
+        /// <summary>
         /// For internal use only. Instantiates a TextMatrix object based on 
         /// a list of TextVector objects and the specified option.
         /// </summary>

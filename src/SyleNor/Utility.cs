@@ -116,6 +116,17 @@ namespace SyleNor
 
         }
 
+        /// <summary>
+        /// True when Convert.ToDouble accepts s: a number in the current culture, thousands
+        /// separators and an exponent allowed, or null, which Convert.ToDouble turns into 0.
+        /// </summary>
+        internal static bool IsDouble(string s)
+        {
+            double d;
+            return s == null || Double.TryParse(s, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands,
+                                                 System.Globalization.CultureInfo.CurrentCulture, out d);
+        }
+
         internal static bool IsDecimalText(string s)
         {
             // The pattern is anchored: only ASCII letters, digits and whitespace are allowed. An

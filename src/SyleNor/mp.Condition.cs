@@ -106,6 +106,38 @@ namespace SyleNor
       }
     }
 
+    /// <summary>
+    /// Initializes a condition list with one exact-value cell per field.
+    /// </summary>
+    /// <param name="FieldNames">The fields to match, one cell each.</param>
+    /// <param name="FieldValues">The value each field must equal, in the order of <paramref name="FieldNames"/>.</param>
+    /// <param name="md">Meta data that must know every field.</param>
+    /// <param name="CondLogic">The logic of every cell.</param>
+    /// <remarks>
+    /// Each cell is a value list holding the one value. A null or empty value gives no cell, as
+    /// empty cells are skipped.
+    /// </remarks>
+    internal ConditionList(TextVector FieldNames, TextVector FieldValues, MetaData md, ConditionLogic CondLogic)
+    {
+      cells = new List<ConditionCell>();
+      try
+      {
+        if ((FieldNames == null) || (FieldValues == null) || (FieldNames.nLength != FieldValues.nLength))
+          throw new Exception("Field names and field values must have the same length.");
+
+        for (var i = 0; i < FieldNames.nLength; i++)
+        {
+          if (string.IsNullOrEmpty(FieldValues[i])) continue;
+          cells.Add(new ConditionCell(FieldNames[i], new TextVector(new[] { FieldValues[i] }),
+                                      ConditionCellType.ValueList, CondLogic, md));
+        }
+      }
+      catch (Exception e)
+      {
+        throw new Exception("COND.CL.CTOR: " + e.Message);
+      }
+    }
+
     /// <summary>Number of condition cells.</summary>
     /// <remarks>
     /// <para>

@@ -55,6 +55,42 @@ namespace TableFrames
         /// <summary> Creates a new DataFrame with the structure of an existing DataTable </summary>
         /// <param name="a"> The DataTable whose structure is cloned</param>
         public DataFrame(System.Data.DataTable a) { table = a.Clone(); }
+
+        /// <summary> Creates a new DataFrame from column names and matrices, the inverse of
+        /// ExtractMatrices: the names list the string columns of the text matrix, then the
+        /// DateTime columns of the numeric matrix, then the double columns of the key matrix.
+        /// Throws a ColumnCountException if the number of names differs from the number of
+        /// columns, and a DimensionMismatchException if the matrices differ in rows.</summary>
+        /// <param name="a"> The column names</param>
+        /// <param name="d"> The values of the string columns</param>
+        /// <param name="e"> The date numbers of the DateTime columns</param>
+        /// <param name="g"> The values of the double columns</param>
+        public DataFrame(SyleNor.TextVector a, SyleNor.TextMatrix d, SyleNor.NumMatrix e, SyleNor.KeyMatrix g)
+        {
+            table = new System.Data.DataTable();
+            if (a == null || a.nLength != d.nCols + e.nCols + g.nCols) { throw new DimensionErrors.ColumnCountException(); }
+            int n = Math.Max(d.nRows, Math.Max(e.nRows, g.nRows));
+            if ((d.nCols > 0 && d.nRows != n) || (e.nCols > 0 && e.nRows != n) || (g.nCols > 0 && g.nRows != n))
+            {
+                throw new SyleNor.DimensionMismatchException();
+            }
+
+            for (int j = 0; j < a.nLength; j++)
+            {
+                Type t = j < d.nCols ? typeof(string) : (j < d.nCols + e.nCols ? typeof(DateTime) : typeof(double));
+                table.Columns.Add(a[j], t);
+            }
+            for (int i = 0; i < n; i++)
+            {
+                // A null text cell becomes DBNull.Value, since a DataRow does not take null.
+                System.Data.DataRow r = table.NewRow();
+                int c = 0;
+                for (int j = 0; j < d.nCols; j++, c++) { r[c] = (object)d[i, j] ?? DBNull.Value; }
+                for (int j = 0; j < e.nCols; j++, c++) { r[c] = SyleNor.DateFunctions.NumberToDate(e[i, j]); }
+                for (int j = 0; j < g.nCols; j++, c++) { r[c] = g[i, j]; }
+                table.Rows.Add(r);
+            }
+        }
         //-------------------------------------------------
 
         ///<summary> Returns the column names of the DataTable </summary>
