@@ -949,7 +949,7 @@ namespace SyleNor
 				throw new Exception("md is empty or it is not properly initialized.");
 				}
 
-			string regexPattern = "All = \'true\'";
+			string regexPattern = "\\A[a-z][a-z0-9_]* = [a-zA-Z][a-zA-Z0-9_\\s-]*( and [a-z][a-z0-9_]* = [a-zA-Z][a-zA-Z0-9_\\s-]*)*\\z";
 			if (!System.Text.RegularExpressions.Regex.IsMatch(InstanceKeyFieldValues, regexPattern))
 				{
 				throw new Exception("Instance identifier string is invalid.");
@@ -2201,7 +2201,7 @@ namespace SyleNor
 			catch (Exception ex)
 				{
 				throw new TableOperationException {Data = {
-				  {"Error", "An exception occurred when ReadTableInstance was invoked for table " + TableName + ": " + ex.Message}}};
+				  {"Error", "An exception occurred when ReadTableInstance was invoked for table " + TableName + ": " + (ex.Data["Error"] ?? ex.Message)}}};
 				}
 
 			}
@@ -2250,7 +2250,7 @@ namespace SyleNor
 					  CheckIfTableInstanceExists(TableName, CTr, network,
 						   node)) || ReturnOnlyExistingInstances == false)
 						{
-						if (i == 0)
+						if (matrixTable == null)
 							{
 							matrixTable = ReadTableInstance(TableName, CTr, network, node);
 							}
@@ -2318,7 +2318,7 @@ namespace SyleNor
 					  CheckIfTableInstanceExists(TableName, testInstance, network, node)) ||
 					  ReturnOnlyExistingInstances == false)
 						{
-						if (i == 0)
+						if (outTable == null)
 							{
 							outTable = ReadTableInstance(TableName, testInstance, network, node);
 							}
@@ -2638,7 +2638,7 @@ namespace SyleNor
 			catch (Exception ex)
 				{
 				throw new TableOperationException {Data = {
-				  {"Error", "An exception occurred when ReadWholeTable was invoked for table " + TableName + ". " + ex.Message}}};
+				  {"Error", "An exception occurred when ReadWholeTable was invoked for table " + TableName + ". " + (ex.Data["Error"] ?? ex.Message)}}};
 
 				}
 
@@ -2694,7 +2694,7 @@ namespace SyleNor
 
 			for (int i = 0; i < fldNames.nLength; i++)
 				{
-				commandString.Append(fldNames[i] + " = 'True'");
+				commandString.Append(fldNames[i] + " = %");
 				if (i != fldNames.nLength - 1)
 					{
 					commandString.Append(" and ");
@@ -2704,7 +2704,7 @@ namespace SyleNor
 			string InstanceKeyValues = commandString.ToString();
 
 			string sqlStr;
-			sqlStr = "Select * From " + InstanceTableName + " Where " + InstanceKeyValues +
+			sqlStr = "Select * From " + InstanceTableName + " Where [TableInstanceIdentifier] Like @InstanceKeyFields" +
 			  " and [tableName] = '" + EscapeSqlText(TableName) + "'";
 			if (network == null)
 				{
@@ -2733,6 +2733,10 @@ namespace SyleNor
 				{
 				Cmd.Connection = connection;
 				Cmd.CommandText = sqlStr;
+				DbParameter KeyFieldsPattern = Cmd.CreateParameter();
+				KeyFieldsPattern.ParameterName = "@InstanceKeyFields";
+				KeyFieldsPattern.Value = InstanceKeyValues;
+				Cmd.Parameters.Add(KeyFieldsPattern);
 				DbDataReader reader = Cmd.ExecuteReader();
 
 				string InstanceKeyValuesFromDB = null;
@@ -2814,11 +2818,11 @@ namespace SyleNor
 					}
 				}
 
-			string InstanceKeyValues = " Where " + commandString.ToString() + " ";
+			string[] InstanceKeyValues = System.Text.RegularExpressions.Regex.Split(commandString.ToString(), " and ");
 
 			string sqlStr;
-			sqlStr = "Select * From " + InstanceTableName + " " + InstanceKeyValues +
-			  " and [tableName] = '" + EscapeSqlText(TableName) + "'";
+			sqlStr = "Select * From " + InstanceTableName + " Where " +
+			  "[tableName] = '" + EscapeSqlText(TableName) + "'";
 			if (network == null)
 				{
 				sqlStr += " and [structureName] is null ";
@@ -2853,6 +2857,10 @@ namespace SyleNor
 				while (reader.Read())
 					{
 					InstanceKeyValuesFromDB = reader["TableInstanceIdentifier"].ToString();
+					// An instance matches when its identifier holds every "field = value" of InstanceKeys.
+					if (!new HashSet<string>(System.Text.RegularExpressions.Regex.Split(InstanceKeyValuesFromDB, " and "),
+					  StringComparer.OrdinalIgnoreCase).IsSupersetOf(InstanceKeyValues))
+						continue;
 					CRowKey = ParseRowFromString(InstanceKeyValuesFromDB, InstanceKeys.metaData);
 					outList.Add(CRowKey);
 					}
@@ -2923,6 +2931,7 @@ namespace SyleNor
 		  bool IsLocked = false, string ShortDescriptionContains = null, string LongDescriptionContains = null)
 			{
 			StringBuilder SqlString;
+			string InstanceRowFldNamesStr = null;
 
 			try
 				{
@@ -2935,6 +2944,10 @@ namespace SyleNor
 					TableName = TableName.ToLower();
 					SqlString.Append("tableName = " + "'" + EscapeSqlText(TableName) + "'");
 					}
+				else
+					{
+					SqlString.Append("1 = 1");
+					}
 
 				if (InstanceRowFields != null)
 					{
@@ -2942,15 +2955,15 @@ namespace SyleNor
 					StringBuilder commandString = new StringBuilder();
 					for (int i = 0; i < InstanceRowFldNames.nLength; i++)
 						{
-						commandString.Append(InstanceRowFldNames[i] + " = 'True'");
+						commandString.Append(InstanceRowFldNames[i] + " = %");
 						if (i != InstanceRowFldNames.nLength - 1)
 							{
 							commandString.Append(" and ");
 							}
 						}
 
-					string InstanceRowFldNamesStr = commandString.ToString();
-					SqlString.Append(" and  " + InstanceRowFldNamesStr + " ");
+					InstanceRowFldNamesStr = commandString.ToString();
+					SqlString.Append(" and [TableInstanceIdentifier] Like @InstanceRowFields ");
 					}
 
 
@@ -3033,6 +3046,13 @@ namespace SyleNor
 				DbCommand cmd = factory.CreateCommand();
 				cmd.Connection = connection;
 				cmd.CommandText = sqlStr;
+				if (InstanceRowFldNamesStr != null)
+					{
+					DbParameter RowFieldsPattern = cmd.CreateParameter();
+					RowFieldsPattern.ParameterName = "@InstanceRowFields";
+					RowFieldsPattern.Value = InstanceRowFldNamesStr;
+					cmd.Parameters.Add(RowFieldsPattern);
+					}
 				daptr.SelectCommand = cmd;
 
 				daptr.Fill(dt);
@@ -3164,10 +3184,7 @@ namespace SyleNor
 				{
 				System.Data.DataRow InstanceInfo = GetTableInstanceInfo(TableName, CalcInstance, NetworkName, NodeName);
 
-				string var_d = InstanceInfo.ItemArray[4].ToString();
-
-				return
-				System.DateTime.ParseExact(var_d, "dd-MMM-yyyy", null);
+				return (DateTime) InstanceInfo.ItemArray[4];
 				}
 			catch (Exception ex)
 				{
@@ -3278,7 +3295,9 @@ namespace SyleNor
 
 			for (i = 0; i < colNames.nLength; i++)
 				{
-				fieldValueStr = TableRow.GetFieldValue(trow, colNames[i]).ToString();
+				fieldValueStr = trow.metaData.GetFieldType(colNames[i]) == FieldType.DateAttribute
+				  ? DateFunctions.NumberToDate((int) TableRow.GetFieldValue(trow, colNames[i])).ToString("dd-MMM-yyyy")
+				  : TableRow.GetFieldValue(trow, colNames[i]).ToString();
 				commandStr.Append(colNames[i] + " = '" + EscapeSqlText(fieldValueStr) + "'");
 				if (i != colNames.nLength - 1)
 					{

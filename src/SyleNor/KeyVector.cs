@@ -438,32 +438,18 @@ namespace SyleNor
         /// </summary>
         public static KeyVector Sort1(KeyVector Vin, out NumVector Vind)
         {
-            double[] varr;
             if (Vin == null || Vin.IsEmpty)
             {
                 throw new Exception("Empty input vector!");
             }
-            varr = new double[Vin.nLength];
-            // Add a small value for each element and then do sorting,
-            // so that in case of duplicate elements, the indices will also
-            // be sorted as well.
-            double eps = 0.000001;
-            // The tie-break offset is i * eps1. It grows with position but stays below eps for
-            // every element, so equal values become distinct and are ordered by position. With 4
-            // elements eps1 is 0.00000025, so equal values at positions 0 and 3 become v and v +
-            // 0.00000075.
-            double eps1 = eps / Vin.nLength;
-            for (int i = 0; i < Vin.nLength; i++)
-            {
-                varr[i] = Vin[i] + i * eps1;
-            }
-
+            // Positions are sorted by their value, and equal values by the position itself, so
+            // equal values keep their order. (Adding i * 1E-6 / nLength as a tie-break put values
+            // closer than that out of order, and was lost on large values.)
+            int[] pos = new NumVector(0, 1, Vin.nLength).Items;
             Vind = new NumVector(0, 1, Vin.nLength);
-            // varr and the index array are reordered together. Afterwards Vind gives, for each
-            // sorted slot, the position that element had in Vin.
-            Vector<double>.QuickSortPaired(ref varr, ref Vind.Items, 0, Vin.nLength - 1);
-            // Values are taken from Vin through the sorted indices, not from varr, so the returned
-            // elements carry no offset.
+            // Afterwards Vind gives, for each sorted slot, the position that element had in Vin.
+            Vector<int>.QuickSortPairedWithComparer<int>(ref pos, ref Vind.Items, 0, Vin.nLength - 1,
+                (a, b) => Vin[a].CompareTo(Vin[b]) != 0 ? Vin[a].CompareTo(Vin[b]) : a.CompareTo(b));
             return Vin.SelectElements(Vind);
         }
 
@@ -971,10 +957,11 @@ namespace SyleNor
             {
                 throw new Exception("Empty input vector!");
             }
-            if (Vind.toArray == null)
+            if (Vind.IsEmpty)
             {
                 // With no indices to exclude, the input instance itself is returned, so the caller
-                // and the result share one object.
+                // and the result share one object. (An empty vector holds a zero-length array, not
+                // null, so a null test let it through to Sort1, which rejects it.)
                 return Vin;
             }
 

@@ -121,9 +121,10 @@ namespace SyleNor
                 // reference attribute must be the hierarchy component with the most detailed information
                 throw new System.Exception(RefAttribute + " is not the I-Hierarchy attribute with the most detailed information.");
             }
-            // The hierarchy table holds only the hierarchy fields and matrix and shares
-            // Tbl.metaData, which is what lets the reference check in AggregateKeyFigure pass.
-            MatrixTable HierarchyTbl = new MatrixTable(Tbl.metaData, Hierarchy[HierNums[0]], Tbl.metaData.HierarchyMatrices[HierNums[0]], new NumMatrix(), new KeyMatrix());
+            // The hierarchy table holds only the hierarchy fields, its integer levels in the
+            // numeric part, and shares Tbl.metaData, which is what lets the reference check in
+            // AggregateKeyFigure pass.
+            MatrixTable HierarchyTbl = Tbl.metaData.GetHierarchyTable(HierNums[0]);
             MatrixTable HierarchyPartition = Tbl.AggregateKeyFigure(RefAttribute, InputKeyFigName, OutputKeyFigName, HierarchyTbl, AggrOpt, out IfSuccess, out Warnings);
 
             return HierarchyPartition;

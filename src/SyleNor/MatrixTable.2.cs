@@ -241,6 +241,8 @@ namespace SyleNor
                 if ((KeyFigName == null) || (KeyFigName == ""))
                     throw new Exception("GetKeyFigValue: Error 1.");
 
+                // Lower-cased like the text and numeric getters and SetKeyFigValue.
+                KeyFigName = KeyFigName.ToLower();
                 int f; bool found;
                 f = Vector<string>.FindElementInSet(KeyFigName, this.ColumnNames, out found);
                 if (found == false)

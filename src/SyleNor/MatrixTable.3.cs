@@ -148,9 +148,9 @@ namespace SyleNor
                     throw new Exception(MessageCatalog.MessageLookup.GetString(142616));
                 }
 
-                // Only a single shared argument array or one array per function is accepted. With
-                // one shared function this means exactly one array.
-                if (OtherParametersList != null && OtherParametersList.Length != 1 && OtherParametersList.Length != MyMatrixFuncList.Length)
+                // No argument array (params left out), a single shared one or one array per
+                // function is accepted.
+                if (OtherParametersList != null && OtherParametersList.Length != 0 && OtherParametersList.Length != 1 && OtherParametersList.Length != MyMatrixFuncList.Length)
                 {
                     throw new Exception(MessageCatalog.MessageLookup.GetString(142880));
                 }
@@ -332,7 +332,7 @@ namespace SyleNor
                     throw new Exception(MessageCatalog.MessageLookup.GetString(146810));
                 }
 
-                if (OtherParametersList != null && OtherParametersList.Length != 1 && OtherParametersList.Length != MyMatrixFuncList.Length)
+                if (OtherParametersList != null && OtherParametersList.Length != 0 && OtherParametersList.Length != 1 && OtherParametersList.Length != MyMatrixFuncList.Length)
                 {
                     throw new Exception(MessageCatalog.MessageLookup.GetString(147074));
                 }

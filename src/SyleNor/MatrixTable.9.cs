@@ -1254,7 +1254,7 @@ namespace SyleNor
                                             }
                                             else
                                                 scell = dtable.Rows[j][i].ToString();
-                                            newline.WriteTextValue(dtable.Columns[i].ColumnName, scell);
+                                            newline.WriteTextValue(dtable.Columns[i].ColumnName.ToLower(), scell);
                                             break;
                                         case FieldType.IntegerAttribute:
                                             if (dtable.Rows[j][i] == null || dtable.Rows[j][i] == DBNull.Value)
@@ -1265,7 +1265,7 @@ namespace SyleNor
                                             }
                                             else
                                                 icell = Convert.ToInt32(dtable.Rows[j][i].ToString());
-                                            newline.WriteNumValue(dtable.Columns[i].ColumnName, icell);
+                                            newline.WriteNumValue(dtable.Columns[i].ColumnName.ToLower(), icell);
                                             break;
                                         case FieldType.DateAttribute:
                                             if (dtable.Rows[j][i] == null || dtable.Rows[j][i] == DBNull.Value)
@@ -1279,7 +1279,7 @@ namespace SyleNor
                                                 icell = DateFunctions.DateToNumber((DateTime)dtable.Rows[j][i]);
                                             else
                                                 icell = (int)dtable.Rows[j][i];
-                                            newline.WriteNumValue(dtable.Columns[i].ColumnName, icell);
+                                            newline.WriteNumValue(dtable.Columns[i].ColumnName.ToLower(), icell);
                                             break;
                                         case FieldType.KeyFigure:
                                             if (dtable.Rows[j][i] == null || dtable.Rows[j][i] == DBNull.Value)
@@ -1289,8 +1289,8 @@ namespace SyleNor
                                                 xcell = KeyFigReplaceNull;
                                             }
                                             else
-                                                xcell = Convert.ToDouble(dtable.Rows[j][i].ToString());
-                                            newline.WriteKeyFigure(dtable.Columns[i].ColumnName, xcell);
+                                                xcell = Convert.ToDouble(dtable.Rows[j][i]);
+                                            newline.WriteKeyFigure(dtable.Columns[i].ColumnName.ToLower(), xcell);
                                             break;
                                         default:
                                             break;

@@ -440,8 +440,8 @@ namespace SyleNor
 
 
                 // As with the function list just above, OtherParametersList holds one entry shared
-                // by all condition rows or one entry per row. It may also be null.
-                if ((OtherParametersList != null) && ((OtherParametersList.Length != 1) && (OtherParametersList.Length != CondTbl.RowCount)))
+                // by all condition rows or one entry per row. It may also be null or empty.
+                if ((OtherParametersList != null) && (OtherParametersList.Length != 0) && ((OtherParametersList.Length != 1) && (OtherParametersList.Length != CondTbl.RowCount)))
                 { throw new Exception("Trewj1bWbw"); }
 
 
@@ -664,7 +664,7 @@ namespace SyleNor
 
                 // Here the parameter sets are counted against the function list, not against the
                 // condition count: either one shared set or one per function.
-                if ((OtherParametersList != null) && ((OtherParametersList.Length != 1) && (OtherParametersList.Length != MyTableFuncList.Length)))
+                if ((OtherParametersList != null) && (OtherParametersList.Length != 0) && ((OtherParametersList.Length != 1) && (OtherParametersList.Length != MyTableFuncList.Length)))
                 { throw new Exception("TKxDZkzqzc"); }
 
                 // now integrity checks ok.
@@ -875,7 +875,7 @@ namespace SyleNor
             }
 
 
-            if ((OtherParametersList != null) && ((OtherParametersList.Length != 1) && (OtherParametersList.Length != MyTableFuncList.Length)))
+            if ((OtherParametersList != null) && (OtherParametersList.Length != 0) && ((OtherParametersList.Length != 1) && (OtherParametersList.Length != MyTableFuncList.Length)))
             { throw new Exception("fehvzNtFuV"); }
 
             // now integrity checks ok.
@@ -1083,7 +1083,7 @@ namespace SyleNor
 
                 // The parameter sets are counted against the condition rows here: either one
                 // shared set or one per row.
-                if ((OtherParametersList != null) && ((OtherParametersList.Length != 1) && (OtherParametersList.Length != CondTbl.RowCount)))
+                if ((OtherParametersList != null) && (OtherParametersList.Length != 0) && ((OtherParametersList.Length != 1) && (OtherParametersList.Length != CondTbl.RowCount)))
                 { throw new Exception("Ft7YkD2hLx"); }
 
 

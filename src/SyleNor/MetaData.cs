@@ -90,8 +90,9 @@ namespace SyleNor
             // character passes this test, whatever the error message lists.
             myRegularExpression = @"^([^ ]+)$";
 
-            // The result already contains date, owner and keyfigure, so a row that names one of
-            // them throws on the duplicate.
+            // The result already contains date, owner and keyfigure, and ToDataSet writes them
+            // too, so a row that repeats a field with its type is skipped (AddFieldIfNew); a row
+            // that gives one of them another type throws.
             MetaData result = new MetaData();
 
             for (int i = 0; i < DTable.Rows.Count; i++)
@@ -119,7 +120,7 @@ namespace SyleNor
                 // suffix.
                 if (Regex.IsMatch(myType, @"^text\s?attrib(ute)?$"))
                 {
-                    try { result.AddNewField(myName, FieldType.TextAttribute); }
+                    try { result.AddFieldIfNew(myName, FieldType.TextAttribute); }
                     catch (Exception exc)
                     {
                         throw new Exception("MKlfqb=> text attribute: " + myName
@@ -131,7 +132,7 @@ namespace SyleNor
 
                 else if (Regex.IsMatch(myType, @"^int(eger)?\s?attrib(ute)?$"))
                 {
-                    try { result.AddNewField(myName, FieldType.IntegerAttribute); }
+                    try { result.AddFieldIfNew(myName, FieldType.IntegerAttribute); }
                     catch (Exception exc)
                     {
                         throw new Exception("MKlfqb=> integer attribute: " + myName
@@ -143,7 +144,7 @@ namespace SyleNor
 
                 else if (Regex.IsMatch(myType, @"^date\s?attrib(ute)?$"))
                 {
-                    try { result.AddNewField(myName, FieldType.DateAttribute); }
+                    try { result.AddFieldIfNew(myName, FieldType.DateAttribute); }
                     catch (Exception exc)
                     {
                         throw new Exception("MKlfqb=> date attribute: " + myName
@@ -155,7 +156,7 @@ namespace SyleNor
 
                 else if (Regex.IsMatch(myType, @"^(key\s?)?(fig(ure)?)?$"))
                 {
-                    try { result.AddNewField(myName, FieldType.KeyFigure); }
+                    try { result.AddFieldIfNew(myName, FieldType.KeyFigure); }
                     catch (Exception exc)
                     {
                         throw new Exception("MKlfqb=> key figure: " + myName
@@ -640,8 +641,9 @@ namespace SyleNor
             }//if
 
             // The duplicate test runs before the name test, so a repeated name is reported as a
-            // duplicate even when it is also malformed.
-            if (this.FieldNames != null && TextVector.IfValueFoundInSet(FieldName,
+            // duplicate even when it is also malformed. Names are stored lowercase, so the name
+            // is lowercased for this test too.
+            if (this.FieldNames != null && TextVector.IfValueFoundInSet(FieldName.ToLower(),
                                               this.FieldNames, "WjDcwG") == true)
             {
                 throw new Exception("WjDcwG=> variable {field}: " + FieldName
@@ -1254,12 +1256,14 @@ namespace SyleNor
                     TextMatrix myMatInfo;
                     NumMatrix myMatQuan;
 
-                    myMatInfo = TextMatrix.SelectColumns(
+                    // SelectColumns reads an empty index vector as all columns, so a group with no
+                    // columns gets an empty matrix instead.
+                    myMatInfo = myInfo.IsEmpty ? new TextMatrix() : TextMatrix.SelectColumns(
                                      myM, myInfo);
 
                     // The numeric columns are converted from their text cells, so those cells must
                     // hold integers.
-                    myMatQuan = TextMatrix.ToIntMatrix(
+                    myMatQuan = myQuan.IsEmpty ? new NumMatrix() : TextMatrix.ToIntMatrix(
                                    TextMatrix.SelectColumns(myM, myQuan),
                                                   0);
 
@@ -1929,12 +1933,13 @@ namespace SyleNor
                         DataTable VecTable = new DataTable();
 
                         VecTable.TableName = "HierarchyFields" + i;
-                        VecTable.Columns.Add("FieldName", typeof(System.String));
+                        // ImportFromXMLfile reads this column as the text field "hierarchy".
+                        VecTable.Columns.Add("hierarchy", typeof(System.String));
 
                         for (int j = 0; j < this.HierarchyFieldsI[i].nLength; j++)
                         {
                             DataRow LocRow = VecTable.NewRow();
-                            LocRow["FieldName"] = this.HierarchyFieldsI[i][j];
+                            LocRow["hierarchy"] = this.HierarchyFieldsI[i][j];
                             VecTable.Rows.Add(LocRow);
                         }
 

@@ -985,9 +985,10 @@ namespace SyleNor
             }
             if (M1.nRows == 1)
             {
+                // One row is group 0 and the first row of it, as the loop below would give.
                 Mu = new NumMatrix(M1);
-                RowInd1 = new NumVector(new int[] { 1 });
-                RowIndU = new NumVector();
+                RowInd1 = new NumVector(new int[] { 0 });
+                RowIndU = new NumVector(new int[] { 0 });
                 return;
             }
 
@@ -1089,9 +1090,11 @@ namespace SyleNor
             {
                 var V = ToVector(M, MatrixAlignment.nVertical, k - i - 1);
                 NumVector tempRowInd;
-                NumVector.Sort1(V, out tempRowInd);
+                // A descending key sorts ~x (order reversed, no overflow) so that ties keep their
+                // order; reversing the ascending result would reverse the earlier keys' order too.
                 if (ColInd[(k - i - 1)] < 0)
-                    tempRowInd = NumVector.Reverse(tempRowInd);
+                    V = new NumVector(V.toArray.Select(x => ~x).ToArray());
+                NumVector.Sort1(V, out tempRowInd);
                 // RowInd and M are reordered by the same permutation. RowInd thus keeps the M1 row
                 // index of each current row of M, and the next pass sorts the rows already
                 // reordered.

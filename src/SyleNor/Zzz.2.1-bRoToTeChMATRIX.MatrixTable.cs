@@ -182,10 +182,12 @@ namespace SyleNor
                 else
                 {
                     // Each requested field is mapped to its current column. For example, current
-                    // [A,B,C] and requested [C,A,B] give [2,0,1].
-                    Vector<string>.MapToIndices(tfields.TextAttributes, tableFields.TextAttributes, out NumVector newTextInd, out _);
-                    Vector<string>.MapToIndices(tfields.NumAttributes, tableFields.NumAttributes, out NumVector newNumInd, out _);
-                    Vector<string>.MapToIndices(tfields.KeyFigures, tableFields.KeyFigures, out NumVector newKeyInd, out _);
+                    // [A,B,C] and requested [C,A,B] give [2,0,1]. A kind without fields keeps empty
+                    // indices (MapToIndices rejects empty vectors), as TableRow's reordering does.
+                    NumVector newTextInd = new NumVector(), newNumInd = new NumVector(), newKeyInd = new NumVector();
+                    if (!tfields.TextAttributes.IsEmpty) Vector<string>.MapToIndices(tfields.TextAttributes, tableFields.TextAttributes, out newTextInd, out _);
+                    if (!tfields.NumAttributes.IsEmpty) Vector<string>.MapToIndices(tfields.NumAttributes, tableFields.NumAttributes, out newNumInd, out _);
+                    if (!tfields.KeyFigures.IsEmpty) Vector<string>.MapToIndices(tfields.KeyFigures, tableFields.KeyFigures, out newKeyInd, out _);
 
                     return new MatrixTable(tfields, TextMatrix.SelectColumns(textData, newTextInd), NumMatrix.SelectColumns(numData, newNumInd), KeyMatrix.SelectColumns(keyData, newKeyInd));
                 }

@@ -15,7 +15,8 @@
 //                                (a text value that is exactly such a date is changed too)
 //   CURRENT_TIMESTAMP         -> datetime('now', 'localtime')   (SQL Server gives local time, SQLite UTC)
 //   sys.databases             -> (select @standin_database collate nocase as name)   (the connected database)
-//   information_schema.columns -> (table_name, column_name of every table, from pragma_table_info)
+//   information_schema.columns -> (table_name, column_name of every table, from pragma_table_info;
+//                                table_name compared ignoring case, as SQL Server does)
 
 using System;
 using System.Data;
@@ -253,7 +254,7 @@ namespace SqlServerStandIn
 			  " COLLATE NOCASE");
 			sql = CurrentTimestamp.Replace(sql, "datetime('now', 'localtime')");
 			sql = SysDatabases.Replace(sql, "(select " + DatabaseParameter + " collate nocase as name)");
-			return SchemaColumns.Replace(sql, "(select t.name as table_name, c.name as column_name " +
+			return SchemaColumns.Replace(sql, "(select t.name collate nocase as table_name, c.name as column_name " +
 			  "from sqlite_master t join pragma_table_info(t.name) c where t.type = 'table')");
 			}
 
