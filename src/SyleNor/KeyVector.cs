@@ -1040,11 +1040,11 @@ namespace SyleNor
                 return new TextVector();
             }
             TextVector b = new TextVector(a.nLength);
-            // Each element uses the default double formatting of the current culture, unlike the
-            // "G" format used by FormatElements.
+            // Each element uses the round-trip "R" format of the current culture, which parses back
+            // to the same double.
             for (int i=0; i< a.nLength; i++)
             {
-                b[i] = a[i].ToString();
+                b[i] = a[i].ToString("R");
             }
             return b;
         }

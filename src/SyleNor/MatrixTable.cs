@@ -762,13 +762,13 @@ namespace SyleNor
                     return false;
                 if (tprimary.RowCount != tsecondary.RowCount)
                     return false;
-                // Both tables are put into row order by SortRows so that rows can be matched by
-                // index; the results replace the local references.
+                // Both tables are put into row order by SortRows, on every column of the first table,
+                // so that rows can be matched by index; the results replace the local references.
                 if (IgnoreRowOrder)
                 {
-                    // rearange rows accoring to sorted strings
-                    tprimary = tprimary.SortRows();
-                    tsecondary = tsecondary.SortRows();
+                    string AllColumns = String.Join(",", tprimary.ColumnNames.toArray);
+                    tprimary = tprimary.SortRows(AllColumns);
+                    tsecondary = tsecondary.SortRows(AllColumns);
                 }
                 for (int i = 0; i < tprimary.RowCount; i++)
                 {

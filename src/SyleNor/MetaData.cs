@@ -217,9 +217,8 @@ namespace SyleNor
                 // layout ToDataSet writes first.
                 MetaData res = ReadFieldsFromDataTable(DSet.Tables[0]);
                 // "hierarchy" is added after the fields are read, so the hierarchy tables below
-                // can be converted with it as a text column. If the properties table already lists
-                // "hierarchy", this throws as a duplicate.
-                res.AddNewField("hierarchy", FieldType.TextAttribute);
+                // can be converted with it as a text column.
+                res.AddFieldIfNew("hierarchy", FieldType.TextAttribute);
 
                 // After the first table, tables come in pairs: a hierarchy matrix, then its table
                 // of field names. With an odd count, Tables[i + 1] does not exist and the outer

@@ -243,9 +243,7 @@ namespace SyleNor
             // Each cell is right-aligned in a 15-character field. PadLeft never shortens, so
             // longer texts widen their cell and push later columns out of line.
             int sW = 15;
-            // The verbatim literal holds a backslash followed by the letter n, not a line break,
-            // so every row ends with those two characters and the whole result stays on one line.
-            string rd = @"\n";
+            string rd = "\r\n";
 
             //Checking if the array is not null  
             if (arr == null)

@@ -105,6 +105,11 @@ namespace SyleNor.Tests
             Assert.Equal("120,80,50", Sales(t.FilterTableB(ConditionCell.CreateConditionCell_C(md, "year", ConditionCellType.ValueList, ConditionLogic.Intersect, 2024, 2023))));
             Assert.Equal("80,30", Sales(t.FilterTableB(ConditionCell.CreateConditionCell_C(md, "product", ConditionCellType.ValueList, ConditionLogic.Intersect, "pears"))));
             Assert.Equal("80,70", Sales(t.FilterTableB(ConditionCell.CreateConditionCell_C(md, "cost", ConditionCellType.Range_ClosedOpen, ConditionLogic.Exclude, 50.0, 100.0))));
+            // Values with more than 15 significant digits are matched exactly.
+            MatrixTable p = MatrixTable.CreateTableWithElements_A(TableFields.CreateTableFields(md, "product", "sales"),
+                "a", 1.0 / 3, "b", 0.1 + 0.2, "c", 2.5);
+            Assert.Equal("a,b", string.Join(",", p.FilterTableB(ConditionCell.CreateConditionCell_C(md, "sales",
+                ConditionCellType.ValueList, ConditionLogic.Intersect, 1.0 / 3, 0.1 + 0.2)).GetColumnTextAttribute("product").toArray));
         }
 
         [Fact]

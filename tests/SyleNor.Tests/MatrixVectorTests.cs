@@ -227,6 +227,8 @@ namespace SyleNor.Tests
         public void TextMatrix_CreatesPartitionsGroupsAndCombines()
         {
             TextMatrix M = TM(3, 2, "a", "x", "b", "y", "a", "x");
+            Assert.Equal("a".PadLeft(15) + "x".PadLeft(15) + "\r\n" + "b".PadLeft(15) + "y".PadLeft(15) + "\r\n"
+                + "a".PadLeft(15) + "x".PadLeft(15) + "\r\n", M.ToString());
             Is("k k", TextMatrix.CreateConstantMatrix(1, 2, "k"));
             Is("a b|c d", TextMatrix.VectorsToMatrix(RowByRow, T("a", "b"), T("c", "d")));
             Is("a c e|b d f", TextMatrix.OneDimArrayToMatrix(new[] { "a", "b", "c", "d", "e", "f" }, 2, 3, false));

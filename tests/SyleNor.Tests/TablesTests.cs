@@ -183,6 +183,10 @@ public class TablesTests
                 Assert.Equal(MetaData.GetHierarchyMatrix(md, h).toArray, MetaData.GetHierarchyMatrix(back, h).toArray);
             }
 
+            // Exported again, the re-read metadata (which lists "hierarchy") imports once more.
+            MetaData.ExportToXMLfile(back, "md2", d, false);
+            Assert.Equal(back.AllFields.toArray, MetaData.ImportFromXMLfile("md2", d).AllFields.toArray);
+
             // With a time stamp both files get "_<stamp>" after the name.
             MetaData.ExportToXMLfile(md, "st", d);
             var stamped = Path.GetFileName(Assert.Single(Directory.GetFiles(dir, "st_*.schema.xml")));
@@ -300,6 +304,10 @@ public class TablesTests
         var reversed = t.SelectRows(new NumVector(new[] { 4, 3, 2, 1, 0 })).Clone();
         Assert.True(reversed.IsEqual(t));
         Assert.False(reversed.IsEqual(t, 1e-6, true, false));
+        Assert.True(t.SelectColumns(V("cost", "sales", "day", "year", "product", "region")).IsEqual(t));
+        var ps = TF(md, "product", "sales");
+        Assert.True(MatrixTable.CreateTableWithElements_A(ps, "a", 1.0, "a", 2.0, "b", 3.0)
+            .IsEqual(MatrixTable.CreateTableWithElements_A(ps, "a", 2.0, "b", 3.0, "a", 1.0)));
         var other = MatrixTable.CreateTableWithElements_B(md, V("product", "region", "year", "day", "cost", "sales"),
             "apples", "north", 2024, Sample.Day(2024, 1, 15), 100.0, 120.0);
         var first = t.SelectRows(new NumVector(new[] { 0 }));
