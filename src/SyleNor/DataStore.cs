@@ -2744,6 +2744,9 @@ namespace SyleNor
 				while (reader.Read())
 					{
 					InstanceKeyValuesFromDB = reader["TableInstanceIdentifier"].ToString();
+					// An instance matches only when its identifier has exactly the fields asked for.
+					if (System.Text.RegularExpressions.Regex.Split(InstanceKeyValuesFromDB, " and ").Length != fldNames.nLength)
+						continue;
 					CRowKey = ParseRowFromString(InstanceKeyValuesFromDB, InstanceKeyFields.metaData);
 					instList = instList.AppendRow(CRowKey);
 					}
@@ -3058,6 +3061,16 @@ namespace SyleNor
 				daptr.Fill(dt);
 				daptr.Dispose();
 
+				// An instance matches only when its identifier has exactly the fields asked for.
+				if (InstanceRowFields != null)
+					{
+					foreach (System.Data.DataRow row in dt.Select())
+						if (System.Text.RegularExpressions.Regex.Split(row["TableInstanceIdentifier"].ToString(), " and ").Length
+						  != InstanceRowFields.ColumnCount)
+							row.Delete();
+					dt.AcceptChanges();
+					}
+
 				return dt;
 				}
 			catch (Exception ex)
@@ -3147,7 +3160,8 @@ namespace SyleNor
 			try
 				{
 				dt = FindTableInstanceInfo(TableName, CalcInstance.GetTableFields,
-						new DateTime(1900, 1, 1), new DateTime(9999, 12, 31), CalcInstance, NetworkName, NodeName);
+						new DateTime(1900, 1, 1), new DateTime(9999, 12, 31), CalcInstance, NetworkName, NodeName, null,
+						CheckIfTableInstanceIsLocked(TableName, CalcInstance, NetworkName, NodeName));
 
 				if (dt.Rows.Count > 1)
 					{

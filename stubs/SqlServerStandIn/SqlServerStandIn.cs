@@ -11,14 +11,15 @@
 // the rest passes through as it is:
 //   VarChar(MAX)              -> VarChar                 (SQLite takes no MAX length)
 //   VarChar, VarChar(n)       -> ... COLLATE NOCASE      (SQL Server's default collation ignores case)
-//   'dd-MMM-yyyy' literals    -> 'yyyy-MM-dd'            (the date form SQLite compares and reads back)
-//                                (a text value that is exactly such a date is changed too)
+//   'dd-MMM-yyyy' literals    -> 'yyyy-MM-dd'            (the date form SQLite compares and reads back;
+//                                only where it goes into, or is compared with, a Date or DateTime column)
 //   CURRENT_TIMESTAMP         -> datetime('now', 'localtime')   (SQL Server gives local time, SQLite UTC)
 //   sys.databases             -> (select @standin_database collate nocase as name)   (the connected database)
 //   information_schema.columns -> (table_name, column_name of every table, from pragma_table_info;
 //                                table_name compared ignoring case, as SQL Server does)
 
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Globalization;
@@ -134,6 +135,8 @@ namespace SqlServerStandIn
 		private static readonly Regex CurrentTimestamp = new Regex(@"\bCURRENT_TIMESTAMP\b", RegexOptions.IgnoreCase);
 		private static readonly Regex SysDatabases = new Regex(@"\bsys\s*\.\s*databases\b", RegexOptions.IgnoreCase);
 		private static readonly Regex SchemaColumns = new Regex(@"\binformation_schema\s*\.\s*columns\b", RegexOptions.IgnoreCase);
+		private static readonly Regex InsertColumns = new Regex(@"^\s*insert\s+into\s+[^(]+\(([^)]*)\)\s*values", RegexOptions.IgnoreCase);
+		private static readonly Regex ComparedColumn = new Regex(@"\[?(\w+)\]?\s*(=|<>|!=|<=|>=|<|>)\s*$");
 
 		private readonly SqliteCommand inner = new SqliteCommand();
 		private SqlServerStandInConnection connection;
@@ -191,7 +194,7 @@ namespace SqlServerStandIn
 
 		public override void Prepare()
 			{
-			inner.CommandText = ToSqlite(CommandText);
+			inner.CommandText = ToSqlite(CommandText, DateColumns());
 			if (inner.CommandText.Contains(DatabaseParameter))
 				{
 				if (!inner.Parameters.Contains(DatabaseParameter))
@@ -231,17 +234,42 @@ namespace SqlServerStandIn
 			}
 
 		/// <summary>
-		/// Rewrites the T-SQL that SQLite can't read as SQL Server does (see the top of this file).
-		/// String literals are left as they are, except those that are dates in the form dd-MMM-yyyy.
+		/// The names of the columns declared Date or DateTime in the tables of the database.
 		/// </summary>
-		internal static string ToSqlite(string sql)
+		private HashSet<string> DateColumns()
+			{
+			HashSet<string> names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+			using (SqliteCommand columns = new SqliteCommand("select c.name from sqlite_master t join pragma_table_info(t.name) c " +
+			  "where t.type = 'table' and c.type like '%date%'", connection.Inner, inner.Transaction))
+			using (SqliteDataReader reader = columns.ExecuteReader())
+				while (reader.Read())
+					names.Add(reader.GetString(0));
+			return names;
+			}
+
+		/// <summary>
+		/// Rewrites the T-SQL that SQLite can't read as SQL Server does (see the top of this file).
+		/// String literals are left as they are, except dates in the form dd-MMM-yyyy that go into one of
+		/// DateColumns (by their place in an insert's values) or are compared with one.
+		/// </summary>
+		internal static string ToSqlite(string sql, ICollection<string> DateColumns)
 			{
 			StringBuilder sqlite = new StringBuilder();
-			int at = 0;
+			Match insert = InsertColumns.Match(sql);
+			string[] columns = insert.Groups[1].Value.Split(',');
+			int valuesAt = insert.Success ? insert.Index + insert.Length : sql.Length;
+			int at = 0, column = -1;
 			foreach (Match literal in Literal.Matches(sql))
 				{
-				sqlite.Append(RewriteWords(sql.Substring(at, literal.Index - at)));
-				sqlite.Append(RewriteDate(literal.Value));
+				string before = sql.Substring(at, literal.Index - at);
+				sqlite.Append(RewriteWords(before));
+				if (literal.Index > valuesAt)
+					foreach (char c in sql.Substring(Math.Max(at, valuesAt), literal.Index - Math.Max(at, valuesAt)))
+						column = c == '(' ? 0 : c == ',' ? column + 1 : column;
+				Match compared = ComparedColumn.Match(before);
+				string name = compared.Success ? compared.Groups[1].Value
+				  : literal.Index > valuesAt && column >= 0 && column < columns.Length ? columns[column].Trim().Trim('[', ']') : null;
+				sqlite.Append(name != null && DateColumns.Contains(name) ? RewriteDate(literal.Value) : literal.Value);
 				at = literal.Index + literal.Length;
 				}
 			sqlite.Append(RewriteWords(sql.Substring(at)));

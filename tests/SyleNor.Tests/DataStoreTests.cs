@@ -21,6 +21,7 @@ namespace SyleNor.Tests
         {
             Directory.CreateDirectory(dir);
             md.AddNewField("cond_region", FieldType.TextAttribute);
+            md.AddNewField("zone", FieldType.TextAttribute);
             ds.OpenConnection("Data Source=" + Path.Combine(dir, "shop.sqlite"));
         }
 
@@ -118,7 +119,10 @@ namespace SyleNor.Tests
             DataTable dt = Sample.Sales(md).ToDataTable();
             dt.TableName = "flat";
             dt.Rows[0]["product"] = "bob's";
+            dt.Rows[1]["product"] = "05-Mar-2021";
             ds.WriteTable(dt, md);
+            Assert.Equal("bob's,05-Mar-2021,apples,apples,pears", Col(ds.ReadWholeDBTable("flat"), "product"));
+            Assert.Equal("80", Col(ds.ReadWholeDBTable("flat", "product like '05-%'"), "sales"));
 
             Assert.Equal("70", Col(ds.ReadWholeDBTable("flat", Row("region", "south", "day", D(2025, 6, 30))), "sales"));
             Assert.Equal("120", Col(ds.ReadWholeDBTable("flat", Row("product", "bob's", "region", "NORTH")), "sales"));
@@ -238,13 +242,14 @@ namespace SyleNor.Tests
             Assert.Equal(0, ds.GetTableInstanceInfo("orders").Rows.Count);
         }
 
-        /// <summary>Instances keyed by (product, region), one by region alone, one in another table.</summary>
+        /// <summary>Instances keyed by (product, region), one by (product, region, zone), one by region alone, one in another table.</summary>
         private void WriteKeyedInstances()
         {
             ds.WriteTableInstance(North, "sales", Row("product", "apples", "region", "north"));
             ds.WriteTableInstance(South, "sales", Row("product", "pears", "region", "north"));
             ds.WriteTableInstance(South, "sales", Row("product", "apples", "region", "south"));
             ds.WriteTableInstance(South, "sales", Row("product", "apples", "region", "northeast"));
+            ds.WriteTableInstance(South, "sales", Row("product", "apples", "region", "north", "zone", "east"));
             ds.WriteTableInstance(South, "sales", Key("north"), null, null, null, "by region");
             ds.WriteTableInstance(South, "stock", Key("north"));
         }
@@ -260,10 +265,10 @@ namespace SyleNor.Tests
             Assert.Equal("north", Col(ds.GetTableInstanceList("sales", Region, out log), "region"));
 
             TableRow[] rows = ds.GetTableInstanceList("sales", Key("NORTH"), out log);
-            Assert.Equal(new[] { "apples", "none", "pears" }, rows.Select(r => r.ColumnNames.nLength == 1 ? "none" : r.GetFieldValue("product").ToString()).OrderBy(x => x));
+            Assert.Equal(new[] { "apples", "apples", "none", "pears" }, rows.Select(r => r.ColumnNames.nLength == 1 ? "none" : r.GetFieldValue("product").ToString()).OrderBy(x => x));
             Assert.Equal("70", Col(ds.ReadAggregateTableInstances("sales", Row("region", "south"), out log), "sales"));
             Assert.Equal("70", Col(ds.ReadAggregateTableInstances("sales", Row("product", "pears", "region", "north"), out log), "sales"));
-            Assert.Equal(new[] { "120", "70", "70", "80" },
+            Assert.Equal(new[] { "120", "70", "70", "70", "80" },
                 Col(ds.ReadAggregateTableInstances("sales", Row("product", "apples"), out log), "sales").Split(',').OrderBy(x => x));
 
             Assert.Null(ds.GetTableInstanceList("sales", Key("east"), out log));
@@ -277,14 +282,15 @@ namespace SyleNor.Tests
         {
             WriteKeyedInstances();
             DateTime from = DateTime.Today.AddDays(-1), to = DateTime.Today.AddDays(1);
-            Assert.Equal(6, ds.FindTableInstanceInfo(null, null, from, to).Rows.Count);
+            Assert.Equal(7, ds.FindTableInstanceInfo(null, null, from, to).Rows.Count);
             Assert.Equal("sales,stock", Col(ds.FindTableInstanceInfo(null, Region, from, to), "tableName"));
+            Assert.Equal(4, ds.FindTableInstanceInfo("sales", Fields("product", "region"), from, to).Rows.Count);
             Assert.Equal("region = north", Col(ds.FindTableInstanceInfo("sales", null, from, to, null, null, null, null, false, "REGION"), "TableInstanceIdentifier"));
             Assert.Equal(0, ds.FindTableInstanceInfo("sales", null, from.AddDays(-5), from).Rows.Count);
 
             ds.LockTableInstance("sales", Key("north"));
             Assert.Equal("region = north", Col(ds.FindTableInstanceInfo("sales", null, from, to, null, null, null, null, true), "TableInstanceIdentifier"));
-            Assert.Equal(4, ds.FindTableInstanceInfo("sales", null, from, to).Rows.Count);
+            Assert.Equal(5, ds.FindTableInstanceInfo("sales", null, from, to).Rows.Count);
         }
 
         [Fact]
@@ -299,6 +305,10 @@ namespace SyleNor.Tests
             Assert.Equal("False", info["lockFlag"]);
             Assert.InRange(ds.GetTimestampOfInstance("sales", Key("south"), null, null), before, after);
             Assert.Throws<Exception>(() => ds.GetTimestampOfInstance("sales", Key("west"), null, null));
+
+            ds.LockTableInstance("sales", Key("north"));
+            Assert.Equal("True", ds.GetTableInstanceInfo("sales", Key("north"), null, null)["lockFlag"]);
+            Assert.InRange(ds.GetTimestampOfInstance("sales", Key("north"), null, null), before, after);
         }
 
         [Fact]
