@@ -60,7 +60,7 @@ namespace SyleNor
             TrackUsage(false);
             ProductInformationUi.ProductInformationForm Product_Information2 = new ProductInformationUi.ProductInformationForm();
             // Blocks until the information window is closed.
-            System.Windows.Forms.Application.Run(Product_Information2);
+            Product_Information2.ShowDialog();
             Product_Information2.BringToFront();
         }
 
@@ -81,9 +81,9 @@ namespace SyleNor
             if (ResultMatrix.RowCount > MaxRowCount)
             {
                 var localForm_MessageBox = new Form_MessageBox("Warning maximum of " + MaxRowCount + " template logging with using the ResultManager results is a completion of manufacturing scope for software to become public for the consumption of this business rule workbench for statistical exceptions use of software and cannot be used in more than a production mode by workbench but alternatively filed for pro mode application: buyer notified by email.", "Logging Alert", "1/(Use Rule.2)* software holding memory over set/assigned time for buss rules and workbenchs for resolution action involved = Transition", "Pro Mode Application Diagnostic.2");
-                // Application.Run blocks until the form closes, so the delay and the exception
+                // ShowDialog blocks until the form closes, so the delay and the exception
                 // come after the user dismisses it.
-                System.Windows.Forms.Application.Run(localForm_MessageBox);
+                localForm_MessageBox.ShowDialog();
                 localForm_MessageBox.BringToFront();
                 Thread.Sleep(5000);
                 throw new System.Exception("Business logic exception failed to load");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using SyleNor;
 using Xunit;
@@ -78,6 +79,31 @@ namespace SyleNor.Tests
                 if (Failure != null) throw new Exception("window check failed", Failure);
                 Assert.True(Seen);
             }
+        }
+
+        /// <summary>
+        /// Runs act from the Shown handler of a host form that runs its own message loop under
+        /// Application.Run, as a program that calls the library from its window does, then closes the
+        /// host. Fails when the host's loop does not end within a minute.
+        /// </summary>
+        static void RunInHost(Action act)
+        {
+            Exception failure = null;
+            var thread = new System.Threading.Thread(() =>
+            {
+                Form host = new Form();
+                host.Shown += (s, e) =>
+                {
+                    try { act(); }
+                    catch (Exception ex) { failure = ex; }
+                    finally { host.Close(); }
+                };
+                Application.Run(host);
+            }) { IsBackground = true };
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(60000), "the host's message loop did not end");
+            if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
         }
 
         /// <summary>Types the path into a save dialog's file name box and presses Save.</summary>
@@ -374,20 +400,7 @@ namespace SyleNor.Tests
             AssertSameTable(sales.SelectColumns(TextVector.CreateVectorWithElements("product", "cost")), back);
         }
 
-        // ---- 5. Product information ----
-
-        [Fact]
-        public void ProductInformation_ShowsNameAndVersionUntilClosed()
-        {
-            string[] texts = null;
-            using (new WindowCloser(f => f.GetType().Name == "ProductInformationForm",
-                                    f => texts = Find<Label>(f).Select(l => l.Text).ToArray()))
-                ProtosHelp.ProductInformation();
-            Assert.Contains("SyleNor", texts);
-            Assert.Contains(texts, t => t.Contains(typeof(MatrixTable).Assembly.GetName().Version.ToString()));
-        }
-
-        // ---- 6. Row limit ----
+        // ---- 5. Row limit ----
 
         static DataTable Years(int rows)
         {
@@ -405,14 +418,25 @@ namespace SyleNor.Tests
             Assert.Equal(9999, t.GetFieldValue("year", 9999));
         }
 
+        // ---- 6. Product information and the row-limit alert, from a host form's running loop ----
+
         [Fact]
-        public void RowLimit_MoreRowsShowTheAlertAndThrow()
+        public void ProductInformation_ThenMoreRowsThanTheLimit_OpenTheirWindowsFromAHostForm()
         {
+            string[] texts = null;
             string caption = null;
-            Exception ex;
-            using (new WindowCloser(f => f.GetType().Name == "Form_MessageBox",
-                                    f => { caption = f.Text; Assert.Contains(Find<Label>(f), l => l.Text.Contains("maximum of 10000")); }))
-                ex = Assert.Throws<Exception>(() => MatrixTable.Import_from_DataTable(Years(10001), Sample.Meta()));
+            Exception ex = null;
+            RunInHost(() =>
+            {
+                using (new WindowCloser(f => f.GetType().Name == "ProductInformationForm",
+                                        f => texts = Find<Label>(f).Select(l => l.Text).ToArray()))
+                    ProtosHelp.ProductInformation();
+                using (new WindowCloser(f => f.GetType().Name == "Form_MessageBox",
+                                        f => { caption = f.Text; Assert.Contains(Find<Label>(f), l => l.Text.Contains("maximum of 10000")); }))
+                    ex = Assert.Throws<Exception>(() => MatrixTable.Import_from_DataTable(Years(10001), Sample.Meta()));
+            });
+            Assert.Contains("SyleNor", texts);
+            Assert.Contains(texts, t => t.Contains(typeof(MatrixTable).Assembly.GetName().Version.ToString()));
             Assert.Equal("Logging Alert", caption);
             Assert.Equal("Business logic exception failed to load", ex.Message);
         }
