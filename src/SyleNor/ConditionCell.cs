@@ -190,8 +190,6 @@ namespace SyleNor
         {
             ct = ConditionCellType.Undefined;
             condValues = new TextVector();
-            if (ConditionStr == null || ConditionStr.Trim() == "")
-                throw new Exception("ConditionCell.ConditionCell: Empty condition string is not allowed");
 
             string str = ConditionStr.Trim();
             ConditionCellType ctype = ConditionCellType.ValueList;

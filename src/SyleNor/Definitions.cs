@@ -143,12 +143,6 @@ namespace SyleNor
     {
         public double LowerLimit;
         public double UpperLimit;
-
-        public KeyValueRange(double LowerLimit, double UpperLimit)
-        {
-            this.LowerLimit = LowerLimit;
-            this.UpperLimit = UpperLimit;
-        }
     }
 
     /// <summary>

@@ -443,8 +443,7 @@ namespace SyleNor
                 throw new Exception("Empty input vector!");
             }
             // Positions are sorted by their value, and equal values by the position itself, so
-            // equal values keep their order. (Adding i * 1E-6 / nLength as a tie-break put values
-            // closer than that out of order, and was lost on large values.)
+            // equal values keep their order.
             int[] pos = new NumVector(0, 1, Vin.nLength).Items;
             Vind = new NumVector(0, 1, Vin.nLength);
             // Afterwards Vind gives, for each sorted slot, the position that element had in Vin.
@@ -960,8 +959,7 @@ namespace SyleNor
             if (Vind.IsEmpty)
             {
                 // With no indices to exclude, the input instance itself is returned, so the caller
-                // and the result share one object. (An empty vector holds a zero-length array, not
-                // null, so a null test let it through to Sort1, which rejects it.)
+                // and the result share one object.
                 return Vin;
             }
 

@@ -145,12 +145,6 @@ namespace SyleNor
             return new NumVector(Vout.toArray);
         }
 
-        public static NumVector Reverse(NumVector Vin)
-        {
-            Vector<int> Vout = Vector<int>.Reversed(Vin);
-            return new NumVector(Vout.toArray);
-        }
-
         public static NumVector Append(NumVector V1, NumVector V2)
         {
             Vector<int> Vout = Vector<int>.Concatenate(V1, V2);

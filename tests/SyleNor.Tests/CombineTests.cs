@@ -146,8 +146,8 @@ namespace SyleNor.Tests
         [Fact]
         public void CombinateMatrixRows_B_DrawsKeyFiguresFromTheirRanges()
         {
-            var r = CombinateMatrixRows_B(Gen(Sample.Meta()), Regions2(), Years3(), new KeyValueRange(0, 1),
-                new Dictionary<string, KeyValueRange> { { "cost", new KeyValueRange(100, 110) } }, 7);
+            var r = CombinateMatrixRows_B(Gen(Sample.Meta()), Regions2(), Years3(), new KeyValueRange { LowerLimit = 0, UpperLimit = 1 },
+                new Dictionary<string, KeyValueRange> { { "cost", new KeyValueRange { LowerLimit = 100, UpperLimit = 110 } } }, 7);
             Assert.Equal(new[] { 1, 2, 3, 1, 2, 3 }, Num(r, "year"));
             Assert.All(Key(r, "sales"), v => Assert.InRange(v, 0, 1));
             Assert.All(Key(r, "cost"), v => Assert.InRange(v, 100, 110));
@@ -185,7 +185,7 @@ namespace SyleNor.Tests
         public void CombinateFieldValues_B_CombinesValuesAndDrawsKeyFigures()
         {
             var r = CombinateFieldValues_B(Gen(Sample.Meta()), new Dictionary<string, TextVector> { { "region", V("n", "s") } }, null,
-                new KeyValueRange(5, 6), new Dictionary<string, KeyValueRange> { { "cost", new KeyValueRange(100, 110) } }, "E", 7, 3);
+                new KeyValueRange { LowerLimit = 5, UpperLimit = 6 }, new Dictionary<string, KeyValueRange> { { "cost", new KeyValueRange { LowerLimit = 100, UpperLimit = 110 } } }, "E", 7, 3);
             Assert.Equal(new[] { "n", "s" }, Txt(r, "region"));
             Assert.Equal(new[] { 7, 7 }, Num(r, "year"));
             Assert.Equal(KeyVector.CreateRandomVector_B(2, 3, 5, 6).toArray, Key(r, "sales"));

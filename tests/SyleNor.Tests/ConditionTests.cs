@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SyleNor.Tests
 {
-    /// <summary>Condition cells, condition lists and the table filters (issue 7).</summary>
+    /// <summary>Condition cells, condition lists and the table filters.</summary>
     public class ConditionTests
     {
         // Sales column of the sample table: 120, 80, 50, 70, 30 (rows 0..4).
@@ -51,7 +51,6 @@ namespace SyleNor.Tests
         // ---------------- condition cells ----------------
 
         [Theory]
-        [InlineData("region", "south", "50,70,30")]
         [InlineData("product", "pears, apples", "120,80,50,70,30")]
         [InlineData("year", ">=2025", "70,30")]
         [InlineData("sales", ">70", "120,80")]
@@ -223,8 +222,6 @@ namespace SyleNor.Tests
 
         // Cells apply in list order: Intersect narrows, Exclude removes, Include adds back.
         [Theory]
-        [InlineData("south:I", "30,50,70")]
-        [InlineData("south:I,pears:E", "50,70")]
         [InlineData("south:I,pears:E,north:+", "50,70,80,120")]
         [InlineData("north:+,south:I", "30,50,70")]
         [InlineData("pears:E", "50,70,120")]

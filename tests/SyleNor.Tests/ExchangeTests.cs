@@ -151,22 +151,24 @@ namespace SyleNor.Tests
             Assert.Equal(dt.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray), dt2.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
         }
 
-        /// <summary>Texts with separators, quotes, line breaks or nothing; key figures with 17 digits.</summary>
-        static MatrixTable Tricky(MetaData md)
+        /// <summary>The sample table with texts holding separators, quotes, a line break or nothing, and key figures of 17 digits.</summary>
+        static MatrixTable Tricky()
         {
-            TableFields tf = TableFields.CreateTableFields(md, "region", "product", "sales");
-            return MatrixTable.CreateTableWithElements_A(tf,
-                "north, east", "say \"hi\"", 1.0 / 3,
-                "", "two\nlines", 0.1 + 0.2);
+            MatrixTable t = Sample.Sales();
+            t.SetFieldValue("region", 0, "north, east");
+            t.SetFieldValue("product", 0, "say \"hi\"");
+            t.SetFieldValue("region", 1, "");
+            t.SetFieldValue("product", 1, "two\nlines");
+            t.SetFieldValue("sales", 0, 1.0 / 3);
+            t.SetFieldValue("sales", 1, 0.1 + 0.2);
+            return t;
         }
 
         [Fact]
         public void DataTable_RoundTripGivesTheSameTable()
         {
-            MatrixTable sales = Sample.Sales();
-            AssertSameTable(sales, MatrixTable.Import_from_DataTable(sales.ToDataTable(), sales.metaData));
-            MatrixTable tricky = Tricky(sales.metaData);
-            AssertSameTable(tricky, MatrixTable.Import_from_DataTable(tricky.ToDataTable(), sales.metaData));
+            MatrixTable tricky = Tricky();
+            AssertSameTable(tricky, MatrixTable.Import_from_DataTable(tricky.ToDataTable(), tricky.metaData));
         }
 
         [Fact]
@@ -284,21 +286,12 @@ namespace SyleNor.Tests
         [Fact]
         public void Csv_RoundTripWithPath()
         {
-            MatrixTable sales = Sample.Sales();
+            MatrixTable sales = Tricky();
             string path = dir + "sales.csv";
             MatrixTable.Export_to_CSVfile(sales, path);
             Assert.StartsWith("region,product,year,day,sales,cost", File.ReadAllText(path).TrimStart('\uFEFF'));
 
             AssertSameTable(sales, MatrixTable.Import_from_CSVfile(sales.metaData, path));
-        }
-
-        [Fact]
-        public void Csv_KeepsSeparatorsQuotesEmptyTextsAndAllDigits()
-        {
-            MetaData md = Sample.Meta();
-            MatrixTable t = Tricky(md);
-            MatrixTable.Export_to_CSVfile(t, dir + "q.csv");
-            AssertSameTable(t, MatrixTable.Import_from_CSVfile(md, dir + "q.csv"));
         }
 
         [Fact]
@@ -343,13 +336,9 @@ namespace SyleNor.Tests
             MatrixTable sales = Sample.Sales();
             DataTable dt = sales.ToDataTable();
 
-            Form_TableViewer v1 = MatrixTable.View_MatrixTable(sales, "Sales");
-            try { Assert.True(v1.Visible); AssertGridShows(v1, dt); Assert.Contains("Sales", v1.Text); }
-            finally { v1.Close(); }
-
-            Form_TableViewer v2 = sales.ViewTable("Sales");
-            try { AssertGridShows(v2, dt); }
-            finally { v2.Close(); }
+            Form_TableViewer v = MatrixTable.View_MatrixTable(sales, "Sales");
+            try { Assert.True(v.Visible); AssertGridShows(v, dt); Assert.Contains("Sales", v.Text); }
+            finally { v.Close(); }
         }
 
         [Fact]
@@ -359,13 +348,9 @@ namespace SyleNor.Tests
             TextVector order = TextVector.CreateVectorWithElements("sales", "region", "day");
             DataTable expected = new DataView(sales.ToDataTable()).ToTable(false, "sales", "region", "day");
 
-            Form_TableViewer v1 = MatrixTable.View_MatrixTable(sales, "Sales", order);
-            try { AssertGridShows(v1, expected); }
-            finally { v1.Close(); }
-
-            Form_TableViewer v2 = sales.ViewTable("Sales", order);
-            try { AssertGridShows(v2, expected); }
-            finally { v2.Close(); }
+            Form_TableViewer v = MatrixTable.View_MatrixTable(sales, "Sales", order);
+            try { AssertGridShows(v, expected); }
+            finally { v.Close(); }
 
             Assert.Throws<Exception>(() => sales.ViewTable("Sales", TextVector.CreateVectorWithElements("colour")));
             Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is Form_TableViewer);

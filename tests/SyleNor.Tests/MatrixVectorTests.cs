@@ -268,7 +268,7 @@ namespace SyleNor.Tests
             Assert.Equal(ra.toArray, KeyVector.CreateRandomVector_A(5, 7).toArray);
             KeyVector rb = KeyVector.CreateRandomVector_B(5, 7, 2, 5);
             Assert.All(rb.toArray, x => Assert.InRange(x, 2.0, 4.999999999));
-            Assert.Equal(rb.toArray, KeyVector.CreateRandomVector_C(5, 7, new KeyValueRange(2, 5)).toArray);
+            Assert.Equal(rb.toArray, KeyVector.CreateRandomVector_C(5, 7, new KeyValueRange { LowerLimit = 2, UpperLimit = 5 }).toArray);
 
             KeyVector V = K(3, 1, 3, 2), W = K(1, 2, 4, 4);
             Is("4 2 4 3", V.AddScalar(1));
@@ -343,7 +343,7 @@ namespace SyleNor.Tests
         public void Sort1_SortsAndKeepsTiesInOriginalOrder()
         {
             NumVector ind;
-            Is("1 1.0000001 5", KeyVector.Sort1(K(1.0000001, 5, 1), out ind)); // closer than the old 1E-6 tie-break
+            Is("1 1.0000001 5", KeyVector.Sort1(K(1.0000001, 5, 1), out ind));
             KeyVector.Sort1(K(3e12, 1e12, 3e12, 1e12, 3e12, 1e12, 3e12), out ind);
             Is("1 3 5 0 2 4 6", ind);
             Is("2 2 5 5 7", NumVector.Sort1(N(5, 2, 5, 2, 7), out ind));
@@ -380,7 +380,6 @@ namespace SyleNor.Tests
             Assert.All(rnd.toArray, x => Assert.InRange(x, -2, 1));
             Assert.Equal(rnd.toArray, NumVector.CreateRandomVector(20, 3, NumValueRange.CreateRange(-2, 2)).toArray);
             Is("3 0 3 1", W + (-1));
-            Is("2 4 1 4", NumVector.Reverse(W));
             Is("4 1 2", NumVector.Unique(W));
             Assert.False(NumVector.IsUnique(W));
             Is("4 1 2 7", NumVector.Union(W, N(7, 2)));

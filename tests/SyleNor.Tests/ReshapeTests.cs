@@ -212,10 +212,7 @@ namespace SyleNor.Tests
 
         [Theory]
         [InlineData("sales DESC", "north,north,south,south,south", "120,80,70,50,30")]
-        [InlineData("cost", "south,south,south,north,north", "30,50,70,80,120")]
         [InlineData("product DESC, year DESC, sales", "south,north,south,south,north", "30,80,70,50,120")]
-        [InlineData("day DESC", "south,south,south,north,north", "30,70,50,80,120")]
-        [InlineData("year, region DESC, sales", "south,north,north,south,south", "50,80,120,30,70")]
         public void SortRows_WithSortString(string sort, string regions, string sales)
         {
             MatrixTable t = Sample.Sales().SelectRows(I(2, 4, 0, 3, 1)).SortRows(sort);

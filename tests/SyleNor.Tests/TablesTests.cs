@@ -8,7 +8,7 @@ using static SyleNor.FieldType;
 
 namespace SyleNor.Tests;
 
-/// <summary>Metadata, table fields, tables, rows and field values (issue 5).</summary>
+/// <summary>Metadata, table fields, tables, rows and field values.</summary>
 public class TablesTests
 {
     static TextVector V(params string[] a) => TextVector.CreateVectorWithElements(a);
