@@ -250,9 +250,9 @@ namespace SqlServerStandIn
 		/// <summary>
 		/// Rewrites the T-SQL that SQLite can't read as SQL Server does (see the top of this file).
 		/// String literals are left as they are, except dates in the form dd-MMM-yyyy that go into one of
-		/// DateColumns (by their place in an insert's values) or are compared with one.
+		/// dateColumns (by their place in an insert's values) or are compared with one.
 		/// </summary>
-		internal static string ToSqlite(string sql, ICollection<string> DateColumns)
+		internal static string ToSqlite(string sql, ICollection<string> dateColumns)
 			{
 			StringBuilder sqlite = new StringBuilder();
 			Match insert = InsertColumns.Match(sql);
@@ -269,7 +269,7 @@ namespace SqlServerStandIn
 				Match compared = ComparedColumn.Match(before);
 				string name = compared.Success ? compared.Groups[1].Value
 				  : literal.Index > valuesAt && column >= 0 && column < columns.Length ? columns[column].Trim().Trim('[', ']') : null;
-				sqlite.Append(name != null && DateColumns.Contains(name) ? RewriteDate(literal.Value) : literal.Value);
+				sqlite.Append(name != null && dateColumns.Contains(name) ? RewriteDate(literal.Value) : literal.Value);
 				at = literal.Index + literal.Length;
 				}
 			sqlite.Append(RewriteWords(sql.Substring(at)));
