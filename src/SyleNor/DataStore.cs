@@ -51,6 +51,8 @@ namespace SyleNor
 			});
 		private static readonly string DataTableSystemColumns =
 		  "TableInstanceIdentifier VarChar(250), structureName VarChar(50), nodeName VarChar(50),";
+		// Parts of an instance identifier are joined by " and "; a value may hold " and " too, but never " = ".
+		private static readonly string InstanceKeySeparator = " and (?=[a-z][a-z0-9_]* = )";
 		private static readonly TextVector nonDataTableFields = TextVector.CreateVectorWithElements(new string[]
 			{
 			"TableInstanceIdentifier", "structureName", "nodeName"
@@ -298,7 +300,7 @@ namespace SyleNor
 					}
 				catch (Exception e)
 					{
-					System.Console.WriteLine(e.Message);
+					throw new DataStoreException {Data = {{"Error", "An exception has been thrown in " + e.Message}}};
 					}
 				finally
 					{
@@ -846,7 +848,7 @@ namespace SyleNor
 						}
 					catch (Exception ex)
 						{
-						System.Console.WriteLine(ex.Message);
+						throw;
 						}
 					}
 
@@ -960,7 +962,7 @@ namespace SyleNor
 			ColumnValues = new List<string>();
 
 			StrArr = System.Text.RegularExpressions.Regex.Split(InstanceKeyFieldValues,
-			  " and ");
+			  InstanceKeySeparator);
 
 			for (i = 0; i < StrArr.Length; i++)
 				{
@@ -1262,7 +1264,7 @@ namespace SyleNor
 				}
 			catch (Exception ex)
 				{
-				System.Console.WriteLine(ex.Message);
+				throw new Exception("An exception occurred when CheckIfTableInstanceExists was invoked: " + ex.Message);
 				}
 
 			return result == "1";
@@ -1384,7 +1386,7 @@ namespace SyleNor
 				}
 			catch (Exception ex)
 				{
-				System.Console.WriteLine(ex.Message);
+				throw new Exception("An exception occurred when CheckIfTableInstanceIsLocked was invoked: " + ex.Message);
 				}
 
 			return result == "1";
@@ -2160,7 +2162,7 @@ namespace SyleNor
 					Cmd.Connection = connection;
 					Cmd.CommandText = readCommandString;
 
-					reader = Cmd.ExecuteReader();
+					using (reader = Cmd.ExecuteReader())
 					while (reader.Read())
 						{
 						CurrRow = new TableRow(tfields);
@@ -2193,8 +2195,6 @@ namespace SyleNor
 
 						outTable = outTable.AppendRow(CurrRow);
 						}
-
-					reader.Close();
 					}
 				return outTable;
 				}
@@ -2599,7 +2599,7 @@ namespace SyleNor
 					Cmd.Connection = connection;
 					Cmd.CommandText = readCmdStr;
 
-					reader = Cmd.ExecuteReader();
+					using (reader = Cmd.ExecuteReader())
 					while (reader.Read())
 						{
 						CurrRow = new TableRow(outTableFlds);
@@ -2631,8 +2631,6 @@ namespace SyleNor
 
 						outTable = outTable.AppendRow(CurrRow);
 						}
-
-					reader.Close();
 					}
 				}
 			catch (Exception ex)
@@ -2741,17 +2739,16 @@ namespace SyleNor
 
 				string InstanceKeyValuesFromDB = null;
 
+				using (reader)
 				while (reader.Read())
 					{
 					InstanceKeyValuesFromDB = reader["TableInstanceIdentifier"].ToString();
 					// An instance matches only when its identifier has exactly the fields asked for.
-					if (System.Text.RegularExpressions.Regex.Split(InstanceKeyValuesFromDB, " and ").Length != fldNames.nLength)
+					if (System.Text.RegularExpressions.Regex.Split(InstanceKeyValuesFromDB, InstanceKeySeparator).Length != fldNames.nLength)
 						continue;
 					CRowKey = ParseRowFromString(InstanceKeyValuesFromDB, InstanceKeyFields.metaData);
 					instList = instList.AppendRow(CRowKey);
 					}
-
-				reader.Close();
 				}
 
 
@@ -2821,7 +2818,7 @@ namespace SyleNor
 					}
 				}
 
-			string[] InstanceKeyValues = System.Text.RegularExpressions.Regex.Split(commandString.ToString(), " and ");
+			string[] InstanceKeyValues = System.Text.RegularExpressions.Regex.Split(commandString.ToString(), InstanceKeySeparator);
 
 			string sqlStr;
 			sqlStr = "Select * From " + InstanceTableName + " Where " +
@@ -2857,18 +2854,17 @@ namespace SyleNor
 
 				string InstanceKeyValuesFromDB = null;
 
+				using (reader)
 				while (reader.Read())
 					{
 					InstanceKeyValuesFromDB = reader["TableInstanceIdentifier"].ToString();
 					// An instance matches when its identifier holds every "field = value" of InstanceKeys.
-					if (!new HashSet<string>(System.Text.RegularExpressions.Regex.Split(InstanceKeyValuesFromDB, " and "),
+					if (!new HashSet<string>(System.Text.RegularExpressions.Regex.Split(InstanceKeyValuesFromDB, InstanceKeySeparator),
 					  StringComparer.OrdinalIgnoreCase).IsSupersetOf(InstanceKeyValues))
 						continue;
 					CRowKey = ParseRowFromString(InstanceKeyValuesFromDB, InstanceKeys.metaData);
 					outList.Add(CRowKey);
 					}
-
-				reader.Close();
 				}
 
 			if (outList.Count > 0)
@@ -3008,8 +3004,7 @@ namespace SyleNor
 				SqlString.Append(" and [sys_originationDateTime] >= '" +
 				  LowerLimitTimestamp.Date.ToString("dd-MMM-yyyy") + "'");
 
-				SqlString.Append(" and [sys_originationDateTime] <= '" +
-				  HigherLimitTimestamp.Date.ToString("dd-MMM-yyyy") + "'");
+				SqlString.Append(" and [sys_originationDateTime] <= @HigherLimitTimestamp");
 
 				if (InstanceAttributesContains != null)
 					{
@@ -3056,6 +3051,10 @@ namespace SyleNor
 					RowFieldsPattern.Value = InstanceRowFldNamesStr;
 					cmd.Parameters.Add(RowFieldsPattern);
 					}
+				DbParameter HigherLimit = cmd.CreateParameter();
+				HigherLimit.ParameterName = "@HigherLimitTimestamp";
+				HigherLimit.Value = HigherLimitTimestamp;
+				cmd.Parameters.Add(HigherLimit);
 				daptr.SelectCommand = cmd;
 
 				daptr.Fill(dt);
@@ -3065,7 +3064,7 @@ namespace SyleNor
 				if (InstanceRowFields != null)
 					{
 					foreach (System.Data.DataRow row in dt.Select())
-						if (System.Text.RegularExpressions.Regex.Split(row["TableInstanceIdentifier"].ToString(), " and ").Length
+						if (System.Text.RegularExpressions.Regex.Split(row["TableInstanceIdentifier"].ToString(), InstanceKeySeparator).Length
 						  != InstanceRowFields.ColumnCount)
 							row.Delete();
 					dt.AcceptChanges();
@@ -3459,7 +3458,7 @@ namespace SyleNor
 				}
 			catch (Exception e)
 				{
-				System.Console.WriteLine(e.Message);
+				throw new DataStoreException {Data = {{"Error", "An exception has been thrown in " + e.Message}}};
 				}
 			finally
 				{
@@ -3514,6 +3513,11 @@ namespace SyleNor
 			if (!CheckIfTableExists(TableName))
 				{
 				CreateTableFromDataTable(dt, md);
+				}
+
+			if (dt.Rows.Count == 0)
+				{
+				return;
 				}
 
 
@@ -3578,7 +3582,7 @@ namespace SyleNor
 				}
 			catch (Exception ex)
 				{
-				System.Console.WriteLine(ex.Message);
+				throw new DataStoreException {Data = {{"Error", "An exception has been thrown in " + ex.Message}}};
 				}
 			finally
 				{

@@ -110,6 +110,7 @@ namespace SyleNor.Tests
 
             Assert.Equal("50,70,30", Col(ds.ReadWholeDBTable("flat", "region = 'south'"), "sales"));
             ds.WriteTable(dt, md); // an existing table takes the rows as well
+            ds.WriteTable(dt.Clone(), md); // no rows: nothing to insert
             Assert.Equal(10, ds.ReadWholeDBTable("FLAT").Rows.Count);
         }
 
@@ -141,6 +142,12 @@ namespace SyleNor.Tests
             Assert.Contains("Conversion Type Mismatch", Assert.Throws<Exception>(() => ds.WriteTable(bad, md)).Message);
             Assert.Throws<Exception>(() => ds.ReadWholeDBTable("stock"));
             Assert.Throws<Exception>(() => DataStore.CreateSQLFilterString(Row("region", "north", "sales", 1.0)));
+
+            DataTable dt = Sample.Sales(md).ToDataTable();
+            dt.TableName = "flat";
+            ds.WriteTable(dt, md);
+            dt.Columns.Add("zone", typeof(string)); // a column the table lacks: the insert fails
+            Assert.Throws<DataStoreException>(() => ds.WriteTable(dt, md));
         }
 
         // ---- 3. Table instances ----
@@ -275,6 +282,12 @@ namespace SyleNor.Tests
             Assert.Contains("No table instances", log);
             Assert.Null(ds.GetTableInstanceList("shelf", Region, out log));
             Assert.Contains("does not exist", log);
+
+            ds.WriteTableInstance(South, "sales", Key("north and south")); // a value may hold " and "
+            Assert.Equal("north,north and south", Col(ds.GetTableInstanceList("sales", Region, out log), "region"));
+            Assert.Equal(4, ds.GetTableInstanceList("sales", Key("north"), out log).Length);
+            Assert.Equal("north and south", ds.GetTableInstanceList("sales", Key("north and south"), out log).Single().GetFieldValue("region"));
+            Assert.Equal(2, ds.FindTableInstanceInfo("sales", Region, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(1)).Rows.Count);
         }
 
         [Fact]
@@ -283,6 +296,7 @@ namespace SyleNor.Tests
             WriteKeyedInstances();
             DateTime from = DateTime.Today.AddDays(-1), to = DateTime.Today.AddDays(1);
             Assert.Equal(7, ds.FindTableInstanceInfo(null, null, from, to).Rows.Count);
+            Assert.Equal(7, ds.FindTableInstanceInfo(null, null, from, DateTime.Now).Rows.Count);
             Assert.Equal("sales,stock", Col(ds.FindTableInstanceInfo(null, Region, from, to), "tableName"));
             Assert.Equal(4, ds.FindTableInstanceInfo("sales", Fields("product", "region"), from, to).Rows.Count);
             Assert.Equal("region = north", Col(ds.FindTableInstanceInfo("sales", null, from, to, null, null, null, null, false, "REGION"), "TableInstanceIdentifier"));
