@@ -567,7 +567,8 @@ namespace SyleNor
 				// on or before num.
 				int num3 = DateFunctions.AddPeriodsToDay(firstDay, 1, RecurringPeriod) - 1;
 				Dictionary<DatePeriod, int> dictionary = new Dictionary<DatePeriod, int>();
-				dictionary.Add(DatePeriod.Month, 30);
+				dictionary.Add(DatePeriod.Day, 1);
+				dictionary.Add(DatePeriod.Month, 28);
 				dictionary.Add(DatePeriod.Quarter, 90);
 				dictionary.Add(DatePeriod.HalfYear, 180);
 				dictionary.Add(DatePeriod.Year, 365);
@@ -582,15 +583,16 @@ namespace SyleNor
 						{
 							throw new Exception("DateFunctions.GenerateSampleDates: Interval enthält die Zahl 0!");
 						}
-						// The caps per period are 30, 90, 180 and 365 days.
+						// The caps per period are 1, 28, 90, 180 and 365 days, so every value exists
+						// in every period.
 						if (Math.Abs(Interval[i]) > dictionary[RecurringPeriod])
 						{
 							throw new Exception(string.Concat(new object[]
 							{
 								"lib_GetDates.GenerateSampleDates: Ungültiger Intervall-Wert! Bei Perioden-Typ ",
-								dictionary[RecurringPeriod],
-								" darf der Betrag des Intervall-Wertes nicht ",
 								RecurringPeriod.ToString(),
+								" darf der Betrag des Intervall-Wertes nicht ",
+								dictionary[RecurringPeriod],
 								" überschreiten!"
 							}));
 						}

@@ -859,7 +859,7 @@ namespace SyleNor
                     }
                     break;
                 default:
-                    break;
+                    throw new Exception(RTCERR.err_invalid_option);
             }
 
             return OutM;

@@ -630,7 +630,7 @@ namespace SyleNor
                 // found positions then pick the requested field's value from those same rows of
                 // the other table. If the lookup does not succeed, a copy of the caller is
                 // returned.
-                indices = Vector<string>.FindElementsInSet(a1, a3, out success);
+                Vector<string>.MapToIndices(a1, a3, out indices, out success);
                 if (!success)
                 {
                     Message = MessageCatalog.MessageLookup.GetString(194642);
@@ -684,7 +684,7 @@ namespace SyleNor
                 nm2 = OtherTable.numData;
                 NumVector a2i = NumMatrix.ToVector(nm2, MatrixAlignment.nVertical, indexOfField);
                 NumVector a3i = NumMatrix.ToVector(nm2, MatrixAlignment.nVertical, maxIndex);
-                indices = Vector<int>.FindElementsInSet(a1i, a3i, out success);
+                Vector<int>.MapToIndices(a1i, a3i, out indices, out success);
                 if (!success)
                 {
                     Message = MessageCatalog.MessageLookup.GetString(195216);

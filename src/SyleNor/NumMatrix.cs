@@ -553,6 +553,8 @@ namespace SyleNor
                         for (j = 0; j < M.nCols; j++)
                             M1[i, j] = M[i, j] * V[j];
                     break;
+                default:
+                    throw new Exception("invalid RowColClass!");
             }
 
             return M1;

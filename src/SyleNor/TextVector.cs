@@ -295,7 +295,7 @@ namespace SyleNor
 
             DicStrToNum = new Dictionary<string, int>();
             DicNumToStr = new Dictionary<int, string>();
-            int nCounter = 0;
+            int nCounter = nLevelIndexStart;
 
             // Vind has one code per element of Vval, after any sorting.
             NumVector Vind = new NumVector(Vval.nLength);
@@ -316,10 +316,9 @@ namespace SyleNor
                     }
                     else // create and store
                     {
-                        // The counter is increased before use, so text levels are numbered from 1
-                        // in order of first appearance. With the default nLevelIndexStart of 0,
-                        // nulls stay apart from every level. Example, unsorted: {"b", "a", "b",
-                        // null} gives 1, 2, 1, 0.
+                        // The counter is increased before use, so text levels are numbered from
+                        // nLevelIndexStart + 1 in order of first appearance, apart from the nulls.
+                        // Example, unsorted: {"b", "a", "b", null} gives 1, 2, 1, 0.
                         nCounter++;
                         DicStrToNum[Vval[i]] = nCounter;
                         Vind[i] = nCounter;

@@ -118,6 +118,7 @@ namespace SyleNor.Tests
             Fails(
                 () => KeyMatrix.MultiplyMatrices(M, M),
                 () => KeyMatrix.MultiplyWithVector(M, K(1, 2, 3), RowByRow),
+                () => KeyMatrix.MultiplyWithVector(M, K(1, 2), AllElements),
                 () => M.RowToVector(2),
                 () => M.Determinant(),
                 () => KeyMatrix.AggregateMatrix(M, new[] { nSum }),
@@ -196,6 +197,7 @@ namespace SyleNor.Tests
                 () => NumMatrix.SortRows(M, N(0), out Ms, out rs),
                 () => NumMatrix.SortRows(M, N(1, -1), out Ms, out rs),
                 () => NumMatrix.MultiplyMatrices(M, NumMatrix.CreateConstantMatrix(3, 1)),
+                () => NumMatrix.MultiplyWithVector(M, N(1, 2), AllElements),
                 () => NumMatrix.Determinant(NumMatrix.CreateConstantMatrix(2, 3)));
         }
 
