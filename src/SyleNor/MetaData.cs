@@ -333,8 +333,8 @@ namespace SyleNor
                 FieldType.TextAttribute,
                 FieldType.TextAttribute,
                 FieldType.TextAttribute,
-                FieldType.KeyFigure,
-                FieldType.IntegerAttribute
+                FieldType.TextAttribute,
+                FieldType.TextAttribute
             };
             // Defines three hierarchies of 2, 3 and 2 levels. The matrices built below have 2, 3
             // and 2 columns and 8 rows each, so column counts match field counts by index.
@@ -2314,7 +2314,7 @@ namespace SyleNor
 
                     // Selection j is listed when AllValuesFound accepts the row's key values
                     // against its sets. string_to_find is passed through as the wildcard value.
-                    if (TextVector.AllValuesFound(locD, tv,
+                    if (TextVector.AllValuesFound(locD, Array.ConvertAll(keyInd.toArray, k => tv[k]),
                                    string_to_find) == true)
                     {
                         lsind.Add(j);
@@ -2389,7 +2389,7 @@ namespace SyleNor
                     throw new DimensionMismatchException();
                 }
 
-                if (TextVector.AllValuesFound(V2, LocDetV,
+                if (TextVector.AllValuesFound(V2, Array.ConvertAll(keyInd.toArray, k => LocDetV[k]),
                                     string_to_find) == true)
                 {
                     lsind.Add(i);
@@ -2550,7 +2550,7 @@ namespace SyleNor
                 if (dict.ContainsKey(justDetName) == true)
                 {
                     dict[justDetName] = MetaData.IntersectVectors(dict[justDetName],
-                                                    actualcomp, "DCvBvc=> in .. .");
+                                                    actualcomp, string_to_find);
                 }
                 else
                 {
@@ -3035,7 +3035,7 @@ namespace SyleNor
             strlower = strTypeName.Trim().TrimStart().TrimEnd().ToLower();
             if (strlower == "text")
                 strlower = "textattribute";
-            if (strlower == "textattrib")
+            if (strlower == "textattribute")
             {
                 fieldtype = FieldType.TextAttribute;
                 return true;
@@ -3044,6 +3044,11 @@ namespace SyleNor
             if (strlower == "integerattribute")
             {
                 fieldtype = FieldType.IntegerAttribute;
+                return true;
+            }
+            if (strlower == "dateattribute")
+            {
+                fieldtype = FieldType.DateAttribute;
                 return true;
             }
             if (strlower == "keyfigure")
