@@ -310,12 +310,12 @@ namespace SyleNor {
                 for (int rt1 = 0; rt1 < ResultTable.RowCount; rt1++) {
                     if (MatchingRowsFromTbl2[rt1].Count > 0) {
                         for (int k = 0; k < KF2.nLength; k++) { 
-                            NewValue = MyFunc(ResultTable.GetKeyFigValue(KF2[k], rt1), Table2.GetKeyFigValue(KF2[k], MatchingRowsFromTbl2[rt1][0]), new object[]{});
+                            NewValue = MyFunc(ResultTable.GetKeyFigValue(KF2[k], rt1), Table2.GetKeyFigValue(KF2[k], MatchingRowsFromTbl2[rt1][0]), OtherParameters);
                             ResultTable.WriteKeyFig(KF2[k], rt1, NewValue);
                         }
                     } else {
                         for (int k = 0; k < KF2.nLength; k++) {
-                            NewValue = MyFunc(ResultTable.GetKeyFigValue(KF2[k], rt1), AddToRest, new object[] { });
+                            NewValue = MyFunc(ResultTable.GetKeyFigValue(KF2[k], rt1), AddToRest, OtherParameters);
                             ResultTable.WriteKeyFig(KF2[k], rt1, NewValue);
                         }
                     }

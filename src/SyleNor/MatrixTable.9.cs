@@ -1278,7 +1278,7 @@ namespace SyleNor
                                             else if (dtable.Columns[i].DataType == typeof(System.DateTime))
                                                 icell = DateFunctions.DateToNumber((DateTime)dtable.Rows[j][i]);
                                             else
-                                                icell = (int)dtable.Rows[j][i];
+                                                icell = Convert.ToInt32(dtable.Rows[j][i]);
                                             newline.WriteNumValue(dtable.Columns[i].ColumnName.ToLower(), icell);
                                             break;
                                         case FieldType.KeyFigure:

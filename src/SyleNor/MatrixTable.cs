@@ -821,7 +821,7 @@ namespace SyleNor
             {
                 Vector<string>.FindElementInSet(FieldName, Dates, out Found);
                 if (Found)
-                    return FieldType.IntegerAttribute;
+                    return this.metaData.GetFieldType(FieldName);
             }
 
             if (!KeyFigs.IsEmpty)

@@ -733,7 +733,7 @@ namespace SyleNor
 			// which are not listed are deleted and resulting row is returned
 			try
 			{	
-				if (!this.GetTableFields.IsEqual(tfields,true)) throw new Exception("Subset fields are not subsets of current table row");
+				if ((object)tfields.metaData!=(object)this.metaData || !Vector<string>.IfV2containsV1(tfields.ColumnNames,this.ColumnNames)) throw new Exception("Subset fields are not subsets of current table row");
 
 				// When the fields already match, a full copy is returned without remapping.
 				if (this.GetTableFields.IsEqual(tfields,false))

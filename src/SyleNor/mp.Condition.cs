@@ -234,7 +234,8 @@ namespace SyleNor
     /// </remarks>
     public static void AddCellToList(ConditionList CondList, params ConditionCell[] CondCells)
     {
-      if (CondList == null) CondList = new ConditionList();
+      if (CondList == null)
+        throw new Exception("COND.CL.ADD.CELL: " + "You cannot add cells to a non-existing list.");
       CondList.AddCells(CondCells);
     }
 

@@ -208,6 +208,7 @@ namespace SyleNor.Tests
             Assert.ThrowsAny<Exception>(() => ConditionList.ReplaceCell(ref empty, 0, Cell(md, "region", "south")));
             ConditionList cl = ConditionList.CreateEmptyList();
             ConditionList.AddCellToList(cl, Cell(md, "region", "south"));
+            Assert.ThrowsAny<Exception>(() => ConditionList.AddCellToList(null, Cell(md, "year", "2025")));
             Assert.ThrowsAny<Exception>(() => ConditionList.DeleteCell(ref cl, 3));
             Assert.ThrowsAny<Exception>(() => ConditionList.ReplaceCell(ref cl, 0, null));
             Assert.Equal(1, cl.CellCount);

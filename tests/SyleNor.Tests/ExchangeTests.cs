@@ -196,6 +196,12 @@ namespace SyleNor.Tests
             Assert.Equal("NULL", d.GetFieldValue("region", 1));
             Assert.Equal(0, d.GetFieldValue("year", 1));
             Assert.Equal(0.0, d.GetFieldValue("sales", 1));
+
+            // Day numbers typed long, as database readers often hand them over.
+            DataTable days = new DataTable();
+            days.Columns.Add("day", typeof(long));
+            days.Rows.Add((long)Sample.Day(2024, 5, 1));
+            Assert.Equal(Sample.Day(2024, 5, 1), MatrixTable.Import_from_DataTable(days, md).GetFieldValue("day", 0));
         }
 
         [Fact]

@@ -316,8 +316,8 @@ public class TablesTests
 
         t.GetFieldNames(out TextVector a, out TextVector n, out TextVector k);
         Assert.Equal(S("region", "product", "year", "day", "sales", "cost"), S(a[0], a[1], n[0], n[1], k[0], k[1]));
-        Assert.Equal(new[] { TextAttribute, IntegerAttribute, KeyFigure, Undefined },
-            new[] { t.GetFieldType("product"), t.GetFieldType("year"), t.GetFieldType("cost"), t.GetFieldType("owner") });
+        Assert.Equal(new[] { TextAttribute, IntegerAttribute, DateAttribute, KeyFigure, Undefined },
+            new[] { t.GetFieldType("product"), t.GetFieldType("year"), t.GetFieldType("day"), t.GetFieldType("cost"), t.GetFieldType("owner") });
         Assert.True(MatrixTable.IfIdenticalFields(t, other));
         Assert.False(MatrixTable.IfIdenticalFields(t, other, false));
         Assert.True(MatrixTable.IfIdenticalFields(t, t.GetTableRow(2)));
