@@ -443,9 +443,9 @@ namespace TableFrames
             {
                 for (int n = 0; n < i.nLength; n++)
                 {
-                    // Unboxing does not convert, so the cell must hold a boxed double. Any other
-                    // boxed type, or DBNull, throws InvalidCastException.
-                    d[j, n] = (double)a.table.Rows[j][i[n]];
+                    // A float or decimal cell is converted to double. A blank cell holds DBNull,
+                    // which throws InvalidCastException.
+                    d[j, n] = Convert.ToDouble(a.table.Rows[j][i[n]]);
                 }
             }
 
@@ -471,7 +471,7 @@ namespace TableFrames
             {
                 for (int j = 0; j < d.nLength; j++)
                 {
-                    e[i, j] = (double)a.table.Rows[i][d[j]];
+                    e[i, j] = Convert.ToDouble(a.table.Rows[i][d[j]]);
                 }
             }
 

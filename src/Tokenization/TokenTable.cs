@@ -152,7 +152,7 @@ namespace Tokenization
             TextVector[] values = new TextVector[Symbols.nLength];
             if (!symbolsEmpty)
             {
-                rowSelection = new NumVector(1, 1, symbolNames.nLength - 1);
+                rowSelection = new NumVector(1, 1, symbolTable.nRows - 1);
             }
             // The value list goes into slot column. That equals the id AddSymbol assigned only
             // when Symbols was empty before RegisterSymbols, as the constructor leaves it; after
@@ -973,7 +973,7 @@ namespace Tokenization
             // No constituent of d is included in the condition
             if (positions.IsEmpty)
                 return new NumVector(0, 1, g.Length);
-            NumVector selected = NumVector.SelectElements(d, positions);
+            NumVector selected = NumVector.SelectElements(a, positions);
             NumVector[] candidate;
             List<int> matches = new List<int>();
             for (int k = 0; k < g.Length; k++)
