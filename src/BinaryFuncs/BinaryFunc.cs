@@ -1,7 +1,0 @@
-namespace BinaryFuncs
-{
-    /// <summary>
-    /// Function taking two arguments in type-parameter order, returning TResult.
-    /// </summary>
-    internal delegate TResult BinaryFunc<T1, T2, TResult>(T1 arg1, T2 arg2);
-}

@@ -1,7 +1,0 @@
-namespace VoidActions
-{
-    /// <summary>
-    /// Callback with no arguments and no result.
-    /// </summary>
-    internal delegate void VoidAction();
-}
