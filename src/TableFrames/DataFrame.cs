@@ -4,7 +4,7 @@ using System.Linq;
 using System.Data;
 using System.Data.OleDb;
 
-using o = MessageCatalog.MessageLookup;
+using Messages = MessageCatalog.MessageLookup;
 
 
 namespace TableFrames
@@ -17,9 +17,9 @@ namespace TableFrames
         public DataFrame() { table = new System.Data.DataTable(); }
 
         /// <summary> Creates a new DataFrame from a sheet of an Excel file </summary>
-        /// <param name="a"> The name of the sheet to be read</param>
-        /// <param name="d"> The path of the Excel file</param>
-        public DataFrame(string a, string d)
+        /// <param name="sheetName"> The name of the sheet to be read</param>
+        /// <param name="path"> The path of the Excel file</param>
+        public DataFrame(string sheetName, string path)
         {
             try
             {
@@ -27,14 +27,14 @@ namespace TableFrames
                 // inside brackets, so "Prices" becomes SELECT * FROM [Prices$]. Any "]" is removed
                 // so the name cannot close the bracket early, and a null name becomes an empty
                 // one.
-                string f = string.Format("SELECT * FROM [{0}$]", (a ?? string.Empty).Replace("]", string.Empty));
+                string query = string.Format("SELECT * FROM [{0}$]", (sheetName ?? string.Empty).Replace("]", string.Empty));
                 OleDbConnectionStringBuilder builder = new OleDbConnectionStringBuilder();
                 builder.Provider = "Microsoft.Jet.OLEDB.4.0";
-                builder.DataSource = d;
+                builder.DataSource = path;
                 // This extended property tells the Jet provider to read the file as an Excel
                 // workbook rather than a Jet database.
                 builder["Extended Properties"] = "Excel 8.0";
-                OleDbDataAdapter oledbAdapter = new OleDbDataAdapter(f, builder.ConnectionString);
+                OleDbDataAdapter oledbAdapter = new OleDbDataAdapter(query, builder.ConnectionString);
 
                 table = new DataTable();
                 // The schema is loaded before the rows so each column gets its DataType from the
@@ -53,41 +53,41 @@ namespace TableFrames
         }
 
         /// <summary> Creates a new DataFrame with the structure of an existing DataTable </summary>
-        /// <param name="a"> The DataTable whose structure is cloned</param>
-        public DataFrame(System.Data.DataTable a) { table = a.Clone(); }
+        /// <param name="source"> The DataTable whose structure is cloned</param>
+        public DataFrame(System.Data.DataTable source) { table = source.Clone(); }
 
         /// <summary> Creates a new DataFrame from column names and matrices, the inverse of
         /// ExtractMatrices: the names list the string columns of the text matrix, then the
         /// DateTime columns of the numeric matrix, then the double columns of the key matrix.
         /// Throws a ColumnCountException if the number of names differs from the number of
         /// columns, and a DimensionMismatchException if the matrices differ in rows.</summary>
-        /// <param name="a"> The column names</param>
-        /// <param name="d"> The values of the string columns</param>
-        /// <param name="e"> The date numbers of the DateTime columns</param>
-        /// <param name="g"> The values of the double columns</param>
-        public DataFrame(SyleNor.TextVector a, SyleNor.TextMatrix d, SyleNor.NumMatrix e, SyleNor.KeyMatrix g)
+        /// <param name="columnNames"> The column names</param>
+        /// <param name="textData"> The values of the string columns</param>
+        /// <param name="dateData"> The date numbers of the DateTime columns</param>
+        /// <param name="keyData"> The values of the double columns</param>
+        public DataFrame(SyleNor.TextVector columnNames, SyleNor.TextMatrix textData, SyleNor.NumMatrix dateData, SyleNor.KeyMatrix keyData)
         {
             table = new System.Data.DataTable();
-            if (a == null || a.nLength != d.nCols + e.nCols + g.nCols) { throw new DimensionErrors.ColumnCountException(); }
-            int n = Math.Max(d.nRows, Math.Max(e.nRows, g.nRows));
-            if ((d.nCols > 0 && d.nRows != n) || (e.nCols > 0 && e.nRows != n) || (g.nCols > 0 && g.nRows != n))
+            if (columnNames == null || columnNames.nLength != textData.nCols + dateData.nCols + keyData.nCols) { throw new DimensionErrors.ColumnCountException(); }
+            int n = Math.Max(textData.nRows, Math.Max(dateData.nRows, keyData.nRows));
+            if ((textData.nCols > 0 && textData.nRows != n) || (dateData.nCols > 0 && dateData.nRows != n) || (keyData.nCols > 0 && keyData.nRows != n))
             {
                 throw new SyleNor.DimensionMismatchException();
             }
 
-            for (int j = 0; j < a.nLength; j++)
+            for (int j = 0; j < columnNames.nLength; j++)
             {
-                Type t = j < d.nCols ? typeof(string) : (j < d.nCols + e.nCols ? typeof(DateTime) : typeof(double));
-                table.Columns.Add(a[j], t);
+                Type t = j < textData.nCols ? typeof(string) : (j < textData.nCols + dateData.nCols ? typeof(DateTime) : typeof(double));
+                table.Columns.Add(columnNames[j], t);
             }
             for (int i = 0; i < n; i++)
             {
                 // A null text cell becomes DBNull.Value, since a DataRow does not take null.
                 System.Data.DataRow r = table.NewRow();
                 int c = 0;
-                for (int j = 0; j < d.nCols; j++, c++) { r[c] = (object)d[i, j] ?? DBNull.Value; }
-                for (int j = 0; j < e.nCols; j++, c++) { r[c] = SyleNor.DateFunctions.NumberToDate(e[i, j]); }
-                for (int j = 0; j < g.nCols; j++, c++) { r[c] = g[i, j]; }
+                for (int j = 0; j < textData.nCols; j++, c++) { r[c] = (object)textData[i, j] ?? DBNull.Value; }
+                for (int j = 0; j < dateData.nCols; j++, c++) { r[c] = SyleNor.DateFunctions.NumberToDate(dateData[i, j]); }
+                for (int j = 0; j < keyData.nCols; j++, c++) { r[c] = keyData[i, j]; }
                 table.Rows.Add(r);
             }
         }
@@ -99,9 +99,9 @@ namespace TableFrames
             get
             {
                 if (table == null || table.Columns.Count == 0) { return new SyleNor.TextVector(); }
-                SyleNor.TextVector a = new SyleNor.TextVector(table.Columns.Count);
-                for (int d = 0; d < table.Columns.Count; d++) { a[d] = table.Columns[d].ColumnName; }
-                return a;
+                SyleNor.TextVector names = new SyleNor.TextVector(table.Columns.Count);
+                for (int j = 0; j < table.Columns.Count; j++) { names[j] = table.Columns[j].ColumnName; }
+                return names;
             }
         }
 
@@ -153,12 +153,12 @@ namespace TableFrames
             get
             {
                 if (IsEmpty) { return new SyleNor.TextVector(); }
-                List<string> l1 = new List<string>();
-                for (int d = 0; d < ColumnCount; d++)
+                List<string> names = new List<string>();
+                for (int j = 0; j < ColumnCount; j++)
                 {
-                    if (table.Columns[d].DataType == typeof(string)) { l1.Add(table.Columns[d].ColumnName); }
+                    if (table.Columns[j].DataType == typeof(string)) { names.Add(table.Columns[j].ColumnName); }
                 }
-                return new SyleNor.TextVector(l1.ToArray());
+                return new SyleNor.TextVector(names.ToArray());
             }
         }
 
@@ -170,12 +170,12 @@ namespace TableFrames
             get
             {
                 if (IsEmpty) { return new SyleNor.TextVector(); }
-                List<string> l1 = new List<string>();
-                for (int d = 0; d < ColumnCount; d++)
+                List<string> names = new List<string>();
+                for (int j = 0; j < ColumnCount; j++)
                 {
-                    if (table.Columns[d].DataType == typeof(DateTime)) { l1.Add(table.Columns[d].ColumnName); }
+                    if (table.Columns[j].DataType == typeof(DateTime)) { names.Add(table.Columns[j].ColumnName); }
                 }
-                return new SyleNor.TextVector(l1.ToArray());
+                return new SyleNor.TextVector(names.ToArray());
             }
         }
 
@@ -186,45 +186,45 @@ namespace TableFrames
             get
             {
                 if (IsEmpty) { return new SyleNor.TextVector(); }
-                List<string> l1 = new List<string>();
-                for (int d = 0; d < ColumnCount; d++)
+                List<string> names = new List<string>();
+                for (int j = 0; j < ColumnCount; j++)
                 {
-                    Type dt = table.Columns[d].DataType;
+                    Type dt = table.Columns[j].DataType;
                     // Only these three exact types are listed, so integer-typed columns are not
                     // treated as numeric here.
-                    if (dt == typeof(float) || dt == typeof(double) || dt == typeof(decimal)) { l1.Add(table.Columns[d].ColumnName); }
+                    if (dt == typeof(float) || dt == typeof(double) || dt == typeof(decimal)) { names.Add(table.Columns[j].ColumnName); }
                 }
-                return new SyleNor.TextVector(l1.ToArray());
+                return new SyleNor.TextVector(names.ToArray());
             }
         }
 
-        /// <summary>Returns the a-th row of the DataTable as a DataRow</summary>
-        public System.Data.DataRow this[int a] { get { return table.Rows[a]; } }
-        /// <summary>Returns the column named a of the DataTable as a DataColumn</summary>
-        public System.Data.DataColumn this[string a] { get { return table.Columns[a]; } }
+        /// <summary>Returns the rowIndex-th row of the DataTable as a DataRow</summary>
+        public System.Data.DataRow this[int rowIndex] { get { return table.Rows[rowIndex]; } }
+        /// <summary>Returns the column named columnName of the DataTable as a DataColumn</summary>
+        public System.Data.DataColumn this[string columnName] { get { return table.Columns[columnName]; } }
 
         /// <summary>
         /// The string indexer of DataColumnCollection returns null for an unknown name, so this
         /// throws NullReferenceException rather than a column error.
         /// </summary>
-        public Type ColumnType(string a) { return table.Columns[a].DataType; }
+        public Type ColumnType(string columnName) { return table.Columns[columnName].DataType; }
         /// <summary>Returns the generic object of type T contained in the indicated column and row.
         /// If the column is not of the type then throws a ColumnTypeMismatchException. </summary>
-        public T GetCell<T>(int a, int d)
+        public T GetCell<T>(int columnIndex, int rowIndex)
         {
             // The type must match exactly, with no conversion. The first index is the column and
             // the second is the row. A blank cell holds DBNull.Value, and the cast then throws
             // InvalidCastException.
-            if (typeof(T) != table.Columns[a].DataType) { throw new TypeErrors.ColumnTypeMismatchException(); }
-            return (T)table.Rows[d][a];
+            if (typeof(T) != table.Columns[columnIndex].DataType) { throw new TypeErrors.ColumnTypeMismatchException(); }
+            return (T)table.Rows[rowIndex][columnIndex];
         }
 
         /// <summary>Returns the generic object of type T contained in the indicated column and row.
         /// If the column is not of the type then throws a ColumnTypeMismatchException. </summary>
-        public T GetCellByName<T>(string a, int d)
+        public T GetCellByName<T>(string columnName, int rowIndex)
         {
-            if (typeof(T) != table.Columns[a].DataType) { throw new TypeErrors.ColumnTypeMismatchException(); }
-            return (T)table.Rows[d][a];
+            if (typeof(T) != table.Columns[columnName].DataType) { throw new TypeErrors.ColumnTypeMismatchException(); }
+            return (T)table.Rows[rowIndex][columnName];
         }
 
 
@@ -234,44 +234,44 @@ namespace TableFrames
         /// DataTable whose names appear in a TextVector, in the order of the
         /// TextVector. If some name in the TextVector is not the name of a
         /// column a ColumnNotFoundException will be thrown.</summary>
-        public static DataFrame SelectColumns(DataFrame a, SyleNor.TextVector d)
+        public static DataFrame SelectColumns(DataFrame source, SyleNor.TextVector names)
         {
-            if (a == null || a.IsEmpty)
+            if (source == null || source.IsEmpty)
             {
-                throw new System.Exception(o.GetString(103948));
+                throw new System.Exception(Messages.GetString(103948));
             }
 
-            if (d == null || d.IsEmpty) { throw new System.Exception(o.GetString(104060)); }
+            if (names == null || names.IsEmpty) { throw new System.Exception(Messages.GetString(104060)); }
             // Uniqueness is checked up front because adding a second column with the same name
             // would throw inside DataColumnCollection.Add.
-            if (!SyleNor.TextVector.IsUnique(d))
+            if (!SyleNor.TextVector.IsUnique(names))
             {
-                throw new System.Exception(o.GetString(104198));
+                throw new System.Exception(Messages.GetString(104198));
             }
 
-            DataFrame l = new DataFrame();
-            for (int i = 0; i < d.nLength; i++)
+            DataFrame result = new DataFrame();
+            for (int i = 0; i < names.nLength; i++)
             {
-                if (!a.table.Columns.Contains(d[i])) { throw new Collections2.ColumnNotFoundException(); }
-                // Columns are created in the order of d, so d = ["B","A"] yields column B first,
+                if (!source.table.Columns.Contains(names[i])) { throw new Collections2.ColumnNotFoundException(); }
+                // Columns are created in the order of names, so names = ["B","A"] yields column B first,
                 // then A.
-                l.table.Columns.Add(d[i], a.table.Columns[d[i]].DataType);
+                result.table.Columns.Add(names[i], source.table.Columns[names[i]].DataType);
             }
 
-            for (int i = 0; i < a.table.Rows.Count; i++)
+            for (int i = 0; i < source.table.Rows.Count; i++)
             {
                 // An empty value array appends a row with every cell at its default. Row i of the
                 // new table lines up with row i of the source because the new table starts with no
                 // rows.
-                l.table.Rows.Add(new object[] { });
+                result.table.Rows.Add(new object[] { });
                 // y ahora recorro cada fila
 
-                for (int j = 0; j < d.nLength; j++)
+                for (int j = 0; j < names.nLength; j++)
                 {
-                    l.table.Rows[i][d[j]] = a.table.Rows[i][d[j]];
+                    result.table.Rows[i][names[j]] = source.table.Rows[i][names[j]];
                 }
             }
-            return l;
+            return result;
         }
 
         /// <summary>Creates a new DataTable containing the given
@@ -279,35 +279,35 @@ namespace TableFrames
         /// new DataTable is the NumVector[d]-th column of the original DataTable.
         /// If any index is not in [0, number of columns of DataTable) an exception
         /// IndexRangeException will be thrown.</summary>
-        public static DataFrame SelectColumnsByIndex(DataFrame a, SyleNor.NumVector d)
+        public static DataFrame SelectColumnsByIndex(DataFrame source, SyleNor.NumVector indices)
         {
-            if (a == null || a.IsEmpty) { throw new System.Exception(o.GetString(104338)); }
-            if (d == null || d.IsEmpty) { throw new System.Exception(o.GetString(104450)); }
-            if (!SyleNor.NumVector.IsUnique(d))
+            if (source == null || source.IsEmpty) { throw new System.Exception(Messages.GetString(104338)); }
+            if (indices == null || indices.IsEmpty) { throw new System.Exception(Messages.GetString(104450)); }
+            if (!SyleNor.NumVector.IsUnique(indices))
             {
-                throw new System.Exception(o.GetString(104592));
+                throw new System.Exception(Messages.GetString(104592));
             }
 
-            DataFrame l1 = new DataFrame();
-            for (int i = 0; i < d.nLength; i++)
+            DataFrame result = new DataFrame();
+            for (int i = 0; i < indices.nLength; i++)
             {
-                if (d[i] < 0 || d[i] >= a.table.Columns.Count) { throw new RangeErrors2.IndexRangeException(); }
-                l1.table.Columns.Add(a.table.Columns[d[i]].ColumnName, a.table.Columns[d[i]].DataType);
+                if (indices[i] < 0 || indices[i] >= source.table.Columns.Count) { throw new RangeErrors2.IndexRangeException(); }
+                result.table.Columns.Add(source.table.Columns[indices[i]].ColumnName, source.table.Columns[indices[i]].DataType);
             }
 
-            for (int i = 0; i < a.table.Rows.Count; i++)
+            for (int i = 0; i < source.table.Rows.Count; i++)
             {
-                l1.table.Rows.Add(new object[] { });
+                result.table.Rows.Add(new object[] { });
                 // y ahora recorro cada fila
 
-                for (int j = 0; j < d.nLength; j++)
+                for (int j = 0; j < indices.nLength; j++)
                 {
-                    // Target columns were added in the order of d, so position j here matches
-                    // source column d[j].
-                    l1.table.Rows[i][j] = a.table.Rows[i][d[j]];
+                    // Target columns were added in the order of indices, so position j here matches
+                    // source column indices[j].
+                    result.table.Rows[i][j] = source.table.Rows[i][indices[j]];
                 }
             }
-            return l1;
+            return result;
         }
 
 
@@ -317,135 +317,134 @@ namespace TableFrames
         /// new DataTable is the NumVector[d]-th row of the original DataTable.
         /// If any index is not in [0, number of rows of DataTable) an exception
         /// IndexRangeException will be thrown.</summary>
-        public static DataFrame SelectRows(DataFrame a, SyleNor.NumVector d)
+        public static DataFrame SelectRows(DataFrame source, SyleNor.NumVector indices)
         {
-            if (a.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
+            if (source.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
             // An empty index vector gives a frame with no columns at all, and that frame reports
             // IsEmpty as true.
-            if (d.IsEmpty) { return new DataFrame(); }
+            if (indices.IsEmpty) { return new DataFrame(); }
             // Bounds are checked once on the minimum and maximum before anything is copied.
-            // Duplicate indices are allowed, so d = [2,0,2] returns source rows 2, 0 and 2 in that
+            // Duplicate indices are allowed, so indices = [2,0,2] returns source rows 2, 0 and 2 in that
             // order.
-            if (d.toArray.Min() < 0 || d.toArray.Max() >= a.table.Rows.Count) { throw new RangeErrors2.IndexRangeException(); }
+            if (indices.toArray.Min() < 0 || indices.toArray.Max() >= source.table.Rows.Count) { throw new RangeErrors2.IndexRangeException(); }
 
-            DataFrame l1 = new DataFrame();
-            for (int i = 0; i < a.table.Columns.Count; i++)
+            DataFrame result = new DataFrame();
+            for (int i = 0; i < source.table.Columns.Count; i++)
             {
-                l1.table.Columns.Add(a.table.Columns[i].ColumnName, a.table.Columns[i].DataType);
+                result.table.Columns.Add(source.table.Columns[i].ColumnName, source.table.Columns[i].DataType);
             }
 
-            for (int i = 0; i < d.nLength; i++)
+            for (int i = 0; i < indices.nLength; i++)
             {
-                l1.table.Rows.Add(new object[] { });
+                result.table.Rows.Add(new object[] { });
                 // y ahora recorro cada fila
-                for (int j = 0; j < a.table.Columns.Count; j++)
+                for (int j = 0; j < source.table.Columns.Count; j++)
                 {
-                    l1.table.Rows[i][j] = a.table.Rows[d[i]][j];
+                    result.table.Rows[i][j] = source.table.Rows[indices[i]][j];
                 }
             }
 
-            return l1;
+            return result;
         }
 
 
         /// <summary>Returns a DataFrame generated from the indicated columns and rows
         /// of a given DataFrame. If any index is not in the correct range
         /// then an exception IndexRangeException or ColumnNotFoundException is thrown.</summary>
-        public static DataFrame SelectColumnsAndRows(DataFrame a, SyleNor.TextVector d, SyleNor.NumVector e)
+        public static DataFrame SelectColumnsAndRows(DataFrame source, SyleNor.TextVector names, SyleNor.NumVector indices)
         {
             // Columns are narrowed first and rows second. Any exception from either step reaches
             // the caller unchanged.
-            DataFrame l1 = SelectColumns(a, d);
-            return SelectRows(l1, e);
+            return SelectRows(SelectColumns(source, names), indices);
         }
 
         /// <summary> Splits the given DataFrame into the names of its string, DateTime and
         /// numeric columns, a text matrix built from the string columns, a numeric matrix
         /// built from the DateTime columns and a key matrix built from the numeric columns.
         /// Throws an exception if the DataFrame is empty or has no rows.</summary>
-        public static void ExtractMatrices(DataFrame a, out SyleNor.TextVector d, out SyleNor.TextMatrix e, out SyleNor.NumMatrix g, out SyleNor.KeyMatrix i)
+        public static void ExtractMatrices(DataFrame source, out SyleNor.TextVector names, out SyleNor.TextMatrix textData, out SyleNor.NumMatrix dateData, out SyleNor.KeyMatrix keyData)
         {
             // Unlike the single-matrix conversions, which return empty matrices for zero rows,
             // this requires at least one row.
-            if (a.IsEmpty || a.RowCount == 0) { throw new EmptyErrors.EmptyTableException(); }
-            d = new SyleNor.TextVector();
+            if (source.IsEmpty || source.RowCount == 0) { throw new EmptyErrors.EmptyTableException(); }
+            names = new SyleNor.TextVector();
             // The name vector is ordered text, then date, then numeric. That is the same grouping
-            // used by e, g and i, and each group keeps the table's column order.
-            d = SyleNor.TextVector.Append(d, a.TextColumnNames);
-            d = SyleNor.TextVector.Append(d, a.DateColumnNames);
-            d = SyleNor.TextVector.Append(d, a.NumericColumnNames);
-            e = ToTextMatrix(a);
-            ToNumMatrix(a, out g);
-            ToKeyMatrix(a, out i);
+            // used by textData, dateData and keyData, and each group keeps the table's column order.
+            names = SyleNor.TextVector.Append(names, source.TextColumnNames);
+            names = SyleNor.TextVector.Append(names, source.DateColumnNames);
+            names = SyleNor.TextVector.Append(names, source.NumericColumnNames);
+            textData = ToTextMatrix(source);
+            ToNumMatrix(source, out dateData);
+            ToKeyMatrix(source, out keyData);
         }
 
         /// <summary> Returns the columns of the DataFrame whose class is 
         /// string as a matrix of strings. If the DataFrame is empty throws an exception. </summary>
-        public static SyleNor.TextMatrix ToTextMatrix(DataFrame a)
+        public static SyleNor.TextMatrix ToTextMatrix(DataFrame source)
         {
-            if (a.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
-            SyleNor.TextVector j1 = a.TextColumnNames;
+            if (source.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
+            SyleNor.TextVector textNames = source.TextColumnNames;
             // A frame without string columns gives an empty matrix rather than an exception.
-            if (j1.nLength == 0 || a.RowCount == 0) { return new SyleNor.TextMatrix(); }
-            SyleNor.TextMatrix l1 = new SyleNor.TextMatrix(a.RowCount, j1.nLength);
-            for (int i = 0; i < a.RowCount; i++)
+            if (textNames.nLength == 0 || source.RowCount == 0) { return new SyleNor.TextMatrix(); }
+            SyleNor.TextMatrix result = new SyleNor.TextMatrix(source.RowCount, textNames.nLength);
+            for (int i = 0; i < source.RowCount; i++)
             {
-                for (int j = 0; j < j1.nLength; j++)
+                for (int j = 0; j < textNames.nLength; j++)
                 {
                     // Cells are read by column name. A blank cell holds DBNull.Value, which makes
                     // this cast throw InvalidCastException.
-                    l1[i, j] = (string)a.table.Rows[i][j1[j]];
+                    result[i, j] = (string)source.table.Rows[i][textNames[j]];
                 }
             }
 
 
-            return l1;
+            return result;
         }
 
         /// <summary> Returns the columns of the DataFrame whose names are in the 
         /// TextVector as a matrix of strings. If any of the names is not in the DataFrame
         /// of if its class is not string then throws an exception. </summary>
-        public static SyleNor.TextMatrix ToTextMatrixByNames(DataFrame a, SyleNor.TextVector d)
+        public static SyleNor.TextMatrix ToTextMatrixByNames(DataFrame source, SyleNor.TextVector names)
         {
-            if (a.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
-            if (d.IsEmpty) { throw new ArgumentErrors.EmptyVectorException(); }
-            if (!SyleNor.TextVector.IsUnique(d)) { throw new DuplicateErrors.DuplicateNameException(); }
+            if (source.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
+            if (names.IsEmpty) { throw new ArgumentErrors.EmptyVectorException(); }
+            if (!SyleNor.TextVector.IsUnique(names)) { throw new DuplicateErrors.DuplicateNameException(); }
 
-            SyleNor.TextVector j1 = a.TextColumnNames;
+            SyleNor.TextVector textNames = source.TextColumnNames;
 
             // Names are validated against the string-column list before any row is read. This
             // happens after the emptiness and uniqueness checks, so those errors take precedence.
-            if (!SyleNor.Vector<string>.IfV2containsV1(d, j1)) { throw new Collections2.ColumnNotFoundException(); }
-            if (a.RowCount == 0) { return new SyleNor.TextMatrix(); }
-            SyleNor.TextMatrix l1 = new SyleNor.TextMatrix(a.RowCount, d.nLength);
-            for (int i = 0; i < a.RowCount; i++)
+            if (!SyleNor.Vector<string>.IfV2containsV1(names, textNames)) { throw new Collections2.ColumnNotFoundException(); }
+            if (source.RowCount == 0) { return new SyleNor.TextMatrix(); }
+            SyleNor.TextMatrix result = new SyleNor.TextMatrix(source.RowCount, names.nLength);
+            for (int i = 0; i < source.RowCount; i++)
             {
-                for (int j = 0; j < d.nLength; j++)
+                for (int j = 0; j < names.nLength; j++)
                 {
-                    l1[i, j] = (string)a.table.Rows[i][d[j]];
+                    result[i, j] = (string)source.table.Rows[i][names[j]];
                 }
             }
 
 
-            return l1;
+            return result;
         }
 
         /// <summary> Returns the numeric columns of the DataFrame as a matrix of
         /// doubles. If the DataFrame is empty throws an exception. </summary>
-        public static void ToKeyMatrix(DataFrame a, out SyleNor.KeyMatrix d)
+        public static void ToKeyMatrix(DataFrame source, out SyleNor.KeyMatrix keyData)
         {
-            if (a.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
-            SyleNor.TextVector i = a.NumericColumnNames;
+            if (source.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
+            SyleNor.TextVector numericNames = source.NumericColumnNames;
             // A frame with no numeric columns, or with no rows, gives an empty KeyMatrix.
-            if (i.nLength == 0 || a.RowCount == 0) { d = new SyleNor.KeyMatrix(); return; }
-            d = new SyleNor.KeyMatrix(a.RowCount, i.nLength);
-            for (int j = 0; j < a.RowCount; j++)
+            if (numericNames.nLength == 0 || source.RowCount == 0) { keyData = new SyleNor.KeyMatrix(); return; }
+            keyData = new SyleNor.KeyMatrix(source.RowCount, numericNames.nLength);
+            for (int j = 0; j < source.RowCount; j++)
             {
-                for (int n = 0; n < i.nLength; n++)
+                for (int n = 0; n < numericNames.nLength; n++)
                 {
                     // A float or decimal cell is converted to double. A blank cell holds DBNull,
                     // which throws InvalidCastException.
-                    d[j, n] = Convert.ToDouble(a.table.Rows[j][i[n]]);
+                    keyData[j, n] = Convert.ToDouble(source.table.Rows[j][numericNames[n]]);
                 }
             }
 
@@ -454,24 +453,24 @@ namespace TableFrames
         /// <summary> Returns the columns of the DataFrame whose names are in the 
         /// TextVector as a matrix of doubles. If any of the names is not a numeric column
         /// of the DataFrame then throws an exception. If the DataFrame is empty throws an exception. </summary>
-        public static void ToKeyMatrixByNames(DataFrame a, SyleNor.TextVector d, out SyleNor.KeyMatrix e)
+        public static void ToKeyMatrixByNames(DataFrame source, SyleNor.TextVector names, out SyleNor.KeyMatrix keyData)
         {
-            if (a.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
-            if (d.IsEmpty) { throw new ArgumentErrors.EmptyVectorException(); }
-            if (!SyleNor.TextVector.IsUnique(d)) { throw new DuplicateErrors.DuplicateNameException(); }
+            if (source.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
+            if (names.IsEmpty) { throw new ArgumentErrors.EmptyVectorException(); }
+            if (!SyleNor.TextVector.IsUnique(names)) { throw new DuplicateErrors.DuplicateNameException(); }
 
-            SyleNor.TextVector j1 = a.NumericColumnNames;
+            SyleNor.TextVector numericNames = source.NumericColumnNames;
 
             // Only numeric-column names pass this check, so naming an existing text or date column
             // is rejected as not found.
-            if (!SyleNor.Vector<string>.IfV2containsV1(d, j1)) { throw new Collections2.ColumnNotFoundException(); }
-            if (a.RowCount == 0) { e = new SyleNor.KeyMatrix(); return; }
-            e = new SyleNor.KeyMatrix(a.RowCount, d.nLength);
-            for (int i = 0; i < a.RowCount; i++)
+            if (!SyleNor.Vector<string>.IfV2containsV1(names, numericNames)) { throw new Collections2.ColumnNotFoundException(); }
+            if (source.RowCount == 0) { keyData = new SyleNor.KeyMatrix(); return; }
+            keyData = new SyleNor.KeyMatrix(source.RowCount, names.nLength);
+            for (int i = 0; i < source.RowCount; i++)
             {
-                for (int j = 0; j < d.nLength; j++)
+                for (int j = 0; j < names.nLength; j++)
                 {
-                    e[i, j] = Convert.ToDouble(a.table.Rows[i][d[j]]);
+                    keyData[i, j] = Convert.ToDouble(source.table.Rows[i][names[j]]);
                 }
             }
 
@@ -481,19 +480,19 @@ namespace TableFrames
 
         /// <summary> Returns the columns of the DataFrame whose class is 
         /// DateTime as a numeric matrix. If the DataFrame is empty throws an exception. </summary>
-        public static void ToNumMatrix(DataFrame a, out SyleNor.NumMatrix d)
+        public static void ToNumMatrix(DataFrame source, out SyleNor.NumMatrix dateData)
         {
-            if (a.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
-            SyleNor.TextVector i = a.DateColumnNames;
-            if (i.nLength == 0 || a.RowCount == 0) { d = new SyleNor.NumMatrix(); return; }
-            d = new SyleNor.NumMatrix(a.RowCount, i.nLength);
-            for (int j = 0; j < a.RowCount; j++)
+            if (source.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
+            SyleNor.TextVector dateNames = source.DateColumnNames;
+            if (dateNames.nLength == 0 || source.RowCount == 0) { dateData = new SyleNor.NumMatrix(); return; }
+            dateData = new SyleNor.NumMatrix(source.RowCount, dateNames.nLength);
+            for (int j = 0; j < source.RowCount; j++)
             {
-                for (int n = 0; n < i.nLength; n++)
+                for (int n = 0; n < dateNames.nLength; n++)
                 {
                     // Each DateTime becomes a number through DateFunctions.DateToNumber. The cast
                     // fails on a blank cell because the cell then holds DBNull.Value.
-                    d[j, n] = SyleNor.DateFunctions.DateToNumber((DateTime)(a.table.Rows[j][i[n]]));
+                    dateData[j, n] = SyleNor.DateFunctions.DateToNumber((DateTime)(source.table.Rows[j][dateNames[n]]));
                 }
             }
 
@@ -502,24 +501,24 @@ namespace TableFrames
         /// <summary> Returns the columns of the DataFrame whose names are in the 
         /// TextVector as a numeric matrix. If any of the names is not in the DataFrame
         /// or if its class is not DateTime then throws an exception. If the DataFrame is empty throws an exception. </summary>
-        public static void ToNumMatrixByNames(DataFrame a, SyleNor.TextVector d, out SyleNor.NumMatrix e)
+        public static void ToNumMatrixByNames(DataFrame source, SyleNor.TextVector names, out SyleNor.NumMatrix dateData)
         {
-            if (a.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
-            if (d.IsEmpty) { throw new ArgumentErrors.EmptyVectorException(); }
-            if (!SyleNor.TextVector.IsUnique(d)) { throw new DuplicateErrors.DuplicateNameException(); }
+            if (source.IsEmpty) { throw new EmptyErrors.EmptyTableException(); }
+            if (names.IsEmpty) { throw new ArgumentErrors.EmptyVectorException(); }
+            if (!SyleNor.TextVector.IsUnique(names)) { throw new DuplicateErrors.DuplicateNameException(); }
 
-            SyleNor.TextVector j1 = a.DateColumnNames;
+            SyleNor.TextVector dateNames = source.DateColumnNames;
 
             // Only DateTime-column names pass this check. Numeric columns cannot be requested
             // here, even though the result is a numeric matrix.
-            if (!SyleNor.Vector<string>.IfV2containsV1(d, j1)) { throw new Collections2.ColumnNotFoundException(); }
-            if (a.RowCount == 0) { e = new SyleNor.NumMatrix(); return; }
-            e = new SyleNor.NumMatrix(a.RowCount, d.nLength);
-            for (int i = 0; i < a.RowCount; i++)
+            if (!SyleNor.Vector<string>.IfV2containsV1(names, dateNames)) { throw new Collections2.ColumnNotFoundException(); }
+            if (source.RowCount == 0) { dateData = new SyleNor.NumMatrix(); return; }
+            dateData = new SyleNor.NumMatrix(source.RowCount, names.nLength);
+            for (int i = 0; i < source.RowCount; i++)
             {
-                for (int j = 0; j < d.nLength; j++)
+                for (int j = 0; j < names.nLength; j++)
                 {
-                    e[i, j] = SyleNor.DateFunctions.DateToNumber((DateTime)(a.table.Rows[i][d[j]]));
+                    dateData[i, j] = SyleNor.DateFunctions.DateToNumber((DateTime)(source.table.Rows[i][names[j]]));
                 }
             }
 
@@ -528,15 +527,15 @@ namespace TableFrames
 
 
         /// <summary> Walks over the columns and rows of a DataTable without producing output. </summary>
-        public static void WalkTable(System.Data.DataTable a)
+        public static void WalkTable(System.Data.DataTable dataTable)
         {
-            for (int i = 0; i < a.Columns.Count; i++)
+            for (int i = 0; i < dataTable.Columns.Count; i++)
             {
             }
 
-            for (int i = 0; i < a.Rows.Count; i++)
+            for (int i = 0; i < dataTable.Rows.Count; i++)
             {
-                for (int j = 0; j < a.Columns.Count; j++)
+                for (int j = 0; j < dataTable.Columns.Count; j++)
                 {
                 }
             }
