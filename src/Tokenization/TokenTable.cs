@@ -7,10 +7,9 @@ namespace Tokenization
 {
     internal class TokenTable
     {
-        //---xx [DATAMEMBERS]---
-        public TextVector Symbols;                                      // [DATAMEMBER] Name of constituent
-        public NumMatrix SymbolAttributes;                              // [DATAMEMBER] Structure type parameters per constituent
-        public Dictionary<string, int> SymbolIndex;                     // [DATAMEMBER] Name to number mapping
+        public TextVector Symbols;                                      // Name of constituent
+        public NumMatrix SymbolAttributes;                              // Structure type parameters per constituent
+        public Dictionary<string, int> SymbolIndex;                     // Name to number mapping
 
         public TextVector RangeNames;
         /// <summary>
@@ -23,10 +22,8 @@ namespace Tokenization
         /// <summary>
         /// Indexed by constituent id; lookup ids start at 1.
         /// </summary>
-        public Dictionary<int, string>[] IdToSymbol;                    // [DATAMEMBER] Number to name mapping per constituent
-        private Dictionary<string, int>[] SymbolToId;                   // [DATAMEMBER] Name to number mapping per constituent
-
-        //---xx [CONSTRUCTORS]---
+        public Dictionary<int, string>[] IdToSymbol;                    // Number to name mapping per constituent
+        private Dictionary<string, int>[] SymbolToId;                   // Name to number mapping per constituent
 
         public void Load()
         {
@@ -88,8 +85,6 @@ namespace Tokenization
             SymbolIndex = new Dictionary<string, int>();
             RangeNames = new TextVector();
         }
-
-        //---xx [METHODS]---
 
         public bool TryBuildTable(TextMatrix symbolTable, TextMatrix[] groupTables, out string message)
         {
