@@ -800,137 +800,137 @@ namespace Tokenization
         }
 
         /// <summary>
-        /// Translates the text rows a (columns named by d) and the condition rows e (columns named
-        /// by g) into ids through i's lookups before matching.
+        /// Translates the text rows (columns named by rowSymbols) and the condition rows (columns
+        /// named by conditionSymbols) into ids through table's lookups before matching.
         /// </summary>
-        public static NumVector[] ComputeSetsFromTables(TextMatrix a, TextVector d, TextMatrix e, TextVector g, TokenTable i,
-                                        MatchMode n = MatchMode.Category, int c = 0)
+        public static NumVector[] ComputeSetsFromTables(TextMatrix rows, TextVector rowSymbols, TextMatrix conditions, TextVector conditionSymbols, TokenTable table,
+                                        MatchMode mode = MatchMode.Category, int wildcard = 0)
         {
             // Initial checks
-            if (a == null || a.IsEmpty)
+            if (rows == null || rows.IsEmpty)
                 throw new EmptyMatrixException();
-            if (d == null || d.IsEmpty)
+            if (rowSymbols == null || rowSymbols.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
-            if (g == null || g.IsEmpty)
+            if (conditionSymbols == null || conditionSymbols.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
-            if (a.nCols != d.nLength)
+            if (rows.nCols != rowSymbols.nLength)
                 throw new DimensionMismatchException();
-            if (e.nCols != g.nLength)
+            if (conditions.nCols != conditionSymbols.nLength)
                 throw new DimensionMismatchException();
 
             // Obtain references to value list keys
-            Dictionary<string, int> symbolIndex = i.SymbolIndex;
-            NumVector rowSymbolIds = TextVector.EncodeWithDictionary(d, symbolIndex, 0);
-            NumVector conditionSymbolIds = TextVector.EncodeWithDictionary(g, symbolIndex, 0);
+            Dictionary<string, int> symbolIndex = table.SymbolIndex;
+            NumVector rowSymbolIds = TextVector.EncodeWithDictionary(rowSymbols, symbolIndex, 0);
+            NumVector conditionSymbolIds = TextVector.EncodeWithDictionary(conditionSymbols, symbolIndex, 0);
 
             // Create key to dictionary lookup structures and keymap matrices
-            Dictionary<string, int>[] rowLookups = new Dictionary<string, int>[d.nLength];
+            Dictionary<string, int>[] rowLookups = new Dictionary<string, int>[rowSymbols.nLength];
 
             // Load keymaps
-            for (int j = 0; j < d.nLength; j++)
+            for (int j = 0; j < rowSymbols.nLength; j++)
             {
-                rowLookups[j] = i.GetSymbolToId(rowSymbolIds[j]);
+                rowLookups[j] = table.GetSymbolToId(rowSymbolIds[j]);
             }
-            NumMatrix rowMatrix = TextMatrix.ConvertWithDictionaries(a, rowLookups, false, 0);    // Natural ordering
+            NumMatrix rowMatrix = TextMatrix.ConvertWithDictionaries(rows, rowLookups, false, 0);    // Natural ordering
 
             // Notification: Second set needed for hierarchical structure
-            Dictionary<string, int>[] conditionLookups = new Dictionary<string, int>[g.nLength];
-            for (int j = 0; j < g.nLength; j++)
+            Dictionary<string, int>[] conditionLookups = new Dictionary<string, int>[conditionSymbols.nLength];
+            for (int j = 0; j < conditionSymbols.nLength; j++)
             {
-                conditionLookups[j] = i.GetSymbolToId(conditionSymbolIds[j]);
+                conditionLookups[j] = table.GetSymbolToId(conditionSymbolIds[j]);
             }
             // The condition rows are converted with the reversal flag, unlike the data rows.
-            NumMatrix conditionMatrix = TextMatrix.ConvertWithDictionaries(e, conditionLookups, true, 0);    // Reversal requested (implicit order correction)
+            NumMatrix conditionMatrix = TextMatrix.ConvertWithDictionaries(conditions, conditionLookups, true, 0);    // Reversal requested (implicit order correction)
 
             // Call the real function
-            return ComputeSetsFromVectors(rowMatrix, rowSymbolIds, conditionMatrix, conditionSymbolIds, i, n, c);
+            return ComputeSetsFromVectors(rowMatrix, rowSymbolIds, conditionMatrix, conditionSymbolIds, table, mode, wildcard);
         }
 
-        public static NumVector[] ComputeSetsFromVectors(NumMatrix a, NumVector d, NumMatrix e, NumVector g, TokenTable i,
-                                        MatchMode n = MatchMode.Category, int c = 0)
+        public static NumVector[] ComputeSetsFromVectors(NumMatrix rows, NumVector rowSymbolIds, NumMatrix conditions, NumVector conditionSymbolIds, TokenTable table,
+                                        MatchMode mode = MatchMode.Category, int wildcard = 0)
         {
             // Exception handling
-            if (a == null || a.IsEmpty)
+            if (rows == null || rows.IsEmpty)
                 throw new EmptyMatrixException();
-            if (d == null || d.IsEmpty)
+            if (rowSymbolIds == null || rowSymbolIds.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
-            if (g == null || g.IsEmpty)
+            if (conditionSymbolIds == null || conditionSymbolIds.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
-            if (a.nCols != d.nLength)
+            if (rows.nCols != rowSymbolIds.nLength)
                 throw new DimensionMismatchException();
-            if (e.nCols != g.nLength)
+            if (conditions.nCols != conditionSymbolIds.nLength)
                 throw new DimensionMismatchException();
 
             // Fetch data (keep prepared for analytic exploitation)
             NumVector leafIds;
             NumVector[][] sets;
-            // i only keeps the leaf ids of the last condition row. Leaf ids depend only on g and
-            // the group structure, never on the row values, so every row gives the same list and
-            // the last one stands for all.
-            ComputeAllRowSets(e, g, i.GroupMembers, i.GroupTables, out leafIds, out sets, c);
-            return ComputeMatches(a, d, leafIds, sets, c, n);      // Function call to second method
+            // leafIds only keeps the leaf ids of the last condition row. Leaf ids depend only on
+            // conditionSymbolIds and the group structure, never on the row values, so every row
+            // gives the same list and the last one stands for all.
+            ComputeAllRowSets(conditions, conditionSymbolIds, table.GroupMembers, table.GroupTables, out leafIds, out sets, wildcard);
+            return ComputeMatches(rows, rowSymbolIds, leafIds, sets, wildcard, mode);      // Function call to second method
         }
 
         /// <summary>
-        /// For each row of a, returns the indices k of the condition rows in g whose leaf sets
-        /// accept the row's values in the leaf columns. In nPretolerant mode every leaf id in e
-        /// must be a column of a.
+        /// For each row of rows, returns the indices k of the condition rows in sets whose leaf sets
+        /// accept the row's values in the leaf columns. In Category mode every leaf id in leafIds
+        /// must be a column of rows.
         /// </summary>
-        public static NumVector[] ComputeMatches(NumMatrix a, NumVector d, NumVector e, NumVector[][] g, int i = 0,
-                                        MatchMode n = MatchMode.Category)
+        public static NumVector[] ComputeMatches(NumMatrix rows, NumVector symbolIds, NumVector leafIds, NumVector[][] sets, int wildcard = 0,
+                                        MatchMode mode = MatchMode.Category)
         {
             // Initial checks
-            if (a == null || a.IsEmpty)
+            if (rows == null || rows.IsEmpty)
                 throw new EmptyMatrixException();
-            if (d == null || d.IsEmpty)
+            if (symbolIds == null || symbolIds.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
-            if (a.nCols != d.nLength)
+            if (rows.nCols != symbolIds.nLength)
                 throw new DimensionMismatchException();
-            if (e == null || e.IsEmpty)
+            if (leafIds == null || leafIds.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
-            if (g == null || g.Length < 1)
+            if (sets == null || sets.Length < 1)
                 throw new NullErrors.NullArgumentException();
 
             // Prepare for analytic exploitation
             bool allFound;
             NumVector positions, indices;
-            // positions are the indices into d of those leaf ids in e that d contains, in the
-            // order of e. For example, d = [0, 2, 5] and e = [2, 5] give [1, 2]. Both vectors must
-            // be free of duplicates, or MatchPositions throws.
-            allFound = MatchPositions(d, e, out positions, out indices);
-            if (allFound == false && n == MatchMode.Category)
+            // positions are the indices into symbolIds of those leaf ids in leafIds that symbolIds
+            // contains, in the order of leafIds. For example, symbolIds = [0, 2, 5] and leafIds =
+            // [2, 5] give [1, 2]. Both vectors must be free of duplicates, or MatchPositions throws.
+            allFound = MatchPositions(symbolIds, leafIds, out positions, out indices);
+            if (allFound == false && mode == MatchMode.Category)
                 throw new MissingElementException();  // Some constituent not in condition
-            NumVector allGroups = new NumVector(0, 1, g.Length);
-            NumVector[] result = new NumVector[a.nRows];
+            NumVector allGroups = new NumVector(0, 1, sets.Length);
+            NumVector[] result = new NumVector[rows.nRows];
             List<int> matches = new List<int>();
-            for (int row = 0; row < a.nRows; row++)
+            for (int row = 0; row < rows.nRows; row++)
             {
                 if (positions.IsEmpty)
                 {
-                    // When none of the leaf ids is a column of a, no condition restricts the row,
-                    // so it matches every condition row 0 to g.Length - 1.
+                    // When none of the leaf ids is a column of rows, no condition restricts the
+                    // row, so it matches every condition row 0 to sets.Length - 1.
                     result[row] = new NumVector(allGroups);
                 }
                 else
                 {
                     NumVector selected;
-                    NumVector rowVector = NumMatrix.ToVector(a, MatrixAlignment.nHorizontal, row);
+                    NumVector rowVector = NumMatrix.ToVector(rows, MatrixAlignment.nHorizontal, row);
                     selected = NumVector.SelectElements(rowVector, positions);
                     matches.Clear();
-                    for (int k = 0; k < g.Length; k++)
+                    for (int k = 0; k < sets.Length; k++)
                     {
-                        NumVector[] candidate = g[k];
+                        NumVector[] candidate = sets[k];
                         if (candidate == null)
                         {
                             throw new NullErrors.NullArgumentException();
                         }
-                        if (e.nLength != candidate.Length)
+                        if (leafIds.nLength != candidate.Length)
                         {
                             throw new DimensionMismatchException();
                         }
                         // The row values and candidate are aligned by leaf through positions; each
-                        // candidate must hold one set per entry of e.
-                        if (NumVector.AllValuesFound(selected, candidate, i))
+                        // candidate must hold one set per entry of leafIds.
+                        if (NumVector.AllValuesFound(selected, candidate, wildcard))
                         {
                             matches.Add(k);
                         }
@@ -942,145 +942,145 @@ namespace Tokenization
         }
 
         /// <summary>
-        /// Single-row counterpart of ComputeMatches; without overlap between d and e, every
+        /// Single-row counterpart of ComputeMatches; without overlap between symbolIds and leafIds, every
         /// condition index is returned.
         /// </summary>
-        public static NumVector ComputeMatchIndices(NumVector a, NumVector d, NumVector e, NumVector[][] g, int i = 0,
-                                        MatchMode n = MatchMode.Category)
+        public static NumVector ComputeMatchIndices(NumVector values, NumVector symbolIds, NumVector leafIds, NumVector[][] sets, int wildcard = 0,
+                                        MatchMode mode = MatchMode.Category)
         {
             // Initial checks (considerably simplified version of the above function)
-            if (a == null || a.IsEmpty || d == null || d.IsEmpty)
+            if (values == null || values.IsEmpty || symbolIds == null || symbolIds.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
-            if (a.nLength != d.nLength)
+            if (values.nLength != symbolIds.nLength)
                 throw new DimensionMismatchException();
-            if (e == null || e.IsEmpty)
+            if (leafIds == null || leafIds.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
-            if (g == null)
+            if (sets == null)
                 throw new NullErrors.NullArgumentException();
 
             // Prepare for analytic exploitation
             bool allFound;
             NumVector positions, indices;
-            allFound = MatchPositions(d, e, out positions, out indices);
-            if (allFound == false && n == MatchMode.Category)
+            allFound = MatchPositions(symbolIds, leafIds, out positions, out indices);
+            if (allFound == false && mode == MatchMode.Category)
                 throw new MissingElementException();  // Some constituent not in condition
 
-            // No constituent of d is included in the condition
+            // No constituent of symbolIds is included in the condition
             if (positions.IsEmpty)
-                return new NumVector(0, 1, g.Length);
-            NumVector selected = NumVector.SelectElements(a, positions);
+                return new NumVector(0, 1, sets.Length);
+            NumVector selected = NumVector.SelectElements(values, positions);
             NumVector[] candidate;
             List<int> matches = new List<int>();
-            for (int k = 0; k < g.Length; k++)
+            for (int k = 0; k < sets.Length; k++)
             {
-                candidate = g[k];
+                candidate = sets[k];
                 if (candidate == null)
                     throw new NullErrors.NullArgumentException();
-                if (e.nLength != candidate.Length)
+                if (leafIds.nLength != candidate.Length)
                     throw new DimensionMismatchException();
                 // Check coverage
-                if (NumVector.AllValuesFound(selected, candidate, i))
+                if (NumVector.AllValuesFound(selected, candidate, wildcard))
                     matches.Add(k);
             }
             return new NumVector(matches.ToArray());
         }
 
-        public void ComputeRowSets(NumMatrix a, NumVector d, out NumVector leafIds, out NumVector[][] g, int i = 0)
+        public void ComputeRowSets(NumMatrix rows, NumVector symbolIds, out NumVector leafIds, out NumVector[][] sets, int wildcard = 0)
         {
             // Exception handling
-            if (a == null || a.IsEmpty)
+            if (rows == null || rows.IsEmpty)
                 throw new EmptyMatrixException();
-            if (d == null || d.IsEmpty)
+            if (symbolIds == null || symbolIds.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
-            if (a.nCols != d.nLength)
+            if (rows.nCols != symbolIds.nLength)
                 throw new DimensionMismatchException();
 
             // Prepare for analytic exploitation
-            int rowCount = a.nRows;
+            int rowCount = rows.nRows;
             leafIds = new NumVector();
-            g = new NumVector[rowCount][];
+            sets = new NumVector[rowCount][];
             for (int row = 0; row < rowCount; row++)
             {
                 NumVector rowVector;
-                rowVector = NumMatrix.ToVector(a, MatrixAlignment.nHorizontal, row);
-                // leafIds is overwritten for each row; since it depends only on d and
+                rowVector = NumMatrix.ToVector(rows, MatrixAlignment.nHorizontal, row);
+                // leafIds is overwritten for each row; since it depends only on symbolIds and
                 // GroupMembers, every row gives the same list.
-                ComputeRowSet(rowVector, d, out leafIds, out g[row], i);
+                ComputeRowSet(rowVector, symbolIds, out leafIds, out sets[row], wildcard);
             }
         }
 
-        public void ComputeRowSet(NumVector a, NumVector d, out NumVector leafIds, out NumVector[] g, int i = 0)
+        public void ComputeRowSet(NumVector values, NumVector symbolIds, out NumVector leafIds, out NumVector[] sets, int wildcard = 0)
         {
             // Prepare for analytic exploitation
-            if (a == null || d == null || a.nLength < 1 || d.nLength < 1)
+            if (values == null || symbolIds == null || values.nLength < 1 || symbolIds.nLength < 1)
             {
                 throw new ArgumentErrors.EmptyVectorException();
             }
-            if (a.nLength != d.nLength)
+            if (values.nLength != symbolIds.nLength)
             {
                 throw new DimensionMismatchException();
             }
 
-            for (int k = 0; k < d.nLength; k++)
+            for (int k = 0; k < symbolIds.nLength; k++)
             {
-                if (!IsValidId(d[k]))
+                if (!IsValidId(symbolIds[k]))
                 {
                     throw new InvalidRecordException();
                 }
                 // There is no wildcard exemption here: ids start at 1, so a value of 0 is in no
                 // lookup and throws.
-                if (!IsIdInSet(a[k], d[k]))
+                if (!IsIdInSet(values[k], symbolIds[k]))
                     throw new ConsistencyException();
             }
-            MergeRowSets(a, d, GroupMembers, GroupTables, out leafIds, out g, i);
+            MergeRowSets(values, symbolIds, GroupMembers, GroupTables, out leafIds, out sets, wildcard);
         }
 
-        public static void ComputeAllRowSets(NumMatrix a, NumVector d, NumVector[] e, NumMatrix[] g,
-                                        out NumVector i, out NumVector[][] n, int o = 0)
+        public static void ComputeAllRowSets(NumMatrix rows, NumVector symbolIds, NumVector[] groupMembers, NumMatrix[] groupTables,
+                                        out NumVector leafIds, out NumVector[][] sets, int wildcard = 0)
         {
             // Initial checks
-            if (a == null || a.IsEmpty)
+            if (rows == null || rows.IsEmpty)
                 throw new EmptyMatrixException();
-            if (d == null || d.IsEmpty)
+            if (symbolIds == null || symbolIds.IsEmpty)
                 throw new ArgumentErrors.EmptyVectorException();
-            if (a.nCols != d.nLength)
+            if (rows.nCols != symbolIds.nLength)
                 throw new DimensionMismatchException();
 
             // Prepare for analytic exploitation
-            int rowCount = a.nRows;
-            i = new NumVector();
-            n = new NumVector[rowCount][];
+            int rowCount = rows.nRows;
+            leafIds = new NumVector();
+            sets = new NumVector[rowCount][];
             for (int row = 0; row < rowCount; row++)
             {
                 NumVector rowVector;
-                rowVector = NumMatrix.ToVector(a, MatrixAlignment.nHorizontal, row);
-                MergeRowSets(rowVector, d, e, g, out i, out n[row], o);
+                rowVector = NumMatrix.ToVector(rows, MatrixAlignment.nHorizontal, row);
+                MergeRowSets(rowVector, symbolIds, groupMembers, groupTables, out leafIds, out sets[row], wildcard);
             }
         }
 
-        public static void MergeRowSets(NumVector a, NumVector d, NumVector[] e, NumMatrix[] g,
-                                        out NumVector i, out NumVector[] n, int o = 0)
+        public static void MergeRowSets(NumVector values, NumVector symbolIds, NumVector[] groupMembers, NumMatrix[] groupTables,
+                                        out NumVector leafIds, out NumVector[] sets, int wildcard = 0)
         {
             // Initial checks (considerably simplified version of the above function)
-            if (a == null || d == null || a.nLength < 1 || d.nLength < 1)
+            if (values == null || symbolIds == null || values.nLength < 1 || symbolIds.nLength < 1)
                 throw new ArgumentErrors.EmptyVectorException();
-            if (a.nLength != d.nLength)
+            if (values.nLength != symbolIds.nLength)
                 throw new DimensionMismatchException();
 
             // Create dictionary for fitting ledger levels with values
             Dictionary<int, NumVector> setsByLeaf = new Dictionary<int, NumVector>();
             List<int> leafOrder = new List<int>();
 
-            // Select values resulting from original (d) plus overlay conditions (e[]/g[])
+            // Select values resulting from original (symbolIds) plus overlay conditions (groupMembers[]/groupTables[])
             int leafId;
             NumVector set;
             // The same leaf id can come back for several constituents of one hierarchy, which are
-            // then merged below. The argument order is swapped on purpose: this method's g
-            // (tables) becomes e in ComputeSetForSymbol and its e (members) becomes g.
-            for (int k = 0; k < d.nLength; k++)
+            // then merged below. The argument order is swapped on purpose: ComputeSetForSymbol
+            // takes groupTables before groupMembers, the reverse of this method.
+            for (int k = 0; k < symbolIds.nLength; k++)
             {
                 // Obtain one analytic string
-                ComputeSetForSymbol(a[k], d[k], g, e, out leafId, out set, o);
+                ComputeSetForSymbol(values[k], symbolIds[k], groupTables, groupMembers, out leafId, out set, wildcard);
 
                 // Adding new element
                 if (setsByLeaf.ContainsKey(leafId))
@@ -1098,34 +1098,34 @@ namespace Tokenization
 
             }
             // Function return argument conversion
-            i = new NumVector(leafOrder.ToArray());
-            n = new NumVector[leafOrder.Count];
+            leafIds = new NumVector(leafOrder.ToArray());
+            sets = new NumVector[leafOrder.Count];
             for (int k = 0; k < leafOrder.Count; k++)
             {
-                n[k] = setsByLeaf[leafOrder[k]];
+                sets[k] = setsByLeaf[leafOrder[k]];
             }
         }
 
-        public void ComputeSymbolSet(int a, int d, out int leafId, out NumVector set, int i = 0)
+        public void ComputeSymbolSet(int valueId, int symbolId, out int leafId, out NumVector set, int wildcard = 0)
         {
             // Security checks
-            if (!IsValidId(d))
+            if (!IsValidId(symbolId))
                 throw new InvalidRecordException();
-            // A wildcard value equal to i skips the lookup check, since 0 is never a real id.
-            if (a != i && !IsIdInSet(a, d))
+            // A valueId equal to wildcard skips the lookup check, since 0 is never a real id.
+            if (valueId != wildcard && !IsIdInSet(valueId, symbolId))
                 throw new ConsistencyException();
 
             // Execute analytic exploitation
-            ComputeSetForSymbol(a, d, GroupTables, GroupMembers, out leafId, out set, i);
+            ComputeSetForSymbol(valueId, symbolId, GroupTables, GroupMembers, out leafId, out set, wildcard);
         }
 
         /// <summary>
-        /// Computes the leaf key i and the leaf value set n for one constituent d with value a. e
-        /// holds the group tables and g the group member lists.
+        /// Computes the leaf key leafId and the leaf value set for one constituent symbolId with
+        /// value valueId, from the group tables and the group member lists.
         /// </summary>
-        public static void ComputeSetForSymbol(int a, int d, NumMatrix[] e, NumVector[] g, out int i, out NumVector n, int o = 0)
+        public static void ComputeSetForSymbol(int valueId, int symbolId, NumMatrix[] groupTables, NumVector[] groupMembers, out int leafId, out NumVector set, int wildcard = 0)
         {
-            if ((g != null) && (g.Length >= 1))
+            if ((groupMembers != null) && (groupMembers.Length >= 1))
             {
                 // Search ledger(s) being part of the structural condition
                 NumVector groups, positions;
@@ -1133,52 +1133,52 @@ namespace Tokenization
                 bool found;
                 // A constituent can occur in several groups, but only the first hit, groups[0], is
                 // used. With Load's tables, constituent 1 resolves through group 0 only.
-                found = FindInGroups(d, g, out groups, out positions, out message);
+                found = FindInGroups(symbolId, groupMembers, out groups, out positions, out message);
 
                 // If a treated constituent is not inside any condition,
                 if (!found)
                 {
                     // When the constituent is in no group, or is itself the leaf, it is its own
                     // key and the set is just its value.
-                    i = d;
-                    n = new NumVector(new int[] { a });
+                    leafId = symbolId;
+                    set = new NumVector(new int[] { valueId });
                     return;
                 }
 
                 // the constituent already is the leaf of its group
-                if (g[groups[0]].nLength == positions[0] + 1)
+                if (groupMembers[groups[0]].nLength == positions[0] + 1)
                 {
-                    i = d;
-                    n = new NumVector(new int[] { a });
+                    leafId = symbolId;
+                    set = new NumVector(new int[] { valueId });
                     return;
                 }
 
                 // If a treated constituent is inside the reference analytic condition, expand the analytic tree
                 int groupLength;
                 // The leaf of the group is its last member; that is the key the caller merges on.
-                groupLength = g[groups[0]].nLength;
-                i = g[groups[0]][groupLength - 1];
+                groupLength = groupMembers[groups[0]].nLength;
+                leafId = groupMembers[groups[0]][groupLength - 1];
                 // The wildcard is tested after the leaf is known, so a wildcard still lands under
                 // its group's leaf and IntersectVectors can treat [0] as "all".
-                if (a == o)
+                if (valueId == wildcard)
                 {
-                    n = new NumVector(new int[] { o });
+                    set = new NumVector(new int[] { wildcard });
                     return;
                 }
                 // Maps the value at the constituent's level to all leaf-level values below it, for
                 // example with Load's GroupTables[1], position 0, value 2 gives [5, 6, 7, 8].
-                NumMatrix table = e[groups[0]];
-                n = SelectMatchingLast(table, positions[0], a);
+                NumMatrix table = groupTables[groups[0]];
+                set = SelectMatchingLast(table, positions[0], valueId);
             }
             else
             {
                 // Ledger definition not available
-                i = d;
-                n = new NumVector(new int[] { a });
+                leafId = symbolId;
+                set = new NumVector(new int[] { valueId });
             }
         }
 
-        public static NumVector IntersectAll(List<NumVector> VectorList, int a = 0)
+        public static NumVector IntersectAll(List<NumVector> VectorList, int wildcard = 0)
         {
             if (VectorList == null)
                 throw new NullErrors.NullArgumentException();
@@ -1188,135 +1188,136 @@ namespace Tokenization
                 return VectorList.First();
 
             // Simultaneous unique elements
-            NumVector d;
-            NumVector e = VectorList.First();
+            NumVector next;
+            NumVector result = VectorList.First();
             for (int i = 1; i < VectorList.Count; i++)
             {
-                d = VectorList[i];
-                e = IntersectVectors(d, e, a);
+                next = VectorList[i];
+                result = IntersectVectors(next, result, wildcard);
             }
-            return e;
+            return result;
         }
 
         /// <summary>
-        /// Intersects two id sets. A vector starting with e means "all", so [0] with [3, 3, 4]
+        /// Intersects two id sets. A vector starting with wildcard means "all", so [0] with [3, 3, 4]
         /// gives [3, 4].
         /// </summary>
-        public static NumVector IntersectVectors(NumVector a, NumVector d, int e = 0)
+        public static NumVector IntersectVectors(NumVector first, NumVector second, int wildcard = 0)
         {
-            if (a == null || d == null)
+            if (first == null || second == null)
                 throw new ArgumentErrors.EmptyVectorException();
             // An empty side wins over a wildcard: [0] with [] gives []. Only index 0 is tested for
             // the wildcard, and two wildcards give [0], which stays a wildcard.
-            if (a.IsEmpty || d.IsEmpty)
+            if (first.IsEmpty || second.IsEmpty)
                 return new NumVector();
 
             // A leading wildcard stands for all elements
-            if (a[0] == e)
-                return NumVector.Unique(d);
-            else if (d[0] == e)
-                return NumVector.Unique(a);
+            if (first[0] == wildcard)
+                return NumVector.Unique(second);
+            else if (second[0] == wildcard)
+                return NumVector.Unique(first);
             else
-                return NumVector.Intersection(a, d);
+                return NumVector.Intersection(first, second);
         }
 
         /// <summary>
-        /// Returns the distinct values of column g in the rows where column d equals e. With Load's
-        /// GroupTables[0], d = 0, e = 2 and g = 1 give [5, 6]. When d equals g, [e] is returned
-        /// without checking that e occurs.
+        /// Returns the distinct values of column targetIndex in the rows where column searchIndex
+        /// equals value. With Load's GroupTables[0], searchIndex = 0, value = 2 and targetIndex = 1
+        /// give [5, 6]. When searchIndex equals targetIndex, [value] is returned without checking
+        /// that value occurs.
         /// </summary>
-        public static NumVector SelectMatching(NumMatrix a, int d, int e, int g)
+        public static NumVector SelectMatching(NumMatrix table, int searchIndex, int value, int targetIndex)
         {
             // Initial checks
-            if (a.toArray == null)
+            if (table.toArray == null)
                 throw new EmptyMatrixException();
-            if (d < 0 || d >= a.nCols || g < 0 || g >= a.nCols)
+            if (searchIndex < 0 || searchIndex >= table.nCols || targetIndex < 0 || targetIndex >= table.nCols)
                 throw new RangeErrors2.IndexRangeException();
 
             // Select column including top constituent
-            if (d == g)
-                return new NumVector(new int[] { e });                // Speed up case
+            if (searchIndex == targetIndex)
+                return new NumVector(new int[] { value });                // Speed up case
             NumVector searchColumn;
-            searchColumn = NumMatrix.ToVector(a, MatrixAlignment.nVertical, d);
+            searchColumn = NumMatrix.ToVector(table, MatrixAlignment.nVertical, searchIndex);
 
-            //  Extract a
+            //  Extract the rows holding value
             NumVector foundIndices;
             NumVector foundValues;
             bool anyFound;
-            NumVector.FindElements(searchColumn, ComparisonOption.Equal, e, out foundIndices, out foundValues, out anyFound);
+            NumVector.FindElements(searchColumn, ComparisonOption.Equal, value, out foundIndices, out foundValues, out anyFound);
             if (!anyFound)
                 return new NumVector();                             // no record found
             // Assign founded records (may contain repetitions in relevant column)
             NumVector targetColumn;
-            targetColumn = NumMatrix.ToVector(a, MatrixAlignment.nVertical, g);
+            targetColumn = NumMatrix.ToVector(table, MatrixAlignment.nVertical, targetIndex);
             return NumVector.Unique(NumVector.SelectElements(targetColumn, foundIndices));
         }
 
         /// <summary>
-        /// Same as SelectMatching with the last column as target. With Load's GroupTables[2], d = 0
-        /// and e = 1 give [1, 2, 5].
+        /// Same as SelectMatching with the last column as target. With Load's GroupTables[2],
+        /// searchIndex = 0 and value = 1 give [1, 2, 5].
         /// </summary>
-        public static NumVector SelectMatchingLast(NumMatrix a, int d, int e)
+        public static NumVector SelectMatchingLast(NumMatrix table, int searchIndex, int value)
         {
             // Initial checks
-            if (a.toArray == null)
+            if (table.toArray == null)
                 throw new EmptyMatrixException();
-            if (d < 0 || d >= a.nCols)
+            if (searchIndex < 0 || searchIndex >= table.nCols)
                 throw new RangeErrors2.IndexRangeException();                            // 'OutsideRange'
 
             // Select column including top constituent
-            if (d == a.nCols - 1)
-                return new NumVector(new int[] { e });            // Speed up case
+            if (searchIndex == table.nCols - 1)
+                return new NumVector(new int[] { value });            // Speed up case
             NumVector searchColumn;
-            searchColumn = NumMatrix.ToVector(a, MatrixAlignment.nVertical, d);
+            searchColumn = NumMatrix.ToVector(table, MatrixAlignment.nVertical, searchIndex);
 
-            //  Extract a
+            //  Extract the rows holding value
             NumVector foundIndices;
             NumVector foundValues;
             bool anyFound;
-            NumVector.FindElements(searchColumn, ComparisonOption.Equal, e, out foundIndices, out foundValues, out anyFound);
+            NumVector.FindElements(searchColumn, ComparisonOption.Equal, value, out foundIndices, out foundValues, out anyFound);
             if (!anyFound)
                 return new NumVector();                 // No record found
             // Assign founded records (may contain repetitions in relevant column)
             NumVector lastColumn;
-            lastColumn = NumMatrix.ToVector(a, MatrixAlignment.nVertical, a.nCols - 1);
+            lastColumn = NumMatrix.ToVector(table, MatrixAlignment.nVertical, table.nCols - 1);
             return NumVector.Unique(NumVector.SelectElements(lastColumn, foundIndices));
         }
 
-        private Dictionary<int, string> GetIdToSymbol(int a)
+        private Dictionary<int, string> GetIdToSymbol(int symbolId)
         {
             // Number to name map of the constituent
-            return IdToSymbol[a];
+            return IdToSymbol[symbolId];
         }
 
-        private Dictionary<string, int> GetSymbolToId(int a)
+        private Dictionary<string, int> GetSymbolToId(int symbolId)
         {
             // Name to number map of the constituent
-            return SymbolToId[a];
+            return SymbolToId[symbolId];
         }
 
-        public bool ContainsSymbol(string a)
+        public bool ContainsSymbol(string name)
         {
             // Return check result
-            if (a == null || SymbolIndex == null || !SymbolIndex.ContainsKey(a))
+            if (name == null || SymbolIndex == null || !SymbolIndex.ContainsKey(name))
                 return false;
 
             // Return positive result
             return true;
         }
 
-        public bool IsValidId(int a)
+        public bool IsValidId(int symbolId)
         {
             // Return check result
-            if (a < 0 || Symbols == null || a >= Symbols.nLength)
+            if (symbolId < 0 || Symbols == null || symbolId >= Symbols.nLength)
                 return false;
 
             // Return positive result
             return true;
         }
 
-        public bool MatchesAttributes(int a, ColumnKind d, ColumnKind e,
-                                    ColumnKind g, ColumnKind i)
+        public bool MatchesAttributes(int symbolId, ColumnKind requiredStructure, ColumnKind requiredFormat,
+                                    ColumnKind requiredScale, ColumnKind requiredOrigin)
         {
             // Check whether input constituent exists in all or some structural and range aspects.
 
@@ -1324,32 +1325,32 @@ namespace Tokenization
             bool found;
             string name;
             ColumnKind structure, format, scale, origin;
-            GetAttributesById(a, out name, out structure, out format, out scale, out origin, out found);
+            GetAttributesById(symbolId, out name, out structure, out format, out scale, out origin, out found);
             if (found == false)
                 return false;
 
             // Check structure and range aspects
-            if (d != ColumnKind.nNoIndicator && d != structure)
+            if (requiredStructure != ColumnKind.nNoIndicator && requiredStructure != structure)
                 return false;
-            if (e != ColumnKind.nNoIndicator && e != format)
+            if (requiredFormat != ColumnKind.nNoIndicator && requiredFormat != format)
                 return false;
-            if (g != ColumnKind.nNoIndicator && g != scale)
+            if (requiredScale != ColumnKind.nNoIndicator && requiredScale != scale)
                 return false;
             return true;
         }
 
         /// <summary>
-        /// Unlike ContainsSymbol, this throws when d is unknown or not categorical text, and
+        /// Unlike ContainsSymbol, this throws when symbolId is unknown or not categorical text, and
         /// returns false only for a missing value id.
         /// </summary>
-        public bool IsIdInSet(int a, int d)
+        public bool IsIdInSet(int valueId, int symbolId)
         {
             // Check existence and definition
-            if (!MatchesAttributes(d, ColumnKind.nCategorical, ColumnKind.nText, ColumnKind.nNoIndicator, ColumnKind.nNoIndicator))
+            if (!MatchesAttributes(symbolId, ColumnKind.nCategorical, ColumnKind.nText, ColumnKind.nNoIndicator, ColumnKind.nNoIndicator))
                 throw new InvalidRecordException();
-            Dictionary<int, string> e = GetIdToSymbol(d);
+            Dictionary<int, string> idToName = GetIdToSymbol(symbolId);
 
-            if (e.ContainsKey(a))
+            if (idToName.ContainsKey(valueId))
                 return true;
             return false;
         }
@@ -1357,28 +1358,28 @@ namespace Tokenization
         /// <summary>
         /// Name-based counterpart of GetAttributesById.
         /// </summary>
-        public void TryGetAttributes(string a, out int d, out ColumnKind e, out ColumnKind g,
-                                   out ColumnKind i, out ColumnKind n, out bool o)
+        public void TryGetAttributes(string name, out int symbolId, out ColumnKind structure, out ColumnKind format,
+                                   out ColumnKind scale, out ColumnKind origin, out bool found)
         {
             // Check existence
-            if (a != null && SymbolIndex.ContainsKey(a))
+            if (name != null && SymbolIndex.ContainsKey(name))
             {
-                o = true;
-                d = SymbolIndex[a];
-                e = (ColumnKind)SymbolAttributes[d, 0];
-                g = (ColumnKind)SymbolAttributes[d, 1];
-                i = (ColumnKind)SymbolAttributes[d, 2];
-                n = (ColumnKind)SymbolAttributes[d, 3];
+                found = true;
+                symbolId = SymbolIndex[name];
+                structure = (ColumnKind)SymbolAttributes[symbolId, 0];
+                format = (ColumnKind)SymbolAttributes[symbolId, 1];
+                scale = (ColumnKind)SymbolAttributes[symbolId, 2];
+                origin = (ColumnKind)SymbolAttributes[symbolId, 3];
             }
             else
             {
-                o = false;
-                // 0 is also a valid constituent id, so callers must check o rather than d.
-                d = 0;
-                e = ColumnKind.nNoIndicator;
-                g = ColumnKind.nNoIndicator;
-                i = ColumnKind.nNoIndicator;
-                n = ColumnKind.nNoIndicator;
+                found = false;
+                // 0 is also a valid constituent id, so callers must check found rather than symbolId.
+                symbolId = 0;
+                structure = ColumnKind.nNoIndicator;
+                format = ColumnKind.nNoIndicator;
+                scale = ColumnKind.nNoIndicator;
+                origin = ColumnKind.nNoIndicator;
             }
         }
 
@@ -1386,36 +1387,36 @@ namespace Tokenization
         /// Looks up by position in Symbols and the row of SymbolAttributes, so both must have the
         /// same length.
         /// </summary>
-        public void GetAttributesById(int a, out string d, out ColumnKind e, out ColumnKind g,
-                                   out ColumnKind i, out ColumnKind n, out bool o)
+        public void GetAttributesById(int symbolId, out string name, out ColumnKind structure, out ColumnKind format,
+                                   out ColumnKind scale, out ColumnKind origin, out bool found)
         {
             // Check constituent index and definition
-            if (a >= 0 && a < Symbols.nLength)
+            if (symbolId >= 0 && symbolId < Symbols.nLength)
             {
-                o = true;
-                d = Symbols[a];
-                e = (ColumnKind)SymbolAttributes[a, 0];
-                g = (ColumnKind)SymbolAttributes[a, 1];
-                i = (ColumnKind)SymbolAttributes[a, 2];
-                n = (ColumnKind)SymbolAttributes[a, 3];
+                found = true;
+                name = Symbols[symbolId];
+                structure = (ColumnKind)SymbolAttributes[symbolId, 0];
+                format = (ColumnKind)SymbolAttributes[symbolId, 1];
+                scale = (ColumnKind)SymbolAttributes[symbolId, 2];
+                origin = (ColumnKind)SymbolAttributes[symbolId, 3];
             }
             else
             {
-                o = false;
-                d = null;
-                e = ColumnKind.nNoIndicator;
-                g = ColumnKind.nNoIndicator;
-                i = ColumnKind.nNoIndicator;
-                n = ColumnKind.nNoIndicator;
+                found = false;
+                name = null;
+                structure = ColumnKind.nNoIndicator;
+                format = ColumnKind.nNoIndicator;
+                scale = ColumnKind.nNoIndicator;
+                origin = ColumnKind.nNoIndicator;
             }
         }
 
-        private void SetAttributes(int a, ColumnKind d, ColumnKind e, ColumnKind g, ColumnKind i)
+        private void SetAttributes(int symbolId, ColumnKind structure, ColumnKind format, ColumnKind scale, ColumnKind origin)
         {
             // Exception handling
-            if (!IsValidId(a))
+            if (!IsValidId(symbolId))
                 throw new InvalidRecordException();
-            switch (d)
+            switch (structure)
             {
                 case ColumnKind.nNoIndicator:
                 case ColumnKind.nCategorical:
@@ -1427,40 +1428,40 @@ namespace Tokenization
             }
             // nNoIndicator in any argument leaves that attribute unchanged; other values outside
             // the listed kinds throw before anything is written for that attribute.
-            if (d != ColumnKind.nNoIndicator)
-                SymbolAttributes[a, 0] = (int)d;
-            switch (e)
+            if (structure != ColumnKind.nNoIndicator)
+                SymbolAttributes[symbolId, 0] = (int)structure;
+            switch (format)
             {
                 case ColumnKind.nNoIndicator:
                 case ColumnKind.nNumerical:
                     break;
                 default:
-                    if (e != ColumnKind.nText)
+                    if (format != ColumnKind.nText)
                         throw new HierarchyStructureException();
                     break;
             }
-            if (e != ColumnKind.nNoIndicator)
-                SymbolAttributes[a, 1] = (int)e;
-            switch (g)
+            if (format != ColumnKind.nNoIndicator)
+                SymbolAttributes[symbolId, 1] = (int)format;
+            switch (scale)
             {
                 case ColumnKind.nNoIndicator:
                 case ColumnKind.nQualitative:
                     break;
                 default:
-                    if (g != ColumnKind.nQuantitative)
+                    if (scale != ColumnKind.nQuantitative)
                         throw new HierarchyStructureException();
                     break;
             }
-            if (g != ColumnKind.nNoIndicator)
-                SymbolAttributes[a, 2] = (int)g;
+            if (scale != ColumnKind.nNoIndicator)
+                SymbolAttributes[symbolId, 2] = (int)scale;
 
             // Currently existing only for value subsets
-            if (i != ColumnKind.nNoIndicator)
+            if (origin != ColumnKind.nNoIndicator)
             {
                 // Only original and pseudo are accepted as origin.
-                if (i != ColumnKind.nOriginal && i != ColumnKind.nPseudo)
+                if (origin != ColumnKind.nOriginal && origin != ColumnKind.nPseudo)
                     throw new HierarchyStructureException();
-                SymbolAttributes[a, 3] = (int)i;
+                SymbolAttributes[symbolId, 3] = (int)origin;
             }
         }
     }
