@@ -1178,8 +1178,7 @@ namespace SyleNor
 			try
 				{
 
-				DbCommand Cmd_1 = BuildDropTableCommand(TableName);
-				Cmd_1.ExecuteNonQuery();
+				BuildDropTableCommand(TableName).ExecuteNonQuery();
 				}
 			catch (Exception ex)
 				{
@@ -1759,71 +1758,71 @@ namespace SyleNor
 					{
 					trnsct = connection.BeginTransaction();
 
-					DbCommand Cmd_1 = BuildDeleteHeaderCommand(TableName, InstanceKeys,
+					DbCommand DeleteHeaderCmd = BuildDeleteHeaderCommand(TableName, InstanceKeys,
 					  network, node);
 
-					DbCommand Cmd_2 = BuildDeleteDataCommand(TableName, InstanceKeys,
+					DbCommand DeleteDataCmd = BuildDeleteDataCommand(TableName, InstanceKeys,
 					  network, node);
 
-					Cmd_1.Transaction = trnsct;
-					Cmd_2.Transaction = trnsct;
+					DeleteHeaderCmd.Transaction = trnsct;
+					DeleteDataCmd.Transaction = trnsct;
 
 
-					DbCommand Cmd_3 = BuildInstanceHeaderCommand(TableName, InstanceKeys,
+					DbCommand InsertHeaderCmd = BuildInstanceHeaderCommand(TableName, InstanceKeys,
 					  InstanceAttributes,
 					  network, node, short_description, long_description);
 
-					DbCommand Cmd_4 = BuildMatrixInstanceCommand(tbl, TableName, InstanceKeys,
+					DbCommand InsertDataCmd = BuildMatrixInstanceCommand(tbl, TableName, InstanceKeys,
 					  InstanceAttributes, network,
 					  node);
 
-					Cmd_3.Transaction = trnsct;
-					Cmd_4.Transaction = trnsct;
+					InsertHeaderCmd.Transaction = trnsct;
+					InsertDataCmd.Transaction = trnsct;
 
 					try
 						{
-						Cmd_1.ExecuteNonQuery();
-						Cmd_2.ExecuteNonQuery();
-						Cmd_3.ExecuteNonQuery();
-						Cmd_4.ExecuteNonQuery();
+						DeleteHeaderCmd.ExecuteNonQuery();
+						DeleteDataCmd.ExecuteNonQuery();
+						InsertHeaderCmd.ExecuteNonQuery();
+						InsertDataCmd.ExecuteNonQuery();
 
 						trnsct.Commit();
 						}
 					catch (Exception ex)
 						{
 						trnsct.Rollback();
-						Exception Exception3 = new DataStoreException();
-						Exception3.Data.Add("Error", "An exception has been thrown in " + ex.Message);
-						throw Exception3;
+						Exception Failure = new DataStoreException();
+						Failure.Data.Add("Error", "An exception has been thrown in " + ex.Message);
+						throw Failure;
 						}
 					}
 				else
 					{
 					trnsct = connection.BeginTransaction();
 
-					DbCommand Cmd_3 = BuildInstanceHeaderCommand(TableName, InstanceKeys,
+					DbCommand InsertHeaderCmd = BuildInstanceHeaderCommand(TableName, InstanceKeys,
 					  InstanceAttributes,
 					  network, node, short_description, long_description);
 
-					DbCommand Cmd_4 = BuildMatrixInstanceCommand(tbl, TableName, InstanceKeys,
+					DbCommand InsertDataCmd = BuildMatrixInstanceCommand(tbl, TableName, InstanceKeys,
 					  InstanceAttributes, network,
 					  node);
 
-					Cmd_3.Transaction = trnsct;
-					Cmd_4.Transaction = trnsct;
+					InsertHeaderCmd.Transaction = trnsct;
+					InsertDataCmd.Transaction = trnsct;
 
 					try
 						{
-						Cmd_3.ExecuteNonQuery();
-						Cmd_4.ExecuteNonQuery();
+						InsertHeaderCmd.ExecuteNonQuery();
+						InsertDataCmd.ExecuteNonQuery();
 						trnsct.Commit();
 						}
 					catch (Exception ex)
 						{
 						trnsct.Rollback();
-						Exception Exception3 = new DataStoreException();
-						Exception3.Data.Add("Error", "An exception has been thrown in " + ex.Message);
-						throw Exception3;
+						Exception Failure = new DataStoreException();
+						Failure.Data.Add("Error", "An exception has been thrown in " + ex.Message);
+						throw Failure;
 						}
 					}
 				}
@@ -1832,28 +1831,28 @@ namespace SyleNor
 				{
 				trnsct = connection.BeginTransaction();
 
-				DbCommand Cmd_1 =
+				DbCommand CreateTableCmd =
 				  BuildCreateTableCommand(tbl, TableName);
 
-				Cmd_1.Transaction = trnsct;
+				CreateTableCmd.Transaction = trnsct;
 
 
-				DbCommand Cmd_3 = BuildInstanceHeaderCommand(TableName, InstanceKeys,
+				DbCommand InsertHeaderCmd = BuildInstanceHeaderCommand(TableName, InstanceKeys,
 				  InstanceAttributes,
 				  network, node, short_description, long_description);
 
-				DbCommand Cmd_4 = BuildMatrixInstanceCommand(tbl, TableName, InstanceKeys,
+				DbCommand InsertDataCmd = BuildMatrixInstanceCommand(tbl, TableName, InstanceKeys,
 				  InstanceAttributes, network,
 				  node);
 
-				Cmd_3.Transaction = trnsct;
-				Cmd_4.Transaction = trnsct;
+				InsertHeaderCmd.Transaction = trnsct;
+				InsertDataCmd.Transaction = trnsct;
 
 				try
 					{
-					Cmd_1.ExecuteNonQuery();
-					Cmd_3.ExecuteNonQuery();
-					Cmd_4.ExecuteNonQuery();
+					CreateTableCmd.ExecuteNonQuery();
+					InsertHeaderCmd.ExecuteNonQuery();
+					InsertDataCmd.ExecuteNonQuery();
 
 					trnsct.Commit();
 					}
@@ -1868,8 +1867,7 @@ namespace SyleNor
 						try
 							{
 
-							DbCommand Cmd_5 = BuildDropTableCommand(TableName);
-							Cmd_5.ExecuteNonQuery();
+							BuildDropTableCommand(TableName).ExecuteNonQuery();
 							}
 						catch (Exception dropException)
 							{
@@ -1879,10 +1877,10 @@ namespace SyleNor
 							}
 						}
 
-					Exception Exception3 = new DataStoreException();
-					Exception3.Data.Add("Error", "An exception has been thrown in " + failedToDropTable +
+					Exception Failure = new DataStoreException();
+					Failure.Data.Add("Error", "An exception has been thrown in " + failedToDropTable +
 					  ex.Message);
-					throw Exception3;
+					throw Failure;
 					}
 				}
 			}
@@ -1945,19 +1943,19 @@ namespace SyleNor
 
 				trnsct = connection.BeginTransaction();
 
-				DbCommand Cmd_1 = BuildDeleteHeaderCommand(TableName, InstanceKeys,
+				DbCommand DeleteHeaderCmd = BuildDeleteHeaderCommand(TableName, InstanceKeys,
 				  network, node);
 
-				DbCommand Cmd_2 = BuildDeleteDataCommand(TableName, InstanceKeys,
+				DbCommand DeleteDataCmd = BuildDeleteDataCommand(TableName, InstanceKeys,
 				  network, node);
 
-				Cmd_1.Transaction = trnsct;
-				Cmd_2.Transaction = trnsct;
+				DeleteHeaderCmd.Transaction = trnsct;
+				DeleteDataCmd.Transaction = trnsct;
 
 				try
 					{
-					Cmd_1.ExecuteNonQuery();
-					Cmd_2.ExecuteNonQuery();
+					DeleteHeaderCmd.ExecuteNonQuery();
+					DeleteDataCmd.ExecuteNonQuery();
 
 					trnsct.Commit();
 					}
@@ -1972,8 +1970,7 @@ namespace SyleNor
 
 				if (CheckIfTableIsEmpty(TableName))
 					{
-					DbCommand Cmd_7 = BuildDropTableCommand(TableName);
-					Cmd_7.ExecuteNonQuery();
+					BuildDropTableCommand(TableName).ExecuteNonQuery();
 					}
 
 				return true;
