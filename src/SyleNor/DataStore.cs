@@ -828,7 +828,7 @@ namespace SyleNor
 				   EscapeSqlText(TableName) +
 				   "'";
 
-				List<string> myList = new List<string>();
+				List<string> fieldNames = new List<string>();
 
 				using (DbCommand command = factory.CreateCommand())
 					{
@@ -841,7 +841,7 @@ namespace SyleNor
 						DbDataReader reader = command.ExecuteReader();
 						while (reader.Read())
 							{
-							myList.Add(reader["column_name"].ToString());
+							fieldNames.Add(reader["column_name"].ToString());
 							}
 
 						reader.Close();
@@ -852,9 +852,9 @@ namespace SyleNor
 						}
 					}
 
-				if (myList.Count > 0)
+				if (fieldNames.Count > 0)
 					{
-					return TextVector.ArrayToVector(myList.ToArray());
+					return TextVector.ArrayToVector(fieldNames.ToArray());
 					}
 
 				return TextVector.CreateEmptyVector();
@@ -934,7 +934,7 @@ namespace SyleNor
 			{
 			List<string> ColumnNames;
 			List<string> ColumnValues;
-			string[] StrArr;
+			string[] KeyParts;
 			int i;
 			TextVector ColumnNamesVect;
 			TableFields ColumnNamesTableFlds;
@@ -961,16 +961,16 @@ namespace SyleNor
 			ColumnNames = new List<string>();
 			ColumnValues = new List<string>();
 
-			StrArr = System.Text.RegularExpressions.Regex.Split(InstanceKeyFieldValues,
+			KeyParts = System.Text.RegularExpressions.Regex.Split(InstanceKeyFieldValues,
 			  InstanceKeySeparator);
 
-			for (i = 0; i < StrArr.Length; i++)
+			for (i = 0; i < KeyParts.Length; i++)
 				{
-				string CurrStr = StrArr[i];
+				string CurrStr = KeyParts[i];
 
-				string[] StrArr2 = System.Text.RegularExpressions.Regex.Split(CurrStr, " = ");
-				string ColName = StrArr2[0];
-				string ColValue = StrArr2[1];
+				string[] NameAndValue = System.Text.RegularExpressions.Regex.Split(CurrStr, " = ");
+				string ColName = NameAndValue[0];
+				string ColValue = NameAndValue[1];
 				ColumnNames.Add(ColName);
 				ColumnValues.Add(ColValue);
 				}
@@ -2089,7 +2089,7 @@ namespace SyleNor
 			DbDataReader reader;
 			TableRow CurrRow;
 			string currColName;
-			FieldType cft;
+			FieldType currFieldType;
 			string readCommandString;
 			int i;
 
@@ -2166,9 +2166,9 @@ namespace SyleNor
 						for (i = 0; i < outColVect.nLength; i++)
 							{
 							currColName = outColVect[i];
-							cft = outmd.GetFieldType(currColName);
+							currFieldType = outmd.GetFieldType(currColName);
 
-							switch (cft)
+							switch (currFieldType)
 								{
 								case FieldType.TextAttribute:
 									CurrRow.WriteFieldValue(currColName, reader[currColName].ToString());
@@ -2237,39 +2237,39 @@ namespace SyleNor
 				TableName = TableName.ToLower();
 
 				MatrixTable matrixTable = null;
-				TableRow CTr = null;
+				TableRow CurrInstanceKeys = null;
 
 				for (int i = 0; i < InstanceKeysTbl.RowCount; i++)
 					{
-					CTr = InstanceKeysTbl.GetTableRow(i);
+					CurrInstanceKeys = InstanceKeysTbl.GetTableRow(i);
 
 					if ((ReturnOnlyExistingInstances &&
-					  CheckIfTableInstanceExists(TableName, CTr, network,
+					  CheckIfTableInstanceExists(TableName, CurrInstanceKeys, network,
 						   node)) || ReturnOnlyExistingInstances == false)
 						{
 						if (matrixTable == null)
 							{
-							matrixTable = ReadTableInstance(TableName, CTr, network, node);
+							matrixTable = ReadTableInstance(TableName, CurrInstanceKeys, network, node);
 							}
 						else
 							{
 							matrixTable = MatrixTable.AppendRowsToTable(matrixTable,
-							  ReadTableInstance(TableName, CTr, network, node));
+							  ReadTableInstance(TableName, CurrInstanceKeys, network, node));
 							}
 						}
 					}
 
 				return matrixTable;
 				}
-			catch (TableOperationException ex1)
+			catch (TableOperationException ex)
 				{
-				throw ex1;
+				throw ex;
 
 				}
-			catch (Exception ex2)
+			catch (Exception ex)
 				{
 				throw new TableOperationException {Data = {
-				  {"Error", "An exception occurred when ReadTableInstances was invoked for table " + TableName + ": " + ex2.Message}}
+				  {"Error", "An exception occurred when ReadTableInstances was invoked for table " + TableName + ": " + ex.Message}}
 						};
 				}
 
@@ -2329,15 +2329,15 @@ namespace SyleNor
 
 				return outTable;
 				}
-			catch (TableOperationException ex1)
+			catch (TableOperationException ex)
 				{
-				throw ex1;
+				throw ex;
 
 				}
-			catch (Exception ex2)
+			catch (Exception ex)
 				{
 				throw new TableOperationException {Data = {
-				  {"Error", "An exception occurred when ReadTableInstances was invoked for table " + TableName + ": " + ex2.Message}}
+				  {"Error", "An exception occurred when ReadTableInstances was invoked for table " + TableName + ": " + ex.Message}}
 						};
 
 				}
@@ -2525,20 +2525,20 @@ namespace SyleNor
 				  network, node, ShortDescription, LongDescription);
 				}
 
-			catch (TableOperationException ex1)
+			catch (TableOperationException ex)
 				{
-				throw ex1;
+				throw ex;
 
 				}
-			catch (DataStoreException ex2)
+			catch (DataStoreException ex)
 				{
-				throw ex2;
+				throw ex;
 				}
 
-			catch (Exception ex3)
+			catch (Exception ex)
 				{
 				throw new Exception("An exception occurred when CopyTableInstance was invoked: " +
-				  ex3.Message);
+				  ex.Message);
 				}
 			}
 
@@ -2571,7 +2571,7 @@ namespace SyleNor
 			DbDataReader reader;
 			TableRow CurrRow;
 			string currColName;
-			FieldType cft;
+			FieldType currFieldType;
 			int i;
 
 			try
@@ -2603,9 +2603,9 @@ namespace SyleNor
 						for (i = 0; i < colNames.nLength; i++)
 							{
 							currColName = colNames[i];
-							cft = md.GetFieldType(currColName);
+							currFieldType = md.GetFieldType(currColName);
 
-							switch (cft)
+							switch (currFieldType)
 								{
 								case FieldType.TextAttribute:
 									CurrRow.WriteFieldValue(currColName, reader[currColName].ToString());
@@ -2982,9 +2982,9 @@ namespace SyleNor
 						  "network and node does not exist in the database");
 						}
 
-					string var_InstanceIdentifyingValues = FormatRowAsKeyValues(CalcInstance);
+					string InstanceKeyValues = FormatRowAsKeyValues(CalcInstance);
 
-					SqlString.Append(" and [TableInstanceIdentifier] = '" + var_InstanceIdentifyingValues + "'");
+					SqlString.Append(" and [TableInstanceIdentifier] = '" + InstanceKeyValues + "'");
 					}
 
 				if (network != null)
@@ -3222,8 +3222,8 @@ namespace SyleNor
 				{
 				throw new Exception("TableName = " + TableName + " is not a valid name for a Database Table.");
 				}
-			DbDataAdapter daptr1 = null;
-			DbCommand cmd2 = null;
+			DbDataAdapter daptr = null;
+			DbCommand cmd = null;
 			try
 				{
 				TableName = TableName.ToLower();
@@ -3234,12 +3234,12 @@ namespace SyleNor
 					}
 
 				System.Data.DataTable dt = new System.Data.DataTable(TableName);
-				daptr1 = factory.CreateDataAdapter();
-				cmd2 = factory.CreateCommand();
-				cmd2.Connection = connection;
-				cmd2.CommandText = SqlStr;
-				daptr1.SelectCommand = cmd2;
-				daptr1.Fill(dt);
+				daptr = factory.CreateDataAdapter();
+				cmd = factory.CreateCommand();
+				cmd.Connection = connection;
+				cmd.CommandText = SqlStr;
+				daptr.SelectCommand = cmd;
+				daptr.Fill(dt);
 				return
 			 dt;
 				}
@@ -3251,8 +3251,8 @@ namespace SyleNor
 				}
 			finally
 				{
-				daptr1.Dispose();
-				cmd2.Dispose();
+				daptr.Dispose();
+				cmd.Dispose();
 				}
 
 
@@ -3531,7 +3531,7 @@ namespace SyleNor
 				}
 
 			commandString.AppendLine(") Values ");
-			string TempStr1 = null;
+			string CellValue = null;
 			for (i = 0; i < dt.Rows.Count; i++)
 				{
 				commandString.Append("( ");
@@ -3540,16 +3540,16 @@ namespace SyleNor
 					{
 					if (md.GetFieldType(dt.Columns[j].ColumnName) == FieldType.DateAttribute)
 						{
-						TempStr1 = ((DateTime) dt.Rows[i][j]).ToString("dd-MMM-yyyy");
+						CellValue = ((DateTime) dt.Rows[i][j]).ToString("dd-MMM-yyyy");
 
 						}
 
 					else
 						{
-						TempStr1 = dt.Rows[i][j].ToString();
+						CellValue = dt.Rows[i][j].ToString();
 						}
 
-					commandString.Append("'" + EscapeSqlText(TempStr1) + "'");
+					commandString.Append("'" + EscapeSqlText(CellValue) + "'");
 					if (j != dt.Columns.Count - 1)
 						{
 						commandString.Append(",");
