@@ -360,9 +360,8 @@ namespace SyleNor
 		internal DbCommand BuildCreateTableCommandFromFields(string TableName, List<string> FieldNames,
 		  MetaData md)
 			{
-			string optional_commandString_after_Create_Table = DataTableSystemColumns;
 			return BuildCreateTableSql(TableName, FieldNames, md,
-			 optional_commandString_after_Create_Table);
+			 DataTableSystemColumns);
 			}
 
 
