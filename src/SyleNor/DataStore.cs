@@ -360,9 +360,8 @@ namespace SyleNor
 		internal DbCommand BuildCreateTableCommandFromFields(string TableName, List<string> FieldNames,
 		  MetaData md)
 			{
-			string optional_commandString_after_Create_Table = DataTableSystemColumns;
 			return BuildCreateTableSql(TableName, FieldNames, md,
-			 optional_commandString_after_Create_Table);
+			 DataTableSystemColumns);
 			}
 
 
@@ -828,7 +827,7 @@ namespace SyleNor
 				   EscapeSqlText(TableName) +
 				   "'";
 
-				List<string> myList = new List<string>();
+				List<string> fieldNames = new List<string>();
 
 				using (DbCommand command = factory.CreateCommand())
 					{
@@ -841,7 +840,7 @@ namespace SyleNor
 						DbDataReader reader = command.ExecuteReader();
 						while (reader.Read())
 							{
-							myList.Add(reader["column_name"].ToString());
+							fieldNames.Add(reader["column_name"].ToString());
 							}
 
 						reader.Close();
@@ -852,9 +851,9 @@ namespace SyleNor
 						}
 					}
 
-				if (myList.Count > 0)
+				if (fieldNames.Count > 0)
 					{
-					return TextVector.ArrayToVector(myList.ToArray());
+					return TextVector.ArrayToVector(fieldNames.ToArray());
 					}
 
 				return TextVector.CreateEmptyVector();
@@ -934,7 +933,7 @@ namespace SyleNor
 			{
 			List<string> ColumnNames;
 			List<string> ColumnValues;
-			string[] StrArr;
+			string[] KeyParts;
 			int i;
 			TextVector ColumnNamesVect;
 			TableFields ColumnNamesTableFlds;
@@ -961,16 +960,16 @@ namespace SyleNor
 			ColumnNames = new List<string>();
 			ColumnValues = new List<string>();
 
-			StrArr = System.Text.RegularExpressions.Regex.Split(InstanceKeyFieldValues,
+			KeyParts = System.Text.RegularExpressions.Regex.Split(InstanceKeyFieldValues,
 			  InstanceKeySeparator);
 
-			for (i = 0; i < StrArr.Length; i++)
+			for (i = 0; i < KeyParts.Length; i++)
 				{
-				string CurrStr = StrArr[i];
+				string CurrStr = KeyParts[i];
 
-				string[] StrArr2 = System.Text.RegularExpressions.Regex.Split(CurrStr, " = ");
-				string ColName = StrArr2[0];
-				string ColValue = StrArr2[1];
+				string[] NameAndValue = System.Text.RegularExpressions.Regex.Split(CurrStr, " = ");
+				string ColName = NameAndValue[0];
+				string ColValue = NameAndValue[1];
 				ColumnNames.Add(ColName);
 				ColumnValues.Add(ColValue);
 				}
@@ -1178,8 +1177,7 @@ namespace SyleNor
 			try
 				{
 
-				DbCommand Cmd_1 = BuildDropTableCommand(TableName);
-				Cmd_1.ExecuteNonQuery();
+				BuildDropTableCommand(TableName).ExecuteNonQuery();
 				}
 			catch (Exception ex)
 				{
@@ -1759,71 +1757,71 @@ namespace SyleNor
 					{
 					trnsct = connection.BeginTransaction();
 
-					DbCommand Cmd_1 = BuildDeleteHeaderCommand(TableName, InstanceKeys,
+					DbCommand DeleteHeaderCmd = BuildDeleteHeaderCommand(TableName, InstanceKeys,
 					  network, node);
 
-					DbCommand Cmd_2 = BuildDeleteDataCommand(TableName, InstanceKeys,
+					DbCommand DeleteDataCmd = BuildDeleteDataCommand(TableName, InstanceKeys,
 					  network, node);
 
-					Cmd_1.Transaction = trnsct;
-					Cmd_2.Transaction = trnsct;
+					DeleteHeaderCmd.Transaction = trnsct;
+					DeleteDataCmd.Transaction = trnsct;
 
 
-					DbCommand Cmd_3 = BuildInstanceHeaderCommand(TableName, InstanceKeys,
+					DbCommand InsertHeaderCmd = BuildInstanceHeaderCommand(TableName, InstanceKeys,
 					  InstanceAttributes,
 					  network, node, short_description, long_description);
 
-					DbCommand Cmd_4 = BuildMatrixInstanceCommand(tbl, TableName, InstanceKeys,
+					DbCommand InsertDataCmd = BuildMatrixInstanceCommand(tbl, TableName, InstanceKeys,
 					  InstanceAttributes, network,
 					  node);
 
-					Cmd_3.Transaction = trnsct;
-					Cmd_4.Transaction = trnsct;
+					InsertHeaderCmd.Transaction = trnsct;
+					InsertDataCmd.Transaction = trnsct;
 
 					try
 						{
-						Cmd_1.ExecuteNonQuery();
-						Cmd_2.ExecuteNonQuery();
-						Cmd_3.ExecuteNonQuery();
-						Cmd_4.ExecuteNonQuery();
+						DeleteHeaderCmd.ExecuteNonQuery();
+						DeleteDataCmd.ExecuteNonQuery();
+						InsertHeaderCmd.ExecuteNonQuery();
+						InsertDataCmd.ExecuteNonQuery();
 
 						trnsct.Commit();
 						}
 					catch (Exception ex)
 						{
 						trnsct.Rollback();
-						Exception Exception3 = new DataStoreException();
-						Exception3.Data.Add("Error", "An exception has been thrown in " + ex.Message);
-						throw Exception3;
+						Exception Failure = new DataStoreException();
+						Failure.Data.Add("Error", "An exception has been thrown in " + ex.Message);
+						throw Failure;
 						}
 					}
 				else
 					{
 					trnsct = connection.BeginTransaction();
 
-					DbCommand Cmd_3 = BuildInstanceHeaderCommand(TableName, InstanceKeys,
+					DbCommand InsertHeaderCmd = BuildInstanceHeaderCommand(TableName, InstanceKeys,
 					  InstanceAttributes,
 					  network, node, short_description, long_description);
 
-					DbCommand Cmd_4 = BuildMatrixInstanceCommand(tbl, TableName, InstanceKeys,
+					DbCommand InsertDataCmd = BuildMatrixInstanceCommand(tbl, TableName, InstanceKeys,
 					  InstanceAttributes, network,
 					  node);
 
-					Cmd_3.Transaction = trnsct;
-					Cmd_4.Transaction = trnsct;
+					InsertHeaderCmd.Transaction = trnsct;
+					InsertDataCmd.Transaction = trnsct;
 
 					try
 						{
-						Cmd_3.ExecuteNonQuery();
-						Cmd_4.ExecuteNonQuery();
+						InsertHeaderCmd.ExecuteNonQuery();
+						InsertDataCmd.ExecuteNonQuery();
 						trnsct.Commit();
 						}
 					catch (Exception ex)
 						{
 						trnsct.Rollback();
-						Exception Exception3 = new DataStoreException();
-						Exception3.Data.Add("Error", "An exception has been thrown in " + ex.Message);
-						throw Exception3;
+						Exception Failure = new DataStoreException();
+						Failure.Data.Add("Error", "An exception has been thrown in " + ex.Message);
+						throw Failure;
 						}
 					}
 				}
@@ -1832,28 +1830,28 @@ namespace SyleNor
 				{
 				trnsct = connection.BeginTransaction();
 
-				DbCommand Cmd_1 =
+				DbCommand CreateTableCmd =
 				  BuildCreateTableCommand(tbl, TableName);
 
-				Cmd_1.Transaction = trnsct;
+				CreateTableCmd.Transaction = trnsct;
 
 
-				DbCommand Cmd_3 = BuildInstanceHeaderCommand(TableName, InstanceKeys,
+				DbCommand InsertHeaderCmd = BuildInstanceHeaderCommand(TableName, InstanceKeys,
 				  InstanceAttributes,
 				  network, node, short_description, long_description);
 
-				DbCommand Cmd_4 = BuildMatrixInstanceCommand(tbl, TableName, InstanceKeys,
+				DbCommand InsertDataCmd = BuildMatrixInstanceCommand(tbl, TableName, InstanceKeys,
 				  InstanceAttributes, network,
 				  node);
 
-				Cmd_3.Transaction = trnsct;
-				Cmd_4.Transaction = trnsct;
+				InsertHeaderCmd.Transaction = trnsct;
+				InsertDataCmd.Transaction = trnsct;
 
 				try
 					{
-					Cmd_1.ExecuteNonQuery();
-					Cmd_3.ExecuteNonQuery();
-					Cmd_4.ExecuteNonQuery();
+					CreateTableCmd.ExecuteNonQuery();
+					InsertHeaderCmd.ExecuteNonQuery();
+					InsertDataCmd.ExecuteNonQuery();
 
 					trnsct.Commit();
 					}
@@ -1868,8 +1866,7 @@ namespace SyleNor
 						try
 							{
 
-							DbCommand Cmd_5 = BuildDropTableCommand(TableName);
-							Cmd_5.ExecuteNonQuery();
+							BuildDropTableCommand(TableName).ExecuteNonQuery();
 							}
 						catch (Exception dropException)
 							{
@@ -1879,10 +1876,10 @@ namespace SyleNor
 							}
 						}
 
-					Exception Exception3 = new DataStoreException();
-					Exception3.Data.Add("Error", "An exception has been thrown in " + failedToDropTable +
+					Exception Failure = new DataStoreException();
+					Failure.Data.Add("Error", "An exception has been thrown in " + failedToDropTable +
 					  ex.Message);
-					throw Exception3;
+					throw Failure;
 					}
 				}
 			}
@@ -1945,19 +1942,19 @@ namespace SyleNor
 
 				trnsct = connection.BeginTransaction();
 
-				DbCommand Cmd_1 = BuildDeleteHeaderCommand(TableName, InstanceKeys,
+				DbCommand DeleteHeaderCmd = BuildDeleteHeaderCommand(TableName, InstanceKeys,
 				  network, node);
 
-				DbCommand Cmd_2 = BuildDeleteDataCommand(TableName, InstanceKeys,
+				DbCommand DeleteDataCmd = BuildDeleteDataCommand(TableName, InstanceKeys,
 				  network, node);
 
-				Cmd_1.Transaction = trnsct;
-				Cmd_2.Transaction = trnsct;
+				DeleteHeaderCmd.Transaction = trnsct;
+				DeleteDataCmd.Transaction = trnsct;
 
 				try
 					{
-					Cmd_1.ExecuteNonQuery();
-					Cmd_2.ExecuteNonQuery();
+					DeleteHeaderCmd.ExecuteNonQuery();
+					DeleteDataCmd.ExecuteNonQuery();
 
 					trnsct.Commit();
 					}
@@ -1972,8 +1969,7 @@ namespace SyleNor
 
 				if (CheckIfTableIsEmpty(TableName))
 					{
-					DbCommand Cmd_7 = BuildDropTableCommand(TableName);
-					Cmd_7.ExecuteNonQuery();
+					BuildDropTableCommand(TableName).ExecuteNonQuery();
 					}
 
 				return true;
@@ -2092,7 +2088,7 @@ namespace SyleNor
 			DbDataReader reader;
 			TableRow CurrRow;
 			string currColName;
-			FieldType cft;
+			FieldType currFieldType;
 			string readCommandString;
 			int i;
 
@@ -2169,9 +2165,9 @@ namespace SyleNor
 						for (i = 0; i < outColVect.nLength; i++)
 							{
 							currColName = outColVect[i];
-							cft = outmd.GetFieldType(currColName);
+							currFieldType = outmd.GetFieldType(currColName);
 
-							switch (cft)
+							switch (currFieldType)
 								{
 								case FieldType.TextAttribute:
 									CurrRow.WriteFieldValue(currColName, reader[currColName].ToString());
@@ -2240,39 +2236,39 @@ namespace SyleNor
 				TableName = TableName.ToLower();
 
 				MatrixTable matrixTable = null;
-				TableRow CTr = null;
+				TableRow CurrInstanceKeys = null;
 
 				for (int i = 0; i < InstanceKeysTbl.RowCount; i++)
 					{
-					CTr = InstanceKeysTbl.GetTableRow(i);
+					CurrInstanceKeys = InstanceKeysTbl.GetTableRow(i);
 
 					if ((ReturnOnlyExistingInstances &&
-					  CheckIfTableInstanceExists(TableName, CTr, network,
+					  CheckIfTableInstanceExists(TableName, CurrInstanceKeys, network,
 						   node)) || ReturnOnlyExistingInstances == false)
 						{
 						if (matrixTable == null)
 							{
-							matrixTable = ReadTableInstance(TableName, CTr, network, node);
+							matrixTable = ReadTableInstance(TableName, CurrInstanceKeys, network, node);
 							}
 						else
 							{
 							matrixTable = MatrixTable.AppendRowsToTable(matrixTable,
-							  ReadTableInstance(TableName, CTr, network, node));
+							  ReadTableInstance(TableName, CurrInstanceKeys, network, node));
 							}
 						}
 					}
 
 				return matrixTable;
 				}
-			catch (TableOperationException ex1)
+			catch (TableOperationException ex)
 				{
-				throw ex1;
+				throw ex;
 
 				}
-			catch (Exception ex2)
+			catch (Exception ex)
 				{
 				throw new TableOperationException {Data = {
-				  {"Error", "An exception occurred when ReadTableInstances was invoked for table " + TableName + ": " + ex2.Message}}
+				  {"Error", "An exception occurred when ReadTableInstances was invoked for table " + TableName + ": " + ex.Message}}
 						};
 				}
 
@@ -2332,15 +2328,15 @@ namespace SyleNor
 
 				return outTable;
 				}
-			catch (TableOperationException ex1)
+			catch (TableOperationException ex)
 				{
-				throw ex1;
+				throw ex;
 
 				}
-			catch (Exception ex2)
+			catch (Exception ex)
 				{
 				throw new TableOperationException {Data = {
-				  {"Error", "An exception occurred when ReadTableInstances was invoked for table " + TableName + ": " + ex2.Message}}
+				  {"Error", "An exception occurred when ReadTableInstances was invoked for table " + TableName + ": " + ex.Message}}
 						};
 
 				}
@@ -2528,20 +2524,20 @@ namespace SyleNor
 				  network, node, ShortDescription, LongDescription);
 				}
 
-			catch (TableOperationException ex1)
+			catch (TableOperationException ex)
 				{
-				throw ex1;
+				throw ex;
 
 				}
-			catch (DataStoreException ex2)
+			catch (DataStoreException ex)
 				{
-				throw ex2;
+				throw ex;
 				}
 
-			catch (Exception ex3)
+			catch (Exception ex)
 				{
 				throw new Exception("An exception occurred when CopyTableInstance was invoked: " +
-				  ex3.Message);
+				  ex.Message);
 				}
 			}
 
@@ -2574,7 +2570,7 @@ namespace SyleNor
 			DbDataReader reader;
 			TableRow CurrRow;
 			string currColName;
-			FieldType cft;
+			FieldType currFieldType;
 			int i;
 
 			try
@@ -2606,9 +2602,9 @@ namespace SyleNor
 						for (i = 0; i < colNames.nLength; i++)
 							{
 							currColName = colNames[i];
-							cft = md.GetFieldType(currColName);
+							currFieldType = md.GetFieldType(currColName);
 
-							switch (cft)
+							switch (currFieldType)
 								{
 								case FieldType.TextAttribute:
 									CurrRow.WriteFieldValue(currColName, reader[currColName].ToString());
@@ -2985,9 +2981,9 @@ namespace SyleNor
 						  "network and node does not exist in the database");
 						}
 
-					string var_InstanceIdentifyingValues = FormatRowAsKeyValues(CalcInstance);
+					string InstanceKeyValues = FormatRowAsKeyValues(CalcInstance);
 
-					SqlString.Append(" and [TableInstanceIdentifier] = '" + var_InstanceIdentifyingValues + "'");
+					SqlString.Append(" and [TableInstanceIdentifier] = '" + InstanceKeyValues + "'");
 					}
 
 				if (network != null)
@@ -3225,8 +3221,8 @@ namespace SyleNor
 				{
 				throw new Exception("TableName = " + TableName + " is not a valid name for a Database Table.");
 				}
-			DbDataAdapter daptr1 = null;
-			DbCommand cmd2 = null;
+			DbDataAdapter daptr = null;
+			DbCommand cmd = null;
 			try
 				{
 				TableName = TableName.ToLower();
@@ -3237,12 +3233,12 @@ namespace SyleNor
 					}
 
 				System.Data.DataTable dt = new System.Data.DataTable(TableName);
-				daptr1 = factory.CreateDataAdapter();
-				cmd2 = factory.CreateCommand();
-				cmd2.Connection = connection;
-				cmd2.CommandText = SqlStr;
-				daptr1.SelectCommand = cmd2;
-				daptr1.Fill(dt);
+				daptr = factory.CreateDataAdapter();
+				cmd = factory.CreateCommand();
+				cmd.Connection = connection;
+				cmd.CommandText = SqlStr;
+				daptr.SelectCommand = cmd;
+				daptr.Fill(dt);
 				return
 			 dt;
 				}
@@ -3254,8 +3250,8 @@ namespace SyleNor
 				}
 			finally
 				{
-				daptr1.Dispose();
-				cmd2.Dispose();
+				daptr.Dispose();
+				cmd.Dispose();
 				}
 
 
@@ -3534,7 +3530,7 @@ namespace SyleNor
 				}
 
 			commandString.AppendLine(") Values ");
-			string TempStr1 = null;
+			string CellValue = null;
 			for (i = 0; i < dt.Rows.Count; i++)
 				{
 				commandString.Append("( ");
@@ -3543,16 +3539,16 @@ namespace SyleNor
 					{
 					if (md.GetFieldType(dt.Columns[j].ColumnName) == FieldType.DateAttribute)
 						{
-						TempStr1 = ((DateTime) dt.Rows[i][j]).ToString("dd-MMM-yyyy");
+						CellValue = ((DateTime) dt.Rows[i][j]).ToString("dd-MMM-yyyy");
 
 						}
 
 					else
 						{
-						TempStr1 = dt.Rows[i][j].ToString();
+						CellValue = dt.Rows[i][j].ToString();
 						}
 
-					commandString.Append("'" + EscapeSqlText(TempStr1) + "'");
+					commandString.Append("'" + EscapeSqlText(CellValue) + "'");
 					if (j != dt.Columns.Count - 1)
 						{
 						commandString.Append(",");
