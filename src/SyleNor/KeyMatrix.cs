@@ -358,7 +358,7 @@ namespace SyleNor
         /// <returns></returns>
         public static KeyMatrix Transpose(KeyMatrix M)
         {
-            var Mm = Matrix<double>.Transpose2(M);
+            var Mm = Matrix<double>.Transpose(M);
             return new KeyMatrix(Mm.toArray);
         }
 
@@ -379,7 +379,7 @@ namespace SyleNor
         /// <returns></returns>
         public static KeyVector MatrixToVector(KeyMatrix M, RowColDirection RCopt)
         {
-            Vector<double> Mm = Matrix<double>.ToVector2(M, RCopt);
+            Vector<double> Mm = Matrix<double>.AsLineVector(M, RCopt);
             return new KeyVector(Mm.toArray);
         }
 
@@ -489,7 +489,7 @@ namespace SyleNor
         /// <returns></returns>
         public static KeyMatrix SelectRows(KeyMatrix M, NumVector iVrows)
         {
-            var Mm = Matrix<double>.SelectRows2(M, iVrows);
+            var Mm = Matrix<double>.SelectRows(M, iVrows);
             return new KeyMatrix(Mm.toArray);
         }
 
@@ -513,7 +513,7 @@ namespace SyleNor
         public static KeyMatrix RowPartition(KeyMatrix M, NumVector iVrows)
         {
             // Same body as SelectRows(M, iVrows).
-            var Mm = Matrix<double>.SelectRows2(M, iVrows);
+            var Mm = Matrix<double>.SelectRows(M, iVrows);
             return new KeyMatrix(Mm.toArray);
         }
 
@@ -525,7 +525,7 @@ namespace SyleNor
         /// <returns></returns>
         public static KeyMatrix SelectColumns(KeyMatrix M, NumVector iVcols)
         {
-            var Mm = Matrix<double>.SelectColumns2(M, iVcols);
+            var Mm = Matrix<double>.SelectColumns(M, iVcols);
             return new KeyMatrix(Mm.toArray);
         }
 
@@ -549,7 +549,7 @@ namespace SyleNor
         public static KeyMatrix ColPartition(KeyMatrix M, NumVector iVcols)
         {
             // Same body as SelectColumns(M, iVcols).
-            var Mm = Matrix<double>.SelectColumns2(M, iVcols);
+            var Mm = Matrix<double>.SelectColumns(M, iVcols);
             return new KeyMatrix(Mm.toArray);
         }
 

@@ -11,7 +11,7 @@ namespace SyleNor
         /// </summary>
         /// <param name="M">転置する行列</param>
         /// <returns>転置行列</returns>
-        internal static Matrix<T> Transpose2(Matrix<T> M)
+        internal static Matrix<T> Transpose(Matrix<T> M)
         {
             Matrix<T> Mout = new Matrix<T>();
             // Only a null array returns early. An empty but non-null matrix still passes through,
@@ -30,7 +30,7 @@ namespace SyleNor
         /// </summary>
         /// <param name="M">変換する行列</param>
         /// <param name="option">行ごとあるいは列ごとに指定</param>
-        internal static Vector<T> ToVector2(Matrix<T> M, RowColDirection option)
+        internal static Vector<T> AsLineVector(Matrix<T> M, RowColDirection option)
         {
             // An empty matrix returns an empty vector before option is checked, so AllElements
             // does not throw in that case.
@@ -67,8 +67,8 @@ namespace SyleNor
         {
             if (M == null || M.IsEmpty) return new Vector<T>();
             // A 1x1 matrix takes the first branch; for it both directions give the same vector.
-            if (M.nRows == 1) return ToVector2(M, RowColDirection.RowByRow);
-            if (M.nCols == 1) return ToVector2(M, RowColDirection.ColByCol);
+            if (M.nRows == 1) return AsLineVector(M, RowColDirection.RowByRow);
+            if (M.nCols == 1) return AsLineVector(M, RowColDirection.ColByCol);
             throw new Exception("Matrix.AsVector: the matrix must have one row or one column");
         }
         //**********************************************************************************************************************************

@@ -286,7 +286,7 @@ namespace SyleNor
         /// <summary>
         /// Returns the rows iVrows of M. An empty index vector takes all rows.
         /// </summary>
-        internal static Matrix<T> SelectRows2(Matrix<T> M, NumVector iVrows)
+        internal static Matrix<T> SelectRows(Matrix<T> M, NumVector iVrows)
         {
             return Submatrix(M, iVrows, null);
         }
@@ -294,7 +294,7 @@ namespace SyleNor
         /// <summary>
         /// Returns the columns iVcols of M. An empty index vector takes all columns.
         /// </summary>
-        internal static Matrix<T> SelectColumns2(Matrix<T> M, NumVector iVcols)
+        internal static Matrix<T> SelectColumns(Matrix<T> M, NumVector iVcols)
         {
             return Submatrix(M, null, iVcols);
         }
@@ -469,7 +469,7 @@ namespace SyleNor
             }
             RowInd1 = new NumVector(group);
             RowIndU = new NumVector(first.ToArray());
-            Mu = SelectRows2(M, RowIndU);
+            Mu = SelectRows(M, RowIndU);
         }
         #endregion
 

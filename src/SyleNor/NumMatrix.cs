@@ -260,7 +260,7 @@ namespace SyleNor
 
         public static NumMatrix Transpose(NumMatrix M)
         {
-            var MatT = Matrix<int>.Transpose2(M);
+            var MatT = Matrix<int>.Transpose(M);
             return new NumMatrix(MatT.toArray);
         }
         public NumMatrix Transpose()
@@ -270,7 +270,7 @@ namespace SyleNor
 
         public static NumVector MatrixToVector(NumMatrix M, RowColDirection RCopt)
         {
-            var V = Matrix<int>.ToVector2(M, RCopt);
+            var V = Matrix<int>.AsLineVector(M, RCopt);
             return new NumVector(V.toArray);
         }
         public NumVector ToVector(RowColDirection RCopt)
@@ -339,13 +339,13 @@ namespace SyleNor
         //selects specific rows
         public static NumMatrix SelectRows(NumMatrix M, NumVector iVrows)
         {
-            var subM = Matrix<int>.SelectRows2(M, iVrows);
+            var subM = Matrix<int>.SelectRows(M, iVrows);
             return new NumMatrix(subM.toArray);
         }
         [Obsolete]
         public static NumMatrix RowPartition(NumMatrix M, NumVector iVrows)
         {
-            var subM = Matrix<int>.SelectRows2(M, iVrows);
+            var subM = Matrix<int>.SelectRows(M, iVrows);
             return new NumMatrix(subM.toArray);
         }
         public NumMatrix SelectRows(NumVector iVrows)
@@ -356,13 +356,13 @@ namespace SyleNor
         //selects specific columns
         public static NumMatrix SelectColumns(NumMatrix M, NumVector iVcols)
         {
-            var subM = Matrix<int>.SelectColumns2(M, iVcols);
+            var subM = Matrix<int>.SelectColumns(M, iVcols);
             return new NumMatrix(subM.toArray);
         }
         [Obsolete]
         public static NumMatrix ColumnPartition(NumMatrix M, NumVector iVcols)
         {
-            var subM = Matrix<int>.SelectColumns2(M, iVcols);
+            var subM = Matrix<int>.SelectColumns(M, iVcols);
             return new NumMatrix(subM.toArray);
         }
         public NumMatrix SelectColumns(NumVector iVcols)

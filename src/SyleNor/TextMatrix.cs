@@ -355,7 +355,7 @@ namespace SyleNor
         public static TextMatrix Transpose(TextMatrix M)
         {
             // The result has M.nCols rows and M.nRows columns.
-            Matrix<string> m = Matrix<string>.Transpose2(M);
+            Matrix<string> m = Matrix<string>.Transpose(M);
             return new TextMatrix(m.toArray);
         }
 
@@ -386,7 +386,7 @@ namespace SyleNor
         {
             // For a 2 by 2 matrix with rows a b and c d, Rows gives a, b, c, d and Columns gives
             // a, c, b, d.
-            Vector<string> v = Matrix<string>.ToVector2(M, RCopt);
+            Vector<string> v = Matrix<string>.AsLineVector(M, RCopt);
             return new TextVector(v.toArray);
         }
 
@@ -568,7 +568,7 @@ namespace SyleNor
         /// <returns></returns>
         public static TextMatrix SelectRows(TextMatrix M, NumVector iVrows)
         {
-            Matrix<string> m = Matrix<string>.SelectRows2(M, iVrows);
+            Matrix<string> m = Matrix<string>.SelectRows(M, iVrows);
             return new TextMatrix(m.toArray);
         }
 
@@ -586,8 +586,8 @@ namespace SyleNor
         [Obsolete]
         public static TextMatrix RowPartition(TextMatrix M, NumVector iVrows)
         {
-            // This has the same body as SelectRows, and both end in SelectRows2.
-            Matrix<string> m = Matrix<string>.SelectRows2(M, iVrows);
+            // This has the same body as SelectRows, and both end in Matrix<string>.SelectRows.
+            Matrix<string> m = Matrix<string>.SelectRows(M, iVrows);
             return new TextMatrix(m.toArray);
         }
 
@@ -617,7 +617,7 @@ namespace SyleNor
         /// <returns></returns>
         public static TextMatrix SelectColumns(TextMatrix M, NumVector iVcols)
         {
-            Matrix<string> m = Matrix<string>.SelectColumns2(M, iVcols);
+            Matrix<string> m = Matrix<string>.SelectColumns(M, iVcols);
             return new TextMatrix(m.toArray);
         }
 
