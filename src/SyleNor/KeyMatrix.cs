@@ -1331,16 +1331,16 @@ namespace SyleNor
         }
 
         /// <summary>
-        /// Find the rows of matrix M matching the vector a.
+        /// Find the rows of matrix M matching the vector V.
         /// </summary>
         /// <param name="M"></param>
-        /// <param name="a"></param>
-        /// <param name="isAll"></param>
-        /// <param name="x"></param>
+        /// <param name="V"></param>
+        /// <param name="UseJoker"></param>
+        /// <param name="JokerValue"></param>
         /// <returns></returns>
-        static internal NumVector IfMatrixSatisfyFormula(KeyMatrix M, KeyVector a, bool isAll, double x = 0.0)
+        static internal NumVector FindMatchingRows(KeyMatrix M, KeyVector V, bool UseJoker, double JokerValue = 0.0)
         {
-            return Matrix<double>.FindMatchingRows<double>(M, a, isAll, x);
+            return Matrix<double>.FindMatchingRows<double>(M, V, UseJoker, JokerValue);
         }
 
         /// <summary>
@@ -1348,12 +1348,12 @@ namespace SyleNor
         /// </summary>
         /// <param name="M"></param>
         /// <param name="N"></param>
-        /// <param name="isAll"></param>
-        /// <param name="x"></param>
+        /// <param name="UseJoker"></param>
+        /// <param name="JokerValue"></param>
         /// <returns></returns>
-        static internal NumMatrix IfMatrixSatisfyFormula(KeyMatrix M, KeyMatrix N, bool isAll, double x = 0.0)
+        static internal NumMatrix FindMatchingRowsOf(KeyMatrix M, KeyMatrix N, bool UseJoker, double JokerValue = 0.0)
         {
-            return Matrix<double>.FindMatchingRowPairs<double>(M, N, isAll, x);
+            return Matrix<double>.FindMatchingRowPairs<double>(M, N, UseJoker, JokerValue);
         }
 
         /// <summary>

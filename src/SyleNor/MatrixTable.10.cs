@@ -405,7 +405,7 @@ namespace SyleNor
                 // non-empty group of values narrows it by intersection. Example: text matches 0,
                 // 2, 5 and numeric matches 2, 3, 5 leave 2 and 5. Any empty step returns an empty
                 // vector at once.
-                IndicesInCaller_T = TextMatrix.EncodeVector(tm, tv, false, MessageCatalog.MessageLookup.GetString(193198));
+                IndicesInCaller_T = TextMatrix.FindMatchingRows(tm, tv, false, MessageCatalog.MessageLookup.GetString(193198));
                 if (IndicesInCaller_T.IsEmpty) { return new NumVector(); }
                 Indices = NumVector.Intersection(Indices, IndicesInCaller_T);
                 if (Indices.IsEmpty) { return new NumVector(); }
@@ -419,7 +419,7 @@ namespace SyleNor
             }
             if ((kv.IsEmpty == false))
             {
-                IndicesInCaller_K = KeyMatrix.IfMatrixSatisfyFormula(km, kv, false);
+                IndicesInCaller_K = KeyMatrix.FindMatchingRows(km, kv, false);
                 if (IndicesInCaller_K.IsEmpty) { return new NumVector(); }
                 Indices = NumVector.Intersection(Indices, IndicesInCaller_K);
             }

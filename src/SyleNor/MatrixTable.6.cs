@@ -64,7 +64,7 @@ namespace SyleNor {
 
                 // TEXT
                 if (ThisTextMatrix.IsEmpty == false) {
-                    TextResultVec = TextMatrix.EncodeVector(ThisTextMatrix, OtherText, JokerMatchesAllvalues, TextJoker);
+                    TextResultVec = TextMatrix.FindMatchingRows(ThisTextMatrix, OtherText, JokerMatchesAllvalues, TextJoker);
                     if (TextResultVec.IsEmpty)
                         return new NumVector();
                     Result = NumVector.Intersection(Result, TextResultVec);
@@ -86,7 +86,7 @@ namespace SyleNor {
                 if (OtherKeyFigs.IsEmpty == false) {
                     // Key figures are matched as well, with DefaultForNumericValues handed to the
                     // encoder where the other stages get a joker.
-                    KeyResultVec = KeyMatrix.IfMatrixSatisfyFormula(ThisKeyMatrix, OtherKeyFigs, JokerMatchesAllvalues, DefaultForNumericValues);
+                    KeyResultVec = KeyMatrix.FindMatchingRows(ThisKeyMatrix, OtherKeyFigs, JokerMatchesAllvalues, DefaultForNumericValues);
                     if (KeyResultVec.IsEmpty)
                         return new NumVector();
                     Result = NumVector.Intersection(Result, KeyResultVec);

@@ -777,7 +777,7 @@ namespace SyleNor
         /// <param name="option">Matching option.</param>
         /// <param name="allValue">The value standing for all values.</param>
         /// <returns></returns>
-        internal static NumVector EncodeVector(TextMatrix M, TextVector V, bool option, string allValue = "ALL")
+        internal static NumVector FindMatchingRows(TextMatrix M, TextVector V, bool option, string allValue = "ALL")
         {
             // allValue is passed on unchanged. Per its parameter description, it stands for any
             // value when rows of M are matched against V.
@@ -792,7 +792,7 @@ namespace SyleNor
         /// <param name="option">Matching option.</param>
         /// <param name="allValue">The value standing for all values.</param>
         /// <returns></returns>
-        internal static NumMatrix EncodeMatrix(TextMatrix M1, TextMatrix M2, bool option, string allValue = "ALL")
+        internal static NumMatrix FindMatchingRowsOf(TextMatrix M1, TextMatrix M2, bool option, string allValue = "ALL")
         {
             return Matrix<string>.FindMatchingRowPairs(M1, M2, option, allValue);
         }
