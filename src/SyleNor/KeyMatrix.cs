@@ -1586,15 +1586,15 @@ namespace SyleNor
         }
 
         /// <summary>
-        /// Check if matrix's row vectors are satisfied with the searching vector.
+        /// Append V to M as a new last column (ColMode true) or a new last row (ColMode false).
         /// </summary>
         /// <param name="M"></param>
-        /// <param name="SearchVector"></param>
-        /// <param name="isAll"></param>
+        /// <param name="V"></param>
+        /// <param name="ColMode"></param>
         /// <returns></returns>
-        static internal KeyMatrix IfMatrixContainsVector(KeyMatrix M, KeyVector SearchVector, bool isAll = true)
+        static internal KeyMatrix AppendVector(KeyMatrix M, KeyVector V, bool ColMode = true)
         {
-            Matrix<double> Mret = Matrix<double>.AppendVector(M, SearchVector, isAll);
+            Matrix<double> Mret = Matrix<double>.AppendVector(M, V, ColMode);
             if (Mret.IsEmpty)
                 return new KeyMatrix();
             return new KeyMatrix(Mret.toArray);

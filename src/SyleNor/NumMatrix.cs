@@ -1163,9 +1163,9 @@ namespace SyleNor
             return M;
         }
 
-        internal static NumMatrix SelectByIndexVector(NumMatrix M1, NumVector Vren, bool ColMode = true)
+        internal static NumMatrix AppendVector(NumMatrix M1, NumVector V, bool ColMode = true)
         {
-            var M = Matrix<int>.AppendVector(M1, Vren, ColMode);
+            var M = Matrix<int>.AppendVector(M1, V, ColMode);
             if (M.IsEmpty)
                 return new NumMatrix();
             else
