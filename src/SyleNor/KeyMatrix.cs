@@ -1302,7 +1302,7 @@ namespace SyleNor
         /// <param name="GroupVector"></param>
         /// <param name="AggrVector"></param>
         /// <returns></returns>
-        static internal KeyMatrix AggregateMatrix__Multiple(KeyMatrix M, NumVector GroupVector, AggregateVector[] AggrVector)
+        static internal KeyMatrix AggregateMatrix_Multiple(KeyMatrix M, NumVector GroupVector, AggregateVector[] AggrVector)
         {
             if (M == null || M.IsEmpty)
                 return new KeyMatrix();

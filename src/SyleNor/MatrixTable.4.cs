@@ -319,7 +319,7 @@ namespace SyleNor
                 }
 
                 KeyMatrix KeyMtx = this.keyData;
-                KeyMatrix newvalsKeyMtx = KeyMatrix.AggregateMatrix__Multiple(KeyMtx, RefKeys, AggrOptPerKeyFigArray);
+                KeyMatrix newvalsKeyMtx = KeyMatrix.AggregateMatrix_Multiple(KeyMtx, RefKeys, AggrOptPerKeyFigArray);
 
                 TableFields newTblFields = new TableFields(new TextVector(), new TextVector(), KeyFigNames, metaData);
                 MatrixTable newvalsTbl = new MatrixTable(newTblFields, new TextMatrix(), new NumMatrix(), newvalsKeyMtx);
