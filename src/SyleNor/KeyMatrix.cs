@@ -950,8 +950,7 @@ namespace SyleNor
         /// <returns></returns>
         public double Determinant()
         {
-            double det = KeyMatrix.Determinant(this);
-            return det;
+            return KeyMatrix.Determinant(this);
         }
 
         /// <summary>
@@ -1448,7 +1447,7 @@ namespace SyleNor
 
             for (int r = 0; r < M.nRows; r++)
                 for (int c = 0; c < M.nCols; c++)
-                    N[r, c] = (double)MathOpr(M[r, c]);
+                    N[r, c] = MathOpr(M[r, c]);
 
             return N;
         }
@@ -1472,7 +1471,7 @@ namespace SyleNor
 
             for (int r = 0; r < M.nRows; r++)
                 for (int c = 0; c < M.nCols; c++)
-                    N[r, c] = (double)MathOpr(M[r, c], OtherParameters);
+                    N[r, c] = MathOpr(M[r, c], OtherParameters);
             return N;
         }
 

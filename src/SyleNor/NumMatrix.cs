@@ -635,9 +635,7 @@ namespace SyleNor
 
         public static NumMatrix AppendMatrix(NumMatrix M1, NumMatrix M2, MatrixAlignment malign)
         {
-            NumMatrix M;
-            M = new NumMatrix(Matrix<int>.Concatenate(M1, M2, malign).toArray);
-            return M;
+            return new NumMatrix(Matrix<int>.Concatenate(M1, M2, malign).toArray);
         }
         public NumMatrix AppendMatrix(NumMatrix M2, MatrixAlignment malign)
         {
