@@ -75,11 +75,11 @@ namespace SyleNor
                 throw new Exception(RTCERR.err_invalid_matrix);
             }
 
-            KeyMatrix ret_arr = new KeyMatrix(nRows, nCols);
+            KeyMatrix ret_M = new KeyMatrix(nRows, nCols);
             for (int r = 0; r < nRows; r++)
                 for (int c = 0; c < nCols; c++)
-                    ret_arr[r, c] = ConstValue;
-            return ret_arr;
+                    ret_M[r, c] = ConstValue;
+            return ret_M;
         }
 
         internal KeyMatrix(KeyMatrix M)

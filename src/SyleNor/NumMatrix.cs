@@ -993,7 +993,7 @@ namespace SyleNor
             }
 
             int uRowCount = 0;
-            var L1 = new List<int>();
+            var FirstRows = new List<int>();
             // -1 marks rows not yet put in a group. Group numbers are never negative, so the tests
             // below pick only rows without a group.
             RowInd1 = new NumVector(-1, 0, M1.nRows);
@@ -1002,7 +1002,7 @@ namespace SyleNor
                 if (RowInd1[i] == -1)
                 {
                     RowInd1[i] = uRowCount;
-                    L1.Add(i);
+                    FirstRows.Add(i);
                     uRowCount++;
 
                     V = ToVector(M1, MatrixAlignment.nHorizontal, i);
@@ -1016,7 +1016,7 @@ namespace SyleNor
                                 RowInd1[j] = RowInd1[i];
                         }
                 }
-            RowIndU = new NumVector(L1.ToArray());
+            RowIndU = new NumVector(FirstRows.ToArray());
             Mu = SelectRows(M1, RowIndU);
         }
 
@@ -1062,18 +1062,18 @@ namespace SyleNor
 
             int i;
             Dictionary<int, bool> set = new Dictionary<int, bool>();
-            NumVector ColInd2 = new NumVector(ColInd.nLength);
+            NumVector AbsColInd = new NumVector(ColInd.nLength);
             for (i = 0; i < ColInd.nLength; i++)
-                ColInd2[i] = Math.Abs(ColInd[i]);
+                AbsColInd[i] = Math.Abs(ColInd[i]);
 
             for (i = 0; i < ColInd.nLength; i++)
             {
                 // Zero has no sign to carry a direction, so it is rejected along with numbers
                 // beyond the column count.
-                if (ColInd2[i] > M1.nCols || ColInd2[i] == 0)
+                if (AbsColInd[i] > M1.nCols || AbsColInd[i] == 0)
                     throw new Exception("invalid column index!");
                 // Duplicates are checked on the absolute value, so 2 and -2 together are rejected.
-                if (set.ContainsKey(ColInd2[i]))
+                if (set.ContainsKey(AbsColInd[i]))
                     throw new Exception("duplicate column index!");
                 set.Add(Math.Abs(ColInd[i]), true);
             }
@@ -1081,7 +1081,7 @@ namespace SyleNor
             RowInd = new NumVector(0, 1, M1.nRows);
             // Subtracting 1 turns the checked 1-based numbers into 0-based indices. M keeps only
             // the key columns, in the order given by ColInd.
-            var M = SelectColumns(M1, ColInd2 + (-1));
+            var M = SelectColumns(M1, AbsColInd + (-1));
             int k = ColInd.nLength;
             // Keys are applied from last to first. The first entry of ColInd therefore sets the
             // final order, and later entries only break its ties, as long as each sort pass keeps

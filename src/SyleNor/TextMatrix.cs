@@ -826,10 +826,10 @@ namespace SyleNor
                 TextVector tv = ToVector(M, MatrixAlignment.nVertical, j);
                 // The same startValue is handed to every column rather than continuing from the
                 // previous column's codes.
-                v = TextVector.FactorizeToNumbers(tv, option, out Dictionary<string, int> dc, out Dictionary<int, string> dc2, startValue);
+                v = TextVector.FactorizeToNumbers(tv, option, out Dictionary<string, int> colTextToNum, out Dictionary<int, string> colNumToText, startValue);
 
-                textToNum[j] = dc;
-                numToText[j] = dc2;
+                textToNum[j] = colTextToNum;
+                numToText[j] = colNumToText;
                 for (int k = 0; k < M.nRows; k++)
                 {
                     // v is expected to hold one entry per row of M, in row order, so it fills
@@ -862,14 +862,14 @@ namespace SyleNor
             }
             NumMatrix tmp = new NumMatrix(M.nRows, M.nCols);
             TextVector v;
-            Dictionary<string, int> c = null;
+            Dictionary<string, int> dict = null;
 
             for (int j = 0; j < M.nCols; j++)
             {
                 v = ToVector(M, MatrixAlignment.nVertical, j);
-                c = dicts[j];
+                dict = dicts[j];
 
-                NumVector tmpN = TextVector.EncodeWithDictionary(v, c, startValue);
+                NumVector tmpN = TextVector.EncodeWithDictionary(v, dict, startValue);
                 // tmpN is read by row index, so it must hold one value per row of M.
                 for (int i = 0; i < M.nRows; i++)
                 {
@@ -902,19 +902,19 @@ namespace SyleNor
             reverseDicts = new Dictionary<int, string>[M.nCols];
             NumMatrix tmp = new NumMatrix(M.nRows, M.nCols);
             TextVector v;
-            Dictionary<string, int> c = null;
+            Dictionary<string, int> dict = null;
 
             for (int j = 0; j < M.nCols; j++)
             {
                 v = ToVector(M, MatrixAlignment.nVertical, j);
-                c = dicts[j];
+                dict = dicts[j];
 
-                Dictionary<int, string> d2;
-                NumVector tmpN = TextVector.EncodeWithReverseMap(v, c, out d2, startValue);
+                Dictionary<int, string> reverseDict;
+                NumVector tmpN = TextVector.EncodeWithReverseMap(v, dict, out reverseDict, startValue);
 
                 // reverseDicts[j] belongs to column j and is filled in the same pass as that
                 // column's codes.
-                reverseDicts[j] = d2;
+                reverseDicts[j] = reverseDict;
                 for (int i = 0; i < M.nRows; i++)
                 {
                     tmp[i, j] = tmpN[i];
@@ -1009,33 +1009,33 @@ namespace SyleNor
             // The key columns are whatever colInd leaves out. colInd picks the values collected
             // per group, and everything else defines the groups.
             NumVector uInd = NumVector.SetDifference(iVall, colInd);
-            TextMatrix tmp1 = SelectColumns(M, uInd);
+            TextMatrix keyColumns = SelectColumns(M, uInd);
 
-            TextMatrix UnversalTmpUnique;
+            TextMatrix uniqueKeyRows;
 
-            NumVector rTotal, rTotal2;
+            NumVector groupOfRow, firstRowOfGroup;
             // Rows of M that agree on every column outside colInd fall into one group. Mu holds
             // one row per distinct combination of those key columns.
-            UniqueRows(tmp1, out UnversalTmpUnique, out rTotal, out rTotal2);
+            UniqueRows(keyColumns, out uniqueKeyRows, out groupOfRow, out firstRowOfGroup);
             // rowGroups is keyed by unique-row index and lists the rows of M in that group. For
             // example, if the key columns of rows 0, 1 and 2 read x, y, x, there are two groups:
             // one holds rows 0 and 2, the other holds row 1.
-            rowGroups = NumVector.FindGroups(rTotal);
+            rowGroups = NumVector.FindGroups(groupOfRow);
 
-            // tmp is taken from M, not from tmp1, so it carries exactly the colInd columns that
+            // valueColumns is taken from M, not from keyColumns, so it carries exactly the colInd columns that
             // were left out of the grouping key.
-            TextMatrix tmp = SelectColumns(M, colInd);
+            TextMatrix valueColumns = SelectColumns(M, colInd);
 
-            RowsMat = new TextMatrix[UnversalTmpUnique.nRows];
+            RowsMat = new TextMatrix[uniqueKeyRows.nRows];
 
-            for (int i = 0; i < UnversalTmpUnique.nRows; i++)
+            for (int i = 0; i < uniqueKeyRows.nRows; i++)
             {
                 // The loop needs a key in rowGroups for every index from 0 to Mu.nRows - 1, since
                 // a missing key makes the dictionary indexer throw KeyNotFoundException.
                 // RowsMat[i] holds only the colInd columns of the rows in group i.
-                RowsMat[i] = SelectRows(tmp, rowGroups[i]);
+                RowsMat[i] = SelectRows(valueColumns, rowGroups[i]);
             }
-            Mu = UnversalTmpUnique;
+            Mu = uniqueKeyRows;
         }
 
         /// <summary>
