@@ -75,11 +75,11 @@ namespace SyleNor
                 throw new Exception(RTCERR.err_invalid_matrix);
             }
 
-            KeyMatrix ret_arr = new KeyMatrix(nRows, nCols);
+            KeyMatrix ret_M = new KeyMatrix(nRows, nCols);
             for (int r = 0; r < nRows; r++)
                 for (int c = 0; c < nCols; c++)
-                    ret_arr[r, c] = ConstValue;
-            return ret_arr;
+                    ret_M[r, c] = ConstValue;
+            return ret_M;
         }
 
         internal KeyMatrix(KeyMatrix M)
@@ -358,7 +358,7 @@ namespace SyleNor
         /// <returns></returns>
         public static KeyMatrix Transpose(KeyMatrix M)
         {
-            var Mm = Matrix<double>.Transpose2(M);
+            var Mm = Matrix<double>.Transpose(M);
             return new KeyMatrix(Mm.toArray);
         }
 
@@ -379,7 +379,7 @@ namespace SyleNor
         /// <returns></returns>
         public static KeyVector MatrixToVector(KeyMatrix M, RowColDirection RCopt)
         {
-            Vector<double> Mm = Matrix<double>.ToVector2(M, RCopt);
+            Vector<double> Mm = Matrix<double>.AsLineVector(M, RCopt);
             return new KeyVector(Mm.toArray);
         }
 
@@ -489,7 +489,7 @@ namespace SyleNor
         /// <returns></returns>
         public static KeyMatrix SelectRows(KeyMatrix M, NumVector iVrows)
         {
-            var Mm = Matrix<double>.SelectRows2(M, iVrows);
+            var Mm = Matrix<double>.SelectRows(M, iVrows);
             return new KeyMatrix(Mm.toArray);
         }
 
@@ -513,7 +513,7 @@ namespace SyleNor
         public static KeyMatrix RowPartition(KeyMatrix M, NumVector iVrows)
         {
             // Same body as SelectRows(M, iVrows).
-            var Mm = Matrix<double>.SelectRows2(M, iVrows);
+            var Mm = Matrix<double>.SelectRows(M, iVrows);
             return new KeyMatrix(Mm.toArray);
         }
 
@@ -525,7 +525,7 @@ namespace SyleNor
         /// <returns></returns>
         public static KeyMatrix SelectColumns(KeyMatrix M, NumVector iVcols)
         {
-            var Mm = Matrix<double>.SelectColumns2(M, iVcols);
+            var Mm = Matrix<double>.SelectColumns(M, iVcols);
             return new KeyMatrix(Mm.toArray);
         }
 
@@ -549,7 +549,7 @@ namespace SyleNor
         public static KeyMatrix ColPartition(KeyMatrix M, NumVector iVcols)
         {
             // Same body as SelectColumns(M, iVcols).
-            var Mm = Matrix<double>.SelectColumns2(M, iVcols);
+            var Mm = Matrix<double>.SelectColumns(M, iVcols);
             return new KeyMatrix(Mm.toArray);
         }
 
@@ -950,8 +950,7 @@ namespace SyleNor
         /// <returns></returns>
         public double Determinant()
         {
-            double det = KeyMatrix.Determinant(this);
-            return det;
+            return KeyMatrix.Determinant(this);
         }
 
         /// <summary>
@@ -1302,7 +1301,7 @@ namespace SyleNor
         /// <param name="GroupVector"></param>
         /// <param name="AggrVector"></param>
         /// <returns></returns>
-        static internal KeyMatrix AggregateMatrix__Multiple(KeyMatrix M, NumVector GroupVector, AggregateVector[] AggrVector)
+        static internal KeyMatrix AggregateMatrix_Multiple(KeyMatrix M, NumVector GroupVector, AggregateVector[] AggrVector)
         {
             if (M == null || M.IsEmpty)
                 return new KeyMatrix();
@@ -1331,16 +1330,16 @@ namespace SyleNor
         }
 
         /// <summary>
-        /// Find the rows of matrix M matching the vector a.
+        /// Find the rows of matrix M matching the vector V.
         /// </summary>
         /// <param name="M"></param>
-        /// <param name="a"></param>
-        /// <param name="isAll"></param>
-        /// <param name="x"></param>
+        /// <param name="V"></param>
+        /// <param name="UseJoker"></param>
+        /// <param name="JokerValue"></param>
         /// <returns></returns>
-        static internal NumVector IfMatrixSatisfyFormula(KeyMatrix M, KeyVector a, bool isAll, double x = 0.0)
+        static internal NumVector FindMatchingRows(KeyMatrix M, KeyVector V, bool UseJoker, double JokerValue = 0.0)
         {
-            return Matrix<double>.FindMatchingRows<double>(M, a, isAll, x);
+            return Matrix<double>.FindMatchingRows<double>(M, V, UseJoker, JokerValue);
         }
 
         /// <summary>
@@ -1348,12 +1347,12 @@ namespace SyleNor
         /// </summary>
         /// <param name="M"></param>
         /// <param name="N"></param>
-        /// <param name="isAll"></param>
-        /// <param name="x"></param>
+        /// <param name="UseJoker"></param>
+        /// <param name="JokerValue"></param>
         /// <returns></returns>
-        static internal NumMatrix IfMatrixSatisfyFormula(KeyMatrix M, KeyMatrix N, bool isAll, double x = 0.0)
+        static internal NumMatrix FindMatchingRowsOf(KeyMatrix M, KeyMatrix N, bool UseJoker, double JokerValue = 0.0)
         {
-            return Matrix<double>.FindMatchingRowPairs<double>(M, N, isAll, x);
+            return Matrix<double>.FindMatchingRowPairs<double>(M, N, UseJoker, JokerValue);
         }
 
         /// <summary>
@@ -1448,7 +1447,7 @@ namespace SyleNor
 
             for (int r = 0; r < M.nRows; r++)
                 for (int c = 0; c < M.nCols; c++)
-                    N[r, c] = (double)MathOpr(M[r, c]);
+                    N[r, c] = MathOpr(M[r, c]);
 
             return N;
         }
@@ -1472,7 +1471,7 @@ namespace SyleNor
 
             for (int r = 0; r < M.nRows; r++)
                 for (int c = 0; c < M.nCols; c++)
-                    N[r, c] = (double)MathOpr(M[r, c], OtherParameters);
+                    N[r, c] = MathOpr(M[r, c], OtherParameters);
             return N;
         }
 
@@ -1586,15 +1585,15 @@ namespace SyleNor
         }
 
         /// <summary>
-        /// Check if matrix's row vectors are satisfied with the searching vector.
+        /// Append V to M as a new last column (ColMode true) or a new last row (ColMode false).
         /// </summary>
         /// <param name="M"></param>
-        /// <param name="SearchVector"></param>
-        /// <param name="isAll"></param>
+        /// <param name="V"></param>
+        /// <param name="ColMode"></param>
         /// <returns></returns>
-        static internal KeyMatrix IfMatrixContainsVector(KeyMatrix M, KeyVector SearchVector, bool isAll = true)
+        static internal KeyMatrix AppendVector(KeyMatrix M, KeyVector V, bool ColMode = true)
         {
-            Matrix<double> Mret = Matrix<double>.AppendVector(M, SearchVector, isAll);
+            Matrix<double> Mret = Matrix<double>.AppendVector(M, V, ColMode);
             if (Mret.IsEmpty)
                 return new KeyMatrix();
             return new KeyMatrix(Mret.toArray);
