@@ -295,38 +295,38 @@ namespace SyleNor
 				FoundDayIndex = 0;
 				Successful = false;
 				strMsg = "";
-				bool flag;
+				bool found;
 				// An exact hit returns at once, with no period or tolerance check.
-				int lElement = Vector<int>.FindElementInSet<int>(SearchDay, Set, out flag);
-				if (flag)
+				int exactIndex = Vector<int>.FindElementInSet<int>(SearchDay, Set, out found);
+				if (found)
 				{
 					Successful = true;
 					FoundDay = SearchDay;
-					FoundDayIndex = lElement;
+					FoundDayIndex = exactIndex;
 				}
 				else
 				{
-					NumVector Set2;
-					NumVector numVector;
+					NumVector sortedSet;
+					NumVector originalIndex;
 					// With SetWasSorted the caller must pass an ascending set. The identity index
 					// vector then makes FoundDayIndex a position in that sorted set, and the
 					// caller has to map it back itself.
 					if (SetWasSorted)
 					{
-						Set2 = Set;
-						numVector = NumVector.CreateSequenceVector(0, 1, Set.nLength);
+						sortedSet = Set;
+						originalIndex = NumVector.CreateSequenceVector(0, 1, Set.nLength);
 					}
 					else
 					{
-						// Sort1 returns an ascending copy. In numVector it also returns the
-						// original index of each sorted position, so numVector[num] turns a sorted
+						// Sort1 returns an ascending copy. In originalIndex it also returns the
+						// original index of each sorted position, so originalIndex[pos] turns a sorted
 						// position back into an index into Set.
-						Set2 = NumVector.Sort1(Set, out numVector);
+						sortedSet = NumVector.Sort1(Set, out originalIndex);
 					}
-					int num = 0;
-					int num2 = Set2.nLength;
-					int num3;
-					int num4;
+					int pos = 0;
+					int count = sortedSet.nLength;
+					int nearer;
+					int farther;
 					switch (Logic)
 					{
 					// An exact search ends here on a miss, leaving FoundDay and FoundDayIndex at
@@ -338,80 +338,80 @@ namespace SyleNor
 					case SearchLogic.Previous:
 						// If no element lies on or before the search day, the call fails with
 						// FoundDay 0 and an empty message.
-						if (Set2[0] > SearchDay)
+						if (sortedSet[0] > SearchDay)
 						{
 							Successful = false;
 							return;
 						}
-						num = num2 - 1;
+						pos = count - 1;
 						// Stops at the last element not after the search day. The guard above
 						// guarantees one exists.
-						while (Set2[num] > SearchDay && num > 0)
+						while (sortedSet[pos] > SearchDay && pos > 0)
 						{
-							num--;
+							pos--;
 						}
 						break;
 					case SearchLogic.Next:
-						if (SearchDay > Set2[num2 - 1])
+						if (SearchDay > sortedSet[count - 1])
 						{
 							Successful = false;
 							return;
 						}
-						num = 0;
-						while (Set2[num] < SearchDay && num < num2 - 1)
+						pos = 0;
+						while (sortedSet[pos] < SearchDay && pos < count - 1)
 						{
-							num++;
+							pos++;
 						}
 						break;
 					case SearchLogic.Nearest:
-						if (Set2[0] > SearchDay)
+						if (sortedSet[0] > SearchDay)
 						{
-							num = 0;
+							pos = 0;
 							break;
 						}
-						if (SearchDay > Set2[num2 - 1])
+						if (SearchDay > sortedSet[count - 1])
 						{
-							num = num2 - 1;
+							pos = count - 1;
 							break;
 						}
-						num = num2 - 1;
-						// The day was not found exactly and lies above Set2[0], so this stops on
+						pos = count - 1;
+						// The day was not found exactly and lies above sortedSet[0], so this stops on
 						// the largest element below it.
-						while (Set2[num] > SearchDay && num > 0)
+						while (sortedSet[pos] > SearchDay && pos > 0)
 						{
-							num--;
+							pos--;
 						}
 						// Ties go to the earlier date. With candidates 10 and 14 and a search day
-						// of 12, both are 2 away and 10 wins. num + 1 is always valid here because
+						// of 12, both are 2 away and 10 wins. pos + 1 is always valid here because
 						// the search day lies strictly between the first and last element.
-						if (SearchDay - Set2[num] <= Set2[num + 1] - SearchDay)
+						if (SearchDay - sortedSet[pos] <= sortedSet[pos + 1] - SearchDay)
 						{
-							num3 = num;
-							num4 = num + 1;
+							nearer = pos;
+							farther = pos + 1;
 						}
 						else
 						{
-							num3 = num + 1;
-							num4 = num;
+							nearer = pos + 1;
+							farther = pos;
 						}
 						// The nearer neighbour gives way to the farther one only when the farther
 						// one shares the search day's period and the nearer one does not. If
 						// neither shares it, the nearer one stays and then fails the period check
 						// below.
-						if (!DateFunctions.SameLevelOfPeriod(Set2[num3], SearchDay, sSameLevel) && DateFunctions.SameLevelOfPeriod(Set2[num4], SearchDay, sSameLevel))
+						if (!DateFunctions.SameLevelOfPeriod(sortedSet[nearer], SearchDay, sSameLevel) && DateFunctions.SameLevelOfPeriod(sortedSet[farther], SearchDay, sSameLevel))
 						{
-							num = num4;
+							pos = farther;
 						}
 						else
 						{
-							num = num3;
+							pos = nearer;
 						}
 						break;
 					}
 					// FoundDay and FoundDayIndex are set even when the checks below reject the
 					// match.
-					FoundDay = Set2[num];
-					FoundDayIndex = numVector[num];
+					FoundDay = sortedSet[pos];
+					FoundDayIndex = originalIndex[pos];
 					if (Logic != SearchLogic.Exact && !DateFunctions.SameLevelOfPeriod(FoundDay, SearchDay, sSameLevel))
 					{
 						Successful = false;
@@ -459,33 +459,33 @@ namespace SyleNor
 				FoundDayIndex = new NumVector(Days.nLength);
 				strMsg = "";
 				Successful = true;
-				NumVector numVector;
-				NumVector numVector2;
+				NumVector sortedSet;
+				NumVector originalIndex;
 				// Sorting once and passing SetWasSorted avoids one sort per searched day.
-				// numVector2 maps the sorted position returned in num4 back to an index into Set.
-				numVector = NumVector.Sort1(Set, out numVector2);
-				for (int num = 0; num < Days.nLength; num++)
+				// originalIndex maps the sorted position returned in sortedIndex back to an index into Set.
+				sortedSet = NumVector.Sort1(Set, out originalIndex);
+				for (int i = 0; i < Days.nLength; i++)
 				{
-					int num2 = Days[num];
-					int num3;
-					int num4;
-					bool flag2;
-					string str;
-					DateFunctions.FindDateInVector(numVector, num2, Logic, sSameLevel, tolerance, out num3, out num4, out flag2, out str, true);
-					if (flag2)
+					int day = Days[i];
+					int foundDay;
+					int sortedIndex;
+					bool found;
+					string message;
+					DateFunctions.FindDateInVector(sortedSet, day, Logic, sSameLevel, tolerance, out foundDay, out sortedIndex, out found, out message, true);
+					if (found)
 					{
-						FoundDays[num] = num3;
-						FoundDayIndex[num] = numVector2[num4];
+						FoundDays[i] = foundDay;
+						FoundDayIndex[i] = originalIndex[sortedIndex];
 					}
 					else
 					{
 						// A failed day keeps whatever day was picked before rejection, or 0 if
 						// none was, and gets index -1. One failure makes the whole call
 						// unsuccessful and appends a line to strMsg.
-						FoundDays[num] = num3;
-						FoundDayIndex[num] = -1;
+						FoundDays[i] = foundDay;
+						FoundDayIndex[i] = -1;
 						Successful = false;
-						strMsg = strMsg + "Wert " + DateFunctions.NumberToDateString(num2) + ", " + str + "\r\n";
+						strMsg = strMsg + "Wert " + DateFunctions.NumberToDateString(day) + ", " + message + "\r\n";
 					}
 				}
 			}
