@@ -505,7 +505,7 @@ namespace SyleNor
 			try
 			{
 				int firstDay = 0;
-				int num = 0;
+				int lastDay = 0;
 				if (RecurringPeriod != DatePeriod.OnlyOnce && (Interval == null || Interval.IsEmpty))
 				{
 					throw new Exception("Bei Perioden-Typ <> OnlyOnce muß ein nicht-leerer Intervall-Vektor angegeben werden!");
@@ -531,52 +531,52 @@ namespace SyleNor
 				case DatePeriod.Day:
 					// For Day, the period number is the day of the year, so 1 is 1 January.
 					firstDay = DateFunctions.DayToNumber(1, 1, StartYear) + StartPeriodNo - 1;
-					num = DateFunctions.DayToNumber(1, 1, EndYear) + EndPeriodNo - 1;
+					lastDay = DateFunctions.DayToNumber(1, 1, EndYear) + EndPeriodNo - 1;
 					break;
 				case DatePeriod.Month:
 					firstDay = DateFunctions.DayToNumber(1, StartPeriodNo, StartYear);
-					num = DateFunctions.LastDayOfMonth(EndPeriodNo, EndYear);
+					lastDay = DateFunctions.LastDayOfMonth(EndPeriodNo, EndYear);
 					break;
 				case DatePeriod.Quarter:
 					// Quarter n starts in month (n - 1) * 3 + 1, so quarter 3 starts on 1 July.
 					firstDay = DateFunctions.DayToNumber(1, (StartPeriodNo - 1) * 3 + 1, StartYear);
-					num = DateFunctions.LastDayOfQuarter(EndPeriodNo, EndYear);
+					lastDay = DateFunctions.LastDayOfQuarter(EndPeriodNo, EndYear);
 					break;
 				case DatePeriod.HalfYear:
 					firstDay = DateFunctions.DayToNumber(1, (StartPeriodNo - 1) * 6 + 1, StartYear);
-					num = DateFunctions.LastDayOfHalfYear(EndPeriodNo, EndYear);
+					lastDay = DateFunctions.LastDayOfHalfYear(EndPeriodNo, EndYear);
 					break;
 				case DatePeriod.Year:
 					firstDay = DateFunctions.DayToNumber(1, 1, StartYear);
-					num = DateFunctions.LastDayOfYear(EndYear);
+					lastDay = DateFunctions.LastDayOfYear(EndYear);
 					break;
 				}
-				if (firstDay > num)
+				if (firstDay > lastDay)
 				{
 					throw new Exception("Anfangstermin liegt hinter Endtermin!");
 				}
-				List<int> list = new List<int>();
-				List<int> list2 = new List<int>();
-				List<int> list3 = new List<int>();
+				List<int> sampleDays = new List<int>();
+				List<int> periodFirstDays = new List<int>();
+				List<int> periodLastDays = new List<int>();
 				if (RecurringPeriod == DatePeriod.OnlyOnce)
 				{
-					list = new List<int>(NumVector.CreateSequenceVector(firstDay, 1, num - firstDay + 1).toArray);
+					sampleDays = new List<int>(NumVector.CreateSequenceVector(firstDay, 1, lastDay - firstDay + 1).toArray);
 				}
-				int num2 = firstDay;
-				// num3 is the last day of the current period. The loop emits only periods that end
-				// on or before num.
-				int num3 = DateFunctions.AddPeriodsToDay(firstDay, 1, RecurringPeriod) - 1;
-				Dictionary<DatePeriod, int> dictionary = new Dictionary<DatePeriod, int>();
-				dictionary.Add(DatePeriod.Day, 1);
-				dictionary.Add(DatePeriod.Month, 28);
-				dictionary.Add(DatePeriod.Quarter, 90);
-				dictionary.Add(DatePeriod.HalfYear, 180);
-				dictionary.Add(DatePeriod.Year, 365);
+				int periodStart = firstDay;
+				// periodEnd is the last day of the current period. The loop emits only periods that end
+				// on or before lastDay.
+				int periodEnd = DateFunctions.AddPeriodsToDay(firstDay, 1, RecurringPeriod) - 1;
+				Dictionary<DatePeriod, int> maxInterval = new Dictionary<DatePeriod, int>();
+				maxInterval.Add(DatePeriod.Day, 1);
+				maxInterval.Add(DatePeriod.Month, 28);
+				maxInterval.Add(DatePeriod.Quarter, 90);
+				maxInterval.Add(DatePeriod.HalfYear, 180);
+				maxInterval.Add(DatePeriod.Year, 365);
 				// OnlyOnce skips this loop, so FirstDays and LastDays stay empty.
-				while (RecurringPeriod != DatePeriod.OnlyOnce && num3 <= num)
+				while (RecurringPeriod != DatePeriod.OnlyOnce && periodEnd <= lastDay)
 				{
-					list2.Add(num2);
-					list3.Add(num3);
+					periodFirstDays.Add(periodStart);
+					periodLastDays.Add(periodEnd);
 					for (int i = 0; i < Interval.nLength; i++)
 					{
 						if (Interval[i] == 0)
@@ -585,14 +585,14 @@ namespace SyleNor
 						}
 						// The caps per period are 1, 28, 90, 180 and 365 days, so every value exists
 						// in every period.
-						if (Math.Abs(Interval[i]) > dictionary[RecurringPeriod])
+						if (Math.Abs(Interval[i]) > maxInterval[RecurringPeriod])
 						{
 							throw new Exception(string.Concat(new object[]
 							{
 								"lib_GetDates.GenerateSampleDates: Ungültiger Intervall-Wert! Bei Perioden-Typ ",
 								RecurringPeriod.ToString(),
 								" darf der Betrag des Intervall-Wertes nicht ",
-								dictionary[RecurringPeriod],
+								maxInterval[RecurringPeriod],
 								" überschreiten!"
 							}));
 						}
@@ -601,38 +601,38 @@ namespace SyleNor
 						// gives 31 Mar.
 						if (Interval[i] > 0)
 						{
-							list.Add(num2 + Interval[i] - 1);
+							sampleDays.Add(periodStart + Interval[i] - 1);
 						}
 						else
 						{
-							list.Add(num3 + Interval[i] + 1);
+							sampleDays.Add(periodEnd + Interval[i] + 1);
 						}
 					}
-					num2 = num3 + 1;
-					num3 = DateFunctions.AddPeriodsToDay(num2, 1, RecurringPeriod) - 1;
+					periodStart = periodEnd + 1;
+					periodEnd = DateFunctions.AddPeriodsToDay(periodStart, 1, RecurringPeriod) - 1;
 				}
-				FirstDays = new NumVector(list2.ToArray());
-				LastDays = new NumVector(list3.ToArray());
-				List<int> list4 = new List<int>();
+				FirstDays = new NumVector(periodFirstDays.ToArray());
+				LastDays = new NumVector(periodLastDays.ToArray());
+				List<int> selectedDays = new List<int>();
 				// An empty weekday list keeps every sample day. The order is by period, then by
 				// Interval value.
 				if (Weekdays.IsEmpty)
 				{
-					list4 = list;
+					selectedDays = sampleDays;
 				}
 				else
 				{
-					for (int i = 0; i < list.Count; i++)
+					for (int i = 0; i < sampleDays.Count; i++)
 					{
-						if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(list[i]), Weekdays, 0))
+						if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(sampleDays[i]), Weekdays, 0))
 						{
-							list4.Add(list[i]);
+							selectedDays.Add(sampleDays[i]);
 						}
 					}
 				}
-				if (list4.Count > 0)
+				if (selectedDays.Count > 0)
 				{
-					Periods = new NumVector(list4.ToArray());
+					Periods = new NumVector(selectedDays.ToArray());
 				}
 				else
 				{
@@ -673,15 +673,15 @@ namespace SyleNor
 				{
 					AllowWeekDays = NumVector.Unique(AllowWeekDays);
 				}
-				List<int> list = new List<int>();
-				int num = FirstDayOfRange;
-				while (num <= LastDayOfRange)
+				List<int> days = new List<int>();
+				int day = FirstDayOfRange;
+				while (day <= LastDayOfRange)
 				{
-					bool flag = false;
-					bool flag2 = false;
+					bool dayMatches = false;
+					bool weekdayMatches = false;
 					if (AllowMonthDays.IsEmpty)
 					{
-						flag = true;
+						dayMatches = true;
 					}
 					else
 					{
@@ -698,43 +698,43 @@ namespace SyleNor
 							{
 								throw new Exception("DateFunctions.GenerateMonthlySampleDates: Ungültige AllowMonthDays-Liste! Der Betrag des Einzelwertes darf 28 nicht überschreiten!");
 							}
-							if (AllowMonthDays[i] > 0 && DateFunctions.DayOfMonth(num) == AllowMonthDays[i])
+							if (AllowMonthDays[i] > 0 && DateFunctions.DayOfMonth(day) == AllowMonthDays[i])
 							{
-								flag = true;
+								dayMatches = true;
 								break;
 							}
 							// -1 is the month's last day. For February 2024 the last day plus (-1)
 							// plus 1 is 29 Feb, and -3 gives 27 Feb.
-							if (AllowMonthDays[i] < 0 && num == DateFunctions.LastDayOfMonth(DateFunctions.Month(num), DateFunctions.Year(num)) + AllowMonthDays[i] + 1)
+							if (AllowMonthDays[i] < 0 && day == DateFunctions.LastDayOfMonth(DateFunctions.Month(day), DateFunctions.Year(day)) + AllowMonthDays[i] + 1)
 							{
-								flag = true;
+								dayMatches = true;
 								break;
 							}
 						}
 					}
-					if (flag)
+					if (dayMatches)
 					{
 						if (AllowWeekDays.IsEmpty)
 						{
-							flag2 = true;
+							weekdayMatches = true;
 						}
-						else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(num), AllowWeekDays, 0))
+						else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(day), AllowWeekDays, 0))
 						{
-							flag2 = true;
+							weekdayMatches = true;
 						}
-						if (flag)
+						if (dayMatches)
 						{
-							if (flag2)
+							if (weekdayMatches)
 							{
-								list.Add(num);
+								days.Add(day);
 							}
 						}
 					}
-					num++;
+					day++;
 				}
-				if (list.Count > 0)
+				if (days.Count > 0)
 				{
-					SampleDates = new NumVector(list.ToArray());
+					SampleDates = new NumVector(days.ToArray());
 				}
 				else
 				{
@@ -776,15 +776,15 @@ namespace SyleNor
 				{
 					AllowWeekDays = NumVector.Unique(AllowWeekDays);
 				}
-				List<int> list = new List<int>();
-				int num = FirstDayOfRange;
-				while (num <= LastDayOfRange)
+				List<int> days = new List<int>();
+				int day = FirstDayOfRange;
+				while (day <= LastDayOfRange)
 				{
-					bool flag = false;
-					bool flag2 = false;
+					bool dayMatches = false;
+					bool weekdayMatches = false;
 					if (AllowQuarterDays.IsEmpty)
 					{
-						flag = true;
+						dayMatches = true;
 					}
 					else
 					{
@@ -799,42 +799,42 @@ namespace SyleNor
 							{
 								throw new Exception("DateFunctions.GenerateQuarterlySampleDates: Ungültige AllowQuarterDays-Liste! Der Betrag des Einzelwertes darf 90 nicht überschreiten!");
 							}
-							if (AllowQuarterDays[i] > 0 && DateFunctions.DayOfQuarter(num) == AllowQuarterDays[i])
+							if (AllowQuarterDays[i] > 0 && DateFunctions.DayOfQuarter(day) == AllowQuarterDays[i])
 							{
-								flag = true;
+								dayMatches = true;
 								break;
 							}
 							// -1 is the quarter's last day, e.g. 30 June for quarter 2.
-							if (AllowQuarterDays[i] < 0 && num == DateFunctions.LastDayOfQuarter(DateFunctions.Quarter(num), DateFunctions.Year(num)) + AllowQuarterDays[i] + 1)
+							if (AllowQuarterDays[i] < 0 && day == DateFunctions.LastDayOfQuarter(DateFunctions.Quarter(day), DateFunctions.Year(day)) + AllowQuarterDays[i] + 1)
 							{
-								flag = true;
+								dayMatches = true;
 								break;
 							}
 						}
 					}
-					if (flag)
+					if (dayMatches)
 					{
 						if (AllowWeekDays.IsEmpty)
 						{
-							flag2 = true;
+							weekdayMatches = true;
 						}
-						else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(num), AllowWeekDays, 0))
+						else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(day), AllowWeekDays, 0))
 						{
-							flag2 = true;
+							weekdayMatches = true;
 						}
-						if (flag)
+						if (dayMatches)
 						{
-							if (flag2)
+							if (weekdayMatches)
 							{
-								list.Add(num);
+								days.Add(day);
 							}
 						}
 					}
-					num++;
+					day++;
 				}
-				if (list.Count > 0)
+				if (days.Count > 0)
 				{
-					SampleDates = new NumVector(list.ToArray());
+					SampleDates = new NumVector(days.ToArray());
 				}
 				else
 				{
@@ -876,15 +876,15 @@ namespace SyleNor
 				{
 					AllowWeekDays = NumVector.Unique(AllowWeekDays);
 				}
-				List<int> list = new List<int>();
-				int num = FirstDayOfRange;
-				while (num <= LastDayOfRange)
+				List<int> days = new List<int>();
+				int day = FirstDayOfRange;
+				while (day <= LastDayOfRange)
 				{
-					bool flag = false;
-					bool flag2 = false;
+					bool dayMatches = false;
+					bool weekdayMatches = false;
 					if (AllowYearDays.IsEmpty)
 					{
-						flag = true;
+						dayMatches = true;
 					}
 					else
 					{
@@ -901,41 +901,41 @@ namespace SyleNor
 							{
 								throw new Exception("DateFunctions.GenerateYearlySampleDates: Ungültige AllowYearDays-Liste! Der Betrag des Einzelwertes darf 365 nicht überschreiten!");
 							}
-							if (AllowYearDays[i] > 0 && DateFunctions.DayOfYear(num) == AllowYearDays[i])
+							if (AllowYearDays[i] > 0 && DateFunctions.DayOfYear(day) == AllowYearDays[i])
 							{
-								flag = true;
+								dayMatches = true;
 								break;
 							}
-							if (AllowYearDays[i] < 0 && num == DateFunctions.LastDayOfYear(DateFunctions.Year(num)) + AllowYearDays[i] + 1)
+							if (AllowYearDays[i] < 0 && day == DateFunctions.LastDayOfYear(DateFunctions.Year(day)) + AllowYearDays[i] + 1)
 							{
-								flag = true;
+								dayMatches = true;
 								break;
 							}
 						}
 					}
-					if (flag)
+					if (dayMatches)
 					{
 						if (AllowWeekDays.IsEmpty)
 						{
-							flag2 = true;
+							weekdayMatches = true;
 						}
-						else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(num), AllowWeekDays, 0))
+						else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(day), AllowWeekDays, 0))
 						{
-							flag2 = true;
+							weekdayMatches = true;
 						}
-						if (flag)
+						if (dayMatches)
 						{
-							if (flag2)
+							if (weekdayMatches)
 							{
-								list.Add(num);
+								days.Add(day);
 							}
 						}
 					}
-					num++;
+					day++;
 				}
-				if (list.Count > 0)
+				if (days.Count > 0)
 				{
-					SampleDates = new NumVector(list.ToArray());
+					SampleDates = new NumVector(days.ToArray());
 				}
 				else
 				{
@@ -987,18 +987,18 @@ namespace SyleNor
 				{
 					AllowWeekDays = NumVector.Unique(AllowWeekDays);
 				}
-				List<int> list = new List<int>();
+				List<int> indices = new List<int>();
 				for (int i = 0; i < Dates.nLength; i++)
 				{
-					bool flag = false;
-					bool flag2 = false;
-					bool flag3 = false;
+					bool dayMatches = false;
+					bool weekdayMatches = false;
+					bool inRange = false;
 					if (Dates[i] >= FirstDayOfRange && Dates[i] <= LastDayOfRange)
 					{
-						flag3 = true;
+						inRange = true;
 						if (AllowMonthDays.IsEmpty)
 						{
-							flag = true;
+							dayMatches = true;
 						}
 						else
 						{
@@ -1014,42 +1014,42 @@ namespace SyleNor
 								}
 								if (AllowMonthDays[j] > 0 && DateFunctions.DayOfMonth(Dates[i]) == AllowMonthDays[j])
 								{
-									flag = true;
+									dayMatches = true;
 									break;
 								}
 								if (AllowMonthDays[j] < 0 && Dates[i] == DateFunctions.LastDayOfMonth(DateFunctions.Month(Dates[i]), DateFunctions.Year(Dates[i])) + AllowMonthDays[j] + 1)
 								{
-									flag = true;
+									dayMatches = true;
 									break;
 								}
 							}
 						}
-						if (flag)
+						if (dayMatches)
 						{
 							if (AllowWeekDays.IsEmpty)
 							{
-								flag2 = true;
+								weekdayMatches = true;
 							}
 							else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(Dates[i]), AllowWeekDays, 0))
 							{
-								flag2 = true;
+								weekdayMatches = true;
 							}
-							if (flag)
+							if (dayMatches)
 							{
-								if (flag2)
+								if (weekdayMatches)
 								{
-									if (flag3)
+									if (inRange)
 									{
-										list.Add(i);
+										indices.Add(i);
 									}
 								}
 							}
 						}
 					}
 				}
-				if (list.Count > 0)
+				if (indices.Count > 0)
 				{
-					return new NumVector(list.ToArray());
+					return new NumVector(indices.ToArray());
 				}
 				return new NumVector();
 			}
@@ -1090,18 +1090,18 @@ namespace SyleNor
 				{
 					AllowWeekDays = NumVector.Unique(AllowWeekDays);
 				}
-				List<int> list = new List<int>();
+				List<int> indices = new List<int>();
 				for (int i = 0; i < Dates.nLength; i++)
 				{
-					bool flag = false;
-					bool flag2 = false;
-					bool flag3 = false;
+					bool dayMatches = false;
+					bool weekdayMatches = false;
+					bool inRange = false;
 					if (Dates[i] >= FirstDayOfRange && Dates[i] <= LastDayOfRange)
 					{
-						flag3 = true;
+						inRange = true;
 						if (AllowQuarterDays.IsEmpty)
 						{
-							flag = true;
+							dayMatches = true;
 						}
 						else
 						{
@@ -1117,42 +1117,42 @@ namespace SyleNor
 								}
 								if (AllowQuarterDays[j] > 0 && DateFunctions.DayOfQuarter(Dates[i]) == AllowQuarterDays[j])
 								{
-									flag = true;
+									dayMatches = true;
 									break;
 								}
 								if (AllowQuarterDays[j] < 0 && Dates[i] == DateFunctions.LastDayOfQuarter(DateFunctions.Quarter(Dates[i]), DateFunctions.Year(Dates[i])) + AllowQuarterDays[j] + 1)
 								{
-									flag = true;
+									dayMatches = true;
 									break;
 								}
 							}
 						}
-						if (flag)
+						if (dayMatches)
 						{
 							if (AllowWeekDays.IsEmpty)
 							{
-								flag2 = true;
+								weekdayMatches = true;
 							}
 							else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(Dates[i]), AllowWeekDays, 0))
 							{
-								flag2 = true;
+								weekdayMatches = true;
 							}
-							if (flag)
+							if (dayMatches)
 							{
-								if (flag2)
+								if (weekdayMatches)
 								{
-									if (flag3)
+									if (inRange)
 									{
-										list.Add(i);
+										indices.Add(i);
 									}
 								}
 							}
 						}
 					}
 				}
-				if (list.Count > 0)
+				if (indices.Count > 0)
 				{
-					return new NumVector(list.ToArray());
+					return new NumVector(indices.ToArray());
 				}
 				return new NumVector();
 			}
@@ -1193,18 +1193,18 @@ namespace SyleNor
 				{
 					AllowWeekDays = NumVector.Unique(AllowWeekDays);
 				}
-				List<int> list = new List<int>();
+				List<int> indices = new List<int>();
 				for (int i = 0; i < Dates.nLength; i++)
 				{
-					bool flag = false;
-					bool flag2 = false;
-					bool flag3 = false;
+					bool dayMatches = false;
+					bool weekdayMatches = false;
+					bool inRange = false;
 					if (Dates[i] >= FirstDayOfRange && Dates[i] <= LastDayOfRange)
 					{
-						flag3 = true;
+						inRange = true;
 						if (AllowYearDays.IsEmpty)
 						{
-							flag = true;
+							dayMatches = true;
 						}
 						else
 						{
@@ -1220,42 +1220,42 @@ namespace SyleNor
 								}
 								if (AllowYearDays[j] > 0 && DateFunctions.DayOfYear(Dates[i]) == AllowYearDays[j])
 								{
-									flag = true;
+									dayMatches = true;
 									break;
 								}
 								if (AllowYearDays[j] < 0 && Dates[i] == DateFunctions.LastDayOfYear(DateFunctions.Year(Dates[i])) + AllowYearDays[j] + 1)
 								{
-									flag = true;
+									dayMatches = true;
 									break;
 								}
 							}
 						}
-						if (flag)
+						if (dayMatches)
 						{
 							if (AllowWeekDays.IsEmpty)
 							{
-								flag2 = true;
+								weekdayMatches = true;
 							}
 							else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(Dates[i]), AllowWeekDays, 0))
 							{
-								flag2 = true;
+								weekdayMatches = true;
 							}
-							if (flag)
+							if (dayMatches)
 							{
-								if (flag2)
+								if (weekdayMatches)
 								{
-									if (flag3)
+									if (inRange)
 									{
-										list.Add(i);
+										indices.Add(i);
 									}
 								}
 							}
 						}
 					}
 				}
-				if (list.Count > 0)
+				if (indices.Count > 0)
 				{
-					return new NumVector(list.ToArray());
+					return new NumVector(indices.ToArray());
 				}
 				return new NumVector();
 			}
@@ -1281,17 +1281,17 @@ namespace SyleNor
 				{
 					throw new Exception("DateFunctions.FilterNoSampleDates: Erster Tag liegt hinter letztem Tag!");
 				}
-				List<int> list = new List<int>();
+				List<int> indices = new List<int>();
 				for (int i = 0; i < Dates.nLength; i++)
 				{
 					if (Dates[i] >= FirstDayOfRange && Dates[i] <= LastDayOfRange)
 					{
-						list.Add(i);
+						indices.Add(i);
 					}
 				}
-				if (list.Count > 0)
+				if (indices.Count > 0)
 				{
-					return new NumVector(list.ToArray());
+					return new NumVector(indices.ToArray());
 				}
 				return new NumVector();
 			}
