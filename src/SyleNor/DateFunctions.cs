@@ -29,15 +29,15 @@ namespace SyleNor
 		public static DateTime DateAddDays(DateTime d, int days)
 		{
 			// The time of day of d is kept.
-			return d + TimeSpan.FromDays((double)days);
+			return d + TimeSpan.FromDays(days);
 		}
 		
 		public static int DateToNumber(DateTime d)
 		{
 			// Day numbers count from 30 Dec 1899, the spreadsheet convention: 1 Jan 1900 is 2, and
 			// earlier dates are negative. Any time of day is dropped.
-			DateTime date = new DateTime(1899, 12, 30);
-			return DateFunctions.DateDifferenceInDays(d, date);
+			DateTime dayZero = new DateTime(1899, 12, 30);
+			return DateFunctions.DateDifferenceInDays(d, dayZero);
 		}
 		
 		public static int DayToNumber(int nDay, int nMonth, int nYear)
@@ -49,8 +49,8 @@ namespace SyleNor
 		public static DateTime NumberToDate(int DateNum)
 		{
 			// This is the inverse of DateToNumber: 2 gives 1 Jan 1900 at midnight.
-			DateTime d = new DateTime(1899, 12, 30);
-			return d + TimeSpan.FromDays((double)DateNum);
+			DateTime dayZero = new DateTime(1899, 12, 30);
+			return dayZero + TimeSpan.FromDays(DateNum);
 		}
 		
 		public static int Month(int DateNum)
@@ -61,13 +61,13 @@ namespace SyleNor
 		public static int Quarter(int DateNum)
 		{
 			// Month 4 gives ceiling(4 / 3.0) = 2, and month 12 gives 4.
-			return (int)Math.Ceiling((double)((double)DateFunctions.NumberToDate(DateNum).Month / 3.0));
+			return (int)Math.Ceiling(DateFunctions.NumberToDate(DateNum).Month / 3.0);
 		}
 		
 		public static int HalfYear(int DateNum)
 		{
 			// Months 1 to 6 give 1, and months 7 to 12 give 2.
-			return (int)Math.Ceiling((double)((double)DateFunctions.NumberToDate(DateNum).Month / 6.0));
+			return (int)Math.Ceiling(DateFunctions.NumberToDate(DateNum).Month / 6.0);
 		}
 		
 		public static int Year(int DateNum)
@@ -100,10 +100,9 @@ namespace SyleNor
 		public static int AddPeriodsToDay(int DateNum, int NumPeriods, DatePeriod Period)
 		{
 			int result = 0;
-			DatePeriod datePeriod = Period;
-			if (datePeriod != DatePeriod.Day)
+			if (Period != DatePeriod.Day)
 			{
-				switch (datePeriod)
+				switch (Period)
 				{
 				case DatePeriod.Month:
 					result = DateFunctions.AddMonthsToDay(DateNum, NumPeriods);
@@ -239,7 +238,7 @@ namespace SyleNor
 			}
 			// Later quarters count from the last day of the previous quarter: 1 April minus 31
 			// March gives 1.
-			return DateNum - DateFunctions.LastDayOfQuarter((int)Math.Ceiling((double)((double)DateFunctions.Month(DateNum) / 3.0)) - 1, DateFunctions.Year(DateNum));
+			return DateNum - DateFunctions.LastDayOfQuarter((int)Math.Ceiling(DateFunctions.Month(DateNum) / 3.0) - 1, DateFunctions.Year(DateNum));
 		}
 		
 		public static int DayOfHalfYear(int DateNum)
@@ -1331,10 +1330,9 @@ namespace SyleNor
 				LastTargetDay = 0;
 				FirstFilterDay = 0;
 				LastFilterDay = 0;
-				DatePeriod datePeriod = Period;
-				if (datePeriod != DatePeriod.Day)
+				if (Period != DatePeriod.Day)
 				{
-					switch (datePeriod)
+					switch (Period)
 					{
 					case DatePeriod.Month:
 						// For Month, 3/2023 to 5/2023 gives 1 Mar 2023 as the first target day.
@@ -1363,10 +1361,9 @@ namespace SyleNor
 					FirstTargetDay = DateFunctions.DayToNumber(1, 1, StartYear) + StartPeriodNo - 1;
 					LastTargetDay = DateFunctions.DayToNumber(1, 1, EndYear) + EndPeriodNo - 1;
 				}
-				SearchLogic searchLogic = SearchLog;
-				if (searchLogic != SearchLogic.Next)
+				if (SearchLog != SearchLogic.Next)
 				{
-					switch (searchLogic)
+					switch (SearchLog)
 					{
 					case SearchLogic.Previous:
 						FirstFilterDay = FirstTargetDay - MaxDistance;
