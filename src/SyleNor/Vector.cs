@@ -362,99 +362,101 @@ namespace SyleNor
         /// <summary>
         /// Sorts an array in ascending order (quicksort), recording the permutations in a companion array
         /// </summary>
-        /// <param name="a"> input array, on exit - sorted in the range [e, g] </param>
-        /// <param name="d"> Permutations are recorded in this input/output array </param>
-        /// <param name="e"> Left index. Generally, this must equal to 0 at input, but is modified in internal recursive execution </param>
-        /// <param name="g"> Right index. Generally, this must equal to the Length of the input array minus 1 </param>
+        /// <param name="values"> input array, on exit - sorted in the range [left, right] </param>
+        /// <param name="positions"> Permutations are recorded in this input/output array </param>
+        /// <param name="left"> Left index. Generally, this must equal to 0 at input, but is modified in internal recursive execution </param>
+        /// <param name="right"> Right index. Generally, this must equal to the Length of the input array minus 1 </param>
         /// Algorythm: [1] http://www.algolist.net/Algorithms/Sorting/Quicksort
-        internal static void QuickSortPaired(ref double[] a, ref int[] d, int e, int g)
+        internal static void QuickSortPaired(ref double[] values, ref int[] positions, int left, int right)
         {
-            // Hoare-style partition around the value at the middle index. Every move in a is
-            // mirrored in d, so d[k] always travels with a[k]. Filling d with 0..n-1 beforehand
-            // therefore yields the original positions. Example: a={3,1,2}, d={0,1,2} becomes
-            // a={1,2,3}, d={1,2,0}. Equal values may change relative order. With g = -1 the pivot
-            // read is a[0], so an empty array throws.
-            double r, t0;
+            // Hoare-style partition around the value at the middle index. Every move in values is
+            // mirrored in positions, so positions[k] always travels with values[k]. Filling
+            // positions with 0..n-1 beforehand therefore yields the original positions. Example:
+            // values={3,1,2}, positions={0,1,2} becomes values={1,2,3}, positions={1,2,0}. Equal
+            // values may change relative order. With right = -1 the pivot read is values[0], so an
+            // empty array throws.
+            double pivot, t0;
             int t;
-            int i = e, j = g;
+            int i = left, j = right;
 
             // The pivot is held by value, not by index, so the swaps below cannot change it
             // mid-pass.
-            r = a[(e + g) / 2];
+            pivot = values[(left + right) / 2];
 
 
-            // The inner scans are capped at g and e, so they never leave the range. After this
-            // loop, [e, j] holds values not above the pivot and [i, g] values not below it.
+            // The inner scans are capped at right and left, so they never leave the range. After
+            // this loop, [left, j] holds values not above the pivot and [i, right] values not below
+            // it.
             while (i <= j)
             {
-                while (a[i] < r && i < g) i++;
-                while (r < a[j] && j > e) j--;
+                while (values[i] < pivot && i < right) i++;
+                while (pivot < values[j] && j > left) j--;
 
                 // Elements equal to the pivot are swapped too. This keeps both halves shrinking
                 // when many values repeat.
                 if (i <= j)
                 {
-                    t0 = a[i]; t = d[i];
-                    a[i] = a[j]; d[i] = d[j];
-                    a[j] = t0; d[j] = t;
+                    t0 = values[i]; t = positions[i];
+                    values[i] = values[j]; positions[i] = positions[j];
+                    values[j] = t0; positions[j] = t;
                     i++;
                     j--;
                 }
             }
 
 
-            if (e < j)
+            if (left < j)
             {
-                QuickSortPaired(ref a, ref d, e, j);
+                QuickSortPaired(ref values, ref positions, left, j);
             }
 
-            if (i < g)
+            if (i < right)
             {
-                QuickSortPaired(ref a, ref d, i, g);
+                QuickSortPaired(ref values, ref positions, i, right);
             }
             return;
         }
-        internal static void QuickSortPairedWithComparer<T0>(ref T0[] a, ref int[] d, int e, int g, CompareValues<T0> cmp)
-        //QuickSortPairedWithComparer(ref T0[] a, ref int[] d, int e, int g, CompareValues<T0> cmp) sorts the array 
+        internal static void QuickSortPairedWithComparer<T0>(ref T0[] values, ref int[] positions, int left, int right, CompareValues<T0> cmp)
+        //QuickSortPairedWithComparer(ref T0[] values, ref int[] positions, int left, int right, CompareValues<T0> cmp) sorts the array 
         //simultaneously writing down permutations to
-        //the array d. The compare rule is dictated by the delegate function
-        //a is the input array - unsorted, plus at the end corresponding changes (related to sorting) in 
-        //array d
-        //e is an index of the first element in the range that should be sorted, generally = 0
-        //g is the index of the last element in the range that should be sorted, generally = a.Length-1
+        //the array positions. The compare rule is dictated by the delegate function
+        //values is the input array - unsorted, plus at the end corresponding changes (related to sorting) in 
+        //array positions
+        //left is an index of the first element in the range that should be sorted, generally = 0
+        //right is the index of the last element in the range that should be sorted, generally = values.Length-1
         {
             // Same scheme as QuickSortPaired, with the ordering supplied by cmp. A negative result
             // means the first argument sorts before the second, and cmp must be consistent for the
             // partition to end correctly.
-            T0 x, t0;
+            T0 pivot, t0;
             int t;
-            int f, h;
+            int i, j;
 
-            f = e;
-            h = g;
-            x = a[(e + g) / 2];
-            while (f <= h)
+            i = left;
+            j = right;
+            pivot = values[(left + right) / 2];
+            while (i <= j)
             {
-                while (cmp(a[f], x) < 0 && f < g) f++;
-                while (cmp(x, a[h]) < 0 && h > e) h--;
-                if (f <= h)
+                while (cmp(values[i], pivot) < 0 && i < right) i++;
+                while (cmp(pivot, values[j]) < 0 && j > left) j--;
+                if (i <= j)
                 {
-                    t0 = a[f]; t = d[f];
-                    a[f] = a[h]; d[f] = d[h];
-                    a[h] = t0; d[h] = t;
-                    f++;
-                    h--;
+                    t0 = values[i]; t = positions[i];
+                    values[i] = values[j]; positions[i] = positions[j];
+                    values[j] = t0; positions[j] = t;
+                    i++;
+                    j--;
                 }
             }
 
-            if (e < h)
+            if (left < j)
             {
-                QuickSortPairedWithComparer(ref a, ref d, e, h, cmp);
+                QuickSortPairedWithComparer(ref values, ref positions, left, j, cmp);
             }
 
-            if (f < g)
+            if (i < right)
             {
-                QuickSortPairedWithComparer(ref a, ref d, f, g, cmp);
+                QuickSortPairedWithComparer(ref values, ref positions, i, right, cmp);
             }
 
             return;
