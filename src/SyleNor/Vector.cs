@@ -559,7 +559,7 @@ namespace SyleNor
         //then Ind[i] = -1, all vectors must NOT be empty and can have repeated values. 
         //at return bFound == false means that not every V1[i] can be found in V2
         {
-            Dictionary<T, int> d;
+            Dictionary<T, int> firstIndex;
 
             if (V1 == null || V2 == null || V1.IsEmpty || V2.IsEmpty)
             {
@@ -569,7 +569,7 @@ namespace SyleNor
             bFound = true;
 
 
-            d = new Dictionary<T, int>();
+            firstIndex = new Dictionary<T, int>();
             Ind = new NumVector(V1.nLength);
 
             for (int i = 0; i < V2.nLength; i++)
@@ -577,17 +577,17 @@ namespace SyleNor
                 // Only the first occurrence in V2 is stored, so repeated values map to their
                 // lowest index. Example: V1={b,x,a}, V2={a,b,a} gives Ind={1,-1,0} and bFound ==
                 // false. A null element makes the dictionary throw.
-                if (d.ContainsKey(V2[i]) == false)
+                if (firstIndex.ContainsKey(V2[i]) == false)
                 {
-                    d.Add(V2[i], i);
+                    firstIndex.Add(V2[i], i);
                 }
                 //We don't add second key value pair in case if there are repetitions
             }
             for (int i = 0; i < V1.nLength; i++)
             {
-                if (d.ContainsKey(V1[i]) == true)
+                if (firstIndex.ContainsKey(V1[i]) == true)
                 {
-                    Ind[i] = d[V1[i]];
+                    Ind[i] = firstIndex[V1[i]];
                 }
                 else
                 {
@@ -618,11 +618,11 @@ namespace SyleNor
 
         public static NumVector FindElementsInSet(Vector<T> V1, Vector<T> Vset, out bool SetContainsV1)
         //This function loops through V1 and every element of V1 into Vset (V1[i] == Vset[di]), 
-        //returns d = FindElementsInSet(V1, Vset), so that: V1[i] == Vset[d[i]]
+        //returns indexInSet = FindElementsInSet(V1, Vset), so that: V1[i] == Vset[indexInSet[i]]
         //SetContainsV1 == false if not all values of V1 were found in Vset
         //All repeated elements in Vset should be removed via Vector.Distinct              
         {
-            Dictionary<T, int> d;
+            Dictionary<T, int> indexInSet;
             List<int> Indices;
 
 
@@ -639,7 +639,7 @@ namespace SyleNor
             }
 
             SetContainsV1 = true;   //assume set Vset contains all elemetns of V1 until it is proven to be false
-            d = new Dictionary<T, int>();
+            indexInSet = new Dictionary<T, int>();
             Indices = new List<int>();
             // V1 is made distinct before the search, and values missing from Vset are dropped
             // rather than marked, so the result has one entry per distinct V1 value that was found
@@ -650,14 +650,14 @@ namespace SyleNor
 
             for (int i = 0; i < Vset.nLength; i++)
             {
-                d.Add(Vset[i], i);
+                indexInSet.Add(Vset[i], i);
             }
 
             for (int i = 0; i < V1.nLength; i++)
             {
-                if (d.ContainsKey(V1[i]) == true)
+                if (indexInSet.ContainsKey(V1[i]) == true)
                 {
-                    Indices.Add(d[V1[i]]);
+                    Indices.Add(indexInSet[V1[i]]);
                 }
                 else
                 {
@@ -697,7 +697,7 @@ namespace SyleNor
         //This function returns true if every element of V1 is present in V2
         //by two empty vectors are considered to be - is found in the sense 
         {
-            Dictionary<T, bool> d;
+            Dictionary<T, bool> inV2;
 
             //Rules for detecting found elements of empty vectors
             if (V1 == null || V1.IsEmpty)
@@ -721,19 +721,19 @@ namespace SyleNor
 
 
 
-            d = new Dictionary<T, bool>();
+            inV2 = new Dictionary<T, bool>();
 
             for (int i = 0; i < V2.nLength; i++)
             {
-                if (d.ContainsKey(V2[i]) == false)
+                if (inV2.ContainsKey(V2[i]) == false)
                 {
-                    d.Add(V2[i], true);
+                    inV2.Add(V2[i], true);
                 }
             }
 
             for (int i = 0; i < V1.nLength; i++)
             {
-                if (d.ContainsKey(V1[i]) == false)
+                if (inV2.ContainsKey(V1[i]) == false)
                 {
                     return false;
                 }
@@ -777,7 +777,7 @@ namespace SyleNor
         internal static Vector<T> DistinctWithIndices(Vector<T> Vin, out NumVector IndOut)
         {
             // Example: Vin={b,a,b,c,a} gives IndOut={0,1,3} and the result {b,a,c}.
-            Dictionary<T, bool> D;
+            Dictionary<T, bool> seen;
             List<int> Indices;
 
             if (Vin == null || Vin.IsEmpty)
@@ -785,15 +785,15 @@ namespace SyleNor
                 throw new Exception("Vector<T0>.JSelectUniqueValues(), Vin == null || Vin.IsEmpty");
             }
 
-            D = new Dictionary<T, bool>();
+            seen = new Dictionary<T, bool>();
             Indices = new List<int>();
 
             for (int i = 0; i < Vin.nLength; i++)
             {
-                if (D.ContainsKey(Vin[i]) == false)
+                if (seen.ContainsKey(Vin[i]) == false)
                 {
                     Indices.Add(i);
-                    D[Vin[i]] = true;
+                    seen[Vin[i]] = true;
                 }
             }
 
@@ -809,7 +809,7 @@ namespace SyleNor
         //repetitions of any elements, false otherwise
         //does not accept empty vectors instead throws an exception
         {
-            Dictionary<T, bool> D;
+            Dictionary<T, bool> seen;
 
 
             if (V == null || V.IsEmpty)
@@ -817,15 +817,15 @@ namespace SyleNor
                 throw new Exception("Vector<T>.DoesVectorContainRepetition(), V==null || V.IsEmpty");
             }
 
-            D = new Dictionary<T, bool>();
+            seen = new Dictionary<T, bool>();
 
             for (int i = 0; i < V.nLength; i++)
             {
-                if (D.ContainsKey(V[i]) == false)
+                if (seen.ContainsKey(V[i]) == false)
                 {
                     // Equality follows the default Equals and GetHashCode of T. The scan stops at
                     // the first repeat.
-                    D[V[i]] = true;
+                    seen[V[i]] = true;
                 }
                 else
                 {
@@ -839,12 +839,12 @@ namespace SyleNor
         /// <summary>
         /// The joker is looked for only in V2. A joker value in V1 is compared like any other
         /// value, and every joker position in V2 is skipped, not just one. Example: V1={1,2,3},
-        /// V2={1,0,3}, JokerValue 0, ExceptOneElement true returns true.
+        /// V2={1,0,3}, JokerValue 0, UseJoker true returns true.
         /// </summary>
-        internal static bool IsMatchWithJoker<T0>(Vector<T0> V1, Vector<T0> V2, bool ExceptOneElement, T0 JokerValue = default(T0))
-        //if ExceptOneElement == false returns true if ALL elements of V1 are equal to all elements 
+        internal static bool IsMatchWithJoker<T0>(Vector<T0> V1, Vector<T0> V2, bool UseJoker, T0 JokerValue = default(T0))
+        //if UseJoker == false returns true if ALL elements of V1 are equal to all elements 
         //of V2 comparing two elements V1[i], V2[i] (thus the length of two vectors must be the same) 
-        //if ExceptOneElement == true - returns true if ALL elements of V1 are equal to the elements of V2
+        //if UseJoker == true - returns true if ALL elements of V1 are equal to the elements of V2
         //except at the positions where the element of V2 is equal to JokerValue
         where T0: IComparable<T0>   
         {
@@ -857,15 +857,13 @@ namespace SyleNor
                 throw new Exception("Vector<T>.IfTheSame(V1, V2, ExceptOneElement): Vectors V1 and V2 must be of the same length");
             }
 
-            if (ExceptOneElement == true)
+            if (UseJoker == true)
             {
                 for (int i = 0; i < V1.nLength; i++)
                 {
-                    T0 kk = V2[i];
-                    if (kk.CompareTo(JokerValue) != 0)
+                    if (V2[i].CompareTo(JokerValue) != 0)
                     {
-                        T0 ll = V1[i];
-                        if(ll.CompareTo(V2[i])!= 0)
+                        if(V1[i].CompareTo(V2[i])!= 0)
                         {
                             return false;
                         }
@@ -921,19 +919,16 @@ namespace SyleNor
                 return new Vector<T>();
             }
 
-            IEnumerable<T> clV1 = V1.Items;
-            IEnumerable<T> clV2 = V2.Items;
-
             // Intersect yields distinct elements of V1, in V1 order. Example: V1={c,a,c,b},
             // V2={b,c} gives {c,b}.
-            T[] F1 = clV1.Intersect(clV2).ToArray();
+            T[] common = V1.Items.Intersect(V2.Items).ToArray();
 
-            if (F1.Length == 0)
+            if (common.Length == 0)
             {
                 return new Vector<T>();
             }
 
-            return new Vector<T>(F1);
+            return new Vector<T>(common);
 
         }
 
@@ -948,17 +943,13 @@ namespace SyleNor
 
             if (V2.Items == null)
             {
-                IEnumerable<T> cW1 = V1.Items;
                 // A null V2 acts as the empty set, so the result is V1 without repeats, the same
                 // as Except would give.
-                return new Vector<T>(cW1.Distinct().ToArray());
+                return new Vector<T>(V1.Items.Distinct().ToArray());
             }
 
-            IEnumerable<T> clW1 = V1.Items;
-            IEnumerable<T> clW2 = V2.Items;
-
             // Except also removes repeats within V1. Example: V1={a,b,a,c}, V2={b} gives {a,c}.
-            T[] W = clW1.Except(clW2).ToArray();
+            T[] W = V1.Items.Except(V2.Items).ToArray();
 
             if (W.Length == 0)
             {
@@ -1139,7 +1130,7 @@ namespace SyleNor
             where T0 : IComparable<T0>
         {
             // Also covers both arguments being null.
-            if ((Object)V1 == (Object)V2)
+            if (V1 == V2)
             {
                 return true;
             }
