@@ -129,18 +129,18 @@ namespace SyleNor
         /// </summary>
         internal KeyVector(double FirstElement, params double[] Elements)
         {
-            int nLength;
+            int nLenAdd;
             if (Elements == null || Elements.Length == 0)
             {
-                nLength = 0;
+                nLenAdd = 0;
             }
             else
             {
-                nLength = Elements.Length;
+                nLenAdd = Elements.Length;
             }
-            Items = new double[1 + nLength];
+            Items = new double[1 + nLenAdd];
             Items[0] = FirstElement;
-            for (int i = 0; i < nLength; i++)
+            for (int i = 0; i < nLenAdd; i++)
             {
                 Items[i + 1] = Elements[i];
             }
@@ -163,16 +163,16 @@ namespace SyleNor
 
         #region Properties and aggregated functions
 
-        internal static string FormatElements(double[] a)
+        internal static string FormatElements(double[] arr)
         {
             int nColumnWidth = 15;
-            if (a == null)
+            if (arr == null)
             {
                 // A null array is shown as this marker, while a zero-length array gives an empty
                 // string.
                 return "{EmptyVector}";
             }
-            int nLen = a.Length;
+            int nLen = arr.Length;
             string ret = "";
             string str;
             for (int i = 0; i < nLen; i++)
@@ -180,15 +180,15 @@ namespace SyleNor
                 // Every element is right-aligned in a 15-character field. Longer numbers are not
                 // cut, so they push later columns right. For example, 3.5 becomes 12 spaces
                 // followed by "3.5".
-                str = a[i].ToString("G").PadLeft(nColumnWidth, ' ');
+                str = arr[i].ToString("G").PadLeft(nColumnWidth, ' ');
                 ret += str;
             }
             return ret;
         }
 
-        internal static string FormatVector(KeyVector a)
+        internal static string FormatVector(KeyVector V)
         {
-            return FormatElements(a.Items);
+            return FormatElements(V.Items);
         }
 
         public override string ToString()
@@ -394,7 +394,7 @@ namespace SyleNor
             }
             // Summation follows element order, so very large and very small values together can
             // lose the small ones to rounding.
-            return (double)Vin.Items.Sum();
+            return Vin.Items.Sum();
         }
 
         public double Sum()
@@ -618,19 +618,19 @@ namespace SyleNor
             return Vin.ApplyAggregate(MyFunc);
         }
 
-        internal static KeyVector AggregateGroups (KeyVector Vin, NumVector vec_indKeep, AggregateOption AggrOpt)
+        internal static KeyVector AggregateGroups (KeyVector Vin, NumVector Vgroup, AggregateOption AggrOpt)
         {
-            // An empty input returns before the lengths are compared, so vec_indKeep is not
+            // An empty input returns before the lengths are compared, so Vgroup is not
             // checked in that case.
             if (Vin.IsEmpty)  // nLength may be 0
             {
                 return new KeyVector();
             }
-            if (Vin.nLength != vec_indKeep.nLength)
+            if (Vin.nLength != Vgroup.nLength)
             {
                 throw new Exception("Length of this vector must be the same as the argument vector!");
             }
-            Dictionary<int, NumVector> Vs = NumVector.FindGroups(vec_indKeep);
+            Dictionary<int, NumVector> Vs = NumVector.FindGroups(Vgroup);
             KeyVector ret = new KeyVector();
             foreach (int i in Vs.Keys)
             {
@@ -642,17 +642,17 @@ namespace SyleNor
             return ret;
         }
 
-        internal static KeyVector AggregateGroupsByFunc(KeyVector Vin, NumVector vec_indKeep, AggregateVector MyFunc)
+        internal static KeyVector AggregateGroupsByFunc(KeyVector Vin, NumVector Vgroup, AggregateVector MyFunc)
         {
             if (Vin.IsEmpty)  // nLength may be 0
             {
                 return new KeyVector();
             }
-            if (Vin.nLength != vec_indKeep.nLength)
+            if (Vin.nLength != Vgroup.nLength)
             {
                 throw new Exception("Length of this vector must be the same as the argument vector!");
             }
-            Dictionary<int, NumVector> Vs = NumVector.FindGroups(vec_indKeep);
+            Dictionary<int, NumVector> Vs = NumVector.FindGroups(Vgroup);
             KeyVector ret = new KeyVector();
             foreach (int i in Vs.Keys)
             {
@@ -721,7 +721,7 @@ namespace SyleNor
             KeyVector Vout = new KeyVector(Vin.nLength);
             for (int i = 0; i < Vin.nLength; i++)
             {
-                Vout[i] = (double)MathOpr.Invoke(Vin[i]);
+                Vout[i] = MathOpr.Invoke(Vin[i]);
             }
             return Vout;
         }
@@ -735,9 +735,8 @@ namespace SyleNor
             KeyVector Vout = new KeyVector(Vin.nLength);
             for (int i = 0; i < Vin.nLength; i++)
             {
-                // OtherParameters is passed unchanged to every call, and each result is cast to
-                // double.
-                Vout[i] = (double)MathOpr(Vin[i], OtherParameters);
+                // OtherParameters is passed unchanged to every call.
+                Vout[i] = MathOpr(Vin[i], OtherParameters);
             }
             return Vout;
         }
@@ -1031,20 +1030,20 @@ namespace SyleNor
 
         #region NEW
 
-        internal static TextVector ToTextVector(KeyVector a)
+        internal static TextVector ToTextVector(KeyVector V)
         {
-            if (a.IsEmpty)
+            if (V.IsEmpty)
             {
                 return new TextVector();
             }
-            TextVector b = new TextVector(a.nLength);
+            TextVector Vout = new TextVector(V.nLength);
             // Each element uses the round-trip "R" format of the current culture, which parses back
             // to the same double.
-            for (int i=0; i< a.nLength; i++)
+            for (int i=0; i< V.nLength; i++)
             {
-                b[i] = a[i].ToString("R");
+                Vout[i] = V[i].ToString("R");
             }
-            return b;
+            return Vout;
         }
 
         #endregion

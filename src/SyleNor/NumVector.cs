@@ -363,18 +363,18 @@ namespace SyleNor
 
         #region NEW
 
-        internal static TextVector ToTextVector(NumVector a)
+        internal static TextVector ToTextVector(NumVector V)
         {
-            if (a.IsEmpty)
+            if (V.IsEmpty)
             {
                 return new TextVector();
             }
-            TextVector b = new TextVector(a.nLength);
-            for (int i = 0; i < a.nLength; i++)
+            TextVector Vout = new TextVector(V.nLength);
+            for (int i = 0; i < V.nLength; i++)
             {
-                b[i] = a[i].ToString();
+                Vout[i] = V[i].ToString();
             }
-            return b;
+            return Vout;
         }
 
         #endregion

@@ -117,21 +117,21 @@ namespace SyleNor
             int nLen = arr.Length;
             string LINE = "";
 
-            string ss;
+            string padded;
 
             for (int i = 0; i < nLen; i++)
             {
                 if (arr[i] == null)
                 {
                     // A null prints as "NULL", the same as an element whose text is "NULL".
-                    ss = "NULL".PadLeft(nWidth, ' ');
+                    padded = "NULL".PadLeft(nWidth, ' ');
                 }
                 else
                 {
-                    ss = arr[i].PadLeft(nWidth, ' ');
+                    padded = arr[i].PadLeft(nWidth, ' ');
                 }
 
-                LINE = LINE + ss;
+                LINE = LINE + padded;
             }
             return LINE;
         }
@@ -277,15 +277,14 @@ namespace SyleNor
         //
         //-----------------------------------------------------------
         //
-        internal static NumVector FactorizeToNumbers(TextVector Vval, bool Vsorted_Before, out Dictionary<string, int> DicStrToNum, out Dictionary<int, string> DicNumToStr, int nLevelIndexStart = 0)
+        internal static NumVector FactorizeToNumbers(TextVector Vval, bool SortFirst, out Dictionary<string, int> DicStrToNum, out Dictionary<int, string> DicNumToStr, int nLevelIndexStart = 0)
         {
             if (Vval.Items == null || Vval.IsEmpty)
             {
                 throw new Exception("Error 014018");
             }
 
-            // True means "sort first", not "already sorted".
-            if (Vsorted_Before == true)
+            if (SortFirst == true)
             {
                 // Sorting replaces Vval, so the returned codes follow the sorted order, not the
                 // caller's order, and levels are numbered in ascending text order. Example: {"b",
