@@ -404,7 +404,7 @@ namespace SyleNor
 
         #endregion
 
-        #region New: for image processing stuff
+        #region for image processing stuff
 
         public static KeyMatrix VectorToMatrix(KeyVector Vin, RowColDirection FillOpt, int nRows, int nCols)
         {
@@ -419,7 +419,7 @@ namespace SyleNor
 
         #endregion
 
-        #region New on 3.4.3
+        #region Conversion to a one-dimensional matrix
 
         public static KeyMatrix VectorToOneDimMatrix (KeyVector Vin, RowColDirection FillOpt)
         {
@@ -429,7 +429,7 @@ namespace SyleNor
 
         #endregion
 
-        #region 5-3-4 UPDATED
+        #region Sorting, selection, set operations, aggregation and search
 
 
         /// <summary>
@@ -1028,7 +1028,7 @@ namespace SyleNor
 
         #endregion
 
-        #region NEW
+        #region Conversion to text
 
         internal static TextVector ToTextVector(KeyVector V)
         {

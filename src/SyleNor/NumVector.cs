@@ -107,7 +107,7 @@ namespace SyleNor
 
         #endregion
 
-        #region New on 3.4.3
+        #region Conversion to a one-dimensional matrix
 
         public static NumMatrix VectorToOneDimMatrix(NumVector Vin, RowColDirection FillOpt)
         {
@@ -117,7 +117,7 @@ namespace SyleNor
 
         #endregion
 
-        #region 5-3-4 UPDATED
+        #region Sorting, selection, set operations and search
 
         /// <summary>
         /// Returns the sorted values and, in Vind, the original position of each; equal values are
@@ -361,7 +361,7 @@ namespace SyleNor
 
         #endregion
 
-        #region NEW
+        #region Conversion to text
 
         internal static TextVector ToTextVector(NumVector V)
         {
