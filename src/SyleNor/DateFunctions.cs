@@ -29,15 +29,15 @@ namespace SyleNor
 		public static DateTime DateAddDays(DateTime d, int days)
 		{
 			// The time of day of d is kept.
-			return d + TimeSpan.FromDays((double)days);
+			return d + TimeSpan.FromDays(days);
 		}
 		
 		public static int DateToNumber(DateTime d)
 		{
 			// Day numbers count from 30 Dec 1899, the spreadsheet convention: 1 Jan 1900 is 2, and
 			// earlier dates are negative. Any time of day is dropped.
-			DateTime date = new DateTime(1899, 12, 30);
-			return DateFunctions.DateDifferenceInDays(d, date);
+			DateTime dayZero = new DateTime(1899, 12, 30);
+			return DateFunctions.DateDifferenceInDays(d, dayZero);
 		}
 		
 		public static int DayToNumber(int nDay, int nMonth, int nYear)
@@ -49,8 +49,8 @@ namespace SyleNor
 		public static DateTime NumberToDate(int DateNum)
 		{
 			// This is the inverse of DateToNumber: 2 gives 1 Jan 1900 at midnight.
-			DateTime d = new DateTime(1899, 12, 30);
-			return d + TimeSpan.FromDays((double)DateNum);
+			DateTime dayZero = new DateTime(1899, 12, 30);
+			return dayZero + TimeSpan.FromDays(DateNum);
 		}
 		
 		public static int Month(int DateNum)
@@ -61,13 +61,13 @@ namespace SyleNor
 		public static int Quarter(int DateNum)
 		{
 			// Month 4 gives ceiling(4 / 3.0) = 2, and month 12 gives 4.
-			return (int)Math.Ceiling((double)((double)DateFunctions.NumberToDate(DateNum).Month / 3.0));
+			return (int)Math.Ceiling(DateFunctions.NumberToDate(DateNum).Month / 3.0);
 		}
 		
 		public static int HalfYear(int DateNum)
 		{
 			// Months 1 to 6 give 1, and months 7 to 12 give 2.
-			return (int)Math.Ceiling((double)((double)DateFunctions.NumberToDate(DateNum).Month / 6.0));
+			return (int)Math.Ceiling(DateFunctions.NumberToDate(DateNum).Month / 6.0);
 		}
 		
 		public static int Year(int DateNum)
@@ -100,10 +100,9 @@ namespace SyleNor
 		public static int AddPeriodsToDay(int DateNum, int NumPeriods, DatePeriod Period)
 		{
 			int result = 0;
-			DatePeriod datePeriod = Period;
-			if (datePeriod != DatePeriod.Day)
+			if (Period != DatePeriod.Day)
 			{
-				switch (datePeriod)
+				switch (Period)
 				{
 				case DatePeriod.Month:
 					result = DateFunctions.AddMonthsToDay(DateNum, NumPeriods);
@@ -239,7 +238,7 @@ namespace SyleNor
 			}
 			// Later quarters count from the last day of the previous quarter: 1 April minus 31
 			// March gives 1.
-			return DateNum - DateFunctions.LastDayOfQuarter((int)Math.Ceiling((double)((double)DateFunctions.Month(DateNum) / 3.0)) - 1, DateFunctions.Year(DateNum));
+			return DateNum - DateFunctions.LastDayOfQuarter((int)Math.Ceiling(DateFunctions.Month(DateNum) / 3.0) - 1, DateFunctions.Year(DateNum));
 		}
 		
 		public static int DayOfHalfYear(int DateNum)
@@ -295,38 +294,38 @@ namespace SyleNor
 				FoundDayIndex = 0;
 				Successful = false;
 				strMsg = "";
-				bool flag;
+				bool found;
 				// An exact hit returns at once, with no period or tolerance check.
-				int lElement = Vector<int>.FindElementInSet<int>(SearchDay, Set, out flag);
-				if (flag)
+				int exactIndex = Vector<int>.FindElementInSet<int>(SearchDay, Set, out found);
+				if (found)
 				{
 					Successful = true;
 					FoundDay = SearchDay;
-					FoundDayIndex = lElement;
+					FoundDayIndex = exactIndex;
 				}
 				else
 				{
-					NumVector Set2;
-					NumVector numVector;
+					NumVector sortedSet;
+					NumVector originalIndex;
 					// With SetWasSorted the caller must pass an ascending set. The identity index
 					// vector then makes FoundDayIndex a position in that sorted set, and the
 					// caller has to map it back itself.
 					if (SetWasSorted)
 					{
-						Set2 = Set;
-						numVector = NumVector.CreateSequenceVector(0, 1, Set.nLength);
+						sortedSet = Set;
+						originalIndex = NumVector.CreateSequenceVector(0, 1, Set.nLength);
 					}
 					else
 					{
-						// Sort1 returns an ascending copy. In numVector it also returns the
-						// original index of each sorted position, so numVector[num] turns a sorted
+						// Sort1 returns an ascending copy. In originalIndex it also returns the
+						// original index of each sorted position, so originalIndex[pos] turns a sorted
 						// position back into an index into Set.
-						Set2 = NumVector.Sort1(Set, out numVector);
+						sortedSet = NumVector.Sort1(Set, out originalIndex);
 					}
-					int num = 0;
-					int num2 = Set2.nLength;
-					int num3;
-					int num4;
+					int pos = 0;
+					int count = sortedSet.nLength;
+					int nearer;
+					int farther;
 					switch (Logic)
 					{
 					// An exact search ends here on a miss, leaving FoundDay and FoundDayIndex at
@@ -338,80 +337,80 @@ namespace SyleNor
 					case SearchLogic.Previous:
 						// If no element lies on or before the search day, the call fails with
 						// FoundDay 0 and an empty message.
-						if (Set2[0] > SearchDay)
+						if (sortedSet[0] > SearchDay)
 						{
 							Successful = false;
 							return;
 						}
-						num = num2 - 1;
+						pos = count - 1;
 						// Stops at the last element not after the search day. The guard above
 						// guarantees one exists.
-						while (Set2[num] > SearchDay && num > 0)
+						while (sortedSet[pos] > SearchDay && pos > 0)
 						{
-							num--;
+							pos--;
 						}
 						break;
 					case SearchLogic.Next:
-						if (SearchDay > Set2[num2 - 1])
+						if (SearchDay > sortedSet[count - 1])
 						{
 							Successful = false;
 							return;
 						}
-						num = 0;
-						while (Set2[num] < SearchDay && num < num2 - 1)
+						pos = 0;
+						while (sortedSet[pos] < SearchDay && pos < count - 1)
 						{
-							num++;
+							pos++;
 						}
 						break;
 					case SearchLogic.Nearest:
-						if (Set2[0] > SearchDay)
+						if (sortedSet[0] > SearchDay)
 						{
-							num = 0;
+							pos = 0;
 							break;
 						}
-						if (SearchDay > Set2[num2 - 1])
+						if (SearchDay > sortedSet[count - 1])
 						{
-							num = num2 - 1;
+							pos = count - 1;
 							break;
 						}
-						num = num2 - 1;
-						// The day was not found exactly and lies above Set2[0], so this stops on
+						pos = count - 1;
+						// The day was not found exactly and lies above sortedSet[0], so this stops on
 						// the largest element below it.
-						while (Set2[num] > SearchDay && num > 0)
+						while (sortedSet[pos] > SearchDay && pos > 0)
 						{
-							num--;
+							pos--;
 						}
 						// Ties go to the earlier date. With candidates 10 and 14 and a search day
-						// of 12, both are 2 away and 10 wins. num + 1 is always valid here because
+						// of 12, both are 2 away and 10 wins. pos + 1 is always valid here because
 						// the search day lies strictly between the first and last element.
-						if (SearchDay - Set2[num] <= Set2[num + 1] - SearchDay)
+						if (SearchDay - sortedSet[pos] <= sortedSet[pos + 1] - SearchDay)
 						{
-							num3 = num;
-							num4 = num + 1;
+							nearer = pos;
+							farther = pos + 1;
 						}
 						else
 						{
-							num3 = num + 1;
-							num4 = num;
+							nearer = pos + 1;
+							farther = pos;
 						}
 						// The nearer neighbour gives way to the farther one only when the farther
 						// one shares the search day's period and the nearer one does not. If
 						// neither shares it, the nearer one stays and then fails the period check
 						// below.
-						if (!DateFunctions.SameLevelOfPeriod(Set2[num3], SearchDay, sSameLevel) && DateFunctions.SameLevelOfPeriod(Set2[num4], SearchDay, sSameLevel))
+						if (!DateFunctions.SameLevelOfPeriod(sortedSet[nearer], SearchDay, sSameLevel) && DateFunctions.SameLevelOfPeriod(sortedSet[farther], SearchDay, sSameLevel))
 						{
-							num = num4;
+							pos = farther;
 						}
 						else
 						{
-							num = num3;
+							pos = nearer;
 						}
 						break;
 					}
 					// FoundDay and FoundDayIndex are set even when the checks below reject the
 					// match.
-					FoundDay = Set2[num];
-					FoundDayIndex = numVector[num];
+					FoundDay = sortedSet[pos];
+					FoundDayIndex = originalIndex[pos];
 					if (Logic != SearchLogic.Exact && !DateFunctions.SameLevelOfPeriod(FoundDay, SearchDay, sSameLevel))
 					{
 						Successful = false;
@@ -459,33 +458,33 @@ namespace SyleNor
 				FoundDayIndex = new NumVector(Days.nLength);
 				strMsg = "";
 				Successful = true;
-				NumVector numVector;
-				NumVector numVector2;
+				NumVector sortedSet;
+				NumVector originalIndex;
 				// Sorting once and passing SetWasSorted avoids one sort per searched day.
-				// numVector2 maps the sorted position returned in num4 back to an index into Set.
-				numVector = NumVector.Sort1(Set, out numVector2);
-				for (int num = 0; num < Days.nLength; num++)
+				// originalIndex maps the sorted position returned in sortedIndex back to an index into Set.
+				sortedSet = NumVector.Sort1(Set, out originalIndex);
+				for (int i = 0; i < Days.nLength; i++)
 				{
-					int num2 = Days[num];
-					int num3;
-					int num4;
-					bool flag2;
-					string str;
-					DateFunctions.FindDateInVector(numVector, num2, Logic, sSameLevel, tolerance, out num3, out num4, out flag2, out str, true);
-					if (flag2)
+					int day = Days[i];
+					int foundDay;
+					int sortedIndex;
+					bool found;
+					string message;
+					DateFunctions.FindDateInVector(sortedSet, day, Logic, sSameLevel, tolerance, out foundDay, out sortedIndex, out found, out message, true);
+					if (found)
 					{
-						FoundDays[num] = num3;
-						FoundDayIndex[num] = numVector2[num4];
+						FoundDays[i] = foundDay;
+						FoundDayIndex[i] = originalIndex[sortedIndex];
 					}
 					else
 					{
 						// A failed day keeps whatever day was picked before rejection, or 0 if
 						// none was, and gets index -1. One failure makes the whole call
 						// unsuccessful and appends a line to strMsg.
-						FoundDays[num] = num3;
-						FoundDayIndex[num] = -1;
+						FoundDays[i] = foundDay;
+						FoundDayIndex[i] = -1;
 						Successful = false;
-						strMsg = strMsg + "Wert " + DateFunctions.NumberToDateString(num2) + ", " + str + "\r\n";
+						strMsg = strMsg + "Wert " + DateFunctions.NumberToDateString(day) + ", " + message + "\r\n";
 					}
 				}
 			}
@@ -505,7 +504,7 @@ namespace SyleNor
 			try
 			{
 				int firstDay = 0;
-				int num = 0;
+				int lastDay = 0;
 				if (RecurringPeriod != DatePeriod.OnlyOnce && (Interval == null || Interval.IsEmpty))
 				{
 					throw new Exception("Bei Perioden-Typ <> OnlyOnce muß ein nicht-leerer Intervall-Vektor angegeben werden!");
@@ -531,52 +530,52 @@ namespace SyleNor
 				case DatePeriod.Day:
 					// For Day, the period number is the day of the year, so 1 is 1 January.
 					firstDay = DateFunctions.DayToNumber(1, 1, StartYear) + StartPeriodNo - 1;
-					num = DateFunctions.DayToNumber(1, 1, EndYear) + EndPeriodNo - 1;
+					lastDay = DateFunctions.DayToNumber(1, 1, EndYear) + EndPeriodNo - 1;
 					break;
 				case DatePeriod.Month:
 					firstDay = DateFunctions.DayToNumber(1, StartPeriodNo, StartYear);
-					num = DateFunctions.LastDayOfMonth(EndPeriodNo, EndYear);
+					lastDay = DateFunctions.LastDayOfMonth(EndPeriodNo, EndYear);
 					break;
 				case DatePeriod.Quarter:
 					// Quarter n starts in month (n - 1) * 3 + 1, so quarter 3 starts on 1 July.
 					firstDay = DateFunctions.DayToNumber(1, (StartPeriodNo - 1) * 3 + 1, StartYear);
-					num = DateFunctions.LastDayOfQuarter(EndPeriodNo, EndYear);
+					lastDay = DateFunctions.LastDayOfQuarter(EndPeriodNo, EndYear);
 					break;
 				case DatePeriod.HalfYear:
 					firstDay = DateFunctions.DayToNumber(1, (StartPeriodNo - 1) * 6 + 1, StartYear);
-					num = DateFunctions.LastDayOfHalfYear(EndPeriodNo, EndYear);
+					lastDay = DateFunctions.LastDayOfHalfYear(EndPeriodNo, EndYear);
 					break;
 				case DatePeriod.Year:
 					firstDay = DateFunctions.DayToNumber(1, 1, StartYear);
-					num = DateFunctions.LastDayOfYear(EndYear);
+					lastDay = DateFunctions.LastDayOfYear(EndYear);
 					break;
 				}
-				if (firstDay > num)
+				if (firstDay > lastDay)
 				{
 					throw new Exception("Anfangstermin liegt hinter Endtermin!");
 				}
-				List<int> list = new List<int>();
-				List<int> list2 = new List<int>();
-				List<int> list3 = new List<int>();
+				List<int> sampleDays = new List<int>();
+				List<int> periodFirstDays = new List<int>();
+				List<int> periodLastDays = new List<int>();
 				if (RecurringPeriod == DatePeriod.OnlyOnce)
 				{
-					list = new List<int>(NumVector.CreateSequenceVector(firstDay, 1, num - firstDay + 1).toArray);
+					sampleDays = new List<int>(NumVector.CreateSequenceVector(firstDay, 1, lastDay - firstDay + 1).toArray);
 				}
-				int num2 = firstDay;
-				// num3 is the last day of the current period. The loop emits only periods that end
-				// on or before num.
-				int num3 = DateFunctions.AddPeriodsToDay(firstDay, 1, RecurringPeriod) - 1;
-				Dictionary<DatePeriod, int> dictionary = new Dictionary<DatePeriod, int>();
-				dictionary.Add(DatePeriod.Day, 1);
-				dictionary.Add(DatePeriod.Month, 28);
-				dictionary.Add(DatePeriod.Quarter, 90);
-				dictionary.Add(DatePeriod.HalfYear, 180);
-				dictionary.Add(DatePeriod.Year, 365);
+				int periodStart = firstDay;
+				// periodEnd is the last day of the current period. The loop emits only periods that end
+				// on or before lastDay.
+				int periodEnd = DateFunctions.AddPeriodsToDay(firstDay, 1, RecurringPeriod) - 1;
+				Dictionary<DatePeriod, int> maxInterval = new Dictionary<DatePeriod, int>();
+				maxInterval.Add(DatePeriod.Day, 1);
+				maxInterval.Add(DatePeriod.Month, 28);
+				maxInterval.Add(DatePeriod.Quarter, 90);
+				maxInterval.Add(DatePeriod.HalfYear, 180);
+				maxInterval.Add(DatePeriod.Year, 365);
 				// OnlyOnce skips this loop, so FirstDays and LastDays stay empty.
-				while (RecurringPeriod != DatePeriod.OnlyOnce && num3 <= num)
+				while (RecurringPeriod != DatePeriod.OnlyOnce && periodEnd <= lastDay)
 				{
-					list2.Add(num2);
-					list3.Add(num3);
+					periodFirstDays.Add(periodStart);
+					periodLastDays.Add(periodEnd);
 					for (int i = 0; i < Interval.nLength; i++)
 					{
 						if (Interval[i] == 0)
@@ -585,14 +584,14 @@ namespace SyleNor
 						}
 						// The caps per period are 1, 28, 90, 180 and 365 days, so every value exists
 						// in every period.
-						if (Math.Abs(Interval[i]) > dictionary[RecurringPeriod])
+						if (Math.Abs(Interval[i]) > maxInterval[RecurringPeriod])
 						{
 							throw new Exception(string.Concat(new object[]
 							{
 								"lib_GetDates.GenerateSampleDates: Ungültiger Intervall-Wert! Bei Perioden-Typ ",
 								RecurringPeriod.ToString(),
 								" darf der Betrag des Intervall-Wertes nicht ",
-								dictionary[RecurringPeriod],
+								maxInterval[RecurringPeriod],
 								" überschreiten!"
 							}));
 						}
@@ -601,38 +600,38 @@ namespace SyleNor
 						// gives 31 Mar.
 						if (Interval[i] > 0)
 						{
-							list.Add(num2 + Interval[i] - 1);
+							sampleDays.Add(periodStart + Interval[i] - 1);
 						}
 						else
 						{
-							list.Add(num3 + Interval[i] + 1);
+							sampleDays.Add(periodEnd + Interval[i] + 1);
 						}
 					}
-					num2 = num3 + 1;
-					num3 = DateFunctions.AddPeriodsToDay(num2, 1, RecurringPeriod) - 1;
+					periodStart = periodEnd + 1;
+					periodEnd = DateFunctions.AddPeriodsToDay(periodStart, 1, RecurringPeriod) - 1;
 				}
-				FirstDays = new NumVector(list2.ToArray());
-				LastDays = new NumVector(list3.ToArray());
-				List<int> list4 = new List<int>();
+				FirstDays = new NumVector(periodFirstDays.ToArray());
+				LastDays = new NumVector(periodLastDays.ToArray());
+				List<int> selectedDays = new List<int>();
 				// An empty weekday list keeps every sample day. The order is by period, then by
 				// Interval value.
 				if (Weekdays.IsEmpty)
 				{
-					list4 = list;
+					selectedDays = sampleDays;
 				}
 				else
 				{
-					for (int i = 0; i < list.Count; i++)
+					for (int i = 0; i < sampleDays.Count; i++)
 					{
-						if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(list[i]), Weekdays, 0))
+						if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(sampleDays[i]), Weekdays, 0))
 						{
-							list4.Add(list[i]);
+							selectedDays.Add(sampleDays[i]);
 						}
 					}
 				}
-				if (list4.Count > 0)
+				if (selectedDays.Count > 0)
 				{
-					Periods = new NumVector(list4.ToArray());
+					Periods = new NumVector(selectedDays.ToArray());
 				}
 				else
 				{
@@ -673,15 +672,15 @@ namespace SyleNor
 				{
 					AllowWeekDays = NumVector.Unique(AllowWeekDays);
 				}
-				List<int> list = new List<int>();
-				int num = FirstDayOfRange;
-				while (num <= LastDayOfRange)
+				List<int> days = new List<int>();
+				int day = FirstDayOfRange;
+				while (day <= LastDayOfRange)
 				{
-					bool flag = false;
-					bool flag2 = false;
+					bool dayMatches = false;
+					bool weekdayMatches = false;
 					if (AllowMonthDays.IsEmpty)
 					{
-						flag = true;
+						dayMatches = true;
 					}
 					else
 					{
@@ -698,43 +697,43 @@ namespace SyleNor
 							{
 								throw new Exception("DateFunctions.GenerateMonthlySampleDates: Ungültige AllowMonthDays-Liste! Der Betrag des Einzelwertes darf 28 nicht überschreiten!");
 							}
-							if (AllowMonthDays[i] > 0 && DateFunctions.DayOfMonth(num) == AllowMonthDays[i])
+							if (AllowMonthDays[i] > 0 && DateFunctions.DayOfMonth(day) == AllowMonthDays[i])
 							{
-								flag = true;
+								dayMatches = true;
 								break;
 							}
 							// -1 is the month's last day. For February 2024 the last day plus (-1)
 							// plus 1 is 29 Feb, and -3 gives 27 Feb.
-							if (AllowMonthDays[i] < 0 && num == DateFunctions.LastDayOfMonth(DateFunctions.Month(num), DateFunctions.Year(num)) + AllowMonthDays[i] + 1)
+							if (AllowMonthDays[i] < 0 && day == DateFunctions.LastDayOfMonth(DateFunctions.Month(day), DateFunctions.Year(day)) + AllowMonthDays[i] + 1)
 							{
-								flag = true;
+								dayMatches = true;
 								break;
 							}
 						}
 					}
-					if (flag)
+					if (dayMatches)
 					{
 						if (AllowWeekDays.IsEmpty)
 						{
-							flag2 = true;
+							weekdayMatches = true;
 						}
-						else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(num), AllowWeekDays, 0))
+						else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(day), AllowWeekDays, 0))
 						{
-							flag2 = true;
+							weekdayMatches = true;
 						}
-						if (flag)
+						if (dayMatches)
 						{
-							if (flag2)
+							if (weekdayMatches)
 							{
-								list.Add(num);
+								days.Add(day);
 							}
 						}
 					}
-					num++;
+					day++;
 				}
-				if (list.Count > 0)
+				if (days.Count > 0)
 				{
-					SampleDates = new NumVector(list.ToArray());
+					SampleDates = new NumVector(days.ToArray());
 				}
 				else
 				{
@@ -776,15 +775,15 @@ namespace SyleNor
 				{
 					AllowWeekDays = NumVector.Unique(AllowWeekDays);
 				}
-				List<int> list = new List<int>();
-				int num = FirstDayOfRange;
-				while (num <= LastDayOfRange)
+				List<int> days = new List<int>();
+				int day = FirstDayOfRange;
+				while (day <= LastDayOfRange)
 				{
-					bool flag = false;
-					bool flag2 = false;
+					bool dayMatches = false;
+					bool weekdayMatches = false;
 					if (AllowQuarterDays.IsEmpty)
 					{
-						flag = true;
+						dayMatches = true;
 					}
 					else
 					{
@@ -799,42 +798,42 @@ namespace SyleNor
 							{
 								throw new Exception("DateFunctions.GenerateQuarterlySampleDates: Ungültige AllowQuarterDays-Liste! Der Betrag des Einzelwertes darf 90 nicht überschreiten!");
 							}
-							if (AllowQuarterDays[i] > 0 && DateFunctions.DayOfQuarter(num) == AllowQuarterDays[i])
+							if (AllowQuarterDays[i] > 0 && DateFunctions.DayOfQuarter(day) == AllowQuarterDays[i])
 							{
-								flag = true;
+								dayMatches = true;
 								break;
 							}
 							// -1 is the quarter's last day, e.g. 30 June for quarter 2.
-							if (AllowQuarterDays[i] < 0 && num == DateFunctions.LastDayOfQuarter(DateFunctions.Quarter(num), DateFunctions.Year(num)) + AllowQuarterDays[i] + 1)
+							if (AllowQuarterDays[i] < 0 && day == DateFunctions.LastDayOfQuarter(DateFunctions.Quarter(day), DateFunctions.Year(day)) + AllowQuarterDays[i] + 1)
 							{
-								flag = true;
+								dayMatches = true;
 								break;
 							}
 						}
 					}
-					if (flag)
+					if (dayMatches)
 					{
 						if (AllowWeekDays.IsEmpty)
 						{
-							flag2 = true;
+							weekdayMatches = true;
 						}
-						else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(num), AllowWeekDays, 0))
+						else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(day), AllowWeekDays, 0))
 						{
-							flag2 = true;
+							weekdayMatches = true;
 						}
-						if (flag)
+						if (dayMatches)
 						{
-							if (flag2)
+							if (weekdayMatches)
 							{
-								list.Add(num);
+								days.Add(day);
 							}
 						}
 					}
-					num++;
+					day++;
 				}
-				if (list.Count > 0)
+				if (days.Count > 0)
 				{
-					SampleDates = new NumVector(list.ToArray());
+					SampleDates = new NumVector(days.ToArray());
 				}
 				else
 				{
@@ -876,15 +875,15 @@ namespace SyleNor
 				{
 					AllowWeekDays = NumVector.Unique(AllowWeekDays);
 				}
-				List<int> list = new List<int>();
-				int num = FirstDayOfRange;
-				while (num <= LastDayOfRange)
+				List<int> days = new List<int>();
+				int day = FirstDayOfRange;
+				while (day <= LastDayOfRange)
 				{
-					bool flag = false;
-					bool flag2 = false;
+					bool dayMatches = false;
+					bool weekdayMatches = false;
 					if (AllowYearDays.IsEmpty)
 					{
-						flag = true;
+						dayMatches = true;
 					}
 					else
 					{
@@ -901,41 +900,41 @@ namespace SyleNor
 							{
 								throw new Exception("DateFunctions.GenerateYearlySampleDates: Ungültige AllowYearDays-Liste! Der Betrag des Einzelwertes darf 365 nicht überschreiten!");
 							}
-							if (AllowYearDays[i] > 0 && DateFunctions.DayOfYear(num) == AllowYearDays[i])
+							if (AllowYearDays[i] > 0 && DateFunctions.DayOfYear(day) == AllowYearDays[i])
 							{
-								flag = true;
+								dayMatches = true;
 								break;
 							}
-							if (AllowYearDays[i] < 0 && num == DateFunctions.LastDayOfYear(DateFunctions.Year(num)) + AllowYearDays[i] + 1)
+							if (AllowYearDays[i] < 0 && day == DateFunctions.LastDayOfYear(DateFunctions.Year(day)) + AllowYearDays[i] + 1)
 							{
-								flag = true;
+								dayMatches = true;
 								break;
 							}
 						}
 					}
-					if (flag)
+					if (dayMatches)
 					{
 						if (AllowWeekDays.IsEmpty)
 						{
-							flag2 = true;
+							weekdayMatches = true;
 						}
-						else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(num), AllowWeekDays, 0))
+						else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(day), AllowWeekDays, 0))
 						{
-							flag2 = true;
+							weekdayMatches = true;
 						}
-						if (flag)
+						if (dayMatches)
 						{
-							if (flag2)
+							if (weekdayMatches)
 							{
-								list.Add(num);
+								days.Add(day);
 							}
 						}
 					}
-					num++;
+					day++;
 				}
-				if (list.Count > 0)
+				if (days.Count > 0)
 				{
-					SampleDates = new NumVector(list.ToArray());
+					SampleDates = new NumVector(days.ToArray());
 				}
 				else
 				{
@@ -987,18 +986,18 @@ namespace SyleNor
 				{
 					AllowWeekDays = NumVector.Unique(AllowWeekDays);
 				}
-				List<int> list = new List<int>();
+				List<int> indices = new List<int>();
 				for (int i = 0; i < Dates.nLength; i++)
 				{
-					bool flag = false;
-					bool flag2 = false;
-					bool flag3 = false;
+					bool dayMatches = false;
+					bool weekdayMatches = false;
+					bool inRange = false;
 					if (Dates[i] >= FirstDayOfRange && Dates[i] <= LastDayOfRange)
 					{
-						flag3 = true;
+						inRange = true;
 						if (AllowMonthDays.IsEmpty)
 						{
-							flag = true;
+							dayMatches = true;
 						}
 						else
 						{
@@ -1014,42 +1013,42 @@ namespace SyleNor
 								}
 								if (AllowMonthDays[j] > 0 && DateFunctions.DayOfMonth(Dates[i]) == AllowMonthDays[j])
 								{
-									flag = true;
+									dayMatches = true;
 									break;
 								}
 								if (AllowMonthDays[j] < 0 && Dates[i] == DateFunctions.LastDayOfMonth(DateFunctions.Month(Dates[i]), DateFunctions.Year(Dates[i])) + AllowMonthDays[j] + 1)
 								{
-									flag = true;
+									dayMatches = true;
 									break;
 								}
 							}
 						}
-						if (flag)
+						if (dayMatches)
 						{
 							if (AllowWeekDays.IsEmpty)
 							{
-								flag2 = true;
+								weekdayMatches = true;
 							}
 							else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(Dates[i]), AllowWeekDays, 0))
 							{
-								flag2 = true;
+								weekdayMatches = true;
 							}
-							if (flag)
+							if (dayMatches)
 							{
-								if (flag2)
+								if (weekdayMatches)
 								{
-									if (flag3)
+									if (inRange)
 									{
-										list.Add(i);
+										indices.Add(i);
 									}
 								}
 							}
 						}
 					}
 				}
-				if (list.Count > 0)
+				if (indices.Count > 0)
 				{
-					return new NumVector(list.ToArray());
+					return new NumVector(indices.ToArray());
 				}
 				return new NumVector();
 			}
@@ -1090,18 +1089,18 @@ namespace SyleNor
 				{
 					AllowWeekDays = NumVector.Unique(AllowWeekDays);
 				}
-				List<int> list = new List<int>();
+				List<int> indices = new List<int>();
 				for (int i = 0; i < Dates.nLength; i++)
 				{
-					bool flag = false;
-					bool flag2 = false;
-					bool flag3 = false;
+					bool dayMatches = false;
+					bool weekdayMatches = false;
+					bool inRange = false;
 					if (Dates[i] >= FirstDayOfRange && Dates[i] <= LastDayOfRange)
 					{
-						flag3 = true;
+						inRange = true;
 						if (AllowQuarterDays.IsEmpty)
 						{
-							flag = true;
+							dayMatches = true;
 						}
 						else
 						{
@@ -1117,42 +1116,42 @@ namespace SyleNor
 								}
 								if (AllowQuarterDays[j] > 0 && DateFunctions.DayOfQuarter(Dates[i]) == AllowQuarterDays[j])
 								{
-									flag = true;
+									dayMatches = true;
 									break;
 								}
 								if (AllowQuarterDays[j] < 0 && Dates[i] == DateFunctions.LastDayOfQuarter(DateFunctions.Quarter(Dates[i]), DateFunctions.Year(Dates[i])) + AllowQuarterDays[j] + 1)
 								{
-									flag = true;
+									dayMatches = true;
 									break;
 								}
 							}
 						}
-						if (flag)
+						if (dayMatches)
 						{
 							if (AllowWeekDays.IsEmpty)
 							{
-								flag2 = true;
+								weekdayMatches = true;
 							}
 							else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(Dates[i]), AllowWeekDays, 0))
 							{
-								flag2 = true;
+								weekdayMatches = true;
 							}
-							if (flag)
+							if (dayMatches)
 							{
-								if (flag2)
+								if (weekdayMatches)
 								{
-									if (flag3)
+									if (inRange)
 									{
-										list.Add(i);
+										indices.Add(i);
 									}
 								}
 							}
 						}
 					}
 				}
-				if (list.Count > 0)
+				if (indices.Count > 0)
 				{
-					return new NumVector(list.ToArray());
+					return new NumVector(indices.ToArray());
 				}
 				return new NumVector();
 			}
@@ -1193,18 +1192,18 @@ namespace SyleNor
 				{
 					AllowWeekDays = NumVector.Unique(AllowWeekDays);
 				}
-				List<int> list = new List<int>();
+				List<int> indices = new List<int>();
 				for (int i = 0; i < Dates.nLength; i++)
 				{
-					bool flag = false;
-					bool flag2 = false;
-					bool flag3 = false;
+					bool dayMatches = false;
+					bool weekdayMatches = false;
+					bool inRange = false;
 					if (Dates[i] >= FirstDayOfRange && Dates[i] <= LastDayOfRange)
 					{
-						flag3 = true;
+						inRange = true;
 						if (AllowYearDays.IsEmpty)
 						{
-							flag = true;
+							dayMatches = true;
 						}
 						else
 						{
@@ -1220,42 +1219,42 @@ namespace SyleNor
 								}
 								if (AllowYearDays[j] > 0 && DateFunctions.DayOfYear(Dates[i]) == AllowYearDays[j])
 								{
-									flag = true;
+									dayMatches = true;
 									break;
 								}
 								if (AllowYearDays[j] < 0 && Dates[i] == DateFunctions.LastDayOfYear(DateFunctions.Year(Dates[i])) + AllowYearDays[j] + 1)
 								{
-									flag = true;
+									dayMatches = true;
 									break;
 								}
 							}
 						}
-						if (flag)
+						if (dayMatches)
 						{
 							if (AllowWeekDays.IsEmpty)
 							{
-								flag2 = true;
+								weekdayMatches = true;
 							}
 							else if (NumVector.IfValueFoundInSet(DateFunctions.WeekDay(Dates[i]), AllowWeekDays, 0))
 							{
-								flag2 = true;
+								weekdayMatches = true;
 							}
-							if (flag)
+							if (dayMatches)
 							{
-								if (flag2)
+								if (weekdayMatches)
 								{
-									if (flag3)
+									if (inRange)
 									{
-										list.Add(i);
+										indices.Add(i);
 									}
 								}
 							}
 						}
 					}
 				}
-				if (list.Count > 0)
+				if (indices.Count > 0)
 				{
-					return new NumVector(list.ToArray());
+					return new NumVector(indices.ToArray());
 				}
 				return new NumVector();
 			}
@@ -1281,17 +1280,17 @@ namespace SyleNor
 				{
 					throw new Exception("DateFunctions.FilterNoSampleDates: Erster Tag liegt hinter letztem Tag!");
 				}
-				List<int> list = new List<int>();
+				List<int> indices = new List<int>();
 				for (int i = 0; i < Dates.nLength; i++)
 				{
 					if (Dates[i] >= FirstDayOfRange && Dates[i] <= LastDayOfRange)
 					{
-						list.Add(i);
+						indices.Add(i);
 					}
 				}
-				if (list.Count > 0)
+				if (indices.Count > 0)
 				{
-					return new NumVector(list.ToArray());
+					return new NumVector(indices.ToArray());
 				}
 				return new NumVector();
 			}
@@ -1331,10 +1330,9 @@ namespace SyleNor
 				LastTargetDay = 0;
 				FirstFilterDay = 0;
 				LastFilterDay = 0;
-				DatePeriod datePeriod = Period;
-				if (datePeriod != DatePeriod.Day)
+				if (Period != DatePeriod.Day)
 				{
-					switch (datePeriod)
+					switch (Period)
 					{
 					case DatePeriod.Month:
 						// For Month, 3/2023 to 5/2023 gives 1 Mar 2023 as the first target day.
@@ -1363,10 +1361,9 @@ namespace SyleNor
 					FirstTargetDay = DateFunctions.DayToNumber(1, 1, StartYear) + StartPeriodNo - 1;
 					LastTargetDay = DateFunctions.DayToNumber(1, 1, EndYear) + EndPeriodNo - 1;
 				}
-				SearchLogic searchLogic = SearchLog;
-				if (searchLogic != SearchLogic.Next)
+				if (SearchLog != SearchLogic.Next)
 				{
-					switch (searchLogic)
+					switch (SearchLog)
 					{
 					case SearchLogic.Previous:
 						FirstFilterDay = FirstTargetDay - MaxDistance;

@@ -107,7 +107,7 @@ namespace SyleNor
 
         #endregion
 
-        #region New on 3.4.3
+        #region Conversion to a one-dimensional matrix
 
         public static NumMatrix VectorToOneDimMatrix(NumVector Vin, RowColDirection FillOpt)
         {
@@ -117,7 +117,7 @@ namespace SyleNor
 
         #endregion
 
-        #region 5-3-4 UPDATED
+        #region Sorting, selection, set operations and search
 
         /// <summary>
         /// Returns the sorted values and, in Vind, the original position of each; equal values are
@@ -361,20 +361,20 @@ namespace SyleNor
 
         #endregion
 
-        #region NEW
+        #region Conversion to text
 
-        internal static TextVector ToTextVector(NumVector a)
+        internal static TextVector ToTextVector(NumVector V)
         {
-            if (a.IsEmpty)
+            if (V.IsEmpty)
             {
                 return new TextVector();
             }
-            TextVector b = new TextVector(a.nLength);
-            for (int i = 0; i < a.nLength; i++)
+            TextVector Vout = new TextVector(V.nLength);
+            for (int i = 0; i < V.nLength; i++)
             {
-                b[i] = a[i].ToString();
+                Vout[i] = V[i].ToString();
             }
-            return b;
+            return Vout;
         }
 
         #endregion
