@@ -73,8 +73,7 @@ namespace SyleNor
         internal static NumMatrix BuildNumMatrix(Dictionary<int, Vector<int>> ValueSets, NumVector Attributes)
         {
             Matrix<int> ProductMatrix = BuildValueMatrix<int,int>(ValueSets, Attributes);
-            NumMatrix decpt = new NumMatrix(ProductMatrix.toArray);
-            return decpt;
+            return new NumMatrix(ProductMatrix.toArray);
         }
 
 
@@ -127,7 +126,7 @@ namespace SyleNor
                                                  System.Globalization.CultureInfo.CurrentCulture, out d);
         }
 
-        internal static bool IsDecimalText(string s)
+        internal static bool IsAlphanumericText(string s)
         {
             // The pattern is anchored: only ASCII letters, digits and whitespace are allowed. An
             // empty string fails.
@@ -153,16 +152,15 @@ namespace SyleNor
             return new TextVector(olist.ToArray());
         }
 
-        internal static string CleanNumberText(string x)
+        internal static string EscapeSqlText(string x)
         {
             if (x == null || x == "") return x;
 
             // Null or empty input is returned unchanged.
-            string y = Regex.Replace(x, "'", "''"); // Converting ' to '' to add in SQL query
+            string escaped = Regex.Replace(x, "'", "''"); // Converting ' to '' to add in SQL query
 
             // This removes vertical tab characters.
-            string y2 = Regex.Replace(y, @"[\v]", "");
-            return y2;
+            return Regex.Replace(escaped, @"[\v]", "");
 
         }
 
