@@ -54,8 +54,7 @@ namespace SyleNor
 
         public static TableFields CreateTableFields(MetaData mdata, TextVector TextAttributes, TextVector NumAttributes, TextVector KeyFigures)
         {
-            TableFields tt = new TableFields(TextAttributes, NumAttributes, KeyFigures, mdata);
-            return tt;
+            return new TableFields(TextAttributes, NumAttributes, KeyFigures, mdata);
         }
 
         /// <summary>
@@ -72,8 +71,7 @@ namespace SyleNor
 
         public static TableFields CreateEmptyTableFields(MetaData md)
         {
-            TableFields tt = new TableFields(md);
-            return tt;
+            return new TableFields(md);
         }
 
         /// <summary>
@@ -83,12 +81,12 @@ namespace SyleNor
         internal TableFields(MetaData md, params string[] ColumnNames)
         {
             TextVector tv = new TextVector(ColumnNames);
-            TableFields final_tv = new TableFields(tv, md, true);
+            TableFields sortedFields = new TableFields(tv, md, true);
 
-            TextAtts = final_tv.TextAtts;
-            NumAtts = final_tv.NumAtts;
-            KeyFigs = final_tv.KeyFigs;
-            MetaData = final_tv.MetaData;
+            TextAtts = sortedFields.TextAtts;
+            NumAtts = sortedFields.NumAtts;
+            KeyFigs = sortedFields.KeyFigs;
+            MetaData = sortedFields.MetaData;
         }
 
         
@@ -115,14 +113,12 @@ namespace SyleNor
 
         public static TableFields CreateTableFields(MetaData mdata, params string[] ColumnNames)
         {
-            TableFields tt = new TableFields(mdata, ColumnNames);
-            return tt;
+            return new TableFields(mdata, ColumnNames);
         }
 
         public static TableFields CreateTableFields(TextVector ColumnNames, MetaData md)
         {
-            TableFields tt = new TableFields(ColumnNames, md, false);
-            return tt;
+            return new TableFields(ColumnNames, md, false);
         }
 
         public TextVector TextAttributes
