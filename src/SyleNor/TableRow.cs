@@ -302,11 +302,11 @@ namespace SyleNor
 			// this is more complicated test for equality unlike ==
 			// it tests if the vaulues are the same irrespective of reference 
 			// to their memory objects
-			if ((object)trow1 == (object)trow2) return true;
+			if (trow1 == trow2) return true;
 			if (trow2 == null) return false;
 			// MetaData is compared by reference, so rows built on two separate MetaData instances
 			// are never equal even with identical content.
-			if ((object)trow1.metaData != (object)trow2.metaData) return false; // different meta data object
+			if (trow1.metaData != trow2.metaData) return false; // different meta data object
 			if (trow1.IsEmpty && trow2.IsEmpty) return true;
 			if (trow1.IsEmpty || trow2.IsEmpty) return false;
 			if (!trow1.IfIdenticalFields(trow2,IgnoreFieldOrder)) return false;
@@ -347,9 +347,9 @@ namespace SyleNor
 		/// </summary>
 		internal bool AssignValues(TableRow trow, bool IgnoreFieldOrder)
 		{
-			if (trow==null || (object)trow.metaData!=(object)this.metaData) return false;
+			if (trow==null || trow.metaData!=this.metaData) return false;
 			if (!this.IfIdenticalFields(trow,IgnoreFieldOrder)) return false;
-			if ((object)trow==(object)this) return true;
+			if (trow==this) return true;
 
 			TableRow source = IgnoreFieldOrder ? trow.ProjectToFields(this.GetTableFields) : trow;
 			this.pvtTextAttribValues = new TextVector(source.TextAttribValues);
@@ -434,9 +434,9 @@ namespace SyleNor
 		{
 			try
 			{
-				if ((object)this == (object)trow2) return true;
+				if (this == trow2) return true;
 				if (trow2 == null) return false;
-				if ((object)this.metaData != (object)trow2.metaData) return false; // different meta data object
+				if (this.metaData != trow2.metaData) return false; // different meta data object
 				if (this.IsEmpty && trow2.IsEmpty) return true;
 				if (this.IsEmpty || trow2.IsEmpty) return false;
 				if (this.ColumnNames.nLength!=trow2.ColumnNames.nLength) return false;
@@ -733,7 +733,7 @@ namespace SyleNor
 			// which are not listed are deleted and resulting row is returned
 			try
 			{	
-				if ((object)tfields.metaData!=(object)this.metaData || !Vector<string>.IfV2containsV1(tfields.ColumnNames,this.ColumnNames)) throw new Exception("Subset fields are not subsets of current table row");
+				if (tfields.metaData!=this.metaData || !Vector<string>.IfV2containsV1(tfields.ColumnNames,this.ColumnNames)) throw new Exception("Subset fields are not subsets of current table row");
 
 				// When the fields already match, a full copy is returned without remapping.
 				if (this.GetTableFields.IsEqual(tfields,false))
@@ -783,7 +783,7 @@ namespace SyleNor
 			try
 			{
 				if (trow1==null || trow2==null) throw new Exception("trow1 or trow2 cannot be null");
-				if ((object)trow1.metaData != (object)trow2.metaData) throw new Exception("Cannot concat two tables which do not have same metaData object");
+				if (trow1.metaData != trow2.metaData) throw new Exception("Cannot concat two tables which do not have same metaData object");
 				// When one side has no columns the other row itself is returned, not a copy, so
 				// later writes to the result change that input row.
 				if (trow1.ColumnNames.IsEmpty) return trow2;
