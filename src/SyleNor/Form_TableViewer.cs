@@ -12,7 +12,7 @@ namespace SyleNor
         Button btnInCSV;
         IContainer components;
 
-        private void dataGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
+        private void dgv_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
 
         }
@@ -35,7 +35,7 @@ namespace SyleNor
             this.dgv.DataSource = tbl;
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnInCSV_Click(object sender, EventArgs e)
         {
             // This cast holds because the constructor is the only place that sets DataSource, and
             // it sets a DataTable.
@@ -72,7 +72,7 @@ namespace SyleNor
             this.dgv.Name = "dgv";
             this.dgv.Size = new System.Drawing.Size(798, 409);
             this.dgv.TabIndex = 0;
-            this.dgv.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellContentClick);
+            this.dgv.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgv_CellContentClick);
             // 
             // btnInCSV
             // 
@@ -82,7 +82,7 @@ namespace SyleNor
             this.btnInCSV.TabIndex = 1;
             this.btnInCSV.Text = "Export this Table";
             this.btnInCSV.UseVisualStyleBackColor = true;
-            this.btnInCSV.Click += new System.EventHandler(this.button1_Click);
+            this.btnInCSV.Click += new System.EventHandler(this.btnInCSV_Click);
             // 
             // Form_TableViewer
             // 
