@@ -58,10 +58,10 @@ namespace SyleNor
         public static void ProductInformation()
         {
             TrackUsage(false);
-            ProductInformationUi.ProductInformationForm Product_Information2 = new ProductInformationUi.ProductInformationForm();
+            ProductInformationUi.ProductInformationForm productInformationForm = new ProductInformationUi.ProductInformationForm();
             // Blocks until the information window is closed.
-            Product_Information2.ShowDialog();
-            Product_Information2.BringToFront();
+            productInformationForm.ShowDialog();
+            productInformationForm.BringToFront();
         }
 
         internal static void TrackUsage(bool internalCall = true, bool verbose = false)
