@@ -114,16 +114,16 @@ namespace SyleNor
                     case ConditionCellType.ValueList:
                         // Duplicates are removed before the empty-value check, so the check runs
                         // over the distinct values only. The stored list holds each value once.
-                        TextVector vs2 = TextVector.Unique(vs);
-                        for (int i = 0; i < vs2.nLength; i++)
+                        TextVector uniqueValues = TextVector.Unique(vs);
+                        for (int i = 0; i < uniqueValues.nLength; i++)
                         {
-                            if (vs2[i] == null || vs2[i] == "")
+                            if (uniqueValues[i] == null || uniqueValues[i] == "")
                                 throw new Exception("Empty condition value(s) are not allowed");
                         }
                         // ct and condValues change only inside a matching case. If ctype matches
                         // none, they keep their previous values and the cell may still be IsEmpty.
                         ct = ctype;
-                        condValues = new TextVector(vs2);
+                        condValues = new TextVector(uniqueValues);
                         break;
                     case ConditionCellType.Range_OpenOpen:
                     case ConditionCellType.Range_OpenClosed:
@@ -541,28 +541,28 @@ namespace SyleNor
         // Used only internally
         // Note: mt is a target matrix table containing related records
         //******************************************************************
-        internal static ConditionCell RetargetToColumn(ConditionCell a, string attrName, MatrixTable mt)
+        internal static ConditionCell RetargetToColumn(ConditionCell cell, string attrName, MatrixTable mt)
         {
             try
             {
                 // Check empty
-                if (a == null || a.IsEmpty)
+                if (cell == null || cell.IsEmpty)
                     throw new Exception("Empty condition cell");
                 if (attrName == null || attrName == "")
                     throw new Exception("Empty field name");
                 // Same name: a copy is returned before the table is checked, so mt may be empty in
                 // this case.
-                if (attrName == a.condFieldName) // Nothing to change
-                    return new ConditionCell(a);
+                if (attrName == cell.condFieldName) // Nothing to change
+                    return new ConditionCell(cell);
                 if (mt == null || mt.IsEmpty)
                     throw new Exception("Empty target table");
 
                 // Check if the (source) cell's field exists in the (target) groupby table
                 TextVector tv = mt.ColumnNames;
                 // Only ifFound is used; the returned position is ignored.
-                Vector<string>.FindElementInSet(a.condFieldName, tv, out bool ifFound);
+                Vector<string>.FindElementInSet(cell.condFieldName, tv, out bool ifFound);
                 if (!ifFound)
-                    throw new Exception("Original field \"" + a.condFieldName + "\" not found");
+                    throw new Exception("Original field \"" + cell.condFieldName + "\" not found");
 
                 // Check if the field exists in the (target) groupby table
                 Vector<string>.FindElementInSet(attrName, tv, out ifFound);
@@ -570,7 +570,7 @@ namespace SyleNor
                     throw new Exception("Target field \"" + attrName + "\" not found");
 
                 // Match indicator index of the source cell to a corresponding one
-                MetaData md = a.metaData;
+                MetaData md = cell.metaData;
                 FieldType ft = md.GetFieldType(attrName);
                 ConditionCell nCell = new ConditionCell();
                 nCell.condFieldName = attrName;
@@ -578,11 +578,11 @@ namespace SyleNor
                 // values found on the rows the source matched. A ValueList on those values selects
                 // the same related records.
                 nCell.ct = ConditionCellType.ValueList; // Operations are all preserved, only values change
-                nCell.condLogic = a.condLogic;
-                nCell.metaData = a.metaData;
+                nCell.condLogic = cell.condLogic;
+                nCell.metaData = cell.metaData;
 
                 // Search filtering values
-                NumVector iv0 = SelectRowIndices(a, mt, true, false);
+                NumVector sourceRows = SelectRowIndices(cell, mt, true, false);
 
                 // Match all finalized row ids                 
                 switch (ft)
@@ -590,39 +590,39 @@ namespace SyleNor
                     case FieldType.TextAttribute:
                         // When the source condition matches no rows, the new cell gets no values
                         // and so reports IsEmpty.
-                        if (iv0.IsEmpty)
+                        if (sourceRows.IsEmpty)
                         {
                             nCell.condValues = new TextVector();
                             break;
                         }
-                        TextVector tv1 = mt.ReadTextColumn(attrName);
+                        TextVector targetValues = mt.ReadTextColumn(attrName);
                         // Takes the target-column values at the matched row indices and keeps one
                         // of each. For example, column ["A","B","A","C"] with matched rows [0,2]
                         // gives ["A"].
-                        nCell.condValues = TextVector.Unique(TextVector.Partition(tv1, iv0));
+                        nCell.condValues = TextVector.Unique(TextVector.Partition(targetValues, sourceRows));
                         break;
                     case FieldType.IntegerAttribute:
                     case FieldType.DateAttribute:
-                        if (iv0.IsEmpty)
+                        if (sourceRows.IsEmpty)
                         {
                             nCell.condValues = new TextVector();
                             break;
                         }
                         // Integer and date values are turned into text so that condValues stays a
                         // TextVector. SelectNumberRows parses them back with Convert.ToInt32.
-                        tv1 = NumVector.ToTextVector(mt.ReadNumColumn(attrName));
-                        nCell.condValues = TextVector.Unique(TextVector.Partition(tv1, iv0));
+                        targetValues = NumVector.ToTextVector(mt.ReadNumColumn(attrName));
+                        nCell.condValues = TextVector.Unique(TextVector.Partition(targetValues, sourceRows));
                         break;
                     case FieldType.KeyFigure:
-                        if (iv0.IsEmpty)
+                        if (sourceRows.IsEmpty)
                         {
                             nCell.condValues = new TextVector();
                             break;
                         }
                         // The key figure column is copied into a new KeyVector before being turned
                         // into text.
-                        tv1 = KeyVector.ToTextVector(new KeyVector(mt.ReadKeyFigColumn(attrName).toArray));
-                        nCell.condValues = TextVector.Unique(TextVector.Partition(tv1, iv0));
+                        targetValues = KeyVector.ToTextVector(new KeyVector(mt.ReadKeyFigColumn(attrName).toArray));
+                        nCell.condValues = TextVector.Unique(TextVector.Partition(targetValues, sourceRows));
                         break;
                 }
                 return nCell;
@@ -634,8 +634,8 @@ namespace SyleNor
         }
 
 
-        // Returns the row indices of mt that satisfy the condition of cell a
-        internal static NumVector SelectRowIndices(ConditionCell a, MatrixTable mt,
+        // Returns the row indices of mt that satisfy the condition of cell
+        internal static NumVector SelectRowIndices(ConditionCell cell, MatrixTable mt,
             bool openCond = true, bool ifThrowException = false)
         {
             try
@@ -643,23 +643,23 @@ namespace SyleNor
                 // Check empty
                 if (mt == null || mt.IsEmpty)
                     throw new Exception(" MatrixRows_CondCell: An empty table is not allowed");
-                if (a == null || a.IsEmpty)
+                if (cell == null || cell.IsEmpty)
                     throw new Exception(" MatrixRows_CondCell: An empty cell is not allowed");
                 // The table and the cell must belong to a common meta data obbject
-                if (a.metaData != mt.metaData)
+                if (cell.metaData != mt.metaData)
                     throw new Exception("MatrixRows_CondCell: The table and the cell should belong a common meta data object");
 
                 // Condition all rows is the default
                 NumVector allRows = new NumVector(0, 1, mt.RowCount);
 
-                // If there is a condition, at least a contains the key
-                string srhFor = a.CondFieldName;
+                // If there is a condition, at least cell contains the key
+                string srhFor = cell.CondFieldName;
 
                 // If fieldname is a key, no work is needed
-                ConditionCell cpName;
+                ConditionCell targetCell;
                 if (TextVector.IfValueFoundInSet(srhFor, mt.ColumnNames))
                 {
-                    cpName = a;
+                    targetCell = cell;
                 }
                 // Try to search for appropriate keys
                 else
@@ -678,9 +678,9 @@ namespace SyleNor
                             return allRows;
                         }
                     }
-                    // Search for a key, and interpret a as a groupby table
+                    // Search for a key, and interpret cell as a groupby table
                     TextVector tv = MetaData.GetFilteredChildren(srhFor, mt.metaData, mt.ColumnNames,
-                        out int indx1);
+                        out int hierarchyInd);
                     if (tv == null || tv.IsEmpty)
                     {
                         if (ifThrowException)
@@ -696,35 +696,35 @@ namespace SyleNor
                     // Only the first candidate column is used; any further ones are ignored.
                     string groupbyKey = tv[0];
                     // The condition is rewritten as a value list on groupbyKey, a column that mt
-                    // does have. It is built from the hierarchy table at position indx1.
-                    MatrixTable hierTable = a.metaData.BuildHierarchyTable(indx1);
-                    cpName = RetargetToColumn(a, groupbyKey, hierTable);
+                    // does have. It is built from the hierarchy table at position hierarchyInd.
+                    MatrixTable hierTable = cell.metaData.BuildHierarchyTable(hierarchyInd);
+                    targetCell = RetargetToColumn(cell, groupbyKey, hierTable);
                 }
 
                 // Filter row according to numerical or text cell type
-                FieldType t1 = mt.GetFieldType(cpName.condFieldName);
+                FieldType columnType = mt.GetFieldType(targetCell.condFieldName);
                 // Every value must parse as a double before dispatch. Integer and date columns
                 // additionally need integer text in SelectNumberRows.
-                if (cpName.IfNumberField)
+                if (targetCell.IfNumberField)
                 {
-                    for (int i = 0; i < cpName.ConditionValues.nLength; i++)
+                    for (int i = 0; i < targetCell.ConditionValues.nLength; i++)
                     {
-                        if (!Utility.IsDouble(cpName.ConditionValues[i]))
+                        if (!Utility.IsDouble(targetCell.ConditionValues[i]))
                             throw new Exception("A number input is expected for field value(s)");
                     }
                 }
-                switch (t1)
+                switch (columnType)
                 {
                     case FieldType.TextAttribute:
-                        TextVector tv1 = mt.ReadTextColumn(cpName.condFieldName);
-                        return SelectTextRows(cpName, tv1);
+                        TextVector textColumn = mt.ReadTextColumn(targetCell.condFieldName);
+                        return SelectTextRows(targetCell, textColumn);
                     case FieldType.IntegerAttribute:
                     case FieldType.DateAttribute:
-                        NumVector iv1 = mt.ReadNumColumn(cpName.condFieldName);
-                        return SelectNumberRows(cpName, iv1);
+                        NumVector numColumn = mt.ReadNumColumn(targetCell.condFieldName);
+                        return SelectNumberRows(targetCell, numColumn);
                     case FieldType.KeyFigure:
-                        KeyVector kd = mt.ReadKeyFigColumn(cpName.condFieldName);
-                        return SelectKeyRows(cpName, kd);
+                        KeyVector keyColumn = mt.ReadKeyFigColumn(targetCell.condFieldName);
+                        return SelectKeyRows(targetCell, keyColumn);
                     default:
                         // Any other field type, including Undefined, throws.
                         throw new Exception("Groupby field is not one of three types");
@@ -737,32 +737,32 @@ namespace SyleNor
         }
 
         //****************************************************
-        internal static NumVector SelectTextMatrixRows(ConditionCell a, TextMatrix Mx, int n)
+        internal static NumVector SelectTextMatrixRows(ConditionCell cell, TextMatrix Mx, int n)
         {
             if (Mx.IsEmpty)
                 return new NumVector();
             // Column n of the matrix is taken as a vertical vector. The returned indices are row
             // positions in Mx. An empty matrix yields an empty result, not all rows.
             TextVector tv = TextMatrix.ToVector(Mx, MatrixAlignment.nVertical, n);
-            return SelectTextRows(a, tv);
+            return SelectTextRows(cell, tv);
         }
 
         //****************************************************
-        internal static NumVector SelectNumMatrixRows(ConditionCell a, NumMatrix Mx, int n)
+        internal static NumVector SelectNumMatrixRows(ConditionCell cell, NumMatrix Mx, int n)
         {
             if (Mx.IsEmpty)
                 return new NumVector();
             NumVector nv = NumMatrix.ToVector(Mx, MatrixAlignment.nVertical, n);
-            return SelectNumberRows(a, nv);
+            return SelectNumberRows(cell, nv);
         }
 
         //****************************************************
-        internal static NumVector SelectKeyMatrixRows(ConditionCell a, KeyMatrix Mx, int n)
+        internal static NumVector SelectKeyMatrixRows(ConditionCell cell, KeyMatrix Mx, int n)
         {
             if (Mx.IsEmpty)
                 return new NumVector();
             KeyVector kd = KeyMatrix.ToVector(Mx, MatrixAlignment.nVertical, n);
-            return SelectKeyRows(a, kd);
+            return SelectKeyRows(cell, kd);
         }
 
         //******************************************************************
@@ -772,7 +772,7 @@ namespace SyleNor
 
         // FieldName in this ConditoinCell is not used in this function   
         //******************************************************************
-        internal static NumVector SelectRowsByValues<T>(ConditionCell a, Vector<T> BaseValues)
+        internal static NumVector SelectRowsByValues<T>(ConditionCell cell, Vector<T> BaseValues)
             where T : IComparable<T>
         {
             // For all empty vectors, return an empty vector
@@ -782,7 +782,7 @@ namespace SyleNor
             }
 
             // For an empty conditions, return the whole vector
-            if (a.IsEmpty)
+            if (cell.IsEmpty)
             {
                 // An empty condition selects every index of BaseValues; an empty BaseValues
                 // returned earlier gives an empty result.
@@ -790,7 +790,7 @@ namespace SyleNor
             }
 
             // Others
-            List<int> iv1 = new List<int>();
+            List<int> matchedRows = new List<int>();
             bool numCond = false;
             if (BaseValues[0].GetType() == typeof(double) ||
                 BaseValues[0].GetType() == typeof(float) ||
@@ -803,23 +803,23 @@ namespace SyleNor
             // Check string and convert double
             if (numCond)
             {
-                for (int i = 0; i < a.ConditionValues.nLength; i++)
+                for (int i = 0; i < cell.ConditionValues.nLength; i++)
                 {
-                    if (!Utility.IsDouble(a.ConditionValues[i]))
+                    if (!Utility.IsDouble(cell.ConditionValues[i]))
                         throw new Exception("A number input is expected for field value(s)");
                 }
                 // Get all double in one go
-                KeyVector kd = new KeyVector(a.ConditionValues.nLength);
-                for (int i = 0; i < a.ConditionValues.nLength; i++)
+                KeyVector condDoubles = new KeyVector(cell.ConditionValues.nLength);
+                for (int i = 0; i < cell.ConditionValues.nLength; i++)
                 {
-                    kd[i] = Convert.ToDouble(a.ConditionValues[i]);
+                    condDoubles[i] = Convert.ToDouble(cell.ConditionValues[i]);
                 }
 
             }
 
-            if (iv1.Count > 0)
+            if (matchedRows.Count > 0)
             {
-                return new NumVector(iv1.ToArray());
+                return new NumVector(matchedRows.ToArray());
             }
             else
             {
@@ -831,7 +831,7 @@ namespace SyleNor
         //****************************************************
         // Filter array elements in accordance to the ConditionCell
         //****************************************************
-        internal static NumVector SelectTextRows(ConditionCell a, TextVector BaseValues)
+        internal static NumVector SelectTextRows(ConditionCell cell, TextVector BaseValues)
         {
             try
             {
@@ -842,23 +842,23 @@ namespace SyleNor
                     // gives an empty result, not "all rows".
                     return new NumVector();
                 }
-                if (a.IsEmpty)
+                if (cell.IsEmpty)
                 {
                     // An empty condition selects every position of BaseValues.
                     return new NumVector(0, 1, BaseValues.nLength);
                 }
 
                 // Others
-                List<int> iv1 = new List<int>();
-                switch (a.CellType)
+                List<int> matchedRows = new List<int>();
+                switch (cell.CellType)
                 {
                     case ConditionCellType.ValueList:
                         // Positions are added in ascending order, so the returned indices are
                         // always sorted.
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (TextVector.IfValueFoundInSet(BaseValues[p], a.ConditionValues))
-                                iv1.Add(p);
+                            if (TextVector.IfValueFoundInSet(BaseValues[p], cell.ConditionValues))
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.Range_OpenOpen:
@@ -867,69 +867,69 @@ namespace SyleNor
                             // Text ranges use the same culture-sensitive CompareTo as the bound
                             // check in LookUpInfo, so selection agrees with the order that check
                             // enforced.
-                            if (BaseValues[p].CompareTo(a.ConditionValues[0]) > 0
-                                && BaseValues[p].CompareTo(a.ConditionValues[1]) < 0)
-                                iv1.Add(p);
+                            if (BaseValues[p].CompareTo(cell.ConditionValues[0]) > 0
+                                && BaseValues[p].CompareTo(cell.ConditionValues[1]) < 0)
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.Range_OpenClosed:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p].CompareTo(a.ConditionValues[0]) > 0
-                                && BaseValues[p].CompareTo(a.ConditionValues[1]) <= 0)
-                                iv1.Add(p);
+                            if (BaseValues[p].CompareTo(cell.ConditionValues[0]) > 0
+                                && BaseValues[p].CompareTo(cell.ConditionValues[1]) <= 0)
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.Range_ClosedOpen:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p].CompareTo(a.ConditionValues[0]) >= 0
-                                && BaseValues[p].CompareTo(a.ConditionValues[1]) < 0)
-                                iv1.Add(p);
+                            if (BaseValues[p].CompareTo(cell.ConditionValues[0]) >= 0
+                                && BaseValues[p].CompareTo(cell.ConditionValues[1]) < 0)
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.Range_ClosedClosed:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p].CompareTo(a.ConditionValues[0]) >= 0
-                                && BaseValues[p].CompareTo(a.ConditionValues[1]) <= 0)
-                                iv1.Add(p);
+                            if (BaseValues[p].CompareTo(cell.ConditionValues[0]) >= 0
+                                && BaseValues[p].CompareTo(cell.ConditionValues[1]) <= 0)
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.LargerThanOrEqual:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p].CompareTo(a.ConditionValues[0]) >= 0)
-                                iv1.Add(p);
+                            if (BaseValues[p].CompareTo(cell.ConditionValues[0]) >= 0)
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.LargerThan:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p].CompareTo(a.ConditionValues[0]) > 0)
-                                iv1.Add(p);
+                            if (BaseValues[p].CompareTo(cell.ConditionValues[0]) > 0)
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.SmallerThanOrEqual:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p].CompareTo(a.ConditionValues[0]) <= 0)
-                                iv1.Add(p);
+                            if (BaseValues[p].CompareTo(cell.ConditionValues[0]) <= 0)
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.SmallerThan:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p].CompareTo(a.ConditionValues[0]) < 0)
-                                iv1.Add(p);
+                            if (BaseValues[p].CompareTo(cell.ConditionValues[0]) < 0)
+                                matchedRows.Add(p);
                         }
                         break;
                     default:
                         throw new Exception("Unrecognized filter option");
                 }
-                if (iv1.Count > 0)
+                if (matchedRows.Count > 0)
                 {
-                    return new NumVector(iv1.ToArray());
+                    return new NumVector(matchedRows.ToArray());
                 }
                 else
                 {
@@ -946,7 +946,7 @@ namespace SyleNor
         //****************************************************
         // Filter array elements in accordance with the ConditionCell CondCell
         //****************************************************
-        internal static NumVector SelectNumberRows(ConditionCell a, NumVector BaseValues)
+        internal static NumVector SelectNumberRows(ConditionCell cell, NumVector BaseValues)
         {
             try
             {
@@ -955,107 +955,107 @@ namespace SyleNor
                 {
                     return new NumVector();
                 }
-                if (a.IsEmpty)
+                if (cell.IsEmpty)
                 {
                     return new NumVector(0, 1, BaseValues.nLength);
                 }
 
                 // Check string and convert int
-                for (int i = 0; i < a.ConditionValues.nLength; i++)
+                for (int i = 0; i < cell.ConditionValues.nLength; i++)
                 {
-                    if (!Utility.IsIntegerOrBlank(a.ConditionValues[i]))
+                    if (!Utility.IsIntegerOrBlank(cell.ConditionValues[i]))
                         throw new Exception("A number input is expected for field value(s)");
                 }
                 // Get all int in one go
-                NumVector iv = new NumVector(a.ConditionValues.nLength);
-                for (int i = 0; i < a.ConditionValues.nLength; i++)
+                NumVector condInts = new NumVector(cell.ConditionValues.nLength);
+                for (int i = 0; i < cell.ConditionValues.nLength; i++)
                 {
                     // Convert.ToInt32 on a string parses it. A fractional value such as "2.5"
                     // throws a FormatException here rather than being rounded, and the catch below
                     // re-wraps it.
-                    iv[i] = Convert.ToInt32(a.ConditionValues[i]);
+                    condInts[i] = Convert.ToInt32(cell.ConditionValues[i]);
                 }
 
                 // Others
-                List<int> iv1 = new List<int>();
-                switch (a.CellType)
+                List<int> matchedRows = new List<int>();
+                switch (cell.CellType)
                 {
                     case ConditionCellType.ValueList:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (NumVector.IfValueFoundInSet(BaseValues[p], iv))
-                                iv1.Add(p);
+                            if (NumVector.IfValueFoundInSet(BaseValues[p], condInts))
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.Range_OpenOpen:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            // iv[0] is the lower bound and iv[1] the upper, as LookUpInfo enforces
+                            // condInts[0] is the lower bound and condInts[1] the upper, as LookUpInfo enforces
                             // for numeric fields. For example, Range_ClosedOpen with ("10","20")
                             // keeps 10 and drops 20.
-                            if (BaseValues[p] > iv[0]
-                                && BaseValues[p] < iv[1])
-                                iv1.Add(p);
+                            if (BaseValues[p] > condInts[0]
+                                && BaseValues[p] < condInts[1])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.Range_OpenClosed:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] > iv[0]
-                                && BaseValues[p] <= iv[1])
-                                iv1.Add(p);
+                            if (BaseValues[p] > condInts[0]
+                                && BaseValues[p] <= condInts[1])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.Range_ClosedOpen:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] >= iv[0]
-                                && BaseValues[p] < iv[1])
-                                iv1.Add(p);
+                            if (BaseValues[p] >= condInts[0]
+                                && BaseValues[p] < condInts[1])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.Range_ClosedClosed:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] >= iv[0]
-                                && BaseValues[p] <= iv[1])
-                                iv1.Add(p);
+                            if (BaseValues[p] >= condInts[0]
+                                && BaseValues[p] <= condInts[1])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.LargerThanOrEqual:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] >= iv[0])
-                                iv1.Add(p);
+                            if (BaseValues[p] >= condInts[0])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.LargerThan:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] > iv[0])
-                                iv1.Add(p);
+                            if (BaseValues[p] > condInts[0])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.SmallerThanOrEqual:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] <= iv[0])
-                                iv1.Add(p);
+                            if (BaseValues[p] <= condInts[0])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.SmallerThan:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] < iv[0])
-                                iv1.Add(p);
+                            if (BaseValues[p] < condInts[0])
+                                matchedRows.Add(p);
                         }
                         break;
                     default:
                         throw new Exception("Unrecognized filter option");
                 }
-                if (iv1.Count > 0)
+                if (matchedRows.Count > 0)
                 {
-                    return new NumVector(iv1.ToArray());
+                    return new NumVector(matchedRows.ToArray());
                 }
                 else
                 {
@@ -1071,7 +1071,7 @@ namespace SyleNor
         //****************************************************
         // Filter array elements in accordance with the ConditionCell CondCell
         //****************************************************
-        internal static NumVector SelectKeyRows(ConditionCell a, KeyVector BaseValues)
+        internal static NumVector SelectKeyRows(ConditionCell cell, KeyVector BaseValues)
         {
             try
             {
@@ -1080,101 +1080,101 @@ namespace SyleNor
                 {
                     return new NumVector();
                 }
-                if (a.IsEmpty)
+                if (cell.IsEmpty)
                 {
                     return new NumVector(0, 1, BaseValues.nLength);
                 }
 
                 // Check string and convert int
-                for (int i = 0; i < a.ConditionValues.nLength; i++)
+                for (int i = 0; i < cell.ConditionValues.nLength; i++)
                 {
-                    if (!Utility.IsDouble(a.ConditionValues[i]))
+                    if (!Utility.IsDouble(cell.ConditionValues[i]))
                         throw new Exception("A number input is expected for field value(s)");
                 }
                 // Get all double in one go
-                KeyVector kd = new KeyVector(a.ConditionValues.nLength);
-                for (int i = 0; i < a.ConditionValues.nLength; i++)
+                KeyVector condDoubles = new KeyVector(cell.ConditionValues.nLength);
+                for (int i = 0; i < cell.ConditionValues.nLength; i++)
                 {
-                    kd[i] = Convert.ToDouble(a.ConditionValues[i]);
+                    condDoubles[i] = Convert.ToDouble(cell.ConditionValues[i]);
                 }
 
                 // Others
-                List<int> iv1 = new List<int>();
-                switch (a.CellType)
+                List<int> matchedRows = new List<int>();
+                switch (cell.CellType)
                 {
                     case ConditionCellType.ValueList:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (KeyVector.IfValueFoundInSet(BaseValues[p], kd))
-                                iv1.Add(p);
+                            if (KeyVector.IfValueFoundInSet(BaseValues[p], condDoubles))
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.Range_OpenOpen:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] > kd[0]
-                                && BaseValues[p] < kd[1])
-                                iv1.Add(p);
+                            if (BaseValues[p] > condDoubles[0]
+                                && BaseValues[p] < condDoubles[1])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.Range_OpenClosed:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] > kd[0]
-                                && BaseValues[p] <= kd[1])
-                                iv1.Add(p);
+                            if (BaseValues[p] > condDoubles[0]
+                                && BaseValues[p] <= condDoubles[1])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.Range_ClosedOpen:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] >= kd[0]
-                                && BaseValues[p] < kd[1])
-                                iv1.Add(p);
+                            if (BaseValues[p] >= condDoubles[0]
+                                && BaseValues[p] < condDoubles[1])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.Range_ClosedClosed:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] >= kd[0]
-                                && BaseValues[p] <= kd[1])
-                                iv1.Add(p);
+                            if (BaseValues[p] >= condDoubles[0]
+                                && BaseValues[p] <= condDoubles[1])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.LargerThanOrEqual:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] >= kd[0])
-                                iv1.Add(p);
+                            if (BaseValues[p] >= condDoubles[0])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.LargerThan:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] > kd[0])
-                                iv1.Add(p);
+                            if (BaseValues[p] > condDoubles[0])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.SmallerThanOrEqual:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] <= kd[0])
-                                iv1.Add(p);
+                            if (BaseValues[p] <= condDoubles[0])
+                                matchedRows.Add(p);
                         }
                         break;
                     case ConditionCellType.SmallerThan:
                         for (int p = 0; p < BaseValues.nLength; p++)
                         {
-                            if (BaseValues[p] < kd[0])
-                                iv1.Add(p);
+                            if (BaseValues[p] < condDoubles[0])
+                                matchedRows.Add(p);
                         }
                         break;
                     default:
                         throw new Exception("Unrecognized filter option");
                 }
-                if (iv1.Count > 0)
+                if (matchedRows.Count > 0)
                 {
-                    return new NumVector(iv1.ToArray());
+                    return new NumVector(matchedRows.ToArray());
                 }
                 else
                 {
@@ -1188,17 +1188,17 @@ namespace SyleNor
         }
 
         // ************************************************************
-        // a is a ConditionCell specified using a field name.
+        // cell is a ConditionCell specified using a field name.
         // If the field name is not among colNames, the cell is interpreted
         // with respect to the field names of the related tables in mtVec
         //***************************************************************
         [Obsolete]
-        internal static ConditionCell ResolveAcrossTables(ConditionCell a, TextVector colNames, MatrixTable[] mtVec)
+        internal static ConditionCell ResolveAcrossTables(ConditionCell cell, TextVector colNames, MatrixTable[] mtVec)
         {
             try
             {
                 // Check argument
-                if (a == null || a.IsEmpty)
+                if (cell == null || cell.IsEmpty)
                     return new ConditionCell();
                 if (colNames == null || colNames.IsEmpty)
                     throw new Exception("Empty base column names");
@@ -1207,61 +1207,61 @@ namespace SyleNor
                     throw new Exception("Column names are not unique");
 
                 // Good
-                Vector<string>.FindElementInSet(a.condFieldName, colNames, out bool ifSrh);
+                Vector<string>.FindElementInSet(cell.condFieldName, colNames, out bool found);
                 // A field already present in the base needs no retargeting, so a copy is returned.
-                if (ifSrh)
+                if (found)
                 {
-                    return new ConditionCell(a);
+                    return new ConditionCell(cell);
                 }
 
-                // Interpret cnOld with respect to mtVec if fieldName is not found in colNames
+                // Interpret cell with respect to mtVec if fieldName is not found in colNames
                 if (mtVec == null || mtVec.Length < 1)
-                    throw new Exception("Field name " + a.condFieldName +
+                    throw new Exception("Field name " + cell.condFieldName +
                         " is not in the base, and no external related table is specified");
-                TextVector[] tv2 = new TextVector[mtVec.Length];
+                TextVector[] relatedColumns = new TextVector[mtVec.Length];
                 for (int i = 0; i < mtVec.Length; i++)
                 {
-                    tv2[i] = mtVec[i].ColumnNames;
+                    relatedColumns[i] = mtVec[i].ColumnNames;
                 }
 
                 // Double level search for composite
-                NumVector iv, iv2;
+                NumVector tableInds, columnInds;
                 string strComposite;
-                ifSrh = MetaData.FindInHierarchies(a.condFieldName, tv2, out iv, out iv2, out strComposite);
-                if (!ifSrh)
+                found = MetaData.FindInHierarchies(cell.condFieldName, relatedColumns, out tableInds, out columnInds, out strComposite);
+                if (!found)
                 {
-                    throw new Exception("Field (key) " + a.condFieldName +
+                    throw new Exception("Field (key) " + cell.condFieldName +
                         " also not found in the additional table(s)");
                 }
                 // Without nesting, there are only one composite
-                if (iv.nLength > 1)
+                if (tableInds.nLength > 1)
                 {
-                    throw new Exception("Field name " + a.condFieldName + " cannot nest too deep");
+                    throw new Exception("Field name " + cell.condFieldName + " cannot nest too deep");
                 }
                 // m is the related table that holds the field, and n is its column position there.
-                int m = iv[0];
-                int n = iv2[0];
+                int m = tableInds[0];
+                int n = columnInds[0];
 
                 // Match with an existing base field
                 for (int i = 0; i < colNames.nLength; i++)
                 {
-                    ifSrh = MetaData.FindInHierarchies(colNames[i], tv2, out iv, out iv2, out strComposite);
-                    if (ifSrh)
+                    found = MetaData.FindInHierarchies(colNames[i], relatedColumns, out tableInds, out columnInds, out strComposite);
+                    if (found)
                     {
-                        for (int j = 0; j < iv.nLength; j++)
+                        for (int j = 0; j < tableInds.nLength; j++)
                         {
-                            if (m == iv[j])
+                            if (m == tableInds[j])
                             {
                                 // The base field must sit in the same related table m and at a
                                 // later column position than the condition field. The first such
                                 // column in colNames order wins. For example, field at column 1 of
                                 // table 0 and base column at column 3 of table 0 gives a retarget
-                                // to tv2[0][3].
-                                if (iv2[j] > n)
+                                // to relatedColumns[0][3].
+                                if (columnInds[j] > n)
                                 {
                                     // Field name of the related table to retarget the cell to
-                                    strComposite = tv2[iv[j]][iv2[j]];
-                                    return RetargetToColumn(a, strComposite, mtVec[iv[j]]);
+                                    strComposite = relatedColumns[tableInds[j]][columnInds[j]];
+                                    return RetargetToColumn(cell, strComposite, mtVec[tableInds[j]]);
                                 }
                             }
                         }
@@ -1269,7 +1269,7 @@ namespace SyleNor
                 }
 
                 // Otherwise throw an exception because the correct ConditionCell cannot be found
-                throw new Exception("A matching ConditionCell for field " + a.condFieldName +
+                throw new Exception("A matching ConditionCell for field " + cell.condFieldName +
                     " cannot be found in the structure-like fields of the specified matrix.");
             }
             catch (Exception ex)
