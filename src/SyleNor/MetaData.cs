@@ -258,15 +258,13 @@ namespace SyleNor
             FieldType[] types;
             // The arguments are ref because normalized names and types are written back into the
             // caller's vectors.
-            bool flag = ValidateAndNormalize(ref OrderedFieldNames, ref FieldTypes,
-                                                ref HFields, out msg, out types);
-            if (!flag)
+            if (!ValidateAndNormalize(ref OrderedFieldNames, ref FieldTypes,
+                                                ref HFields, out msg, out types))
             {
                 return false;
             }
             // Matrices are checked only after the field definitions pass.
-            bool flag2 = NormalizeMatrices(ref HMatrices, out msg);
-            if (!flag2)
+            if (!NormalizeMatrices(ref HMatrices, out msg))
             {
                 return false;
             }
@@ -283,23 +281,21 @@ namespace SyleNor
         internal void Initialize(TextVector OrderedFieldNames, TextVector FieldTypes, TextVector[] HFields,
                TextMatrix[] HMatrices)
         {
-            string text;
-            FieldType[] array;
+            string msg;
+            FieldType[] types;
             // Runs the same checks as TryInitialize but throws instead of returning false. A
             // failure leaves the instance unchanged.
-            bool flag = ValidateAndNormalize(ref OrderedFieldNames, ref FieldTypes,
-                                                ref HFields, out text, out array);
-            if (!flag)
+            if (!ValidateAndNormalize(ref OrderedFieldNames, ref FieldTypes,
+                                                ref HFields, out msg, out types))
             {
-                throw new Exception("HNWAmh=> " + text + " Meta-data was not initialized.");
+                throw new Exception("HNWAmh=> " + msg + " Meta-data was not initialized.");
             }
-            bool flag2 = NormalizeMatrices(ref HMatrices, out text);
-            if (!flag2)
+            if (!NormalizeMatrices(ref HMatrices, out msg))
             {
-                throw new Exception("HNWAmh=> " + text + " Meta-data was not initialized.");
+                throw new Exception("HNWAmh=> " + msg + " Meta-data was not initialized.");
             }
             this.FieldNames = new TextVector(OrderedFieldNames);
-            this.FieldTypes = (FieldType[])array.Clone();
+            this.FieldTypes = (FieldType[])types.Clone();
             this.HierarchyFieldsI = new TextVector[HFields.Length];
             for (int i = 0; i < HFields.Length; i++)
             {
