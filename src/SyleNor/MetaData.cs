@@ -340,75 +340,75 @@ namespace SyleNor
                 new TextVector("hattribute_name_1", "hattribute_name_2", "hattribute_name_3"),
                 new TextVector("iattribute_name_1", "iattribute_name_2")
             };
-            string[,] object_aa = new string[8, 2];
-            object_aa[0, 0] = "12/11/2016";
-            object_aa[0, 1] = "John";
-            object_aa[1, 0] = "12/12/2016";
-            object_aa[1, 1] = "Jane";
-            object_aa[2, 0] = "12/13/2016";
-            object_aa[2, 1] = "Jane";
-            object_aa[3, 0] = "12/14/2016";
-            object_aa[3, 1] = "Jane";
-            object_aa[4, 0] = "12/15/2016";
-            object_aa[4, 1] = "Jane";
-            object_aa[5, 0] = "12/16/2016";
-            object_aa[5, 1] = "Jane";
-            object_aa[6, 0] = "12/17/2016";
-            object_aa[6, 1] = "Kate";
-            object_aa[7, 0] = "Total";
-            object_aa[7, 1] = "ALL";
-            TextMatrix textMatrix = new TextMatrix(object_aa);
-            string[,] object_aa2 = new string[8, 3];
-            object_aa2[0, 0] = "Stock1";
-            object_aa2[0, 1] = "stock";
-            object_aa2[0, 2] = "t88";
-            object_aa2[1, 0] = "Stock2";
-            object_aa2[1, 1] = "stock";
-            object_aa2[1, 2] = "t88";
-            object_aa2[2, 0] = "Stock3";
-            object_aa2[2, 1] = "stock";
-            object_aa2[2, 2] = "t88";
-            object_aa2[3, 0] = "Commodity1";
-            object_aa2[3, 1] = "indx";
-            object_aa2[3, 2] = "t92";
-            object_aa2[4, 0] = "Commodity1";
-            object_aa2[4, 1] = "indx";
-            object_aa2[4, 2] = "t92";
-            object_aa2[5, 0] = "Commodity1";
-            object_aa2[5, 1] = "indx";
-            object_aa2[5, 2] = "t963";
-            object_aa2[6, 0] = "ALL";
-            object_aa2[6, 1] = "ALL";
-            object_aa2[6, 2] = "ALL";
-            object_aa2[7, 0] = "ALL";
-            object_aa2[7, 1] = "ALL";
-            object_aa2[7, 2] = "ALL";
-            TextMatrix textMatrix2 = new TextMatrix(object_aa2);
-            string[,] object_aa3 = new string[8, 2];
-            object_aa3[0, 0] = "Region1";
-            object_aa3[0, 1] = "East";
-            object_aa3[1, 0] = "Region2";
-            object_aa3[1, 1] = "East";
-            object_aa3[2, 0] = "Region3";
-            object_aa3[2, 1] = "East";
-            object_aa3[3, 0] = "Region4";
-            object_aa3[3, 1] = "West";
-            object_aa3[4, 0] = "Region5";
-            object_aa3[4, 1] = "West";
-            object_aa3[5, 0] = "Region6";
-            object_aa3[5, 1] = "West";
-            object_aa3[6, 0] = "Region7";
-            object_aa3[6, 1] = "Baltic";
-            object_aa3[7, 0] = "ALL";
-            object_aa3[7, 1] = "ALL";
-            TextMatrix textMatrix3 = new TextMatrix(object_aa3);
+            string[,] keyFigureCells = new string[8, 2];
+            keyFigureCells[0, 0] = "12/11/2016";
+            keyFigureCells[0, 1] = "John";
+            keyFigureCells[1, 0] = "12/12/2016";
+            keyFigureCells[1, 1] = "Jane";
+            keyFigureCells[2, 0] = "12/13/2016";
+            keyFigureCells[2, 1] = "Jane";
+            keyFigureCells[3, 0] = "12/14/2016";
+            keyFigureCells[3, 1] = "Jane";
+            keyFigureCells[4, 0] = "12/15/2016";
+            keyFigureCells[4, 1] = "Jane";
+            keyFigureCells[5, 0] = "12/16/2016";
+            keyFigureCells[5, 1] = "Jane";
+            keyFigureCells[6, 0] = "12/17/2016";
+            keyFigureCells[6, 1] = "Kate";
+            keyFigureCells[7, 0] = "Total";
+            keyFigureCells[7, 1] = "ALL";
+            TextMatrix keyFigureMatrix = new TextMatrix(keyFigureCells);
+            string[,] hAttributeCells = new string[8, 3];
+            hAttributeCells[0, 0] = "Stock1";
+            hAttributeCells[0, 1] = "stock";
+            hAttributeCells[0, 2] = "t88";
+            hAttributeCells[1, 0] = "Stock2";
+            hAttributeCells[1, 1] = "stock";
+            hAttributeCells[1, 2] = "t88";
+            hAttributeCells[2, 0] = "Stock3";
+            hAttributeCells[2, 1] = "stock";
+            hAttributeCells[2, 2] = "t88";
+            hAttributeCells[3, 0] = "Commodity1";
+            hAttributeCells[3, 1] = "indx";
+            hAttributeCells[3, 2] = "t92";
+            hAttributeCells[4, 0] = "Commodity1";
+            hAttributeCells[4, 1] = "indx";
+            hAttributeCells[4, 2] = "t92";
+            hAttributeCells[5, 0] = "Commodity1";
+            hAttributeCells[5, 1] = "indx";
+            hAttributeCells[5, 2] = "t963";
+            hAttributeCells[6, 0] = "ALL";
+            hAttributeCells[6, 1] = "ALL";
+            hAttributeCells[6, 2] = "ALL";
+            hAttributeCells[7, 0] = "ALL";
+            hAttributeCells[7, 1] = "ALL";
+            hAttributeCells[7, 2] = "ALL";
+            TextMatrix hAttributeMatrix = new TextMatrix(hAttributeCells);
+            string[,] iAttributeCells = new string[8, 2];
+            iAttributeCells[0, 0] = "Region1";
+            iAttributeCells[0, 1] = "East";
+            iAttributeCells[1, 0] = "Region2";
+            iAttributeCells[1, 1] = "East";
+            iAttributeCells[2, 0] = "Region3";
+            iAttributeCells[2, 1] = "East";
+            iAttributeCells[3, 0] = "Region4";
+            iAttributeCells[3, 1] = "West";
+            iAttributeCells[4, 0] = "Region5";
+            iAttributeCells[4, 1] = "West";
+            iAttributeCells[5, 0] = "Region6";
+            iAttributeCells[5, 1] = "West";
+            iAttributeCells[6, 0] = "Region7";
+            iAttributeCells[6, 1] = "Baltic";
+            iAttributeCells[7, 0] = "ALL";
+            iAttributeCells[7, 1] = "ALL";
+            TextMatrix iAttributeMatrix = new TextMatrix(iAttributeCells);
             // The order must follow HierarchyFieldsI, because index i in both arrays describes the
             // same hierarchy.
             this.HMatricesI = new TextMatrix[]
             {
-                textMatrix,
-                textMatrix2,
-                textMatrix3
+                keyFigureMatrix,
+                hAttributeMatrix,
+                iAttributeMatrix
             };
         }
         public bool IsEmpty
