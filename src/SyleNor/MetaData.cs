@@ -1042,20 +1042,20 @@ namespace SyleNor
 
                 // Names are lowercased to match the stored field names before the uniqueness and
                 // membership tests.
-                TextVector lowThfs = TextVector.ToLowerLetters(HFields);
+                TextVector lowerHFields = TextVector.ToLowerLetters(HFields);
 
-                if (TextVector.IsUnique(lowThfs) != true)
+                if (TextVector.IsUnique(lowerHFields) != true)
                 {
                     throw new Exception("HkeyFields should have only unique stirngs."
                                      + " Nothing was added.");
                 }//if
 
                 {
-                    bool bo9;
+                    bool allFound;
                     // Every hierarchy name must already be a field of this instance.
-                    TextVector.FindElementsInSet(lowThfs,
-                                                this.FieldNames, out bo9);
-                    if (bo9 != true)
+                    TextVector.FindElementsInSet(lowerHFields,
+                                                this.FieldNames, out allFound);
+                    if (allFound != true)
                     {
                         throw new Exception("HkeyFields should have elements,"
                              + " which already belong to FieldNames of "
@@ -1066,7 +1066,7 @@ namespace SyleNor
 
                 NumVector hierarchyInd;
                 NumVector levelInd;
-                string MErrMsg9;
+                string findMsg;
 
                 // When no hierarchy exists yet, the overlap tests are skipped. FindInHierarchies
                 // would reject an empty array anyway.
@@ -1075,23 +1075,23 @@ namespace SyleNor
                     // The loop stops before the last name, because only the leaf may be shared.
                     // For example, with [region, store] already present, [zone, store] is accepted
                     // but [store, shelf] is rejected.
-                    for (int i = 0; i < lowThfs.nLength - 1; i++)
+                    for (int i = 0; i < lowerHFields.nLength - 1; i++)
                     {
-                        if (FindInHierarchies(lowThfs[i],
+                        if (FindInHierarchies(lowerHFields[i],
                                this.HierarchyFieldsI, out hierarchyInd, out levelInd,
-                                  out MErrMsg9) == true)
+                                  out findMsg) == true)
                         {
                             throw new Exception("QWadfc=> HFields' strings must not be"
                                                    + " already present in other hierarchies.");
                         }//if
                     }
 
-                    int nhine;
-                    int nhfin;
+                    int existingHierarchyInd;
+                    int existingLevelInd;
                     // The new leaf may match an existing name only if that name is also a leaf
                     // there. HasChildLevel looks at the first hierarchy that contains the name.
-                    if (HasChildLevel(lowThfs[lowThfs.nLength - 1],
-                        this.HierarchyFieldsI, out nhine, out nhfin) == true)
+                    if (HasChildLevel(lowerHFields[lowerHFields.nLength - 1],
+                        this.HierarchyFieldsI, out existingHierarchyInd, out existingLevelInd) == true)
                     {
                         throw new Exception(
                             "QWadfc=> the last field already belongs to a certain"
@@ -1128,14 +1128,14 @@ namespace SyleNor
                 // their matrix.
                 if (this.HierarchyCount == 0)
                 {
-                    this.HierarchyFieldsI = new TextVector[] { new TextVector(lowThfs) };
+                    this.HierarchyFieldsI = new TextVector[] { new TextVector(lowerHFields) };
                     this.HMatricesI = new TextMatrix[] { new TextMatrix(HMatrix) };
                 }
                 else
                 {
                     List<TextVector> lstv = new List<TextVector>(
                         this.HierarchyFieldsI.ToArray());
-                    lstv.Add(lowThfs);
+                    lstv.Add(lowerHFields);
                     this.HierarchyFieldsI = lstv.ToArray();
 
                     List<TextMatrix> lstm = new List<TextMatrix>(
@@ -1292,12 +1292,12 @@ namespace SyleNor
             {
                 return FieldType.Undefined;
             }
-            bool tfsres;
-            int ntfound = TextVector.FindElementInSet(FieldName.ToLower(),
-                         this.FieldNames, out tfsres);
-            if (tfsres == true)
+            bool found;
+            int index = TextVector.FindElementInSet(FieldName.ToLower(),
+                         this.FieldNames, out found);
+            if (found == true)
             {
-                return this.FieldTypes[ntfound];
+                return this.FieldTypes[index];
             }
             return FieldType.Undefined;
         }
@@ -1429,11 +1429,11 @@ namespace SyleNor
             {
                 return false;
             }
-            bool tfsres;
+            bool found;
              // Only the found flag is used, and the index returned is ignored.
              Vector<string>.FindElementInSet<string>(FieldName.ToLower(),
-                         this.FieldNames, out tfsres);
-            if (tfsres == true)
+                         this.FieldNames, out found);
+            if (found == true)
             {
                 return true;
             }
@@ -1540,11 +1540,11 @@ namespace SyleNor
         }
 
         /// <summary>
-        /// scans the array TextVector[] and if value a
+        /// scans the array TextVector[] and if value
         /// is found returns the index vectors fv, lv and value: true.
         /// </summary>
         internal static bool FindInHierarchies(
-                                  string a, TextVector[] VectorSets,
+                                  string value, TextVector[] VectorSets,
                                           out NumVector fv, out NumVector lv,
                                                       out string msg)
         {
@@ -1574,7 +1574,7 @@ namespace SyleNor
                 for (int jj = 0; jj < VectorSets[ii].nLength; jj++)
                 {
                     // Exact, case-sensitive comparison; the argument is not lowercased here.
-                    if (a == VectorSets[ii][jj])
+                    if (value == VectorSets[ii][jj])
                     {
                         fvlist.Add(ii);
                         lvlist.Add(jj);
@@ -1602,13 +1602,13 @@ namespace SyleNor
         /// Returns field text values, possible for a given field.
         /// </summary>
         internal static TextVector GetFilteredChildren(string FieldName,
-                        MetaData md, TextVector FieldValues, out int wickedhierarchyind)
+                        MetaData md, TextVector FieldValues, out int hierarchyInd)
         {
             try
             {
                 // Stays 0 on every early return, which reads the same as hierarchy 0. It is only
                 // meaningful when a non-empty vector is returned from the search below.
-                wickedhierarchyind = 0;
+                hierarchyInd = 0;
                 if (FieldName == null || FieldName == "")
                 {
                     throw new Exception("RhqkmR=> Argument FieldName should not be null"
@@ -1658,10 +1658,10 @@ namespace SyleNor
                     return new TextVector(FieldName);
                 }//if
 
-                NumVector locfv, locfv2;
+                NumVector hierarchyInds, levelInds;
                 string MErrMsg;
                 if (MetaData.FindInHierarchies(FieldName,
-                       md.HierarchyFields, out locfv, out locfv2,
+                       md.HierarchyFields, out hierarchyInds, out levelInds,
                               out MErrMsg) == false)
                 {
                     return new TextVector();
@@ -1669,14 +1669,14 @@ namespace SyleNor
 
                 // A name found in several hierarchies gives an empty result. Only a leaf can be
                 // shared, and a leaf has no deeper levels.
-                if (locfv.nLength > 1)
+                if (hierarchyInds.nLength > 1)
                 {
                     return new TextVector();
                 }//if
 
-                int nwickedhierarchy = locfv[0];
-                wickedhierarchyind = nwickedhierarchy;
-                TextVector locvec = md.HierarchyFields[nwickedhierarchy];
+                int foundHierarchy = hierarchyInds[0];
+                hierarchyInd = foundHierarchy;
+                TextVector locvec = md.HierarchyFields[foundHierarchy];
 
                 List<string> result = new List<string>();
 
@@ -1684,7 +1684,7 @@ namespace SyleNor
                 // Collects the deeper levels that appear in FieldValues, in hierarchy order. For
                 // example, for [area, region, store] with FieldName "area" and FieldValues [store,
                 // region], the result is [region, store].
-                for (locind = locfv2[0] + 1; locind < locvec.nLength; locind++)
+                for (locind = levelInds[0] + 1; locind < locvec.nLength; locind++)
                 {
                     if (TextVector.IfValueFoundInSet(locvec[locind],
                        FieldValues, "RhqkmR") == true)
@@ -1711,32 +1711,32 @@ namespace SyleNor
         /// any hierarchy,if NO - return false.
         /// </summary>
         internal static bool HasChildLevel(string FieldName,
-                           TextVector[] hf, out int nhine, out int nhfin)
+                           TextVector[] hf, out int hierarchyInd, out int levelInd)
         {
-            NumVector locfv, locfv2;
+            NumVector hierarchyInds, levelInds;
             string MErrMsg;
 
             if (MetaData.FindInHierarchies(
                                           FieldName, hf,
-                                      out locfv, out locfv2, out MErrMsg) == true)
+                                      out hierarchyInds, out levelInds, out MErrMsg) == true)
             {
                 // True when the first hierarchy holding the name has levels after it, meaning the
                 // name is not a leaf there. For example, with [region, store], "region" gives true
-                // with nhfin 0, while "store" gives false.
-                if (locfv2[0] < hf[locfv[0]].nLength - 1)
+                // with levelInd 0, while "store" gives false.
+                if (levelInds[0] < hf[hierarchyInds[0]].nLength - 1)
                 {
-                    nhine = locfv[0];
-                    nhfin = locfv2[0];
+                    hierarchyInd = hierarchyInds[0];
+                    levelInd = levelInds[0];
                     return true;
                 }
-                nhine = 0;
-                nhfin = 0;
+                hierarchyInd = 0;
+                levelInd = 0;
                 return false;
             }
             else
             {
-                nhine = 0;
-                nhfin = 0;
+                hierarchyInd = 0;
+                levelInd = 0;
                 return false;
             }
         }
@@ -2035,13 +2035,13 @@ namespace SyleNor
                        HierarchyTable.NumAttribValues, 0), MatrixAlignment.nHorizontal);
 
                 NumVector indvec;
-                bool iIndIsBack;
+                bool allFound;
 
                 // indvec holds the column positions that SelectColumns uses to put the columns in
                 // the order of OrderedHierarchyFields.
                 Vector<string>.MapToIndices(OrderedHierarchyFields, hfields,
                                                            out indvec,
-                                                           out iIndIsBack);
+                                                           out allFound);
                 return TextMatrix.SelectColumns(resM, indvec);
             }//try
             catch (Exception exc)
@@ -2085,12 +2085,12 @@ namespace SyleNor
             {
                 TextVector locFields = md.HierarchyFields[hierarchyind];
 
-                bool tfsres;
+                bool found;
                 // The name is looked up in the given hierarchy only. A field of md outside that
                 // hierarchy throws below.
                 int ind = Vector<string>.FindElementInSet<string>(FieldName,
-                                                  locFields, out tfsres);
-                if (tfsres == false)
+                                                  locFields, out found);
+                if (found == false)
                 {
                     throw new Exception("GwjqfP=> strings in FieldName should"
                                           + " belong to metadata hierarchy");
@@ -2169,14 +2169,14 @@ namespace SyleNor
             TextVector Y = TextMatrix.ToVector(M,
                       MatrixAlignment.nVertical, nColFind);
 
-            bool tfsres;
+            bool found;
             NumVector ResInd;
             TextVector RestX;
 
             TextVector.FindElements(X, ComparisonOption.Equal,
-                Txt_to_find, out ResInd, out RestX, out tfsres);
+                Txt_to_find, out ResInd, out RestX, out found);
 
-            if (tfsres == false)
+            if (found == false)
                 return new TextVector();
 
             // Returns one value for every matching row, or an empty vector when none match.
@@ -2588,9 +2588,9 @@ namespace SyleNor
                string MErrMsg;
                // Only the first hierarchy found is used. A non-leaf name belongs to one hierarchy
                // only, so that is its hierarchy.
-               bool comeback = MetaData.FindInHierarchies(InputFieldName,
+               bool found = MetaData.FindInHierarchies(InputFieldName,
                               KeyFields, out fv, out lv, out MErrMsg);
-               if (comeback == false)
+               if (found == false)
                {
                     TakeThisName = InputFieldName;
                     ReThisVector = new TextVector(new string[]{ InputFieldValue });
@@ -2646,15 +2646,15 @@ namespace SyleNor
             TextVector TheTextVec = TextMatrix.ToVector(M,
                             MatrixAlignment.nVertical, nColInd);
 
-            NumVector type;
+            NumVector rowInd;
             TextVector resvec;
-            bool tfsres;
+            bool found;
 
             TextVector.FindElements(TheTextVec, ComparisonOption.Equal,
-                              matchval, out type, out resvec, out tfsres);
+                              matchval, out rowInd, out resvec, out found);
 
             // A value missing from the column gives an empty set instead of throwing.
-            if (tfsres == false)
+            if (found == false)
             {
                 return new TextVector();
             }
@@ -2666,7 +2666,7 @@ namespace SyleNor
             // repeats. For example, rows (East, r1, s1), (East, r2, s2) and (West, r3, s3) with
             // column 0 and "East" give [s1, s2].
             return TextVector.Unique(TextVector.SelectElements(
-                                    TheResTextVec, type));
+                                    TheResTextVec, rowInd));
         }
 
         /// <summary>
