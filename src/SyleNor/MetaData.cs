@@ -2259,37 +2259,37 @@ namespace SyleNor
             {
                 throw new NullArgumentException();
             }
-            bool tBretnn;
-            NumVector NVintrn;
+            bool allKeysFound;
+            NumVector inputInd;
             NumVector keyInd;
-            // NVintrn gives the input columns for the key fields, in KeyFields order. The result
+            // inputInd gives the input columns for the key fields, in KeyFields order. The result
             // is false when some key field is not an input column.
-            tBretnn = MetaData.MatchIndices(InputFieldNames,
-                                             KeyFields, out NVintrn,
+            allKeysFound = MetaData.MatchIndices(InputFieldNames,
+                                             KeyFields, out inputInd,
                                                 out keyInd);
             // Category mode needs every key field in the input. Other modes go on with the key
             // fields that are present.
-            if (tBretnn == false && ContentType == MatchMode.Category)
+            if (allKeysFound == false && ContentType == MatchMode.Category)
             {
                 throw new MissingElementException();
             }//if
             // Used for every row when no key field appears among the input columns, because no
             // column can then rule out a selection.
-            NumVector docDets = new NumVector(0, 1, KeyElementList.Length);
-            NumVector[] dres = new NumVector[InputTextMatrix.nRows];
+            NumVector allSelections = new NumVector(0, 1, KeyElementList.Length);
+            NumVector[] result = new NumVector[InputTextMatrix.nRows];
             List<int> lsind = new List<int>();
             for (int i = 0; i < InputTextMatrix.nRows; i++)
             {
-                if (NVintrn.IsEmpty == true)
+                if (inputInd.IsEmpty == true)
                 {
-                    dres[i] = new NumVector(docDets);
+                    result[i] = new NumVector(allSelections);
                     continue;
                 }//if
 
-                TextVector locV = TextMatrix.ToVector(InputTextMatrix,
+                TextVector rowValues = TextMatrix.ToVector(InputTextMatrix,
                                                 MatrixAlignment.nHorizontal, i);
-                // locD holds the row's values in key field order.
-                TextVector locD = TextVector.SelectElements(locV, NVintrn);
+                // keyValues holds the row's values in key field order.
+                TextVector keyValues = TextVector.SelectElements(rowValues, inputInd);
 
                 lsind.Clear();
 
@@ -2310,15 +2310,15 @@ namespace SyleNor
 
                     // Selection j is listed when AllValuesFound accepts the row's key values
                     // against its sets. string_to_find is passed through as the wildcard value.
-                    if (TextVector.AllValuesFound(locD, Array.ConvertAll(keyInd.toArray, k => tv[k]),
+                    if (TextVector.AllValuesFound(keyValues, Array.ConvertAll(keyInd.toArray, k => tv[k]),
                                    string_to_find) == true)
                     {
                         lsind.Add(j);
                     }//if
                 }
-                dres[i] = new NumVector(lsind.ToArray());
+                result[i] = new NumVector(lsind.ToArray());
             }
-            return dres;
+            return result;
         }
 
         /// <summary>
@@ -2350,13 +2350,13 @@ namespace SyleNor
                 throw new NullArgumentException();
             }
 
-            bool tBretnn;
+            bool allKeysFound;
             NumVector inputInd;
             NumVector keyInd;
 
-            tBretnn = MetaData.MatchIndices(InputFieldNames,
+            allKeysFound = MetaData.MatchIndices(InputFieldNames,
                                                      KeyFields, out inputInd, out keyInd);
-            if (tBretnn == false && ContentType == MatchMode.Category)
+            if (allKeysFound == false && ContentType == MatchMode.Category)
             {
                 throw new MissingElementException();
             }//if
@@ -2367,7 +2367,7 @@ namespace SyleNor
                 return new NumVector(0, 1, KeyElementList.Length);
             }//if
 
-            TextVector V2 = TextVector.SelectElements(InputTextVector, inputInd);
+            TextVector keyValues = TextVector.SelectElements(InputTextVector, inputInd);
 
             List<int> lsind = new List<int>();
 
@@ -2385,7 +2385,7 @@ namespace SyleNor
                     throw new DimensionMismatchException();
                 }
 
-                if (TextVector.AllValuesFound(V2, Array.ConvertAll(keyInd.toArray, k => LocDetV[k]),
+                if (TextVector.AllValuesFound(keyValues, Array.ConvertAll(keyInd.toArray, k => LocDetV[k]),
                                     string_to_find) == true)
                 {
                     lsind.Add(i);
@@ -2529,7 +2529,7 @@ namespace SyleNor
             }//if
 
             Dictionary<string, TextVector> dict = new Dictionary<string, TextVector>();
-            List<string> issestr = new List<string>();
+            List<string> setNames = new List<string>();
 
             // Each field is resolved to a leaf name and a leaf value set.
             for (int i = 0; i < KeyVectorIn.nLength; i++)
@@ -2553,16 +2553,16 @@ namespace SyleNor
                     dict.Add(justDetName, actualcomp);
                     // Names keep the order of their first appearance, which gives a fixed output
                     // order for every row.
-                    issestr.Add(justDetName);
+                    setNames.Add(justDetName);
                 }
             }//for
 
-            VSetNames = new TextVector(issestr.ToArray());
-            DecomposedSet = new TextVector[issestr.Count];
+            VSetNames = new TextVector(setNames.ToArray());
+            DecomposedSet = new TextVector[setNames.Count];
 
-            for (int i = 0; i < issestr.Count; i++)
+            for (int i = 0; i < setNames.Count; i++)
             {
-                DecomposedSet[i] = dict[issestr[i]];
+                DecomposedSet[i] = dict[setNames[i]];
             }
         }
 
