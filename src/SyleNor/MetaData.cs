@@ -2743,8 +2743,8 @@ namespace SyleNor
                 }//for i
             }
 
-            Dictionary<string, int> hierarchydict = new Dictionary<string, int>();
-            Dictionary<string, int> endvarsdict = new Dictionary<string, int>();
+            Dictionary<string, int> leafDict = new Dictionary<string, int>();
+            Dictionary<string, int> nonLeafDict = new Dictionary<string, int>();
 
             if (HFields != null &&
                  HFields.Length > 0)
@@ -2793,15 +2793,15 @@ namespace SyleNor
                         // level.
                         if (j < HFields[i].nLength - 1)
                         {
-                            if (hierarchydict.ContainsKey(locFieldName) ||
-                                 endvarsdict.ContainsKey(locFieldName))
+                            if (leafDict.ContainsKey(locFieldName) ||
+                                 nonLeafDict.ContainsKey(locFieldName))
                             {
                                 Msg = "iaZMlP=> Some FieldNames should not appear"
                                                + " in other parts of other hierarchies.";
                                 return false;
                             }//if
 
-                            endvarsdict.Add(locFieldName, i);
+                            nonLeafDict.Add(locFieldName, i);
                         }//if
 
                         // A leaf name must not be a non-leaf name elsewhere, but it may end
@@ -2809,15 +2809,15 @@ namespace SyleNor
                         // passes, while [[region, store], [store, shelf]] fails.
                         if (j == HFields[i].nLength - 1)
                         {
-                            if (endvarsdict.ContainsKey(locFieldName))
+                            if (nonLeafDict.ContainsKey(locFieldName))
                             {
                                 Msg = "iaZMlP=> Some FieldNames should not appear"
                                                + " in other parts of other hierarchies.";
                                 return false;
                             }//if
 
-                            if (hierarchydict.ContainsKey(locFieldName) == false)
-                                hierarchydict.Add(locFieldName, i);
+                            if (leafDict.ContainsKey(locFieldName) == false)
+                                leafDict.Add(locFieldName, i);
                         }//if
 
                         HFields[i][j] = locFieldName;
