@@ -258,15 +258,13 @@ namespace SyleNor
             FieldType[] types;
             // The arguments are ref because normalized names and types are written back into the
             // caller's vectors.
-            bool flag = ValidateAndNormalize(ref OrderedFieldNames, ref FieldTypes,
-                                                ref HFields, out msg, out types);
-            if (!flag)
+            if (!ValidateAndNormalize(ref OrderedFieldNames, ref FieldTypes,
+                                                ref HFields, out msg, out types))
             {
                 return false;
             }
             // Matrices are checked only after the field definitions pass.
-            bool flag2 = NormalizeMatrices(ref HMatrices, out msg);
-            if (!flag2)
+            if (!NormalizeMatrices(ref HMatrices, out msg))
             {
                 return false;
             }
@@ -283,23 +281,21 @@ namespace SyleNor
         internal void Initialize(TextVector OrderedFieldNames, TextVector FieldTypes, TextVector[] HFields,
                TextMatrix[] HMatrices)
         {
-            string text;
-            FieldType[] array;
+            string msg;
+            FieldType[] types;
             // Runs the same checks as TryInitialize but throws instead of returning false. A
             // failure leaves the instance unchanged.
-            bool flag = ValidateAndNormalize(ref OrderedFieldNames, ref FieldTypes,
-                                                ref HFields, out text, out array);
-            if (!flag)
+            if (!ValidateAndNormalize(ref OrderedFieldNames, ref FieldTypes,
+                                                ref HFields, out msg, out types))
             {
-                throw new Exception("HNWAmh=> " + text + " Meta-data was not initialized.");
+                throw new Exception("HNWAmh=> " + msg + " Meta-data was not initialized.");
             }
-            bool flag2 = NormalizeMatrices(ref HMatrices, out text);
-            if (!flag2)
+            if (!NormalizeMatrices(ref HMatrices, out msg))
             {
-                throw new Exception("HNWAmh=> " + text + " Meta-data was not initialized.");
+                throw new Exception("HNWAmh=> " + msg + " Meta-data was not initialized.");
             }
             this.FieldNames = new TextVector(OrderedFieldNames);
-            this.FieldTypes = (FieldType[])array.Clone();
+            this.FieldTypes = (FieldType[])types.Clone();
             this.HierarchyFieldsI = new TextVector[HFields.Length];
             for (int i = 0; i < HFields.Length; i++)
             {
@@ -344,75 +340,75 @@ namespace SyleNor
                 new TextVector("hattribute_name_1", "hattribute_name_2", "hattribute_name_3"),
                 new TextVector("iattribute_name_1", "iattribute_name_2")
             };
-            string[,] object_aa = new string[8, 2];
-            object_aa[0, 0] = "12/11/2016";
-            object_aa[0, 1] = "John";
-            object_aa[1, 0] = "12/12/2016";
-            object_aa[1, 1] = "Jane";
-            object_aa[2, 0] = "12/13/2016";
-            object_aa[2, 1] = "Jane";
-            object_aa[3, 0] = "12/14/2016";
-            object_aa[3, 1] = "Jane";
-            object_aa[4, 0] = "12/15/2016";
-            object_aa[4, 1] = "Jane";
-            object_aa[5, 0] = "12/16/2016";
-            object_aa[5, 1] = "Jane";
-            object_aa[6, 0] = "12/17/2016";
-            object_aa[6, 1] = "Kate";
-            object_aa[7, 0] = "Total";
-            object_aa[7, 1] = "ALL";
-            TextMatrix textMatrix = new TextMatrix(object_aa);
-            string[,] object_aa2 = new string[8, 3];
-            object_aa2[0, 0] = "Stock1";
-            object_aa2[0, 1] = "stock";
-            object_aa2[0, 2] = "t88";
-            object_aa2[1, 0] = "Stock2";
-            object_aa2[1, 1] = "stock";
-            object_aa2[1, 2] = "t88";
-            object_aa2[2, 0] = "Stock3";
-            object_aa2[2, 1] = "stock";
-            object_aa2[2, 2] = "t88";
-            object_aa2[3, 0] = "Commodity1";
-            object_aa2[3, 1] = "indx";
-            object_aa2[3, 2] = "t92";
-            object_aa2[4, 0] = "Commodity1";
-            object_aa2[4, 1] = "indx";
-            object_aa2[4, 2] = "t92";
-            object_aa2[5, 0] = "Commodity1";
-            object_aa2[5, 1] = "indx";
-            object_aa2[5, 2] = "t963";
-            object_aa2[6, 0] = "ALL";
-            object_aa2[6, 1] = "ALL";
-            object_aa2[6, 2] = "ALL";
-            object_aa2[7, 0] = "ALL";
-            object_aa2[7, 1] = "ALL";
-            object_aa2[7, 2] = "ALL";
-            TextMatrix textMatrix2 = new TextMatrix(object_aa2);
-            string[,] object_aa3 = new string[8, 2];
-            object_aa3[0, 0] = "Region1";
-            object_aa3[0, 1] = "East";
-            object_aa3[1, 0] = "Region2";
-            object_aa3[1, 1] = "East";
-            object_aa3[2, 0] = "Region3";
-            object_aa3[2, 1] = "East";
-            object_aa3[3, 0] = "Region4";
-            object_aa3[3, 1] = "West";
-            object_aa3[4, 0] = "Region5";
-            object_aa3[4, 1] = "West";
-            object_aa3[5, 0] = "Region6";
-            object_aa3[5, 1] = "West";
-            object_aa3[6, 0] = "Region7";
-            object_aa3[6, 1] = "Baltic";
-            object_aa3[7, 0] = "ALL";
-            object_aa3[7, 1] = "ALL";
-            TextMatrix textMatrix3 = new TextMatrix(object_aa3);
+            string[,] keyFigureCells = new string[8, 2];
+            keyFigureCells[0, 0] = "12/11/2016";
+            keyFigureCells[0, 1] = "John";
+            keyFigureCells[1, 0] = "12/12/2016";
+            keyFigureCells[1, 1] = "Jane";
+            keyFigureCells[2, 0] = "12/13/2016";
+            keyFigureCells[2, 1] = "Jane";
+            keyFigureCells[3, 0] = "12/14/2016";
+            keyFigureCells[3, 1] = "Jane";
+            keyFigureCells[4, 0] = "12/15/2016";
+            keyFigureCells[4, 1] = "Jane";
+            keyFigureCells[5, 0] = "12/16/2016";
+            keyFigureCells[5, 1] = "Jane";
+            keyFigureCells[6, 0] = "12/17/2016";
+            keyFigureCells[6, 1] = "Kate";
+            keyFigureCells[7, 0] = "Total";
+            keyFigureCells[7, 1] = "ALL";
+            TextMatrix keyFigureMatrix = new TextMatrix(keyFigureCells);
+            string[,] hAttributeCells = new string[8, 3];
+            hAttributeCells[0, 0] = "Stock1";
+            hAttributeCells[0, 1] = "stock";
+            hAttributeCells[0, 2] = "t88";
+            hAttributeCells[1, 0] = "Stock2";
+            hAttributeCells[1, 1] = "stock";
+            hAttributeCells[1, 2] = "t88";
+            hAttributeCells[2, 0] = "Stock3";
+            hAttributeCells[2, 1] = "stock";
+            hAttributeCells[2, 2] = "t88";
+            hAttributeCells[3, 0] = "Commodity1";
+            hAttributeCells[3, 1] = "indx";
+            hAttributeCells[3, 2] = "t92";
+            hAttributeCells[4, 0] = "Commodity1";
+            hAttributeCells[4, 1] = "indx";
+            hAttributeCells[4, 2] = "t92";
+            hAttributeCells[5, 0] = "Commodity1";
+            hAttributeCells[5, 1] = "indx";
+            hAttributeCells[5, 2] = "t963";
+            hAttributeCells[6, 0] = "ALL";
+            hAttributeCells[6, 1] = "ALL";
+            hAttributeCells[6, 2] = "ALL";
+            hAttributeCells[7, 0] = "ALL";
+            hAttributeCells[7, 1] = "ALL";
+            hAttributeCells[7, 2] = "ALL";
+            TextMatrix hAttributeMatrix = new TextMatrix(hAttributeCells);
+            string[,] iAttributeCells = new string[8, 2];
+            iAttributeCells[0, 0] = "Region1";
+            iAttributeCells[0, 1] = "East";
+            iAttributeCells[1, 0] = "Region2";
+            iAttributeCells[1, 1] = "East";
+            iAttributeCells[2, 0] = "Region3";
+            iAttributeCells[2, 1] = "East";
+            iAttributeCells[3, 0] = "Region4";
+            iAttributeCells[3, 1] = "West";
+            iAttributeCells[4, 0] = "Region5";
+            iAttributeCells[4, 1] = "West";
+            iAttributeCells[5, 0] = "Region6";
+            iAttributeCells[5, 1] = "West";
+            iAttributeCells[6, 0] = "Region7";
+            iAttributeCells[6, 1] = "Baltic";
+            iAttributeCells[7, 0] = "ALL";
+            iAttributeCells[7, 1] = "ALL";
+            TextMatrix iAttributeMatrix = new TextMatrix(iAttributeCells);
             // The order must follow HierarchyFieldsI, because index i in both arrays describes the
             // same hierarchy.
             this.HMatricesI = new TextMatrix[]
             {
-                textMatrix,
-                textMatrix2,
-                textMatrix3
+                keyFigureMatrix,
+                hAttributeMatrix,
+                iAttributeMatrix
             };
         }
         public bool IsEmpty
@@ -1046,20 +1042,20 @@ namespace SyleNor
 
                 // Names are lowercased to match the stored field names before the uniqueness and
                 // membership tests.
-                TextVector lowThfs = TextVector.ToLowerLetters(HFields);
+                TextVector lowerHFields = TextVector.ToLowerLetters(HFields);
 
-                if (TextVector.IsUnique(lowThfs) != true)
+                if (TextVector.IsUnique(lowerHFields) != true)
                 {
                     throw new Exception("HkeyFields should have only unique stirngs."
                                      + " Nothing was added.");
                 }//if
 
                 {
-                    bool bo9;
+                    bool allFound;
                     // Every hierarchy name must already be a field of this instance.
-                    TextVector.FindElementsInSet(lowThfs,
-                                                this.FieldNames, out bo9);
-                    if (bo9 != true)
+                    TextVector.FindElementsInSet(lowerHFields,
+                                                this.FieldNames, out allFound);
+                    if (allFound != true)
                     {
                         throw new Exception("HkeyFields should have elements,"
                              + " which already belong to FieldNames of "
@@ -1070,7 +1066,7 @@ namespace SyleNor
 
                 NumVector hierarchyInd;
                 NumVector levelInd;
-                string MErrMsg9;
+                string findMsg;
 
                 // When no hierarchy exists yet, the overlap tests are skipped. FindInHierarchies
                 // would reject an empty array anyway.
@@ -1079,23 +1075,23 @@ namespace SyleNor
                     // The loop stops before the last name, because only the leaf may be shared.
                     // For example, with [region, store] already present, [zone, store] is accepted
                     // but [store, shelf] is rejected.
-                    for (int i = 0; i < lowThfs.nLength - 1; i++)
+                    for (int i = 0; i < lowerHFields.nLength - 1; i++)
                     {
-                        if (FindInHierarchies(lowThfs[i],
+                        if (FindInHierarchies(lowerHFields[i],
                                this.HierarchyFieldsI, out hierarchyInd, out levelInd,
-                                  out MErrMsg9) == true)
+                                  out findMsg) == true)
                         {
                             throw new Exception("QWadfc=> HFields' strings must not be"
                                                    + " already present in other hierarchies.");
                         }//if
                     }
 
-                    int nhine;
-                    int nhfin;
+                    int existingHierarchyInd;
+                    int existingLevelInd;
                     // The new leaf may match an existing name only if that name is also a leaf
                     // there. HasChildLevel looks at the first hierarchy that contains the name.
-                    if (HasChildLevel(lowThfs[lowThfs.nLength - 1],
-                        this.HierarchyFieldsI, out nhine, out nhfin) == true)
+                    if (HasChildLevel(lowerHFields[lowerHFields.nLength - 1],
+                        this.HierarchyFieldsI, out existingHierarchyInd, out existingLevelInd) == true)
                     {
                         throw new Exception(
                             "QWadfc=> the last field already belongs to a certain"
@@ -1132,14 +1128,14 @@ namespace SyleNor
                 // their matrix.
                 if (this.HierarchyCount == 0)
                 {
-                    this.HierarchyFieldsI = new TextVector[] { new TextVector(lowThfs) };
+                    this.HierarchyFieldsI = new TextVector[] { new TextVector(lowerHFields) };
                     this.HMatricesI = new TextMatrix[] { new TextMatrix(HMatrix) };
                 }
                 else
                 {
                     List<TextVector> lstv = new List<TextVector>(
                         this.HierarchyFieldsI.ToArray());
-                    lstv.Add(lowThfs);
+                    lstv.Add(lowerHFields);
                     this.HierarchyFieldsI = lstv.ToArray();
 
                     List<TextMatrix> lstm = new List<TextMatrix>(
@@ -1296,12 +1292,12 @@ namespace SyleNor
             {
                 return FieldType.Undefined;
             }
-            bool tfsres;
-            int ntfound = TextVector.FindElementInSet(FieldName.ToLower(),
-                         this.FieldNames, out tfsres);
-            if (tfsres == true)
+            bool found;
+            int index = TextVector.FindElementInSet(FieldName.ToLower(),
+                         this.FieldNames, out found);
+            if (found == true)
             {
-                return this.FieldTypes[ntfound];
+                return this.FieldTypes[index];
             }
             return FieldType.Undefined;
         }
@@ -1433,11 +1429,11 @@ namespace SyleNor
             {
                 return false;
             }
-            bool tfsres;
+            bool found;
              // Only the found flag is used, and the index returned is ignored.
              Vector<string>.FindElementInSet<string>(FieldName.ToLower(),
-                         this.FieldNames, out tfsres);
-            if (tfsres == true)
+                         this.FieldNames, out found);
+            if (found == true)
             {
                 return true;
             }
@@ -1544,11 +1540,11 @@ namespace SyleNor
         }
 
         /// <summary>
-        /// scans the array TextVector[] and if value a
+        /// scans the array TextVector[] and if value
         /// is found returns the index vectors fv, lv and value: true.
         /// </summary>
         internal static bool FindInHierarchies(
-                                  string a, TextVector[] VectorSets,
+                                  string value, TextVector[] VectorSets,
                                           out NumVector fv, out NumVector lv,
                                                       out string msg)
         {
@@ -1578,7 +1574,7 @@ namespace SyleNor
                 for (int jj = 0; jj < VectorSets[ii].nLength; jj++)
                 {
                     // Exact, case-sensitive comparison; the argument is not lowercased here.
-                    if (a == VectorSets[ii][jj])
+                    if (value == VectorSets[ii][jj])
                     {
                         fvlist.Add(ii);
                         lvlist.Add(jj);
@@ -1606,13 +1602,13 @@ namespace SyleNor
         /// Returns field text values, possible for a given field.
         /// </summary>
         internal static TextVector GetFilteredChildren(string FieldName,
-                        MetaData md, TextVector FieldValues, out int wickedhierarchyind)
+                        MetaData md, TextVector FieldValues, out int hierarchyInd)
         {
             try
             {
                 // Stays 0 on every early return, which reads the same as hierarchy 0. It is only
                 // meaningful when a non-empty vector is returned from the search below.
-                wickedhierarchyind = 0;
+                hierarchyInd = 0;
                 if (FieldName == null || FieldName == "")
                 {
                     throw new Exception("RhqkmR=> Argument FieldName should not be null"
@@ -1662,10 +1658,10 @@ namespace SyleNor
                     return new TextVector(FieldName);
                 }//if
 
-                NumVector locfv, locfv2;
+                NumVector hierarchyInds, levelInds;
                 string MErrMsg;
                 if (MetaData.FindInHierarchies(FieldName,
-                       md.HierarchyFields, out locfv, out locfv2,
+                       md.HierarchyFields, out hierarchyInds, out levelInds,
                               out MErrMsg) == false)
                 {
                     return new TextVector();
@@ -1673,14 +1669,14 @@ namespace SyleNor
 
                 // A name found in several hierarchies gives an empty result. Only a leaf can be
                 // shared, and a leaf has no deeper levels.
-                if (locfv.nLength > 1)
+                if (hierarchyInds.nLength > 1)
                 {
                     return new TextVector();
                 }//if
 
-                int nwickedhierarchy = locfv[0];
-                wickedhierarchyind = nwickedhierarchy;
-                TextVector locvec = md.HierarchyFields[nwickedhierarchy];
+                int foundHierarchy = hierarchyInds[0];
+                hierarchyInd = foundHierarchy;
+                TextVector locvec = md.HierarchyFields[foundHierarchy];
 
                 List<string> result = new List<string>();
 
@@ -1688,7 +1684,7 @@ namespace SyleNor
                 // Collects the deeper levels that appear in FieldValues, in hierarchy order. For
                 // example, for [area, region, store] with FieldName "area" and FieldValues [store,
                 // region], the result is [region, store].
-                for (locind = locfv2[0] + 1; locind < locvec.nLength; locind++)
+                for (locind = levelInds[0] + 1; locind < locvec.nLength; locind++)
                 {
                     if (TextVector.IfValueFoundInSet(locvec[locind],
                        FieldValues, "RhqkmR") == true)
@@ -1715,32 +1711,32 @@ namespace SyleNor
         /// any hierarchy,if NO - return false.
         /// </summary>
         internal static bool HasChildLevel(string FieldName,
-                           TextVector[] hf, out int nhine, out int nhfin)
+                           TextVector[] hf, out int hierarchyInd, out int levelInd)
         {
-            NumVector locfv, locfv2;
+            NumVector hierarchyInds, levelInds;
             string MErrMsg;
 
             if (MetaData.FindInHierarchies(
                                           FieldName, hf,
-                                      out locfv, out locfv2, out MErrMsg) == true)
+                                      out hierarchyInds, out levelInds, out MErrMsg) == true)
             {
                 // True when the first hierarchy holding the name has levels after it, meaning the
                 // name is not a leaf there. For example, with [region, store], "region" gives true
-                // with nhfin 0, while "store" gives false.
-                if (locfv2[0] < hf[locfv[0]].nLength - 1)
+                // with levelInd 0, while "store" gives false.
+                if (levelInds[0] < hf[hierarchyInds[0]].nLength - 1)
                 {
-                    nhine = locfv[0];
-                    nhfin = locfv2[0];
+                    hierarchyInd = hierarchyInds[0];
+                    levelInd = levelInds[0];
                     return true;
                 }
-                nhine = 0;
-                nhfin = 0;
+                hierarchyInd = 0;
+                levelInd = 0;
                 return false;
             }
             else
             {
-                nhine = 0;
-                nhfin = 0;
+                hierarchyInd = 0;
+                levelInd = 0;
                 return false;
             }
         }
@@ -2039,13 +2035,13 @@ namespace SyleNor
                        HierarchyTable.NumAttribValues, 0), MatrixAlignment.nHorizontal);
 
                 NumVector indvec;
-                bool iIndIsBack;
+                bool allFound;
 
                 // indvec holds the column positions that SelectColumns uses to put the columns in
                 // the order of OrderedHierarchyFields.
                 Vector<string>.MapToIndices(OrderedHierarchyFields, hfields,
                                                            out indvec,
-                                                           out iIndIsBack);
+                                                           out allFound);
                 return TextMatrix.SelectColumns(resM, indvec);
             }//try
             catch (Exception exc)
@@ -2089,12 +2085,12 @@ namespace SyleNor
             {
                 TextVector locFields = md.HierarchyFields[hierarchyind];
 
-                bool tfsres;
+                bool found;
                 // The name is looked up in the given hierarchy only. A field of md outside that
                 // hierarchy throws below.
                 int ind = Vector<string>.FindElementInSet<string>(FieldName,
-                                                  locFields, out tfsres);
-                if (tfsres == false)
+                                                  locFields, out found);
+                if (found == false)
                 {
                     throw new Exception("GwjqfP=> strings in FieldName should"
                                           + " belong to metadata hierarchy");
@@ -2173,14 +2169,14 @@ namespace SyleNor
             TextVector Y = TextMatrix.ToVector(M,
                       MatrixAlignment.nVertical, nColFind);
 
-            bool tfsres;
+            bool found;
             NumVector ResInd;
             TextVector RestX;
 
             TextVector.FindElements(X, ComparisonOption.Equal,
-                Txt_to_find, out ResInd, out RestX, out tfsres);
+                Txt_to_find, out ResInd, out RestX, out found);
 
-            if (tfsres == false)
+            if (found == false)
                 return new TextVector();
 
             // Returns one value for every matching row, or an empty vector when none match.
@@ -2263,37 +2259,37 @@ namespace SyleNor
             {
                 throw new NullArgumentException();
             }
-            bool tBretnn;
-            NumVector NVintrn;
+            bool allKeysFound;
+            NumVector inputInd;
             NumVector keyInd;
-            // NVintrn gives the input columns for the key fields, in KeyFields order. The result
+            // inputInd gives the input columns for the key fields, in KeyFields order. The result
             // is false when some key field is not an input column.
-            tBretnn = MetaData.MatchIndices(InputFieldNames,
-                                             KeyFields, out NVintrn,
+            allKeysFound = MetaData.MatchIndices(InputFieldNames,
+                                             KeyFields, out inputInd,
                                                 out keyInd);
             // Category mode needs every key field in the input. Other modes go on with the key
             // fields that are present.
-            if (tBretnn == false && ContentType == MatchMode.Category)
+            if (allKeysFound == false && ContentType == MatchMode.Category)
             {
                 throw new MissingElementException();
             }//if
             // Used for every row when no key field appears among the input columns, because no
             // column can then rule out a selection.
-            NumVector docDets = new NumVector(0, 1, KeyElementList.Length);
-            NumVector[] dres = new NumVector[InputTextMatrix.nRows];
+            NumVector allSelections = new NumVector(0, 1, KeyElementList.Length);
+            NumVector[] result = new NumVector[InputTextMatrix.nRows];
             List<int> lsind = new List<int>();
             for (int i = 0; i < InputTextMatrix.nRows; i++)
             {
-                if (NVintrn.IsEmpty == true)
+                if (inputInd.IsEmpty == true)
                 {
-                    dres[i] = new NumVector(docDets);
+                    result[i] = new NumVector(allSelections);
                     continue;
                 }//if
 
-                TextVector locV = TextMatrix.ToVector(InputTextMatrix,
+                TextVector rowValues = TextMatrix.ToVector(InputTextMatrix,
                                                 MatrixAlignment.nHorizontal, i);
-                // locD holds the row's values in key field order.
-                TextVector locD = TextVector.SelectElements(locV, NVintrn);
+                // keyValues holds the row's values in key field order.
+                TextVector keyValues = TextVector.SelectElements(rowValues, inputInd);
 
                 lsind.Clear();
 
@@ -2314,15 +2310,15 @@ namespace SyleNor
 
                     // Selection j is listed when AllValuesFound accepts the row's key values
                     // against its sets. string_to_find is passed through as the wildcard value.
-                    if (TextVector.AllValuesFound(locD, Array.ConvertAll(keyInd.toArray, k => tv[k]),
+                    if (TextVector.AllValuesFound(keyValues, Array.ConvertAll(keyInd.toArray, k => tv[k]),
                                    string_to_find) == true)
                     {
                         lsind.Add(j);
                     }//if
                 }
-                dres[i] = new NumVector(lsind.ToArray());
+                result[i] = new NumVector(lsind.ToArray());
             }
-            return dres;
+            return result;
         }
 
         /// <summary>
@@ -2354,13 +2350,13 @@ namespace SyleNor
                 throw new NullArgumentException();
             }
 
-            bool tBretnn;
+            bool allKeysFound;
             NumVector inputInd;
             NumVector keyInd;
 
-            tBretnn = MetaData.MatchIndices(InputFieldNames,
+            allKeysFound = MetaData.MatchIndices(InputFieldNames,
                                                      KeyFields, out inputInd, out keyInd);
-            if (tBretnn == false && ContentType == MatchMode.Category)
+            if (allKeysFound == false && ContentType == MatchMode.Category)
             {
                 throw new MissingElementException();
             }//if
@@ -2371,7 +2367,7 @@ namespace SyleNor
                 return new NumVector(0, 1, KeyElementList.Length);
             }//if
 
-            TextVector V2 = TextVector.SelectElements(InputTextVector, inputInd);
+            TextVector keyValues = TextVector.SelectElements(InputTextVector, inputInd);
 
             List<int> lsind = new List<int>();
 
@@ -2389,7 +2385,7 @@ namespace SyleNor
                     throw new DimensionMismatchException();
                 }
 
-                if (TextVector.AllValuesFound(V2, Array.ConvertAll(keyInd.toArray, k => LocDetV[k]),
+                if (TextVector.AllValuesFound(keyValues, Array.ConvertAll(keyInd.toArray, k => LocDetV[k]),
                                     string_to_find) == true)
                 {
                     lsind.Add(i);
@@ -2533,7 +2529,7 @@ namespace SyleNor
             }//if
 
             Dictionary<string, TextVector> dict = new Dictionary<string, TextVector>();
-            List<string> issestr = new List<string>();
+            List<string> setNames = new List<string>();
 
             // Each field is resolved to a leaf name and a leaf value set.
             for (int i = 0; i < KeyVectorIn.nLength; i++)
@@ -2557,16 +2553,16 @@ namespace SyleNor
                     dict.Add(justDetName, actualcomp);
                     // Names keep the order of their first appearance, which gives a fixed output
                     // order for every row.
-                    issestr.Add(justDetName);
+                    setNames.Add(justDetName);
                 }
             }//for
 
-            VSetNames = new TextVector(issestr.ToArray());
-            DecomposedSet = new TextVector[issestr.Count];
+            VSetNames = new TextVector(setNames.ToArray());
+            DecomposedSet = new TextVector[setNames.Count];
 
-            for (int i = 0; i < issestr.Count; i++)
+            for (int i = 0; i < setNames.Count; i++)
             {
-                DecomposedSet[i] = dict[issestr[i]];
+                DecomposedSet[i] = dict[setNames[i]];
             }
         }
 
@@ -2592,9 +2588,9 @@ namespace SyleNor
                string MErrMsg;
                // Only the first hierarchy found is used. A non-leaf name belongs to one hierarchy
                // only, so that is its hierarchy.
-               bool comeback = MetaData.FindInHierarchies(InputFieldName,
+               bool found = MetaData.FindInHierarchies(InputFieldName,
                               KeyFields, out fv, out lv, out MErrMsg);
-               if (comeback == false)
+               if (found == false)
                {
                     TakeThisName = InputFieldName;
                     ReThisVector = new TextVector(new string[]{ InputFieldValue });
@@ -2650,15 +2646,15 @@ namespace SyleNor
             TextVector TheTextVec = TextMatrix.ToVector(M,
                             MatrixAlignment.nVertical, nColInd);
 
-            NumVector type;
+            NumVector rowInd;
             TextVector resvec;
-            bool tfsres;
+            bool found;
 
             TextVector.FindElements(TheTextVec, ComparisonOption.Equal,
-                              matchval, out type, out resvec, out tfsres);
+                              matchval, out rowInd, out resvec, out found);
 
             // A value missing from the column gives an empty set instead of throwing.
-            if (tfsres == false)
+            if (found == false)
             {
                 return new TextVector();
             }
@@ -2670,7 +2666,7 @@ namespace SyleNor
             // repeats. For example, rows (East, r1, s1), (East, r2, s2) and (West, r3, s3) with
             // column 0 and "East" give [s1, s2].
             return TextVector.Unique(TextVector.SelectElements(
-                                    TheResTextVec, type));
+                                    TheResTextVec, rowInd));
         }
 
         /// <summary>
@@ -2747,8 +2743,8 @@ namespace SyleNor
                 }//for i
             }
 
-            Dictionary<string, int> hierarchydict = new Dictionary<string, int>();
-            Dictionary<string, int> endvarsdict = new Dictionary<string, int>();
+            Dictionary<string, int> leafDict = new Dictionary<string, int>();
+            Dictionary<string, int> nonLeafDict = new Dictionary<string, int>();
 
             if (HFields != null &&
                  HFields.Length > 0)
@@ -2797,15 +2793,15 @@ namespace SyleNor
                         // level.
                         if (j < HFields[i].nLength - 1)
                         {
-                            if (hierarchydict.ContainsKey(locFieldName) ||
-                                 endvarsdict.ContainsKey(locFieldName))
+                            if (leafDict.ContainsKey(locFieldName) ||
+                                 nonLeafDict.ContainsKey(locFieldName))
                             {
                                 Msg = "iaZMlP=> Some FieldNames should not appear"
                                                + " in other parts of other hierarchies.";
                                 return false;
                             }//if
 
-                            endvarsdict.Add(locFieldName, i);
+                            nonLeafDict.Add(locFieldName, i);
                         }//if
 
                         // A leaf name must not be a non-leaf name elsewhere, but it may end
@@ -2813,15 +2809,15 @@ namespace SyleNor
                         // passes, while [[region, store], [store, shelf]] fails.
                         if (j == HFields[i].nLength - 1)
                         {
-                            if (endvarsdict.ContainsKey(locFieldName))
+                            if (nonLeafDict.ContainsKey(locFieldName))
                             {
                                 Msg = "iaZMlP=> Some FieldNames should not appear"
                                                + " in other parts of other hierarchies.";
                                 return false;
                             }//if
 
-                            if (hierarchydict.ContainsKey(locFieldName) == false)
-                                hierarchydict.Add(locFieldName, i);
+                            if (leafDict.ContainsKey(locFieldName) == false)
+                                leafDict.Add(locFieldName, i);
                         }//if
 
                         HFields[i][j] = locFieldName;
