@@ -2,8 +2,8 @@ using System;
 using System.Text;
 using System.Data;
 
-//#1 class for storing a matrix of attribute and key figure values
-//#1 for a given set of attribute and key figure fields
+// class for storing a matrix of attribute and key figure values
+// for a given set of attribute and key figure fields
 namespace SyleNor
 {
     public sealed partial class MatrixTable
@@ -150,11 +150,11 @@ namespace SyleNor
             {
                 string FName = ElementOrder[c].ToLower();
                 bool Found;
-                int t = Vector<string>.FindElementInSet(FName, textAttributeFields, out Found);
+                int TextCol = Vector<string>.FindElementInSet(FName, textAttributeFields, out Found);
                 bool IsText = Found;
-                int n = Vector<string>.FindElementInSet(FName, numAttributeFields, out Found);
+                int NumCol = Vector<string>.FindElementInSet(FName, numAttributeFields, out Found);
                 bool IsNum = Found;
-                int k = Vector<string>.FindElementInSet(FName, keyFigureFields, out Found);
+                int KeyCol = Vector<string>.FindElementInSet(FName, keyFigureFields, out Found);
                 object o = null;
                 try
                 {
@@ -163,11 +163,11 @@ namespace SyleNor
                     {
                         o = TableElements[r * nCols + c];
                         if (IsText)
-                            tm[r, t] = (string)o;
+                            tm[r, TextCol] = (string)o;
                         else if (IsNum)
-                            nm[r, n] = (int)o;
+                            nm[r, NumCol] = (int)o;
                         else
-                            km[r, k] = (double)o;
+                            km[r, KeyCol] = (double)o;
                     }
                 }
                 catch (Exception)
@@ -185,17 +185,17 @@ namespace SyleNor
                 keyData = km;
         }
 
-        internal void CopyFrom(MatrixTable a)
+        internal void CopyFrom(MatrixTable source)
         {
             // Each member is assigned directly and no new vectors or matrices are created, so this
-            // table and a end up referring to the same members.
-            textAttributeFields = a.textAttributeFields;
-            numAttributeFields = a.numAttributeFields;
-            keyFigureFields = a.keyFigureFields;
-            textData = a.textData;
-            numData = a.numData;
-            keyData = a.keyData;
-            metaStore = a.metaData;
+            // table and source end up referring to the same members.
+            textAttributeFields = source.textAttributeFields;
+            numAttributeFields = source.numAttributeFields;
+            keyFigureFields = source.keyFigureFields;
+            textData = source.textData;
+            numData = source.numData;
+            keyData = source.keyData;
+            metaStore = source.metaData;
         }
 
         public static MatrixTable CreateTableWithMatrices_A(TableFields TblFields, TextMatrix TextAttribValues,
@@ -362,16 +362,14 @@ namespace SyleNor
         /// </summary>
         public static MatrixTable CreateEmptyTable(TableFields TFields)
         {
-            MatrixTable a = new MatrixTable(TFields);
-            return a;
+            return new MatrixTable(TFields);
         }
 
         public static MatrixTable CloneTable(MatrixTable tbl)
         {
             try
             {
-                MatrixTable a = new MatrixTable(tbl);
-                return a;
+                return new MatrixTable(tbl);
             }
             catch (Exception ex)
             {
@@ -684,9 +682,9 @@ namespace SyleNor
 
             for (int i = 0; i < this.RowCount; i++)
             {
-                TableRow a = this.GetTableRow(i);
+                TableRow row = this.GetTableRow(i);
                 for (int j = 0; j < this.TextAttributeFields.nLength; j++)
-                    sb.Append(a.ReadTextValue(this.TextAttributeFields[j]) + " ");
+                    sb.Append(row.ReadTextValue(this.TextAttributeFields[j]) + " ");
 
                 FieldType ft;
                 for (int j = 0; j < this.NumAttributeFields.nLength; j++)
@@ -697,11 +695,11 @@ namespace SyleNor
                     switch (ft)
                     {
                         case FieldType.IntegerAttribute:
-                            sb.Append(a.ReadNumValue(this.NumAttributeFields[j]) + " ");
+                            sb.Append(row.ReadNumValue(this.NumAttributeFields[j]) + " ");
                             break;
                         case FieldType.DateAttribute:
                             sb.Append(DateFunctions.NumberToDateString(
-                                a.ReadNumValue(this.NumAttributeFields[j]))
+                                row.ReadNumValue(this.NumAttributeFields[j]))
                                 + " ");
                             break;
                         default:
@@ -710,7 +708,7 @@ namespace SyleNor
                 }
 
                 for (int j = 0; j < this.KeyFigureFields.nLength; j++)
-                    sb.Append(Math.Round(a.ReadKeyFigure(this.KeyFigureFields[j])
+                    sb.Append(Math.Round(row.ReadKeyFigure(this.KeyFigureFields[j])
                         , ResultRounding) + " ");
 
                 sb.AppendLine();
@@ -834,20 +832,20 @@ namespace SyleNor
             return FieldType.Undefined;
     }
 
-        internal bool HaveSameFields(MatrixTable a, bool IgnoreFieldOrder = true)
+        internal bool HaveSameFields(MatrixTable other, bool IgnoreFieldOrder = true)
         {
-            if (this.IsEmpty && a.IsEmpty)
+            if (this.IsEmpty && other.IsEmpty)
                 return true;
 
             // A column count mismatch is rejected before the three groups are fetched and
             // compared.
-            if (this.ColumnNames.nLength != a.ColumnNames.nLength)
+            if (this.ColumnNames.nLength != other.ColumnNames.nLength)
                 return false;
             TextVector Attrib1, Date1, KeyFig1;
             this.GetFieldNames(out Attrib1, out Date1, out KeyFig1);
 
             TextVector Attrib2, Date2, KeyFig2;
-            a.GetFieldNames(out Attrib2, out Date2, out KeyFig2);
+            other.GetFieldNames(out Attrib2, out Date2, out KeyFig2);
 
             // Each group is compared on its own, so the same field name held as a text attribute
             // in one table and a numeric one in the other makes the tables differ.
@@ -863,18 +861,18 @@ namespace SyleNor
             return tbl1.HaveSameFields(tbl2, IgnoreFieldOrder);
         }
 
-        internal bool HaveSameFieldsAsRow(TableRow a, bool IgnoreFieldOrder = true)
+        internal bool HaveSameFieldsAsRow(TableRow row, bool IgnoreFieldOrder = true)
         {
-            if (this.IsEmpty && a.IsEmpty)
+            if (this.IsEmpty && row.IsEmpty)
                 return true;
 
-            if (this.ColumnNames.nLength != a.ColumnNames.nLength)
+            if (this.ColumnNames.nLength != row.ColumnNames.nLength)
                 return false;
             TextVector Attrib1, Date1, KeyFig1;
             this.GetFieldNames(out Attrib1, out Date1, out KeyFig1);
 
             TextVector Attrib2, Date2, KeyFig2;
-            a.GetColumnGroups(out Attrib2, out Date2, out KeyFig2);
+            row.GetColumnGroups(out Attrib2, out Date2, out KeyFig2);
 
             if (Vector<string>.IsEqual(Attrib1, Attrib2, IgnoreFieldOrder) && Vector<string>.IsEqual(Date1, Date2, IgnoreFieldOrder)
                 && Vector<string>.IsEqual(KeyFig1, KeyFig2, IgnoreFieldOrder))
@@ -888,11 +886,11 @@ namespace SyleNor
             return tbl.HaveSameFieldsAsRow(trow, IgnoreFieldOrder);
         }
 
-        internal bool HasField(string a)
+        internal bool HasField(string FieldName)
         {
             // Goes through GetFieldType, so a null or empty name throws instead of returning
             // false.
-            if (this.GetFieldType(a) == FieldType.Undefined)
+            if (this.GetFieldType(FieldName) == FieldType.Undefined)
                 return false;
             else
                 return true;
