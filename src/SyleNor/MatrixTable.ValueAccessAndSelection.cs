@@ -75,7 +75,7 @@ namespace SyleNor
             tbl.SetFieldValue(FieldName, RowInd, FieldValue);
         }
 
-        // text setters
+        // text getters and setters
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string GetTextAttribValue(string TextAttribName, int RowInd)
         {
@@ -86,10 +86,10 @@ namespace SyleNor
                     throw new Exception("GetTextAttribValue: Error 1.");
 
                 TextAttribName = TextAttribName.ToLower();
-                int f; bool found;
-                // This lookup against all column names only confirms the column exists; f is
+                int cind; bool found;
+                // This lookup against all column names only confirms the column exists; cind is
                 // replaced below by its position among the text attributes.
-                f = Vector<string>.FindElementInSet(TextAttribName, this.ColumnNames, out found);
+                cind = Vector<string>.FindElementInSet(TextAttribName, this.ColumnNames, out found);
                 if (found == false)
                     throw new Collections2.ColumnNotFoundException();
                 if ((RowInd < 0) || (RowInd > this.RowCount - 1))
@@ -103,14 +103,14 @@ namespace SyleNor
                     throw new Exception("GetTextAttribValue: Error 3.");
                 // textData columns follow the order of the text attribute names, not the full
                 // column list, so the index must come from this subset.
-                f = Vector<string>.FindElementInSet(TextAttribName, TextAttributeFields, out found);
+                cind = Vector<string>.FindElementInSet(TextAttribName, TextAttributeFields, out found);
                 if (found == false)
                    throw new Exception("GetTextAttribValue: Error 4. Text attribute name can't be located.");
             
                
                 // If the text attributes are "name" and "region", then "region" reads textData
                 // column 1, whatever its place among all columns.
-                return (this.textData[RowInd, f]);
+                return (this.textData[RowInd, cind]);
             }
             catch (Exception e)
             {
@@ -130,19 +130,19 @@ namespace SyleNor
                 if ((TextAttribName == null) || (TextAttribName == ""))
                     throw new Exception("SetTextAttribValue: Error 1.");
             
-                TextVector f = this.textAttributeFields;
-                if (f.IsEmpty == true)
+                TextVector TextAttributes = this.textAttributeFields;
+                if (TextAttributes.IsEmpty == true)
                     throw new Exception("SetTextAttribValue: Error 2.");
                 TextAttribName = TextAttribName.ToLower();
                 bool found;
                 // The column index is the name's position among the text attribute names, matching
                 // the column order of textData.
-                int t = Vector<string>.FindElementInSet(TextAttribName, f, out found);
+                int cind = Vector<string>.FindElementInSet(TextAttribName, TextAttributes, out found);
                 if (found == false)
                     throw new Exception("SetTextAttribValue: Error 4. Text attribute name can't be located.");
 
                
-                this.textData[RowInd, t] = TextAttribValue;
+                this.textData[RowInd, cind] = TextAttribValue;
             }
             catch (Exception e)
             {
@@ -156,7 +156,7 @@ namespace SyleNor
             tbl.WriteTextAttrib(TextAttribName, RowInd, TextAttribValue);
         }
 
-        // numeric setters
+        // numeric getters and setters
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public int GetNumAttribValue(string NumAttribName, int RowInd)
         {
@@ -167,10 +167,10 @@ namespace SyleNor
                     throw new Exception("GetNumAttribValue: Error 1.");
 
                 NumAttribName = NumAttribName.ToLower();
-                int f; bool found;
+                int cind; bool found;
                 // This lookup only confirms the column exists; the index used for numData comes
                 // from the numeric subset below.
-                f = Vector<string>.FindElementInSet(NumAttribName, ColumnNames, out found);
+                cind = Vector<string>.FindElementInSet(NumAttribName, ColumnNames, out found);
                 if (found == false)
                     throw new Exception("GetNumAttribValue: Error 2.");
                 if ((RowInd < 0) || (RowInd > RowCount - 1))
@@ -182,13 +182,13 @@ namespace SyleNor
                 GetFieldNames(out TextAttributeFields, out NumAttributeFields, out KeyFigures);
                 if (NumAttributeFields.IsEmpty == true)
                     throw new Exception("GetNumAttribValue: Error 4.");
-                f = Vector<string>.FindElementInSet(NumAttribName, NumAttributeFields, out found);
+                cind = Vector<string>.FindElementInSet(NumAttribName, NumAttributeFields, out found);
                 if (found == false)
                    throw new Exception("GetNumAttribValue: Error 5. Numeric attribute name can't be located.");
                 
-                // numData column f is the f-th numeric attribute name, so integer and date columns
-                // are counted together.
-                return(this.numData[RowInd, f]);
+                // numData column cind is the cind-th numeric attribute name, so integer and date
+                // columns are counted together.
+                return(this.numData[RowInd, cind]);
             }
             catch (Exception e)
             {
@@ -212,12 +212,12 @@ namespace SyleNor
                 bool found;
                 // The index is taken within the numeric attribute names, which is how numData
                 // columns are ordered.
-                int f = Vector<string>.FindElementInSet(NumAttribName, this.NumAttributeFields, out found);
+                int cind = Vector<string>.FindElementInSet(NumAttribName, this.NumAttributeFields, out found);
                 if (found == false)
                     throw new Exception("SetNumAttribValue: Error 3. Numeric attribute name can't be located.");
 
                
-                this.numData[RowInd, f] = NumAttribValue;
+                this.numData[RowInd, cind] = NumAttribValue;
             }
             catch (Exception e)
             {
@@ -231,7 +231,7 @@ namespace SyleNor
             tbl.WriteNumAttrib(NumAttribName, RowInd, NumAttribValue);
         }
 
-        // key figure setter
+        // key figure getters and setters
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public double GetKeyFigValue(string KeyFigName, int RowInd)
         {
@@ -243,8 +243,8 @@ namespace SyleNor
 
                 // Lower-cased like the text and numeric getters and SetKeyFigValue.
                 KeyFigName = KeyFigName.ToLower();
-                int f; bool found;
-                f = Vector<string>.FindElementInSet(KeyFigName, this.ColumnNames, out found);
+                int cind; bool found;
+                cind = Vector<string>.FindElementInSet(KeyFigName, this.ColumnNames, out found);
                 if (found == false)
                     throw new Exception("GetKeyFigValue: Error 2.");
                 if ((RowInd < 0) || (RowInd > this.RowCount - 1))
@@ -253,16 +253,16 @@ namespace SyleNor
                 TextVector NumAttributeFields;
                 TextVector TextAttributeFields;
                 TextVector KeyFigures;
-                GetFieldNames(out NumAttributeFields, out TextAttributeFields, out KeyFigures);
+                GetFieldNames(out TextAttributeFields, out NumAttributeFields, out KeyFigures);
                 if (KeyFigures.IsEmpty == true)
                     throw new Exception("GetKeyFigValue: Error 4.");
-                f = Vector<string>.FindElementInSet(KeyFigName, KeyFigures, out found);
+                cind = Vector<string>.FindElementInSet(KeyFigName, KeyFigures, out found);
                 if (found == false)
                     throw new Exception("GetKeyFigValue: Error 5. Key figure name can't be located.");
 
-                // keyData column f is the f-th key figure name, not the column's position in the
-                // full list.
-                return (this.keyData[RowInd, f]);
+                // keyData column cind is the cind-th key figure name, not the column's position in
+                // the full list.
+                return (this.keyData[RowInd, cind]);
             }
             catch (Exception e)
             {
@@ -284,11 +284,11 @@ namespace SyleNor
                     throw new Exception("SetKeyFigValue: Error 2.");
                 KeyFigName = KeyFigName.ToLower();
                 bool found;
-                int k = Vector<string>.FindElementInSet(KeyFigName, KeyFigures, out found);
+                int cind = Vector<string>.FindElementInSet(KeyFigName, KeyFigures, out found);
                 if (found == false)
                     throw new Exception("SetKeyFigValue: Error 3. Key figure name can't be located.");
 
-                this.keyData[RowInd, k] = KeyFigValue;
+                this.keyData[RowInd, cind] = KeyFigValue;
             }
             catch (Exception e)
             {
@@ -403,9 +403,7 @@ namespace SyleNor
 
             // The row carries this table's full field set, so its three vectors line up with the
             // names in tableFields.
-            TableRow tblrow = new TableRow(tableFields, TextAttribValues, NumAttribValues, KeyFigValues);
-          
-            return (tblrow);
+            return new TableRow(tableFields, TextAttribValues, NumAttribValues, KeyFigValues);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -508,8 +506,7 @@ namespace SyleNor
                 // mixes types is regrouped.
                 TableFields tblfields = new TableFields(TextAttribNames, NumAttribNames, KeyFigureNames, metaData);
 
-                MatrixTable tbl = new MatrixTable(tblfields,  TextAttribValues, NumAttribValues, KeyFigValues);
-                return tbl;
+                return new MatrixTable(tblfields,  TextAttribValues, NumAttribValues, KeyFigValues);
             }
             catch (Exception e)
             {
@@ -520,8 +517,7 @@ namespace SyleNor
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static MatrixTable SelectColumns(MatrixTable tbl, TextVector ColumnNames)
         {
-            MatrixTable tbl2 = tbl.SelectColumns(ColumnNames);
-            return tbl2;
+            return tbl.SelectColumns(ColumnNames);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -552,8 +548,8 @@ namespace SyleNor
                 if ((ExclColumnName == null) || (ExclColumnName == ""))
                     throw new Exception("ExcludeColumns static method: Error 2.");
                 // The single name is wrapped in a one-element vector to reuse the list version.
-                TextVector v = TextVector.CreateVectorWithElements(new string[] { ExclColumnName });
-                return (MatrixTable.ExcludeColumns(tbl, v));
+                TextVector ExclColumnNames = TextVector.CreateVectorWithElements(new string[] { ExclColumnName });
+                return (MatrixTable.ExcludeColumns(tbl, ExclColumnNames));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -594,8 +590,7 @@ namespace SyleNor
                     KeyFigValues = KeyMatrix.SelectRows(this.keyData, RowIndices);
 
                 // The result keeps this table's field set, since only rows change.
-                MatrixTable tbl = new MatrixTable(tableFields, TextAttribValues, NumAttribValues, KeyFigValues);
-                return tbl;
+                return new MatrixTable(tableFields, TextAttribValues, NumAttribValues, KeyFigValues);
             }
             catch (Exception e)
             {
@@ -610,8 +605,7 @@ namespace SyleNor
             if ((tbl == null) || (tbl.IsEmpty == true))
                 throw new Exception("SelectRows static method: Error 1.");
             
-            MatrixTable tbl2 = tbl.SelectRows(RowIndices);
-            return tbl2;
+            return tbl.SelectRows(RowIndices);
         } 
 
         // -----------------------------------------------------------
@@ -634,8 +628,7 @@ namespace SyleNor
            
                 if ((tbl == null) || (tbl.IsEmpty == true))
                     throw new Exception("PartitionTable: Error 1.");
-                MatrixTable mtbl2 = tbl.Partition(ColumnNames, RowIndices);
-                return (mtbl2);
+                return tbl.Partition(ColumnNames, RowIndices);
             
         }
 
@@ -725,7 +718,7 @@ namespace SyleNor
                 TextVector NumAttributeFields;
                 TextVector TextAttributeFields;
                 TextVector KeyFigures;
-                GetFieldNames(out NumAttributeFields, out TextAttributeFields, out KeyFigures);
+                GetFieldNames(out TextAttributeFields, out NumAttributeFields, out KeyFigures);
                 if (KeyFigures.IsEmpty == true)
                     throw new Exception("GetColumn_KeyFigure: Error 2.");
                 int cind;
