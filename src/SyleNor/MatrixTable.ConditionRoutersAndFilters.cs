@@ -130,10 +130,10 @@ namespace SyleNor
                     throw new Exception(MessageCatalog.MessageLookup.GetString(142004));
                 }
 
-                // The cast to object makes this a reference comparison: both tables must carry the
-                // very same metadata instance, not just equal contents. An empty AssocTbl skips
-                // this check and is ignored later.
-                if (AssocTbl != null && !AssocTbl.IsEmpty && (object)BaseTbl.metaData != (object)AssocTbl.metaData)
+                // This is a reference comparison: both tables must carry the very same metadata
+                // instance, not just equal contents. An empty AssocTbl skips this check and is
+                // ignored later.
+                if (AssocTbl != null && !AssocTbl.IsEmpty && BaseTbl.metaData != AssocTbl.metaData)
                 {
                     throw new Exception(MessageCatalog.MessageLookup.GetString(142400));
                 }
@@ -319,7 +319,7 @@ namespace SyleNor
                     throw new Exception(MessageCatalog.MessageLookup.GetString(146194));
                 }
 
-                if (AssocTbl != null && !AssocTbl.IsEmpty && (object)BaseTbl.metaData != (object)AssocTbl.metaData)
+                if (AssocTbl != null && !AssocTbl.IsEmpty && BaseTbl.metaData != AssocTbl.metaData)
                 {
                     throw new Exception(MessageCatalog.MessageLookup.GetString(146594));
                 }
@@ -441,7 +441,7 @@ namespace SyleNor
                 {
                     if (HitRows[i] != null && HitRows[i].Count != 0)
                     {
-                        NumVector TmpNumVector = new NumVector(HitRows[i].ToArray());
+                        NumVector GroupRows = new NumVector(HitRows[i].ToArray());
                         if (FirstMatchOnly)
                         {
                             // With FirstMatchOnly each row goes only to the first group, in
@@ -449,14 +449,14 @@ namespace SyleNor
                             // not yet claimed, and the rows a group takes are removed from it.
                             // Example: HitRows[0] = {1, 2} and HitRows[1] = {2, 3} give the groups
                             // {1, 2} and {3}. Without the flag, row 2 is transformed twice.
-                            TmpNumVector = NumVector.Intersection(TmpNumVector, FirstMatchedIndices);
-                            FirstMatchedIndices = NumVector.SetDifference(FirstMatchedIndices, TmpNumVector);
+                            GroupRows = NumVector.Intersection(GroupRows, FirstMatchedIndices);
+                            FirstMatchedIndices = NumVector.SetDifference(FirstMatchedIndices, GroupRows);
                         }
                         // A group whose rows were all claimed by earlier groups ends up empty and
                         // is skipped, so its function is never called.
-                        if (!TmpNumVector.IsEmpty)
+                        if (!GroupRows.IsEmpty)
                         {
-                            MatrixTable BaseTbl2 = BaseTbl.SelectRows(TmpNumVector);
+                            MatrixTable GroupTbl = BaseTbl.SelectRows(GroupRows);
 
                             if (MyMatrixFuncList.Length == 1)
                             {
@@ -478,7 +478,7 @@ namespace SyleNor
                                 MyOtherArgs = OtherParametersList[i];
                             }
 
-                            LocalResult = TransformSubMatricesCore(BaseTbl2, NumAttributesIn, KeyFiguresIn, NumAttributesOut, KeyFiguresOut, MyMatrixFunc, MyOtherArgs);
+                            LocalResult = TransformSubMatricesCore(GroupTbl, NumAttributesIn, KeyFiguresIn, NumAttributesOut, KeyFiguresOut, MyMatrixFunc, MyOtherArgs);
 
                             // The associated row's columns are added beside the result columns, so
                             // any shared column name is rejected before appending.
@@ -597,15 +597,15 @@ namespace SyleNor
                 {
                     if (HitRows[i] != null && HitRows[i].Count != 0)
                     {
-                        NumVector TmpNumVector = new NumVector(HitRows[i].ToArray());
+                        NumVector GroupRows = new NumVector(HitRows[i].ToArray());
                         if (FirstMatchOnly)
                         {
-                            TmpNumVector = NumVector.Intersection(TmpNumVector, FirstMatchedIndices);
-                            FirstMatchedIndices = NumVector.SetDifference(FirstMatchedIndices, TmpNumVector);
+                            GroupRows = NumVector.Intersection(GroupRows, FirstMatchedIndices);
+                            FirstMatchedIndices = NumVector.SetDifference(FirstMatchedIndices, GroupRows);
                         }
-                        if (!TmpNumVector.IsEmpty)
+                        if (!GroupRows.IsEmpty)
                         {
-                            MatrixTable BaseTbl2 = BaseTbl.SelectRows(TmpNumVector);
+                            MatrixTable GroupTbl = BaseTbl.SelectRows(GroupRows);
 
                             if (MyMatrixFuncList.Length == 1)
                             {
@@ -628,7 +628,7 @@ namespace SyleNor
                             // Each group is transformed over MyTableFields by
                             // TransformSubTablesCore, instead of by separate input and output
                             // field lists.
-                            LocalResult = TransformSubTablesCore(BaseTbl2, MyTableFields, MyMatrixFunc, MyOtherArgs);
+                            LocalResult = TransformSubTablesCore(GroupTbl, MyTableFields, MyMatrixFunc, MyOtherArgs);
 
                             if (!LocalResult.IsEmpty && AssocTbl != null && !TextVector.Intersection(AssocTbl.ColumnNames, LocalResult.ColumnNames).IsEmpty)
                             {
@@ -705,7 +705,7 @@ namespace SyleNor
                 }
 
                 // Reference comparison: both tables must share the same metadata instance.
-                if ((object)BaseTbl.metaData != (object)CondTbl.metaData)
+                if (BaseTbl.metaData != CondTbl.metaData)
                 {
                     throw new Exception(MessageCatalog.MessageLookup.GetString(150754));
                 }
@@ -724,14 +724,14 @@ namespace SyleNor
                 // The joker settings are passed through unchanged to ComputeRowMatches.
                 BaseTbl.ComputeRowMatches(CondTable, out numHitRows, out textHitRows, JokerMatchesAllvalues, TextJoker, NumJoker);
 
-                NumVector TmpVector = new NumVector();
+                NumVector RowIndices = new NumVector();
                 // The hits of all condition rows are united, so a base row is kept if any one
                 // condition row matches it.
                 for (int i = 0; i < numHitRows.Length; i++)
                 {
                     if (numHitRows[i] != null && numHitRows[i].Count != 0)
                     {
-                        TmpVector = NumVector.Union(TmpVector, new NumVector(numHitRows[i].ToArray()));
+                        RowIndices = NumVector.Union(RowIndices, new NumVector(numHitRows[i].ToArray()));
                     }
                 }
 
@@ -739,10 +739,10 @@ namespace SyleNor
                 {
                     // The complement is taken over all row positions. Example: with five rows and
                     // rows 1 and 3 matched, rows 0, 2 and 4 are kept.
-                    TmpVector = NumVector.SetDifference(NumVector.CreateSequenceVector(0, 1, BaseTbl.RowCount), TmpVector);
+                    RowIndices = NumVector.SetDifference(NumVector.CreateSequenceVector(0, 1, BaseTbl.RowCount), RowIndices);
                 }
 
-                return BaseTbl.SelectRows(TmpVector);
+                return BaseTbl.SelectRows(RowIndices);
             }
             catch (Exception MyEx)
             {
@@ -789,7 +789,7 @@ namespace SyleNor
                     throw new Exception(MessageCatalog.MessageLookup.GetString(151352));
                 }
 
-                if ((object)BaseTbl.metaData != (object)CondTbl.metaData)
+                if (BaseTbl.metaData != CondTbl.metaData)
                 {
                     throw new Exception(MessageCatalog.MessageLookup.GetString(151536));
                 }
@@ -803,23 +803,23 @@ namespace SyleNor
                 MatrixTable CondTable = CondTbl.SelectColumns(SelectedFields);
                 System.Collections.Generic.List<int>[] numHitRows, textHitRows;
                 BaseTbl.ComputeRowMatches(CondTable, out numHitRows, out textHitRows, JokerMatchesAllvalues, TextJoker, NumJoker);
-                NumVector TmpVector = new NumVector();
+                NumVector RowIndices = new NumVector();
                 for (int i = 0; i < numHitRows.Length; i++)
                 {
                     if (numHitRows[i] != null && numHitRows[i].Count != 0)
                     {
-                        TmpVector = NumVector.Union(TmpVector, new NumVector(numHitRows[i].ToArray()));
+                        RowIndices = NumVector.Union(RowIndices, new NumVector(numHitRows[i].ToArray()));
                     }
                 }
 
                 if (ExcludeMatchedRows)
                 {
-                    TmpVector = NumVector.SetDifference(NumVector.CreateSequenceVector(0, 1, BaseTbl.RowCount), TmpVector);
+                    RowIndices = NumVector.SetDifference(NumVector.CreateSequenceVector(0, 1, BaseTbl.RowCount), RowIndices);
                 }
 
                 // The positions refer to rows of this table; with ExcludeMatchedRows they are the
                 // unmatched ones.
-                return TmpVector;
+                return RowIndices;
             }
             catch (Exception MyEx)
             {
