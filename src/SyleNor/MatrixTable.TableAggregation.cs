@@ -83,7 +83,7 @@ namespace SyleNor
                 // to it.
                 if (!this.ColumnNames.IsEmpty)
                 {
-                    int UN_RowCount = this.RowCount;
+                    int nRows = this.RowCount;
 
                     TextMatrix TextMtx = new TextMatrix();
                     NumMatrix NumMtx = new NumMatrix();
@@ -95,8 +95,8 @@ namespace SyleNor
                     {
                         // Every row gets the same values. With 3 rows and values ["A", "B"], the
                         // matrix is 3 x 2 and each row reads A, B.
-                        TextMtx = new TextMatrix(UN_RowCount, TextAttribValues.nLength);
-                        for (int i = 0; i < UN_RowCount; i++)
+                        TextMtx = new TextMatrix(nRows, TextAttribValues.nLength);
+                        for (int i = 0; i < nRows; i++)
                         {
                             for (int j = 0; j < TextAttribValues.nLength; j++)
                             {
@@ -106,8 +106,8 @@ namespace SyleNor
                     }
                     if (!NumAttribValues.IsEmpty)
                     {
-                        NumMtx = new NumMatrix(UN_RowCount, NumAttribValues.nLength);
-                        for (int i = 0; i < UN_RowCount; i++)
+                        NumMtx = new NumMatrix(nRows, NumAttribValues.nLength);
+                        for (int i = 0; i < nRows; i++)
                         {
                             for (int j = 0; j < NumAttribValues.nLength; j++)
                             {
@@ -118,8 +118,8 @@ namespace SyleNor
                     }
                     if (!KeyFigValues.IsEmpty)
                     {
-                        KeyMtx = new KeyMatrix(UN_RowCount, KeyFigValues.nLength);
-                        for (int i = 0; i < UN_RowCount; i++)
+                        KeyMtx = new KeyMatrix(nRows, KeyFigValues.nLength);
+                        for (int i = 0; i < nRows; i++)
                         {
                             for (int j = 0; j < KeyFigValues.nLength; j++)
                             {
@@ -184,7 +184,7 @@ namespace SyleNor
                 }
 
                 NumVector RefKeys, RefValues;
-                MatrixTable TblFree = GetUniqueRows(out RefKeys, out RefValues);
+                MatrixTable UniqueRowsTbl = GetUniqueRows(out RefKeys, out RefValues);
 
                 TextVector TextAttribNames, NumAttribNames, KeyFigNames;
                 GetFieldNames(out TextAttribNames, out NumAttribNames, out KeyFigNames);
@@ -192,7 +192,7 @@ namespace SyleNor
                 // returned as they are.
                 if (KeyFigNames.IsEmpty)
                 {
-                    return TblFree;
+                    return UniqueRowsTbl;
                 }
                 // Options are matched by position: entry j applies to key figure j in the
                 // KeyFigNames order. That is the order in which the array is handed to
@@ -222,15 +222,14 @@ namespace SyleNor
                         AggrOptPerKeyFigArray[j] = DefaultAggregateOpt;
                     }
                 }
-                KeyMatrix KeyMtx = this.keyData;
                 // AggregateMatrix_Multiple returns one row per group in RefKeys, which matches the rows of
-                // TblFree. The result has one row per group, not one per input row. Example:
+                // UniqueRowsTbl. The result has one row per group, not one per input row. Example:
                 // RefKeys [0, 1, 0] and Sales [5, 7, 3] with nSum give two rows, 8 and 7.
-                KeyMatrix newvalsKeyMtx = KeyMatrix.AggregateMatrix_Multiple(KeyMtx, RefKeys, AggrOptPerKeyFigArray);
+                KeyMatrix newvalsKeyMtx = KeyMatrix.AggregateMatrix_Multiple(this.keyData, RefKeys, AggrOptPerKeyFigArray);
 
                 TableFields newTblFields = new TableFields(new TextVector(), new TextVector(), KeyFigNames, metaData);
                 MatrixTable newvalsTbl = new MatrixTable(newTblFields, new TextMatrix(), new NumMatrix(), newvalsKeyMtx);
-                return TblFree.AppendColumns(newvalsTbl);
+                return UniqueRowsTbl.AppendColumns(newvalsTbl);
             }
             catch (Exception e)
             {
@@ -283,30 +282,30 @@ namespace SyleNor
                 }
 
                 NumVector RefKeys, RefValues;
-                MatrixTable TblFree = GetUniqueRows(out RefKeys, out RefValues);
+                MatrixTable UniqueRowsTbl = GetUniqueRows(out RefKeys, out RefValues);
 
                 TextVector TextAttribNames, NumAttribNames, KeyFigNames;
                 GetFieldNames(out TextAttribNames, out NumAttribNames, out KeyFigNames);
                 if (KeyFigNames.IsEmpty)
                 {
-                    return TblFree;
+                    return UniqueRowsTbl;
                 }
 
                 // This uses the same positional matching as the option variant: entry j is the
                 // function for key figure j. A null or empty dictionary gives every key figure the
                 // default function.
-                AggregateVector[] AggrOptPerKeyFigArray = new AggregateVector[KeyFigNames.nLength];
+                AggregateVector[] AggrFuncPerKeyFigArray = new AggregateVector[KeyFigNames.nLength];
                 if (AggrFuncPerKeyFig != null && AggrFuncPerKeyFig.Count > 0)
                 {
                     for (int j = 0; j < KeyFigNames.nLength; j++)
                     {
                         if (AggrFuncPerKeyFig.ContainsKey(KeyFigNames[j]))
                         {
-                            AggrOptPerKeyFigArray[j] = AggrFuncPerKeyFig[KeyFigNames[j]];
+                            AggrFuncPerKeyFigArray[j] = AggrFuncPerKeyFig[KeyFigNames[j]];
                         }
                         else
                         {
-                            AggrOptPerKeyFigArray[j] = AggrFunc;
+                            AggrFuncPerKeyFigArray[j] = AggrFunc;
                         }
                     }
                 }
@@ -314,16 +313,15 @@ namespace SyleNor
                 {
                     for (int j = 0; j < KeyFigNames.nLength; j++)
                     {
-                        AggrOptPerKeyFigArray[j] = AggrFunc;
+                        AggrFuncPerKeyFigArray[j] = AggrFunc;
                     }
                 }
 
-                KeyMatrix KeyMtx = this.keyData;
-                KeyMatrix newvalsKeyMtx = KeyMatrix.AggregateMatrix__Multiple(KeyMtx, RefKeys, AggrOptPerKeyFigArray);
+                KeyMatrix newvalsKeyMtx = KeyMatrix.AggregateMatrix__Multiple(this.keyData, RefKeys, AggrFuncPerKeyFigArray);
 
                 TableFields newTblFields = new TableFields(new TextVector(), new TextVector(), KeyFigNames, metaData);
                 MatrixTable newvalsTbl = new MatrixTable(newTblFields, new TextMatrix(), new NumMatrix(), newvalsKeyMtx);
-                return TblFree.AppendColumns(newvalsTbl);
+                return UniqueRowsTbl.AppendColumns(newvalsTbl);
             }
             catch (Exception e)
             {
@@ -403,15 +401,15 @@ namespace SyleNor
                 // Key figures that are not listed in AggrKeyFiguresIncl are removed along with the
                 // excluded attributes. An empty include list therefore removes every key figure,
                 // and the result holds only the unique rows of the remaining columns.
-                TextVector tAtts = TextVector.SetDifference(Tbl.KeyFigureFields, AggrKeyFiguresIncl);
+                TextVector KeyFiguresExcl = TextVector.SetDifference(Tbl.KeyFigureFields, AggrKeyFiguresIncl);
 
-                TextVector FieldNamesBaseTbl = TextVector.AppendVectors(AggrTextAttributesExcl, AggrNumAttributesExcl, tAtts);
+                TextVector FieldNamesBaseTbl = TextVector.AppendVectors(AggrTextAttributesExcl, AggrNumAttributesExcl, KeyFiguresExcl);
                 // Example: columns Region, Product, Year, Sales and Cost, with Product excluded
                 // and only Sales included. Product and Cost are removed, then Sales is aggregated
                 // over the unique combinations of Region and Year.
-                MatrixTable Tbl_BaseWithoutKeyFigs = Tbl.ExcludeColumns(FieldNamesBaseTbl);
+                MatrixTable RemainingTbl = Tbl.ExcludeColumns(FieldNamesBaseTbl);
 
-                return Tbl_BaseWithoutKeyFigs.AggregateKeyFigures(AggrOptPerKeyFig, AggregateOpt);
+                return RemainingTbl.AggregateKeyFigures(AggrOptPerKeyFig, AggregateOpt);
             }
             catch (Exception e)
             {
@@ -494,14 +492,12 @@ namespace SyleNor
 
                 // This is the same field selection as the option variant: included key figures
                 // stay, and excluded attributes and all other key figures are removed.
-                TextVector tAtts = TextVector.SetDifference(Tbl.KeyFigureFields, AggrKeyFiguresIncl);
+                TextVector KeyFiguresExcl = TextVector.SetDifference(Tbl.KeyFigureFields, AggrKeyFiguresIncl);
 
-                TextVector FieldNamesBaseTbl = TextVector.AppendVectors(AggrTextAttributesExcl, AggrNumAttributesExcl, tAtts);
-                MatrixTable Tbl_BaseWithoutKeyFigs = Tbl.ExcludeColumns(FieldNamesBaseTbl);
+                TextVector FieldNamesBaseTbl = TextVector.AppendVectors(AggrTextAttributesExcl, AggrNumAttributesExcl, KeyFiguresExcl);
+                MatrixTable RemainingTbl = Tbl.ExcludeColumns(FieldNamesBaseTbl);
 
-                MatrixTable NewTbl = Tbl_BaseWithoutKeyFigs.AggregateKeyFiguresByFunc(AggrFuncPerKeyFig, AggrFunc);
-
-                return NewTbl;
+                return RemainingTbl.AggregateKeyFiguresByFunc(AggrFuncPerKeyFig, AggrFunc);
             }
             catch (Exception e)
             {
@@ -550,7 +546,7 @@ namespace SyleNor
 
             try
             {
-                // A) Check input data
+                // Check input data
 
                 FieldType fieldtype = GetFieldType(InputKeyFigName);
                 // The input must be an existing key figure. Attribute names and unknown names are
@@ -579,21 +575,21 @@ namespace SyleNor
 
 
 
-                // B) Perform aggregation
+                // Perform aggregation
 
                 KeyVector KeyVctr = ReadKeyFigColumn(InputKeyFigName);
 
                 NumVector RefKeys, RefValues;
-                MatrixTable TblFree = GetUniqueRows(out RefKeys, out RefValues);
+                GetUniqueRows(out RefKeys, out RefValues);
 
                 // This spreads the aggregate back to rows in the same way as the grouped variant.
                 // Here the groups come from GetUniqueRows over this whole table rather than over
                 // chosen attributes.
-                KeyVector AggrKeyFigVload = KeyVector.SelectElements(KeyVector.AggregateGroups(KeyVctr, RefKeys, AggrOpt), RefKeys);
+                KeyVector AggrKeyFigPerRow = KeyVector.SelectElements(KeyVector.AggregateGroups(KeyVctr, RefKeys, AggrOpt), RefKeys);
 
                 // ColByCol turns the per-row vector into a single column, with one entry for each
                 // row of this table.
-                KeyMatrix ValsMtx = KeyVector.VectorToOneDimMatrix(AggrKeyFigVload, RowColDirection.ColByCol);
+                KeyMatrix ValsMtx = KeyVector.VectorToOneDimMatrix(AggrKeyFigPerRow, RowColDirection.ColByCol);
 
 
                 // create output Table respecting the original order:
@@ -602,9 +598,7 @@ namespace SyleNor
 
                 // The column is appended to this, so the result has exactly this.RowCount rows
                 // plus the new key figure column.
-                TblFree = AppendColumns(new MatrixTable(ResultTableFields, new TextMatrix(), new NumMatrix(), ValsMtx));
-
-                return TblFree;
+                return AppendColumns(new MatrixTable(ResultTableFields, new TextMatrix(), new NumMatrix(), ValsMtx));
             }
             catch (Exception e)
             {
@@ -637,7 +631,7 @@ namespace SyleNor
 
             try
             {
-                // A) Check input data
+                // Check input data
 
                 FieldType fieldtype = GetFieldType(InputKeyFigName);
                 if (fieldtype != FieldType.KeyFigure)
@@ -661,25 +655,23 @@ namespace SyleNor
 
 
 
-                // B) Perform aggregation
+                // Perform aggregation
 
                 KeyVector KeyVctr = ReadKeyFigColumn(InputKeyFigName);
 
                 NumVector RefKeys, RefValues;
-                MatrixTable TblFree = GetUniqueRows(out RefKeys, out RefValues);
+                GetUniqueRows(out RefKeys, out RefValues);
 
-                KeyVector AggrKeyFigVload = KeyVector.SelectElements(KeyVector.AggregateGroupsByFunc(KeyVctr, RefKeys, AggrFunc), RefKeys);
+                KeyVector AggrKeyFigPerRow = KeyVector.SelectElements(KeyVector.AggregateGroupsByFunc(KeyVctr, RefKeys, AggrFunc), RefKeys);
 
-                KeyMatrix ValsMtx = KeyVector.VectorToOneDimMatrix(AggrKeyFigVload, RowColDirection.ColByCol);
+                KeyMatrix ValsMtx = KeyVector.VectorToOneDimMatrix(AggrKeyFigPerRow, RowColDirection.ColByCol);
 
 
                 // create output Table respecting the original order:
                 TableFields ResultTableFields = new TableFields(new TextVector(), new TextVector(), new TextVector(OutputKeyFigName), metaData);
 
 
-                TblFree = AppendColumns(new MatrixTable(ResultTableFields, new TextMatrix(), new NumMatrix(), ValsMtx));
-
-                return TblFree;
+                return AppendColumns(new MatrixTable(ResultTableFields, new TextMatrix(), new NumMatrix(), ValsMtx));
             }
             catch (Exception e)
             {
@@ -711,7 +703,7 @@ namespace SyleNor
 
             try
             {
-                // A) Check input data
+                // Check input data
 
                 FieldType fieldtype = GetFieldType(InputKeyFigName);
                 if (fieldtype != FieldType.KeyFigure)
@@ -761,7 +753,7 @@ namespace SyleNor
                 }
 
 
-                // B) Perform aggregation
+                // Perform aggregation
 
                 KeyVector KeyVctr = ReadKeyFigColumn(InputKeyFigName);
 
@@ -777,8 +769,8 @@ namespace SyleNor
                 // value per group, and SelectElements copies each group's value back to every row
                 // in that group. Example with nSum: Region [N, S, N] and Sales [5, 7, 3] give
                 // groups N = 8 and S = 7, so the column is [8, 7, 8].
-                KeyVector AggrKeyFigVload = KeyVector.SelectElements(KeyVector.AggregateGroups(KeyVctr, RefKeys, AggrOpt), RefKeys);
-                KeyMatrix ValsMtx = KeyVector.VectorToOneDimMatrix(AggrKeyFigVload, RowColDirection.ColByCol);
+                KeyVector AggrKeyFigPerRow = KeyVector.SelectElements(KeyVector.AggregateGroups(KeyVctr, RefKeys, AggrOpt), RefKeys);
+                KeyMatrix ValsMtx = KeyVector.VectorToOneDimMatrix(AggrKeyFigPerRow, RowColDirection.ColByCol);
 
 
                 // create output Table respecting the original order:
@@ -788,9 +780,7 @@ namespace SyleNor
                 // The column is appended to this, not to TblSel. The result therefore keeps every
                 // original row and column, adds OutputKeyFigName, and repeats the group aggregate
                 // in each row of a group.
-                TblSel = AppendColumns(new MatrixTable(ResultTableFields, new TextMatrix(), new NumMatrix(), ValsMtx));
-
-                return TblSel;
+                return AppendColumns(new MatrixTable(ResultTableFields, new TextMatrix(), new NumMatrix(), ValsMtx));
             }
             catch (Exception e)
             {
@@ -826,7 +816,7 @@ namespace SyleNor
 
             try
             {
-                // A) Check input data
+                // Check input data
 
                 FieldType fieldtype = GetFieldType(InputKeyFigName);
                 if (fieldtype != FieldType.KeyFigure)
@@ -872,7 +862,7 @@ namespace SyleNor
                 }
 
 
-                // B) Perform aggregation
+                // Perform aggregation
 
                 KeyVector KeyVctr = ReadKeyFigColumn(InputKeyFigName);
 
@@ -882,17 +872,15 @@ namespace SyleNor
 
                 TblSel.GetUniqueRows(out RefKeys, out RefValues);
 
-                KeyVector AggrKeyFigVload = KeyVector.SelectElements(KeyVector.AggregateGroupsByFunc(KeyVctr, RefKeys, AggrFunc), RefKeys);
-                KeyMatrix ValsMtx = KeyVector.VectorToOneDimMatrix(AggrKeyFigVload, RowColDirection.ColByCol);
+                KeyVector AggrKeyFigPerRow = KeyVector.SelectElements(KeyVector.AggregateGroupsByFunc(KeyVctr, RefKeys, AggrFunc), RefKeys);
+                KeyMatrix ValsMtx = KeyVector.VectorToOneDimMatrix(AggrKeyFigPerRow, RowColDirection.ColByCol);
 
 
                 // create output Table respecting the original order:
                 TableFields ResultTableFields = new TableFields(new TextVector(), new TextVector(), new TextVector(OutputKeyFigName), metaData);
 
 
-                TblSel = AppendColumns(new MatrixTable(ResultTableFields, new TextMatrix(), new NumMatrix(), ValsMtx));
-
-                return TblSel;
+                return AppendColumns(new MatrixTable(ResultTableFields, new TextMatrix(), new NumMatrix(), ValsMtx));
             }
             catch (Exception e)
             {
