@@ -282,8 +282,7 @@ namespace SyleNor
 				int value=0;
 				for (int row=0; row < table.RowCount; ++row)
 				{
-					DateRelation rel=relation;
-					switch (rel)
+					switch (relation)
 					{
 					case DateRelation.DayOfWeek:
 						value=DateFunctions.WeekDay(table.GetNumAttribValue(dateField, row));
@@ -372,7 +371,7 @@ namespace SyleNor
 				}
 				if ((FieldValues as NumVector) != null)
 				{
-					int numCol=Vector<int>.FindElementInSet<string>(fieldName, numFields, out found);
+					int numCol=Vector<string>.FindElementInSet<string>(fieldName, numFields, out found);
 					for (int row = 0; row < table.RowCount; row++)
 					{
 						table.numData[row , numCol] = (FieldValues as NumVector)[row];
@@ -380,7 +379,7 @@ namespace SyleNor
 				}
 				if ((FieldValues as KeyVector) != null)
 				{
-					int keyCol=Vector<double>.FindElementInSet<string>(fieldName, keyFields, out found);
+					int keyCol=Vector<string>.FindElementInSet<string>(fieldName, keyFields, out found);
 					for (int row = 0; row < table.RowCount; row++)
 					{
 						table.keyData[row , keyCol] = (FieldValues as KeyVector)[row];
