@@ -105,7 +105,7 @@ namespace SyleNor {
         /// For every table row finds such rows in this.MatrixTable that have the same text,
         /// numerical attributes as the this row. If there is no such row in this. MatrixTable then OtherRows[i] has no items in it.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] internal void MapRowMatches(MatrixTable OtherTables, out List<int>[] OtherRows, out List<int>[] ThisTableRows, bool JokerMatchesAllvalues = false, string TextJoker = "ALL", int NumJoker = 0, double DefaultForNumericValues = 0.0) {
+        [MethodImpl(MethodImplOptions.NoInlining)] internal void MapRowMatches(MatrixTable OtherTable, out List<int>[] OtherRows, out List<int>[] ThisTableRows, bool JokerMatchesAllvalues = false, string TextJoker = "ALL", int NumJoker = 0, double DefaultForNumericValues = 0.0) {
 
             try {
             // An empty this table throws, while an empty other table is answered with empty
@@ -115,7 +115,7 @@ namespace SyleNor {
 
             // An empty other table yields an empty list for every row of this table but leaves
             // OtherRows null, so callers must not index OtherRows in this case.
-            if (OtherTables.IsEmpty) {
+            if (OtherTable.IsEmpty) {
                 ThisTableRows = new List<int>[this.RowCount];
                 for (int ti = 0; ti < this.RowCount; ti++)
                     ThisTableRows[ti] = new List<int>();
@@ -125,8 +125,8 @@ namespace SyleNor {
             // Both arrays are inverse views of the same matches. OtherRows[i] holds the rows of
             // this table that match other row i. ThisTableRows[j] holds the other rows that match
             // this row j.
-            OtherRows = new List<int>[OtherTables.RowCount];
-            for (int i = 0; i < OtherTables.RowCount; i++)
+            OtherRows = new List<int>[OtherTable.RowCount];
+            for (int i = 0; i < OtherTable.RowCount; i++)
                 OtherRows[i] = new List<int>();
             ThisTableRows = new List<int>[this.RowCount];
             for (int i = 0; i < this.RowCount; i++)
@@ -139,14 +139,14 @@ namespace SyleNor {
 
             // When the fields differ, this table is projected to the other table's columns.
             // FindMatchingRows then sees equal fields and matches on the projection.
-            if (HaveSameFields(OtherTables, false) == false)
-                ThisT = this.SelectColumns(OtherTables.ColumnNames);
+            if (HaveSameFields(OtherTable, false) == false)
+                ThisT = this.SelectColumns(OtherTable.ColumnNames);
             else
                 ThisT = this;
 
 
-            for (int i = 0; i < OtherTables.RowCount; i++) {
-                    OtherRow = OtherTables.GetTableRow(i);
+            for (int i = 0; i < OtherTable.RowCount; i++) {
+                    OtherRow = OtherTable.GetTableRow(i);
                     MatchingRows = ThisT.FindMatchingRows(OtherRow, JokerMatchesAllvalues, TextJoker, NumJoker, DefaultForNumericValues);
                     
                     if (MatchingRows.IsEmpty == false) {
@@ -233,8 +233,7 @@ namespace SyleNor {
                 tbl1.ComputeRowMatches(tbl2, out MatchingRowsFromTbl1, out MatchingRowsFromTbl2, JokerMatchesAllvalues, TextJoker, NumJoker);
                 
                 MatrixTable ResultTable = new MatrixTable(tbl1);
-                MatrixTable Table2 = tbl2;
-                TextVector KF2 = Table2.KeyFigureFields;
+                TextVector KF2 = tbl2.KeyFigureFields;
 
                 double NewValue;
                 // Every row of tbl1 stays in the result; matching only decides which second
@@ -247,7 +246,7 @@ namespace SyleNor {
                             // Only the first matching row of tbl2 is used. IsUniqueAttributeRows,
                             // required above, rules out a second row of tbl2 with equal
                             // attributes.
-                            NewValue = MyFunc(ResultTable.GetKeyFigValue(KF2[k], rt1), Table2.GetKeyFigValue(KF2[k], MatchingRowsFromTbl2[rt1][0])); // k is used to refer to the same key fig field.
+                            NewValue = MyFunc(ResultTable.GetKeyFigValue(KF2[k], rt1), tbl2.GetKeyFigValue(KF2[k], MatchingRowsFromTbl2[rt1][0])); // k is used to refer to the same key fig field.
                             ResultTable.WriteKeyFig(KF2[k], rt1, NewValue);
                         }
                     } else {
@@ -303,14 +302,13 @@ namespace SyleNor {
                 tbl1.ComputeRowMatches(tbl2, out MatchingRowsFromTbl1, out MatchingRowsFromTbl2, JokerMatchesAllvalues, TextJoker, NumJoker);
 
                 MatrixTable ResultTable = new MatrixTable(tbl1);
-                MatrixTable Table2 = tbl2;
-                TextVector KF2 = Table2.KeyFigureFields;
+                TextVector KF2 = tbl2.KeyFigureFields;
 
                 double NewValue;
                 for (int rt1 = 0; rt1 < ResultTable.RowCount; rt1++) {
                     if (MatchingRowsFromTbl2[rt1].Count > 0) {
                         for (int k = 0; k < KF2.nLength; k++) { 
-                            NewValue = MyFunc(ResultTable.GetKeyFigValue(KF2[k], rt1), Table2.GetKeyFigValue(KF2[k], MatchingRowsFromTbl2[rt1][0]), OtherParameters);
+                            NewValue = MyFunc(ResultTable.GetKeyFigValue(KF2[k], rt1), tbl2.GetKeyFigValue(KF2[k], MatchingRowsFromTbl2[rt1][0]), OtherParameters);
                             ResultTable.WriteKeyFig(KF2[k], rt1, NewValue);
                         }
                     } else {
@@ -417,7 +415,6 @@ namespace SyleNor {
                 List<int>[] MatchingRowsFromTbl1;
 
                 tbl1.ComputeRowMatches(tbl2, out MatchingRowsFromTbl1, out MatchingRowsFromTbl2, JokerMatchesAllvalues, TextJoker, NumJoker);
-                MatrixTable Table2 = tbl2;
 
                 double NewValue;
                 for (int rt1 = 0; rt1 < ResultMatrixTable.RowCount; rt1++) {
@@ -425,7 +422,7 @@ namespace SyleNor {
                         // KeyFig1 is read from the result row and KeyFig2 from the matched tbl2
                         // row. Each row is read before it is written, so OutputKeyFig may equal
                         // KeyFig1.
-                        NewValue = MyFunc(ResultMatrixTable.GetKeyFigValue(KeyFig1, rt1), Table2.GetKeyFigValue(KeyFig2, MatchingRowsFromTbl2[rt1][0]));
+                        NewValue = MyFunc(ResultMatrixTable.GetKeyFigValue(KeyFig1, rt1), tbl2.GetKeyFigValue(KeyFig2, MatchingRowsFromTbl2[rt1][0]));
                         ResultMatrixTable.WriteKeyFig(OutputKeyFig, rt1, NewValue);
                     } else {
                         // Unmatched rows get MyFunc(KeyFig1 value, Rest). With
@@ -510,15 +507,15 @@ namespace SyleNor {
                 // Reads always come from this table and writes go to Result, so a value rewritten
                 // earlier in the loop is never read back.
                 TextVector KF = ThisTable.KeyFigureFields;
-                double Temp;
+                double NewValue;
                 if (InputKeyFig == null)
                     for (int i = 0; i < ThisTable.RowCount; i++)
                         for (int j = 0; j < KF.nLength; j++) {
                             // The table value is the first argument and x the second, so order
                             // matters for subtraction and division: a value of 10 with x = 2 gives
                             // 8 and 5. OtherParameters are passed through unchanged.
-                            Temp = MyFunc(ThisTable.GetKeyFigValue(KF[j], i), x, OtherParameters); 
-                            Result.WriteKeyFig(KF[j], i, Temp);
+                            NewValue = MyFunc(ThisTable.GetKeyFigValue(KF[j], i), x, OtherParameters); 
+                            Result.WriteKeyFig(KF[j], i, NewValue);
                         }
 
                 // Apply scalar only to selected key figure
@@ -531,8 +528,8 @@ namespace SyleNor {
                     }
 
                     for (int i = 0; i < ThisTable.RowCount; i++) {
-                        Temp = MyFunc(ThisTable.GetKeyFigValue(InputKeyFig, i), x, OtherParameters);
-                        Result.WriteKeyFig(OutputKeyFig, i, Temp);
+                        NewValue = MyFunc(ThisTable.GetKeyFigValue(InputKeyFig, i), x, OtherParameters);
+                        Result.WriteKeyFig(OutputKeyFig, i, NewValue);
                     }
                 }
 
@@ -575,14 +572,14 @@ namespace SyleNor {
                 MatrixTable Result = new MatrixTable(this);
                 MatrixTable ThisTable = this;
                 TextVector KF = ThisTable.KeyFigureFields;
-                double Temp;
+                double NewValue;
                 if (InputKeyFig == null)
                     for (int i = 0; i < ThisTable.RowCount; i++)
                         for (int j = 0; j < KF.nLength; j++) {
                             // The value comes first and the scalar second:
                             // DivideAllKeyFiguresByScalar with x = 4 turns 10 into 2.5, not 0.4.
-                            Temp = MyFunc(ThisTable.GetKeyFigValue(KF[j], i), x);
-                            Result.WriteKeyFig(KF[j], i, Temp);
+                            NewValue = MyFunc(ThisTable.GetKeyFigValue(KF[j], i), x);
+                            Result.WriteKeyFig(KF[j], i, NewValue);
                         }
 
                 // Apply scalar only to selected key figure
@@ -593,8 +590,8 @@ namespace SyleNor {
                     }
 
                     for (int i = 0; i < ThisTable.RowCount; i++) {
-                        Temp = MyFunc(ThisTable.GetKeyFigValue(InputKeyFig, i), x);
-                        Result.WriteKeyFig(OutputKeyFig, i, Temp);
+                        NewValue = MyFunc(ThisTable.GetKeyFigValue(InputKeyFig, i), x);
+                        Result.WriteKeyFig(OutputKeyFig, i, NewValue);
                     }
                 }
 
