@@ -6,7 +6,7 @@ namespace SyleNor
 {
     public sealed partial class MatrixTable
     {
-        // PART O: CONDITIONAL composition and substitution of submatrices
+        // CONDITIONAL composition and substitution of submatrices
 
         /// <summary>
         /// applies a matrix function to the numeric attributes and key figures
@@ -105,12 +105,12 @@ namespace SyleNor
 
                 // here we verify that all columns not in input are forwarded to output:
 
-                TextVector FirstComp = TextVector.SetDifference(BaseTbl.ColumnNames, CombVecIn);
+                TextVector ForwardedColumns = TextVector.SetDifference(BaseTbl.ColumnNames, CombVecIn);
                 // Columns left out of the inputs are carried over unchanged, so an output with one
                 // of their names would appear twice in the joined row. For example, base columns
                 // region, qty and price with input price forward region and qty. Then output qty
                 // is rejected, while output price or a new key figure is allowed.
-                if (!TextVector.Intersection(FirstComp, CombVecOut).IsEmpty) { throw new Exception("bpPWDXvOjD"); }
+                if (!TextVector.Intersection(ForwardedColumns, CombVecOut).IsEmpty) { throw new Exception("bpPWDXvOjD"); }
 
 
                 // Units are formed on the input numeric attributes and key figures only, with no
@@ -138,14 +138,14 @@ namespace SyleNor
 
 
 
-                // PART 2: -------------- execute base on every sub table
+                // execute base on every sub table
 
 
                 NumMatrix SubNumMatrixOut;
                 KeyMatrix SubKeyMatrixOut;
 
                 MatrixTable ReturnTable;
-                MatrixTable InTbl = new MatrixTable();
+                MatrixTable ResultTbl = new MatrixTable();
 
                 for (int i = 0; i < SubTableUnits.Length; i++)
                 {
@@ -196,12 +196,12 @@ namespace SyleNor
                     // returned for a unit become three output rows with the same forwarded values.
                     // The result table itself has an empty text part, since the output names hold
                     // only numeric attributes and key figures.
-                    InTbl = AppendRowsToTable(InTbl, ReturnTable.AppendTableRow(SubBaseTbl.GetTableRow(i)));
+                    ResultTbl = AppendRowsToTable(ResultTbl, ReturnTable.AppendTableRow(SubBaseTbl.GetTableRow(i)));
                 }
 
 
                 // If there are no units, the initial empty table is returned.
-                return InTbl;
+                return ResultTbl;
 
 
             }
@@ -283,7 +283,7 @@ namespace SyleNor
                                              out SubTableUnits);
 
 
-                MatrixTable InTbl = new MatrixTable();
+                MatrixTable ResultTbl = new MatrixTable();
                 MatrixTable ReturnTable;
                 TextVector ForwardedColumns;
                 // The overlap between forwarded and result columns is tested only once, against
@@ -316,11 +316,11 @@ namespace SyleNor
                     {
                         // Row i of SubBaseTbl holds the forwarded values of unit i, so each result
                         // row keeps the values of its own unit.
-                        InTbl = AppendRowsToTable(InTbl, ReturnTable.AppendTableRow(SubBaseTbl.GetTableRow(i)));
+                        ResultTbl = AppendRowsToTable(ResultTbl, ReturnTable.AppendTableRow(SubBaseTbl.GetTableRow(i)));
                     }
                 }
 
-                return InTbl;
+                return ResultTbl;
 
             }
             catch (Exception ErrorMes)
@@ -677,7 +677,7 @@ namespace SyleNor
                 // *--------------------------------------------------------*//
 
 
-                NumVector V;
+                NumVector MatchingRows;
 
                 // Only the argument columns are handed to the condition lists, so sub-table
                 // columns never affect matching.
@@ -693,8 +693,8 @@ namespace SyleNor
                 {
                     // The hierarchy and relevance settings are applied to every condition list
                     // alike.
-                    V = ConditionList.ComputeMatchingRows(ConditionListArray[i], ArgumentTbl, IgnoreHierarchy, ErrorIfConditionNotRelevant);
-                    IdxList_between_CondAndBase[i] = new List<int>(V.toArray);
+                    MatchingRows = ConditionList.ComputeMatchingRows(ConditionListArray[i], ArgumentTbl, IgnoreHierarchy, ErrorIfConditionNotRelevant);
+                    IdxList_between_CondAndBase[i] = new List<int>(MatchingRows.toArray);
                 }
 
 
@@ -1042,10 +1042,10 @@ namespace SyleNor
 
                 // here we verify that all columns not in input are forwarded to output:
 
-                TextVector FirstComp = TextVector.SetDifference(BaseTbl.ColumnNames, CombVecIn);
+                TextVector ForwardedColumns = TextVector.SetDifference(BaseTbl.ColumnNames, CombVecIn);
                 // As in the unconditional matrix transform, an output may not reuse the name of a
                 // column that is forwarded unchanged.
-                if (!TextVector.Intersection(FirstComp, CombVecOut).IsEmpty) { throw new Exception("Xo9BhR1fUe"); }
+                if (!TextVector.Intersection(ForwardedColumns, CombVecOut).IsEmpty) { throw new Exception("Xo9BhR1fUe"); }
 
 
                 // all tables must have the same metadata
