@@ -346,7 +346,7 @@ namespace SyleNor
                         throw new System.Exception("FieldName = " + FieldName + " did not match incoming FieldValue");
                     }
 
-                    double value = ((T)(object)FieldValue as double?).Value;
+                    double value = (FieldValue as double?).Value;
 
                     // Each listed row gets the same value. An empty RowIndices writes nothing and
                     // raises no error.
@@ -364,7 +364,7 @@ namespace SyleNor
                         throw new System.Exception("FieldName = " + FieldName + " did not match incoming FieldValue");
                     }
 
-                    int value = ((T)(object)FieldValue as int?).Value;
+                    int value = (FieldValue as int?).Value;
 
                     for (int iRowInd = 0; iRowInd < RowIndices.nLength; iRowInd++)
                     {
@@ -378,7 +378,7 @@ namespace SyleNor
                         throw new System.Exception("FieldName = " + FieldName + " did not match incoming FieldValue");
                     }
 
-                    string value = (T)(object)FieldValue as string;
+                    string value = FieldValue as string;
 
                     for (int iRowInd = 0; iRowInd < RowIndices.nLength; iRowInd++)
                     {
@@ -766,7 +766,7 @@ namespace SyleNor
             // aggregate function sum,min,max etc to a table assumes entire table has same group by object metafields
             try
             {
-                if (AggrTableFields == null || (AggrTableFields as TableFields).IsEmpty)
+                if (AggrTableFields == null || AggrTableFields.IsEmpty)
                 {
                     throw new System.Exception("Empty GrpTableFields supplied!");
                 }
