@@ -54,31 +54,31 @@ namespace SyleNor
                 Tbl2.GetFieldNames(out tf2_TxAttrib, out tf2_NumAttrib, out tf2_KeyFig);
 
                 TextMatrix NewTextAttribs = new TextMatrix();
-                NumMatrix NEwNumAttribs = new NumMatrix();
+                NumMatrix NewNumAttribs = new NumMatrix();
                 KeyMatrix NewKeyFigures = new KeyMatrix();
 
-                NumVector Is2S1;
+                NumVector Tbl2ColIndices;
                 bool blnAFoundIn2;
 
                 if (!tf1_TxAttrib.IsEmpty) {
                     // Maps each of this table's fields to its position in Tbl2, so Tbl2's columns
                     // are picked in this table's order before stacking. For example, this [A,B]
-                    // against Tbl2 [B,A] gives Is2S1 [1,0].
-                    Vector<string>.MapToIndices(tf1_TxAttrib, tf2_TxAttrib, out Is2S1, out blnAFoundIn2);
-                    NewTextAttribs = new TextMatrix(Matrix<string>.Concatenate(textData, TextMatrix.SelectColumns(Tbl2.textData, Is2S1), MatrixAlignment.nVertical).toArray);
+                    // against Tbl2 [B,A] gives Tbl2ColIndices [1,0].
+                    Vector<string>.MapToIndices(tf1_TxAttrib, tf2_TxAttrib, out Tbl2ColIndices, out blnAFoundIn2);
+                    NewTextAttribs = new TextMatrix(Matrix<string>.Concatenate(textData, TextMatrix.SelectColumns(Tbl2.textData, Tbl2ColIndices), MatrixAlignment.nVertical).toArray);
                 }
                 if (!tf1_NumAttrib.IsEmpty) {
-                    Vector<string>.MapToIndices(tf1_NumAttrib, tf2_NumAttrib, out Is2S1, out blnAFoundIn2);
-                    NEwNumAttribs = new NumMatrix(Matrix<int>.Concatenate(numData, NumMatrix.SelectColumns(Tbl2.numData, Is2S1), MatrixAlignment.nVertical).toArray);
+                    Vector<string>.MapToIndices(tf1_NumAttrib, tf2_NumAttrib, out Tbl2ColIndices, out blnAFoundIn2);
+                    NewNumAttribs = new NumMatrix(Matrix<int>.Concatenate(numData, NumMatrix.SelectColumns(Tbl2.numData, Tbl2ColIndices), MatrixAlignment.nVertical).toArray);
                 }
                 if (!tf1_KeyFig.IsEmpty) {
-                    Vector<string>.MapToIndices(tf1_KeyFig, tf2_KeyFig, out Is2S1, out blnAFoundIn2);
-                    NewKeyFigures = new KeyMatrix(Matrix<double>.Concatenate(keyData, KeyMatrix.SelectColumns(Tbl2.keyData, Is2S1), MatrixAlignment.nVertical).toArray);
+                    Vector<string>.MapToIndices(tf1_KeyFig, tf2_KeyFig, out Tbl2ColIndices, out blnAFoundIn2);
+                    NewKeyFigures = new KeyMatrix(Matrix<double>.Concatenate(keyData, KeyMatrix.SelectColumns(Tbl2.keyData, Tbl2ColIndices), MatrixAlignment.nVertical).toArray);
                 }
 
                 // The result reuses this table's fields, so column order follows this table and
                 // not Tbl2.
-                return new MatrixTable(tableFields, NewTextAttribs, NEwNumAttribs, NewKeyFigures);
+                return new MatrixTable(tableFields, NewTextAttribs, NewNumAttribs, NewKeyFigures);
             }
             catch (Exception ee)
             {
@@ -230,7 +230,7 @@ namespace SyleNor
 
                 TextVector AllAttributes = TextVector.Append(textFields, numFields);
 
-                TextMatrix mstr;
+                TextMatrix AttribTextMatrix;
                 // A single row is already unique, and both index vectors are [0]. As in every
                 // non-empty case, only attribute columns are returned and key figures are dropped.
                 if (RowCount == 1)
@@ -244,23 +244,23 @@ namespace SyleNor
                 {
                     // Integers are turned into text so that text and numeric attributes are
                     // compared together as one row of strings.
-                    mstr = NumMatrix.ToTextMatrix(numData, 0);
+                    AttribTextMatrix = NumMatrix.ToTextMatrix(numData, 0);
                 }
                 else if (numData.IsEmpty)
                 {
-                    mstr = textData;
+                    AttribTextMatrix = textData;
                 }
                 else
                 {
                     // Text columns come first and then numbers, the same order as AllAttributes.
                     // Partition therefore picks rows against matching columns.
-                    mstr = new TextMatrix(Matrix<string>.Concatenate(textData, NumMatrix.ToTextMatrix(numData, 0), MatrixAlignment.nHorizontal).toArray);
+                    AttribTextMatrix = new TextMatrix(Matrix<string>.Concatenate(textData, NumMatrix.ToTextMatrix(numData, 0), MatrixAlignment.nHorizontal).toArray);
                 }
 
                 // RowInd1 gives, for every source row, the number of its unique row.
                 // SplitIntoSubTables groups rows by it. RowIndU holds one source row per unique
                 // row, and Partition uses it to pick those rows.
-                TextMatrix.UniqueRows(mstr, out TextMatrix _, out RowInd1, out RowIndU);
+                TextMatrix.UniqueRows(AttribTextMatrix, out TextMatrix _, out RowInd1, out RowIndU);
                 return Partition(AllAttributes, RowIndU);
 
             }
@@ -287,22 +287,22 @@ namespace SyleNor
             {
             MatrixTable tmpTable = this;
 
-                string osrt;
+                string SortSpec;
                 // With no sort string, rows are sorted by every text and numeric attribute, text
                 // first. Key figures are never part of the default order.
                 if (SortStr == null || SortStr == "")
                 {
                     TextVector allfields = TextVector.Append(tmpTable.TextAttributeFields, tmpTable.NumAttributeFields);
-                    osrt = String.Join(",", allfields.toArray);   //  use default sort order (Attributes only, not Key Figures)
+                    SortSpec = String.Join(",", allfields.toArray);   //  use default sort order (Attributes only, not Key Figures)
                 }
                 else
                 {
-                    osrt = SortStr;
+                    SortSpec = SortStr;
                 }
 
                 // Sorting goes through a DataTable, so the result is a new table and this one is
                 // not reordered.
-                DataTable newfieldDT = FQ_DataTable_Extensions.FQ_Sort(Export_To_DataTable(tmpTable), osrt);
+                DataTable newfieldDT = FQ_DataTable_Extensions.FQ_Sort(Export_To_DataTable(tmpTable), SortSpec);
                 return FQ_DataTable_Extensions.FQ_ConvertToMatrixTable(newfieldDT, tmpTable.metaData, null, 0, 0d);
 
             }
@@ -329,7 +329,7 @@ namespace SyleNor
         {
                 try
             {
-                MetaData tmpDIC = metaData;
+                MetaData tmpMetaData = metaData;
 
                 if (FieldName == null || FieldName == "")
                 {
@@ -341,7 +341,7 @@ namespace SyleNor
                 // value of any other type, or null, matches no branch and writes nothing.
                 if ((FieldValue as double?) != null)
                 {
-                    if (tmpDIC.GetFieldType(FieldName) != FieldType.KeyFigure)
+                    if (tmpMetaData.GetFieldType(FieldName) != FieldType.KeyFigure)
                     {
                         throw new System.Exception("FieldName = " + FieldName + " did not match incoming FieldValue");
                     }
@@ -359,7 +359,7 @@ namespace SyleNor
                 {
                     // Integer and date attributes both take an int, since both are stored in the
                     // numeric block.
-                    if (tmpDIC.GetFieldType(FieldName) != FieldType.DateAttribute && tmpDIC.GetFieldType(FieldName) != FieldType.IntegerAttribute)
+                    if (tmpMetaData.GetFieldType(FieldName) != FieldType.DateAttribute && tmpMetaData.GetFieldType(FieldName) != FieldType.IntegerAttribute)
                     {
                         throw new System.Exception("FieldName = " + FieldName + " did not match incoming FieldValue");
                     }
@@ -373,7 +373,7 @@ namespace SyleNor
                 }
                 else if ((FieldValue as string) != null)
                 {
-                    if (tmpDIC.GetFieldType(FieldName) != FieldType.TextAttribute)
+                    if (tmpMetaData.GetFieldType(FieldName) != FieldType.TextAttribute)
                     {
                         throw new System.Exception("FieldName = " + FieldName + " did not match incoming FieldValue");
                     }
@@ -706,7 +706,7 @@ namespace SyleNor
                 UniqueAttributeTbl = Tbl.SelectColumns(KeptCols).GetUniqueRows(out RowInd1, out RowIndU);
 
 
-                MatrixTable HldTbl = Tbl.SelectColumns(GrpCols);
+                MatrixTable GrpColsTbl = Tbl.SelectColumns(GrpCols);
 
                 //DD convert take RowInd1 and convert into a dictionary that takes 
                 // as a key (which is an integer indicating an attribute) which points to a vector of indices to the rows
@@ -718,7 +718,7 @@ namespace SyleNor
                 {
                     // SubTables[i] lines up with row i of UniqueAttributeTbl, and
                     // AggregateByFields relies on that pairing.
-                    SubTables[i] = HldTbl.SelectRows(KeyToVectorRows[i]);
+                    SubTables[i] = GrpColsTbl.SelectRows(KeyToVectorRows[i]);
                 }
             }
             catch (Exception ee)
