@@ -30,9 +30,9 @@ namespace SyleNor
         {
             // Only the delegate is chosen here. Input checks, the null OutputKeyFig case and the
             // arithmetic all belong to ApplyScalarToKeyFigures and Utility.Subtract.
-            TwoScalarArgumentFunc<double> fbg = new TwoScalarArgumentFunc<double>(Utility.Subtract);
+            TwoScalarArgumentFunc<double> scalarOp = new TwoScalarArgumentFunc<double>(Utility.Subtract);
 
-            return tbl.ApplyScalarToKeyFigures(x, fbg, InputKeyFig, OutputKeyFig);
+            return tbl.ApplyScalarToKeyFigures(x, scalarOp, InputKeyFig, OutputKeyFig);
         }
 
         /// <summary>
@@ -48,9 +48,9 @@ namespace SyleNor
         {
             // Same pattern as the subtraction: only the Utility function handed to
             // ApplyScalarToKeyFigures differs.
-            TwoScalarArgumentFunc<double> fbg =  new TwoScalarArgumentFunc<double>(Utility.Multiply);
+            TwoScalarArgumentFunc<double> scalarOp =  new TwoScalarArgumentFunc<double>(Utility.Multiply);
 
-            return tbl.ApplyScalarToKeyFigures(x, fbg, InputKeyFig, OutputKeyFig);
+            return tbl.ApplyScalarToKeyFigures(x, scalarOp, InputKeyFig, OutputKeyFig);
         }
         /// <summary>
         /// Divide all values in a selected keyFigure by a scalar value, and store the results to the same field/a new field
@@ -64,9 +64,9 @@ namespace SyleNor
         public static MatrixTable DivideSelectedKeyFigureByScalar(MatrixTable tbl, double x, string InputKeyFig, string OutputKeyFig)
         {
             // Same pattern again. What a zero x gives depends on Utility.Divide.
-            TwoScalarArgumentFunc<double> fbg = new TwoScalarArgumentFunc<double>(Utility.Divide);
+            TwoScalarArgumentFunc<double> scalarOp = new TwoScalarArgumentFunc<double>(Utility.Divide);
 
-            return tbl.ApplyScalarToKeyFigures(x, fbg, InputKeyFig, OutputKeyFig);
+            return tbl.ApplyScalarToKeyFigures(x, scalarOp, InputKeyFig, OutputKeyFig);
         }
         
         #endregion
@@ -880,14 +880,14 @@ namespace SyleNor
                 NumMatrix IntAttribVal = new NumMatrix();
                 KeyMatrix KeyFigVal = new KeyMatrix();
 
-                bool ff = false;
+                bool finished = false;
                 NumVector pos = new NumVector();
                 // max bounds each slot of the counter pos by the highest row index of its matrix.
-                // The loop runs until IncrementMDCounter sets ff.
+                // The loop runs until IncrementMDCounter sets finished.
                 NumVector max = new NumVector(RowCounter.ToArray());
-                while (!(ff))
+                while (!(finished))
                 {
-                    NumVector.IncrementMDCounter(ref pos, max, out ff);
+                    NumVector.IncrementMDCounter(ref pos, max, out finished);
                     // currentIndex moves on only past matrices that take part, so
                     // pos[currentIndex] always matches the slot RowCounter gave that matrix. The
                     // three blocks below must stay in the same order as the RowCounter additions
