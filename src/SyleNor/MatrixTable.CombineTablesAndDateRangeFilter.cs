@@ -566,13 +566,13 @@ namespace SyleNor
         public static MatrixTable CombineKeyFigures(MatrixTable tbl1, MatrixTable tbl2,
            bool JokerMatchesAllvalues = false, string TextJoker = "ALL", int NumJoker = 0)
         {
-            NumVector _x;
-            NumVector _y;
+            NumVector _MatchedRowsTbl1;
+            NumVector _MatchedRowsTbl2;
             Dictionary<string, double> _DefaultKeyFigValues = new Dictionary<string, double>();
-            MatrixTable _Out = CombineKeyFiguresCore(tbl1, tbl2, _DefaultKeyFigValues, out _x, out _y, JokerMatchesAllvalues, TextJoker, NumJoker);
-            // Selecting _x keeps only the tbl1 rows that found a match in tbl2. Unmatched rows,
+            MatrixTable _Out = CombineKeyFiguresCore(tbl1, tbl2, _DefaultKeyFigValues, out _MatchedRowsTbl1, out _MatchedRowsTbl2, JokerMatchesAllvalues, TextJoker, NumJoker);
+            // Selecting _MatchedRowsTbl1 keeps only the tbl1 rows that found a match in tbl2. Unmatched rows,
             // which hold only the default of 0, are dropped.
-            return _Out.SelectRows(_x); // remove added doublets
+            return _Out.SelectRows(_MatchedRowsTbl1); // remove added doublets
         }
 
         /// <summary>
@@ -728,27 +728,27 @@ namespace SyleNor
                         for (int j = 0; j < matchCount; j++)
                         {
                             matchedRows2.Add(matchList2[i][j]);
-                            TableRow _nro = TableRow.CloneTableRow(row);
+                            TableRow _newRow = TableRow.CloneTableRow(row);
 
                             int k;
                             for (k = 0; k < newKeyFigs.nLength; k++)
                             {
                                 keyFigVal = sourceTbl.GetKeyFigValue(newKeyFigs[k], matchList2[i][j]);
-                                _nro.WriteKeyFigure(newKeyFigs[k], keyFigVal);
+                                _newRow.WriteKeyFigure(newKeyFigs[k], keyFigVal);
                             }
 
                             for (k = 0; k < newTextAttribs.nLength; k++)
                             {
                                 textVal = sourceTbl.GetTextAttribValue(newTextAttribs[k], matchList2[i][j]);
-                                _nro.WriteTextValue(newTextAttribs[k], textVal);
+                                _newRow.WriteTextValue(newTextAttribs[k], textVal);
                             }
 
                             for (k = 0; k < newNumAttribs.nLength; k++)
                             {
                                 numVal = sourceTbl.GetNumAttribValue(newNumAttribs[k], matchList2[i][j]);
-                                _nro.WriteNumValue(newNumAttribs[k], numVal);
+                                _newRow.WriteNumValue(newNumAttribs[k], numVal);
                             }
-                            result = result.AppendRow(_nro);
+                            result = result.AppendRow(_newRow);
                             // matchedRows1 records positions in the output table, not in tbl1,
                             // because a tbl1 row with several matches expands into several output
                             // rows. If tbl1 row 0 matches tbl2 rows 2 and 5 and row 1 matches
@@ -788,16 +788,16 @@ namespace SyleNor
             bool JokerMatchesAllvalues = false, string TextJoker = "ALL", int NumJoker = 0)
 
         {
-            NumVector _x;
-            NumVector _y;
+            NumVector _MatchedRowsTbl1;
+            NumVector _MatchedRowsTbl2;
             Dictionary<string, string> _DefaultTextAttribValues = new Dictionary<string, string>();
             Dictionary<string, int> _DefaultNumAttribValues = new Dictionary<string, int>();
             Dictionary<string, double> _DefaultKeyFigValues = new Dictionary<string, double>();
 
-            MatrixTable _result = CombineTablesCore(tbl1, tbl2, _DefaultTextAttribValues, _DefaultNumAttribValues, _DefaultKeyFigValues, out _x, out _y, JokerMatchesAllvalues, TextJoker, NumJoker, false);
-            // Keeping only the rows listed in _x drops the tbl1 rows that found no match. The
+            MatrixTable _result = CombineTablesCore(tbl1, tbl2, _DefaultTextAttribValues, _DefaultNumAttribValues, _DefaultKeyFigValues, out _MatchedRowsTbl1, out _MatchedRowsTbl2, JokerMatchesAllvalues, TextJoker, NumJoker, false);
+            // Keeping only the rows listed in _MatchedRowsTbl1 drops the tbl1 rows that found no match. The
             // result holds one row per match, like an inner join.
-            MatrixTable _newMtrx = _result.SelectRows (_x); // remove added doublets from rows of table 2
+            MatrixTable _newMtrx = _result.SelectRows (_MatchedRowsTbl1); // remove added doublets from rows of table 2
             return (_newMtrx);
         }
 
@@ -807,16 +807,16 @@ namespace SyleNor
                 bool JokerMatchesAllvalues = false, string TextJoker = "ALL", int NumJoker = 0)
         {
             
-            NumVector _x;
-            NumVector _y;
+            NumVector _MatchedRowsTbl1;
+            NumVector _MatchedRowsTbl2;
             Dictionary<string, string> _DefaultTextAttribValues = new Dictionary<string, string>();
             Dictionary<string, int> _DefaultNumAttribValues = new Dictionary<string, int>();
             Dictionary<string, double> _DefaultKeyFigValues = new Dictionary<string, double>();
 
-            MatrixTable _result = CombineTablesCore(tbl1, tbl2, _DefaultTextAttribValues, _DefaultNumAttribValues, _DefaultKeyFigValues, out _x, out _y, JokerMatchesAllvalues, TextJoker, NumJoker, true);
+            MatrixTable _result = CombineTablesCore(tbl1, tbl2, _DefaultTextAttribValues, _DefaultNumAttribValues, _DefaultKeyFigValues, out _MatchedRowsTbl1, out _MatchedRowsTbl2, JokerMatchesAllvalues, TextJoker, NumJoker, true);
             // As in CombineTables, only rows that came from a match are kept. Because FirstMatch
             // is true, there is at most one row per tbl1 row.
-            MatrixTable _newMtrx = _result.SelectRows (_x); // remove added doublets from rows of table 2
+            MatrixTable _newMtrx = _result.SelectRows (_MatchedRowsTbl1); // remove added doublets from rows of table 2
             return (_newMtrx);
         }
 
@@ -888,7 +888,7 @@ namespace SyleNor
         /// is still released. There is no early return for zero rows.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal MatrixTable FilterRowsByDateSelection(string dateField, int firstDay, int lastDay, NumVector selection1, NumVector selection2)
+        internal MatrixTable FilterRowsByDateSelection(string dateField, int firstDay, int lastDay, NumVector allowMonthDays, NumVector allowWeekDays)
         {
 
             string methodName = MethodBase.GetCurrentMethod().Name;
@@ -914,7 +914,7 @@ namespace SyleNor
                 
                 NumVector dates = GetColumnNumericAttribute(dateField);
                 
-                NumVector rowIndexes = DateFunctions.FilterDatesByMonthDays(dates, firstDay, lastDay, selection1, selection2);
+                NumVector rowIndexes = DateFunctions.FilterDatesByMonthDays(dates, firstDay, lastDay, allowMonthDays, allowWeekDays);
 
                 return SelectRows(rowIndexes);
             }
