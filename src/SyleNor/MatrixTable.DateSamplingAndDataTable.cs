@@ -124,10 +124,10 @@ namespace SyleNor
                 // LastDayOfRange are passed to the filter in that same numeric form.
                 NumVector numAttrVecDateField = GetColumnNumericAttribute(DateField);
 
-                NumVector istrue = DateFunctions.FilterDatesByYearDays(numAttrVecDateField, FirstDayOfRange, LastDayOfRange,
+                NumVector selectedRows = DateFunctions.FilterDatesByYearDays(numAttrVecDateField, FirstDayOfRange, LastDayOfRange,
                     AllowYearDays,  AllowWeekDays);
  
-                return SelectRows(istrue);
+                return SelectRows(selectedRows);
              }
             catch (Exception exc)
             {
@@ -302,9 +302,9 @@ namespace SyleNor
 
                 // Only the date column takes part in the filter; SelectRows then applies the
                 // vector it returns to this table.
-                NumVector istrue = 
+                NumVector selectedRows = 
                     DateFunctions.FilterDatesByQuarterDays(numAttrVecDateField, FirstDayOfRange, LastDayOfRange, AllowQuarterDays, AllowWeekDays);
-                return this.SelectRows(istrue);
+                return this.SelectRows(selectedRows);
              }
             catch (Exception exc)
             {
@@ -521,31 +521,31 @@ namespace SyleNor
                     
             try
             {
-                NumVector HeydateMatch;
+                NumVector SampleDates;
 
                 DateFunctions.GenerateQuarterlySampleDates(FirstDayOfRange, LastDayOfRange,
-                    AllowQuarterDays, AllowWeekDays, out HeydateMatch);
+                    AllowQuarterDays, AllowWeekDays, out SampleDates);
 
                 // The sample dates are generated from the range and the allowed day sets alone,
                 // without looking at the table. An empty vector therefore stops the sampling with
                 // an error instead of producing an empty table.
-                if (HeydateMatch == null || HeydateMatch.IsEmpty)
+                if (SampleDates == null || SampleDates.IsEmpty)
                 {
                     throw new Exception("Probably the DateField column is missing, or there are not enough quarter samples. " +
                         "This sampling rule doesn't make sense.");
                 }
 
-                TableFields columnNewTarget = TableFields.CreateEmptyTableFields(tblMetaData);
+                TableFields subTableFields = TableFields.CreateEmptyTableFields(tblMetaData);
 
-                columnNewTarget.AddNewField(SourceDateField);
+                subTableFields.AddNewField(SourceDateField);
 
-                // Every key figure field joins the source date in columnNewTarget, and the same
+                // Every key figure field joins the source date in subTableFields, and the same
                 // columns are later taken from the matched rows of each group.
-                TextVector columnSelectOtherSourceNewSource = keyFigureFields;
+                TextVector keyFigColumns = keyFigureFields;
 
-                for (int i = 0; i < columnSelectOtherSourceNewSource.nLength; i++)
+                for (int i = 0; i < keyFigColumns.nLength; i++)
                 {
-                    columnNewTarget.AddNewField(columnSelectOtherSourceNewSource[i]);
+                    subTableFields.AddNewField(keyFigColumns[i]);
                 }
 
                 MatrixTable SourceTable = this;
@@ -554,15 +554,15 @@ namespace SyleNor
                 MatrixTable[] subTables;
 
                 // The loop below pairs subTables[k] with row k of keyTable, so both outputs must
-                // come back in the same group order. columnNewTarget holds the source date plus
+                // come back in the same group order. subTableFields holds the source date plus
                 // every key figure field, which are the columns the matching works on.
-                SplitByFieldSet(SourceTable, columnNewTarget, out keyTable, out subTables);
+                SplitByFieldSet(SourceTable, subTableFields, out keyTable, out subTables);
 
                 // result starts empty and grows by one part per group, in the order of subTables.
                 MatrixTable result = new MatrixTable();
 
                 TextVector columnRemove = TextVector.SetDifference(SourceTable.ColumnNames,
-                                                                columnNewTarget.ColumnNames);
+                                                                subTableFields.ColumnNames);
 
                 bool ok = true;
                 string error_message = "";
@@ -582,10 +582,10 @@ namespace SyleNor
                     NumVector result_SourceDate;
                     NumVector result_RowIndices;
 
-                    // Each group is matched on its own against the same HeydateMatch vector.
+                    // Each group is matched on its own against the same SampleDates vector.
                     // result_RowIndices refers to rows of subTables[k], not of this table, and is
                     // used below to fetch the key figures that belong to each matched date.
-                    DateFunctions.FindDatesInVector(SourceDates, HeydateMatch, search_logic, PeriodCond, MaxDistance, 
+                    DateFunctions.FindDatesInVector(SourceDates, SampleDates, search_logic, PeriodCond, MaxDistance, 
                        out result_SourceDate, out result_RowIndices, out ok, out error_message);
 
                     // A failed search in any single group aborts the whole sampling, and the rows
@@ -599,7 +599,7 @@ namespace SyleNor
                     // needs one entry per generated sample date. With 12 sample dates each group
                     // contributes 12 rows, and 5 groups give 60 rows in the result.
                     NumMatrix TargetMatrix = NumMatrix.AppendMatrix(
-                        NumVector.VectorToOneDimMatrix(HeydateMatch, RowColDirection.ColByCol),
+                        NumVector.VectorToOneDimMatrix(SampleDates, RowColDirection.ColByCol),
                         NumVector.VectorToOneDimMatrix(result_SourceDate, RowColDirection.ColByCol), 
                         MatrixAlignment.nHorizontal);
 
@@ -607,8 +607,8 @@ namespace SyleNor
 
                     // Without key figure fields an empty side table is appended, so each part then
                     // holds only the two date columns and the values from keyTable row k.
-                    if (!columnSelectOtherSourceNewSource.IsEmpty && columnSelectOtherSourceNewSource.nLength > 0)
-                        sideTable = subTables[k].SelectRows(result_RowIndices).SelectColumns(columnSelectOtherSourceNewSource);
+                    if (!keyFigColumns.IsEmpty && keyFigColumns.nLength > 0)
+                        sideTable = subTables[k].SelectRows(result_RowIndices).SelectColumns(keyFigColumns);
                     else
                         sideTable = new MatrixTable();
                                  
@@ -718,29 +718,29 @@ namespace SyleNor
 
             try
             {
-                NumVector HeydateMatch;
+                NumVector SampleDates;
 
                 // The yearly samples depend only on the range and the allowed day sets, so an
                 // empty vector stops the method with an error.
-                DateFunctions.GenerateYearlySampleDates(FirstDayOfRange, LastDayOfRange, AllowYearDays, AllowWeekDays, out HeydateMatch);
+                DateFunctions.GenerateYearlySampleDates(FirstDayOfRange, LastDayOfRange, AllowYearDays, AllowWeekDays, out SampleDates);
 
 
-                if (HeydateMatch == null || HeydateMatch.IsEmpty)
+                if (SampleDates == null || SampleDates.IsEmpty)
                 {
                     throw new Exception("Probably the DateField column is missing, or there are not enough yearly samples. " +
                         "This sampling rule doesn't make sense.");
 
                 }
 
-                TableFields columnNewTarget = TableFields.CreateEmptyTableFields(tblMetaData);
+                TableFields subTableFields = TableFields.CreateEmptyTableFields(tblMetaData);
 
-                columnNewTarget.AddNewField(SourceDateField);
+                subTableFields.AddNewField(SourceDateField);
 
-                TextVector columnSelectOtherSourceNewSource = keyFigureFields;
+                TextVector keyFigColumns = keyFigureFields;
 
-                for (int i = 0; i < columnSelectOtherSourceNewSource.nLength; i++)
+                for (int i = 0; i < keyFigColumns.nLength; i++)
                 {
-                    columnNewTarget.AddNewField(columnSelectOtherSourceNewSource[i]);
+                    subTableFields.AddNewField(keyFigColumns[i]);
                 }
 
                 MatrixTable SourceTable = this;
@@ -750,12 +750,12 @@ namespace SyleNor
 
                 // subTables[k] and keyTable row k must describe the same group, because the loop
                 // below pairs them by index.
-                SplitByFieldSet(SourceTable, columnNewTarget, out keyTable, out subTables);
+                SplitByFieldSet(SourceTable, subTableFields, out keyTable, out subTables);
 
                 MatrixTable result = new MatrixTable();
 
                 TextVector columnRemove = TextVector.SetDifference(SourceTable.ColumnNames,
-                                                                columnNewTarget.ColumnNames);
+                                                                subTableFields.ColumnNames);
 
                 bool ok = true;
                 string error_message = "";
@@ -774,7 +774,7 @@ namespace SyleNor
                     NumVector result_RowIndices;
 
                     // Matching runs per group, and result_RowIndices points into subTables[k].
-                    DateFunctions.FindDatesInVector(SourceDates, HeydateMatch, search_logic, PeriodCond, MaxDistance,
+                    DateFunctions.FindDatesInVector(SourceDates, SampleDates, search_logic, PeriodCond, MaxDistance,
                        out result_SourceDate, out result_RowIndices, out ok, out error_message);
 
                     // A failure in one group discards the whole result.
@@ -785,14 +785,14 @@ namespace SyleNor
 
                     // Each group contributes one row per yearly sample date.
                     NumMatrix TargetMatrix = NumMatrix.AppendMatrix(
-                        NumVector.VectorToOneDimMatrix(HeydateMatch, RowColDirection.ColByCol),
+                        NumVector.VectorToOneDimMatrix(SampleDates, RowColDirection.ColByCol),
                         NumVector.VectorToOneDimMatrix(result_SourceDate, RowColDirection.ColByCol),
                         MatrixAlignment.nHorizontal);
 
                     MatrixTable sideTable;
 
-                    if (!columnSelectOtherSourceNewSource.IsEmpty && columnSelectOtherSourceNewSource.nLength > 0)
-                        sideTable = subTables[k].SelectRows(result_RowIndices).SelectColumns(columnSelectOtherSourceNewSource);
+                    if (!keyFigColumns.IsEmpty && keyFigColumns.nLength > 0)
+                        sideTable = subTables[k].SelectRows(result_RowIndices).SelectColumns(keyFigColumns);
                     else
                         sideTable = new MatrixTable();
 
@@ -900,29 +900,29 @@ namespace SyleNor
                     
             try
             {
-                NumVector HeydateMatch;
+                NumVector SampleDates;
 
                 // The monthly samples depend only on the range and the allowed day sets, so an
                 // empty vector stops the method with an error.
                 DateFunctions.GenerateMonthlySampleDates(FirstDayOfRange, LastDayOfRange, 
-                                AllowMonthDays, AllowWeekDays, out HeydateMatch);
+                                AllowMonthDays, AllowWeekDays, out SampleDates);
 
-                if (HeydateMatch == null || HeydateMatch.IsEmpty)
+                if (SampleDates == null || SampleDates.IsEmpty)
                 {
                     throw new Exception("Probably the DateField column is missing, or there are not enough monthly samples. " +
                         "This sampling rule doesn't make sense.");
 
                 }
 
-                TableFields columnNewTarget = TableFields.CreateEmptyTableFields(tblMetaData);
+                TableFields subTableFields = TableFields.CreateEmptyTableFields(tblMetaData);
 
-                columnNewTarget.AddNewField(SourceDateField);
+                subTableFields.AddNewField(SourceDateField);
 
-                TextVector columnSelectOtherSourceNewSource = keyFigureFields;
+                TextVector keyFigColumns = keyFigureFields;
 
-                for (int i = 0; i < columnSelectOtherSourceNewSource.nLength; i++)
+                for (int i = 0; i < keyFigColumns.nLength; i++)
                 {
-                    columnNewTarget.AddNewField(columnSelectOtherSourceNewSource[i]);
+                    subTableFields.AddNewField(keyFigColumns[i]);
                 }
 
                 MatrixTable SourceTable = this;
@@ -932,12 +932,12 @@ namespace SyleNor
 
                 // subTables[k] and keyTable row k must describe the same group, because the loop
                 // below pairs them by index.
-                SplitByFieldSet(SourceTable, columnNewTarget, out keyTable, out subTables);
+                SplitByFieldSet(SourceTable, subTableFields, out keyTable, out subTables);
 
                 MatrixTable result = new MatrixTable();
 
                 TextVector columnRemove = TextVector.SetDifference(SourceTable.ColumnNames,
-                                                                columnNewTarget.ColumnNames);
+                                                                subTableFields.ColumnNames);
 
                 bool ok = true;
                 string error_message = "";
@@ -956,7 +956,7 @@ namespace SyleNor
                     NumVector result_RowIndices;
 
                     // Matching runs per group, and result_RowIndices points into subTables[k].
-                    DateFunctions.FindDatesInVector(SourceDates, HeydateMatch, search_logic, PeriodCond, MaxDistance, 
+                    DateFunctions.FindDatesInVector(SourceDates, SampleDates, search_logic, PeriodCond, MaxDistance, 
                        out result_SourceDate, out result_RowIndices, out ok, out error_message);
 
                     // A failure in one group discards the whole result.
@@ -967,14 +967,14 @@ namespace SyleNor
 
                     // Each group contributes one row per monthly sample date.
                     NumMatrix TargetMatrix = NumMatrix.AppendMatrix(
-                        NumVector.VectorToOneDimMatrix(HeydateMatch, RowColDirection.ColByCol),
+                        NumVector.VectorToOneDimMatrix(SampleDates, RowColDirection.ColByCol),
                         NumVector.VectorToOneDimMatrix(result_SourceDate, RowColDirection.ColByCol), 
                         MatrixAlignment.nHorizontal);
 
                     MatrixTable sideTable;
 
-                    if (!columnSelectOtherSourceNewSource.IsEmpty && columnSelectOtherSourceNewSource.nLength > 0)
-                        sideTable = subTables[k].SelectRows(result_RowIndices).SelectColumns(columnSelectOtherSourceNewSource);
+                    if (!keyFigColumns.IsEmpty && keyFigColumns.nLength > 0)
+                        sideTable = subTables[k].SelectRows(result_RowIndices).SelectColumns(keyFigColumns);
                     else
                         sideTable = new MatrixTable();
                                  
