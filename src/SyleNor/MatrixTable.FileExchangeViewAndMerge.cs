@@ -23,8 +23,8 @@ namespace SyleNor
             // by the inner message. Callers cannot catch it by its original type.
             try
             {
-                DataTable dbl = tbl.ToDataTable();
-                dbl.FQ_StoreTableAsXMLfile(Filename, FileDir, IfAddTimeStamp);
+                DataTable dt = tbl.ToDataTable();
+                dt.FQ_StoreTableAsXMLfile(Filename, FileDir, IfAddTimeStamp);
             }
             catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.GetString(190480) + ex.Message); }
         }
@@ -58,8 +58,8 @@ namespace SyleNor
         {
             try
             {
-                DataTable dbl = tbl.ToDataTable();
-                dbl.FQ_ExportToCSVfile(filepath);
+                DataTable dt = tbl.ToDataTable();
+                dt.FQ_ExportToCSVfile(filepath);
             }
             catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.GetString(190628) + ex.Message); }
         }
@@ -70,10 +70,10 @@ namespace SyleNor
         {
             try
             {
-                DataTable dbl = tbl.ToDataTable();
+                DataTable dt = tbl.ToDataTable();
                 // No path is given here, so where the file goes is left to the parameterless
                 // FQ_ExportToCSVfile.
-                dbl.FQ_ExportToCSVfile();
+                dt.FQ_ExportToCSVfile();
             }
             catch (Exception ex) { throw new Exception(MessageCatalog.MessageLookup.GetString(190696) + ex.Message); }
         }
@@ -294,11 +294,11 @@ namespace SyleNor
             // tables. Example: caller rows A, A against other rows A, B gives false, because the
             // second A finds no unclaimed match.
             List<int> BlackRowList = new List<int>();
-            bool If;
+            bool IfMatched;
             for (int i = 0; i < RowCount; i++)
             {
                 TableRow CurrRow = GetTableRow(i);
-                If = false;
+                IfMatched = false;
                 // Bounding j by the caller's RowCount is valid only because the row counts were
                 // checked equal above.
                 for (int j = 0; j < RowCount; j++)
@@ -308,11 +308,11 @@ namespace SyleNor
                     if (CurrRow.HasIdenticalContent(BuffRow, false))
                     {
                         BlackRowList.Add(j);
-                        If = true;
+                        IfMatched = true;
                         break;
                     }
                 }
-                if (If == false) { return false; }
+                if (IfMatched == false) { return false; }
             }
             return true;
         }
@@ -543,13 +543,13 @@ namespace SyleNor
                 Message = MessageCatalog.MessageLookup.GetString(193826) + AttributeField + MessageCatalog.MessageLookup.GetString(193858);
                 return new MatrixTable(this);
             }
-            TextVector ct1, ct2, kfs1;
+            TextVector CallerTextAttribs, CallerNumAttribs, CallerKeyFigs;
             // Matching needs a shared text or integer attribute column, so a caller without any
             // attribute fields cannot be merged.
-            this.GetFieldNames(out ct1, out ct2, out kfs1);
+            this.GetFieldNames(out CallerTextAttribs, out CallerNumAttribs, out CallerKeyFigs);
             // there must be the cross section of at least textual
             // and date attribute fields to conduct the merge procedure
-            if (ct1.IsEmpty && ct2.IsEmpty)
+            if (CallerTextAttribs.IsEmpty && CallerNumAttribs.IsEmpty)
             {
                 Message = MessageCatalog.MessageLookup.GetString(193920);
                 return new MatrixTable(this);
@@ -573,22 +573,22 @@ namespace SyleNor
                 Message = MessageCatalog.MessageLookup.GetString(194148);
                 return new MatrixTable(this);
             }
-            TextVector dt1, dt2, kfs2;
+            TextVector OtherTextAttribs, OtherNumAttribs, OtherKeyFigs;
             NumVector indices;
-            bool detail1;
-            bool detail2;
+            bool IfFieldFound;
+            bool IfKeyFound;
             bool success;
             int maxIndex, indexOfField;
             string LargestAttributeName;
             TextMatrix tm1, tm2;
             NumMatrix nm1, nm2;
-            TextVector a1;
-            OtherTable.GetFieldNames(out dt1, out dt2, out kfs2);
+            TextVector CallerKeyValues;
+            OtherTable.GetFieldNames(out OtherTextAttribs, out OtherNumAttribs, out OtherKeyFigs);
             // now capture the field with the largest index that overlaps in both matrices
             if (tp == FieldType.TextAttribute)
             {
                 // find elements of One attribute in the other attribute field
-                indices = Vector<string>.FindElementsInSet(ct1, dt1, out success);
+                indices = Vector<string>.FindElementsInSet(CallerTextAttribs, OtherTextAttribs, out success);
                 // indices holds the positions, in the other table's text fields, of the caller's
                 // text fields that the other table also has. Their maximum is the rightmost shared
                 // column, whose values serve as the lookup key. With no shared field there is no
@@ -603,7 +603,7 @@ namespace SyleNor
                 // of the other matrix table
                 maxIndex = System.Linq.Enumerable.Max(indices.toArray);
                 // now I need to find the index of the requested attribute
-                indexOfField = Vector<string>.FindElementInSet(AttributeField, dt1, out detail1);
+                indexOfField = Vector<string>.FindElementInSet(AttributeField, OtherTextAttribs, out IfFieldFound);
                 // if the indexOfField value is larger then we exclude the attribute value
                 if (indexOfField >= maxIndex)
                 {
@@ -615,42 +615,42 @@ namespace SyleNor
                     return new MatrixTable(this);
                 }
                 // otherwise we retrieve the largest name value
-                LargestAttributeName = dt1[maxIndex];
+                LargestAttributeName = OtherTextAttribs[maxIndex];
                 // get the location of the largest attribute name in the caller
-                int columnIndex = Vector<string>.FindElementInSet(LargestAttributeName, ct1, out detail2);
+                int columnIndex = Vector<string>.FindElementInSet(LargestAttributeName, CallerTextAttribs, out IfKeyFound);
                 // create textmatrix equating to the caller
                 tm1 = this.textData;
                 // now select textmatrix columns from both matrices
-                a1 = TextMatrix.ToVector(tm1, MatrixAlignment.nVertical, columnIndex);
+                CallerKeyValues = TextMatrix.ToVector(tm1, MatrixAlignment.nVertical, columnIndex);
                 // now create matrix by appending the attribute value field from the right hand table to
                 // the left hand table
-                TextVector a2 = TextMatrix.ToVector(OtherTable.textData, MatrixAlignment.nVertical, indexOfField);
-                TextVector a3 = TextMatrix.ToVector(OtherTable.textData, MatrixAlignment.nVertical, maxIndex);
+                TextVector OtherFieldValues = TextMatrix.ToVector(OtherTable.textData, MatrixAlignment.nVertical, indexOfField);
+                TextVector OtherKeyValues = TextMatrix.ToVector(OtherTable.textData, MatrixAlignment.nVertical, maxIndex);
                 // Each caller row's key value is looked up in the other table's key column. The
                 // found positions then pick the requested field's value from those same rows of
                 // the other table. If the lookup does not succeed, a copy of the caller is
                 // returned.
-                Vector<string>.MapToIndices(a1, a3, out indices, out success);
+                Vector<string>.MapToIndices(CallerKeyValues, OtherKeyValues, out indices, out success);
                 if (!success)
                 {
                     Message = MessageCatalog.MessageLookup.GetString(194642);
                     return new MatrixTable(this);
                 }
-                TextVector b1 = TextVector.SelectElements(a2, indices);
+                TextVector MergedValues = TextVector.SelectElements(OtherFieldValues, indices);
                 // The merged column is appended at the right of the caller's text matrix, matching
                 // its name being appended last to the text attribute names below. Numeric and
                 // key-figure data stay the caller's.
-                TextMatrix tt2 = new TextMatrix(TextMatrix.AppendMatrix(tm1, TextVector.VectorToOneDimMatrix
-                    (b1, RowColDirection.ColByCol), MatrixAlignment.nHorizontal).toArray);
+                TextMatrix MergedTextData = new TextMatrix(TextMatrix.AppendMatrix(tm1, TextVector.VectorToOneDimMatrix
+                    (MergedValues, RowColDirection.ColByCol), MatrixAlignment.nHorizontal).toArray);
                 // create the TableFields of the output matrix table
-                TextVector OutputAttributeNames = TextVector.Append(ct1, new TextVector(AttributeField));
-                TableFields tf1 = new TableFields(OutputAttributeNames, ct2, kfs1, metaData);
-                OutputTable = new MatrixTable(tf1, tt2, this.numData, this.keyData);
+                TextVector OutputAttributeNames = TextVector.Append(CallerTextAttribs, new TextVector(AttributeField));
+                TableFields tf1 = new TableFields(OutputAttributeNames, CallerNumAttribs, CallerKeyFigs, metaData);
+                OutputTable = new MatrixTable(tf1, MergedTextData, this.numData, this.keyData);
             }
             if (tp == FieldType.IntegerAttribute)
             {
                 // find elements of One attribute in the other attribute field
-                indices = Vector<string>.FindElementsInSet(ct2, dt2, out success);
+                indices = Vector<string>.FindElementsInSet(CallerNumAttribs, OtherNumAttribs, out success);
                 // This is the same procedure as the text branch, run on the integer attribute
                 // fields and the numeric matrix; without a shared integer field there is no key
                 // column.
@@ -664,7 +664,7 @@ namespace SyleNor
                 // of the other matrix table
                 maxIndex = System.Linq.Enumerable.Max(indices.toArray);
                 // now I need to find the index of the requested attribute
-                indexOfField = Vector<string>.FindElementInSet(AttributeField, dt2, out detail1);
+                indexOfField = Vector<string>.FindElementInSet(AttributeField, OtherNumAttribs, out IfFieldFound);
                 // if the indexOfField value is larger then we exclude the attribute value
                 if (indexOfField >= maxIndex)
                 {
@@ -672,32 +672,32 @@ namespace SyleNor
                     return new MatrixTable(this);
                 }
                 // otherwise we retrieve the largest name value
-                LargestAttributeName = dt2[maxIndex];
+                LargestAttributeName = OtherNumAttribs[maxIndex];
                 // get the location of the largest attribute name in the caller
-                int columnIndex = Vector<string>.FindElementInSet(LargestAttributeName, ct2, out detail2);
+                int columnIndex = Vector<string>.FindElementInSet(LargestAttributeName, CallerNumAttribs, out IfKeyFound);
                 // create nummatrix equating to the caller
                 nm1 = this.numData;
                 // now select nummatrix columns from both matrices
-                NumVector a1i = NumMatrix.ToVector(nm1, MatrixAlignment.nVertical, columnIndex);
+                NumVector CallerKeyNums = NumMatrix.ToVector(nm1, MatrixAlignment.nVertical, columnIndex);
                 // now create matrix by appending the attribute value field from the right hand table to
                 // the left hand table
                 nm2 = OtherTable.numData;
-                NumVector a2i = NumMatrix.ToVector(nm2, MatrixAlignment.nVertical, indexOfField);
-                NumVector a3i = NumMatrix.ToVector(nm2, MatrixAlignment.nVertical, maxIndex);
-                Vector<int>.MapToIndices(a1i, a3i, out indices, out success);
+                NumVector OtherFieldNums = NumMatrix.ToVector(nm2, MatrixAlignment.nVertical, indexOfField);
+                NumVector OtherKeyNums = NumMatrix.ToVector(nm2, MatrixAlignment.nVertical, maxIndex);
+                Vector<int>.MapToIndices(CallerKeyNums, OtherKeyNums, out indices, out success);
                 if (!success)
                 {
                     Message = MessageCatalog.MessageLookup.GetString(195216);
                     return new MatrixTable(this);
                 }
-                NumVector b1i = NumVector.SelectElements(a2i, indices);
-                NumMatrix tt3 = new NumMatrix(NumMatrix.AppendMatrix(nm1, NumVector.VectorToOneDimMatrix
-                    (b1i, RowColDirection.ColByCol), MatrixAlignment.nHorizontal).toArray);
-                TextVector OutputAttributeNames = TextVector.Append(ct2, new TextVector(AttributeField));
+                NumVector MergedNums = NumVector.SelectElements(OtherFieldNums, indices);
+                NumMatrix MergedNumData = new NumMatrix(NumMatrix.AppendMatrix(nm1, NumVector.VectorToOneDimMatrix
+                    (MergedNums, RowColDirection.ColByCol), MatrixAlignment.nHorizontal).toArray);
+                TextVector OutputAttributeNames = TextVector.Append(CallerNumAttribs, new TextVector(AttributeField));
                 // The new integer column goes last in both the numeric matrix and the numeric
                 // attribute names, so names and columns stay aligned.
-                TableFields tf1 = new TableFields(ct1, OutputAttributeNames, kfs1, metaData);
-                OutputTable = new MatrixTable(tf1, this.textData, tt3, this.keyData);
+                TableFields tf1 = new TableFields(CallerTextAttribs, OutputAttributeNames, CallerKeyFigs, metaData);
+                OutputTable = new MatrixTable(tf1, this.textData, MergedNumData, this.keyData);
             }
             // if we arrive here then all went well
             IfSuccess = true;
@@ -739,19 +739,19 @@ namespace SyleNor
                 Message = MessageCatalog.MessageLookup.GetString(195700);
                 return new MatrixTable(this);
             }
-            TextVector Ctreg11, Cdtreg11, Ckfreg11;
-            OtherTable.GetFieldNames(out Ctreg11, out Cdtreg11, out Ckfreg11);
+            TextVector OtherTextAttribs, OtherNumAttribs, OtherKeyFigs;
+            OtherTable.GetFieldNames(out OtherTextAttribs, out OtherNumAttribs, out OtherKeyFigs);
             TextVector AttribNames;
             if (fieldtype == FieldType.TextAttribute)
             {
-                AttribNames = Ctreg11;
+                AttribNames = OtherTextAttribs;
             }
             else
             {
-                AttribNames = Cdtreg11;
+                AttribNames = OtherNumAttribs;
             }
-            bool bo11;
-            int IndexAttrib = Vector<string>.FindElementInSet(AttributeField, AttribNames, out bo11);
+            bool IfFound;
+            int IndexAttrib = Vector<string>.FindElementInSet(AttributeField, AttribNames, out IfFound);
             // If the attribute field is the last (most right) attribute, then the 
             // join is not possible
             if (IndexAttrib == AttribNames.nLength - 1)
@@ -760,18 +760,18 @@ namespace SyleNor
                 return new MatrixTable(this);
             }
             // extract subvector beginning with index+1
-            NumVector num = new NumVector(IndexAttrib + 1, 1, AttribNames.nLength - IndexAttrib - 1);
-            TextVector ColsToJoin = TextVector.SelectElements(AttribNames, num);
-            TextVector mtb = MT.ColumnNames;
+            NumVector IndicesAfterAttrib = new NumVector(IndexAttrib + 1, 1, AttribNames.nLength - IndexAttrib - 1);
+            TextVector ColsToJoin = TextVector.SelectElements(AttribNames, IndicesAfterAttrib);
+            TextVector MTColumns = MT.ColumnNames;
             List<string> KeyFigsToJoin = new List<string>();
-            for (int i = 0; i < mtb.nLength; i++)
+            for (int i = 0; i < MTColumns.nLength; i++)
             {
                 // Columns found in ColsToJoin are left out and must have the attribute's type.
                 // Every other column, attribute or key figure, goes into KeyFigsToJoin.
-                if (TextVector.IfValueFoundInSet(mtb[i], ColsToJoin, MessageCatalog.MessageLookup.GetString(196058)) == true)
+                if (TextVector.IfValueFoundInSet(MTColumns[i], ColsToJoin, MessageCatalog.MessageLookup.GetString(196058)) == true)
                 {
                     // a column to leave out must have the field type of the attribute field
-                    if (MT.GetFieldType(mtb[i]) != fieldtype)
+                    if (MT.GetFieldType(MTColumns[i]) != fieldtype)
                     {
                         Message = MessageCatalog.MessageLookup.GetString(196068);
                         return new MatrixTable(this);
@@ -779,7 +779,7 @@ namespace SyleNor
                 }
                 else
                 {
-                    KeyFigsToJoin.Add(mtb[i]);
+                    KeyFigsToJoin.Add(MTColumns[i]);
                 }
             }
             TextVector KeyFigsToJoin_TV = new TextVector(KeyFigsToJoin.ToArray());
