@@ -13,7 +13,7 @@ namespace SyleNor
         {
             MatrixTable ResultTbl;
             FieldType fieldType;
-            MatrixTable HierarchyTbl1;
+            MatrixTable MergedTbl;
             KeyVector HierarchyKeyFigValues;
 
             IfSuccess = false;
@@ -45,7 +45,7 @@ namespace SyleNor
 
             // MergeAttributeField sets IfSuccess and Warning, and its warning is replaced by a
             // generic one on failure.
-            HierarchyTbl1 = MergeAttributeField(RefAttribute, HierarchyTbl, out IfSuccess, out Warning);
+            MergedTbl = MergeAttributeField(RefAttribute, HierarchyTbl, out IfSuccess, out Warning);
             if (!IfSuccess)
             {
                 Warning = "Arguments are either invalids or not compatibles, or previously used; please check the table fields names.";
@@ -53,8 +53,8 @@ namespace SyleNor
             }
 
             // The type read from the merged table decides the text or numeric path.
-            fieldType = HierarchyTbl1.GetFieldType(RefAttribute);
-            HierarchyKeyFigValues = HierarchyTbl1.ReadKeyFigColumn(InputKeyFigName);
+            fieldType = MergedTbl.GetFieldType(RefAttribute);
+            HierarchyKeyFigValues = MergedTbl.ReadKeyFigColumn(InputKeyFigName);
 
             // Attribute may otherwise contain duplicate values
             TextVector Attribute, AttributeOrg;
@@ -62,13 +62,13 @@ namespace SyleNor
             bool Dum;
             if (fieldType == FieldType.TextAttribute)
             {
-                Attribute = HierarchyTbl1.ReadTextColumn(RefAttribute);
+                Attribute = MergedTbl.ReadTextColumn(RefAttribute);
                 AttributeOrg = TextVector.UniqueWithIndices(Attribute, out AttributeOrgNum);
                 TextVector.MapToIndices(Attribute, AttributeOrg, out AttributeNum, out Dum);
             }
             else
             {
-                AttributeNum = HierarchyTbl1.ReadNumColumn(RefAttribute);
+                AttributeNum = MergedTbl.ReadNumColumn(RefAttribute);
                 NumVector AttributeOrgIndex = NumVector.UniqueValues(AttributeNum, out AttributeOrgNum);
                 // AttributeNum is overwritten here: raw numeric values become group positions in
                 // the unique values, so values 7, 3, 7 put the first and third rows in one group.
@@ -88,7 +88,7 @@ namespace SyleNor
             TableFields TblFields = new TableFields(new TextVector(), new TextVector(), new TextVector(OutputKeyFigName, new string[0]), metaData);
 
             // The new column is appended to the merged table, not to this table.
-            ResultTbl = HierarchyTbl1.AppendColumns(new MatrixTable(TblFields, new TextMatrix(), new NumMatrix(), ResultKeyFigVal3));
+            ResultTbl = MergedTbl.AppendColumns(new MatrixTable(TblFields, new TextMatrix(), new NumMatrix(), ResultKeyFigVal3));
 
             // Clears any warning MergeAttributeField left on success.
             Warning = "";
@@ -125,9 +125,7 @@ namespace SyleNor
             // numeric part, and shares Tbl.metaData, which is what lets the reference check in
             // AggregateKeyFigure pass.
             MatrixTable HierarchyTbl = Tbl.metaData.GetHierarchyTable(HierNums[0]);
-            MatrixTable HierarchyPartition = Tbl.AggregateKeyFigure(RefAttribute, InputKeyFigName, OutputKeyFigName, HierarchyTbl, AggrOpt, out IfSuccess, out Warnings);
-
-            return HierarchyPartition;
+            return Tbl.AggregateKeyFigure(RefAttribute, InputKeyFigName, OutputKeyFigName, HierarchyTbl, AggrOpt, out IfSuccess, out Warnings);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -219,7 +217,7 @@ namespace SyleNor
                 this.GetFieldNames(out TxtFlds, out NumFlds, out KeyFigs);
 
                 NumVector Indices;
-                bool ArrayIndex;
+                bool IfAllFound;
                 TextVector TextFields_n = new TextVector();
                 TextVector NumFields_n = new TextVector();
                 TextVector KeyFigs_n = new TextVector();
@@ -232,7 +230,7 @@ namespace SyleNor
                 {
                     // Columns are selected per kind, so the result is grouped by text, numeric and
                     // key figure columns, not in the order of ColumnNames.
-                    Indices = TextVector.FindElementsInSet(ColumnNames, TxtFlds, out ArrayIndex);
+                    Indices = TextVector.FindElementsInSet(ColumnNames, TxtFlds, out IfAllFound);
                     if (!Indices.IsEmpty)
                     {
                         TextFields_n = TextVector.SelectElements(TxtFlds, Indices);
@@ -241,7 +239,7 @@ namespace SyleNor
                 }
                 if (!NumFlds.IsEmpty)
                 {
-                    Indices = TextVector.FindElementsInSet(ColumnNames, NumFlds, out ArrayIndex);
+                    Indices = TextVector.FindElementsInSet(ColumnNames, NumFlds, out IfAllFound);
                     if (!Indices.IsEmpty)
                     {
                         NumFields_n = TextVector.SelectElements(NumFlds, Indices);
@@ -250,7 +248,7 @@ namespace SyleNor
                 }
                 if (!KeyFigs.IsEmpty)
                 {
-                    Indices = TextVector.FindElementsInSet(ColumnNames, KeyFigs, out ArrayIndex);
+                    Indices = TextVector.FindElementsInSet(ColumnNames, KeyFigs, out IfAllFound);
                     if (!Indices.IsEmpty)
                     {
                         KeyFigs_n = TextVector.SelectElements(KeyFigs, Indices);
